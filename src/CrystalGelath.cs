@@ -1,0 +1,127 @@
+using UnityEngine;
+
+namespace Pankapu
+{
+	using Event;
+
+	/// <summary>
+	/// Wall-crawling enemy that ignores ordinary hits until a crystal-destroying weapon breaks its
+	/// armour.
+	/// </summary>
+	public class CrystalGelath : MovableActor
+	{
+		[GameDataVar( GameDataVarList.Var.EType.Int )]
+		public string DeathVar;
+
+		public int LifePoints = 100;
+
+		public override EActorType ActorType
+		{
+			get { return EActorType.Enemy; }
+		}
+
+		public override EActorID ActorID
+		{
+			get { return EActorID.CrystalGelath; }
+		}
+
+		public LifePointsFeature LifePointsFeature { get; protected set; }
+
+		public BoxCollider2D[] Colliders;
+
+		public override bool IsDead
+		{
+			// Dead at zero or below, and the minimum of int.MinValue lets the value go negative.
+			get { return LifePointsFeature.Value <= 0; }
+		}
+
+		private bool m_invulnerable = true;
+
+		protected override void Awake()
+		{
+			base.Awake();
+			LifePointsFeature = new LifePointsFeature(this);
+		}
+
+		protected override void OnDestroy()
+		{
+			base.OnDestroy();
+			Colliders = null;
+			LifePointsFeature.Uninitialize();
+			LifePointsFeature = null;
+		}
+
+		protected override void Initialize()
+		{
+			LifePointsFeature.Initialize(LifePoints, int.MinValue, LifePoints);
+		}
+
+		protected override void OnEnable()
+		{
+			base.OnEnable();
+			// Runs at Invulnerability priority so lethal-zone damage can be cancelled while the
+			// armour is intact.
+			EventDispatcher.Singleton.addEventHandler(EEventType.LifePointsChange, EventDispatcher.EPriority.Invulnerability, OnLifePointsChangeEventHandler);
+			EventDispatcher.Singleton.addEventHandler(EEventType.WeaponHit, EventDispatcher.EPriority.Modifier, OnWeaponHitEventHandler);
+		}
+
+		protected override void OnDisable()
+		{
+			base.OnDisable();
+			EventDispatcher.Singleton.removeEventHandler(EEventType.LifePointsChange, EventDispatcher.EPriority.Invulnerability, OnLifePointsChangeEventHandler);
+			EventDispatcher.Singleton.removeEventHandler(EEventType.WeaponHit, EventDispatcher.EPriority.Modifier, OnWeaponHitEventHandler);
+		}
+
+		private void OnLifePointsChangeEventHandler(Bifrost.Event.PankapuEventArgs args)
+		{
+			LifePointsChangeEvent ev = args.Event as LifePointsChangeEvent;
+			// Only lethal-zone damage is cancelled here, and only while the armour holds.
+			if (ev.Target.Equals(this) && ev.Reason == EFeatureChangeReason.LethalZone && m_invulnerable)
+			{
+				ev.IsCancelled = true;
+			}
+		}
+
+		private void OnWeaponHitEventHandler(Bifrost.Event.PankapuEventArgs args)
+		{
+			WeaponHitEvent ev = args.Event as WeaponHitEvent;
+			if (ev.Target == this && m_invulnerable)
+			{
+				if (ev.Weapon.BraveryCrystalDestructor)
+				{
+					// The first crystal-destroying hit removes invulnerability for good and lowers
+					// every collider to 0.8 tall, resting on the actor's origin.
+					m_invulnerable = false;
+					for (int i = 0; i < Colliders.Length; i++)
+					{
+						BoxCollider2D collider = Colliders[i];
+						collider.size = new Vector2(collider.size.x, 0.8f);
+						// Offset is half the height, so with 0.8 the box runs from y = 0 to y =
+						// 0.8.
+						collider.offset = new Vector2(collider.offset.x, collider.size.y / 2);
+					}
+				}
+				else
+				{
+					// Without the right weapon, hits are blocked while the armour is intact.
+					ev.IsBlocked = true;
+				}
+			}
+		}
+
+		protected override void despawnEndImpl(DespawnEndEvent e)
+		{
+			base.despawnEndImpl(e);
+			if (IsDead)
+			{
+				LifePointsFeature.Uninitialize();
+				// Counts the kill only when the main character caused the death.
+				if (IsDeadSource != null && IsDeadSource.Equals(InSceneSingleton<GameManager>.Singleton.MainCharacter))
+				{
+					GameDataVarIncrementIntAction incrementStat = new GameDataVarIncrementIntAction(DeathVar, 1);
+					incrementStat.Start();
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Pankapu
+{
+	/// <summary>
+	/// Per-type actor manager; it adds nothing to the base.
+	/// </summary>
+	public class ExplosynManager : ActorManager<ExplosynManager>
+	{
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Pankapu
+{
+	[ExecuteInEditMode]
+	public class GhostManagerHelper : MonoBehaviour 
+	{
+
+		
+	}
+}

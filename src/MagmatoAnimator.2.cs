@@ -1,0 +1,8 @@
+using Spine.Unity;
+
+namespace Pankapu
+{
+    public partial class MagmatoAnimator : GravityActorAnimator
+    {
+    }
+}

@@ -1,0 +1,23 @@
+using UnityEngine;
+using HutongGames.PlayMaker;
+
+namespace Pankapu
+{
+/// <summary>
+/// PlayMaker action that plays every target on state entry; Targets must not hold nulls.
+/// </summary>
+public class ParticleSystemPlay : FsmStateAction
+{
+    public ParticleSystem[] Targets;
+
+    public override void OnEnter()
+    {
+        base.OnEnter();
+
+        for (int i = 0; i < Targets.Length; i++)
+        {
+            Targets[i].Play();
+        }
+    }
+}
+}
