@@ -1,7 +1,6 @@
 using UnityEngine;
 using Pankapu;
 using System;
-using Pankapu.Localization;
 using UnityEngine.UI;
 using System.Collections.Generic;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 
 namespace Pankapu
 {
-	using Event;
 
 	/// <summary>
 	/// Wall-crawling enemy that ignores ordinary hits until a crystal-destroying weapon breaks its

@@ -1,5 +1,4 @@
 using Bifrost.Event;
-using Pankapu.MobPlayMaker;
 using Spine.Unity;
 using UnityEngine;
 

@@ -4,9 +4,6 @@ using UnityEngine.Assertions;
 namespace Pankapu
 {
 	using MathHelp = Pankapu.Helper.Math;
-	using Movement;
-	using Event;
-	using MobPlayMaker;
 
 	/// <summary>
 	/// Keeps the wall crawler moving along the surface and reverses its direction on each

@@ -3,8 +3,6 @@ using UnityEngine;
 namespace Pankapu
 {
 	using FMODUnity;
-	using Event;
-	using State;
 
 	/// <summary>
 	/// Plays move and crystal-break sounds, taking the first crystal hit away from the ordinary hit

@@ -2,7 +2,6 @@ using UnityEngine;
 
 namespace Pankapu
 {
-	using Event;
 
 	/// <summary>
 	/// Enemy that explodes after death unless the death was itself caused by the player's bravery

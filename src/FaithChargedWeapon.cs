@@ -1,5 +1,4 @@
 using UnityEngine;
-using Pankapu.Actions;
 using Spine.Unity;
 using Spine;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Pankapu.Helper.Support;
 
 namespace Pankapu {
 	public class FoxFlameRayDisplay : MonoBehaviour {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Pankapu.Helper.Support;
 using FMODUnity;
 
 namespace Pankapu {

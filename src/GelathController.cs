@@ -1,6 +1,5 @@
 #region using directives
 
-using pumpkin.snd;
 using Spine;
 using System;
 using UnityEngine;

@@ -1,6 +1,5 @@
 #region using directives
 
-using pumpkin.snd;
 using UnityEngine;
 
 #endregion

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Pankapu.StateMachine;
 using Spine;
 
 namespace Pankapu

@@ -1,5 +1,3 @@
-using Pankapu.Attack;
-using Pankapu.Collection;
 using System;
 using Pankapu.Helper.Math;
 using UnityEngine;

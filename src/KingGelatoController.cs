@@ -1,5 +1,4 @@
 using Pankapu;
-using Pankapu.Collection;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

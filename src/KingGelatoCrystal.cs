@@ -1,4 +1,3 @@
-using Pankapu.Attack;
 using UnityEngine;
 
 namespace Pankapu

@@ -1,5 +1,3 @@
-using Pankapu.Enums;
-using Pankapu.Fsm;
 using System;
 using UnityEngine;
 

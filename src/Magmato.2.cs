@@ -8,25 +8,8 @@ namespace Pankapu
     /// <summary>
     /// Enemy actor whose behaviour lives in MagmatoController; only the weapon is set here.
     /// </summary>
-    public class Magmato : MovableActor
+    public partial class Magmato : MovableActor
     {
         public AbstractWeapon Weapon;
-
-        public override EActorType ActorType
-        {
-            get
-            {
-                return EActorType.Enemy;
-            }
-        }
-
-        public override EActorID ActorID
-        {
-            get
-            {
-                return EActorID.MAGMATO;
-            }
-        }
-
     }
 }

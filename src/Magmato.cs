@@ -4,7 +4,7 @@ namespace Pankapu
     /// Exploding lava enemy with life points; movement and explosion are driven by its animator and
     /// controller.
     /// </summary>
-    public class Magmato : MovableActor
+    public partial class Magmato : MovableActor
     {
         public int LifePoints = 100;
 

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using Pankapu.Actions;
-using Pankapu.Events;
 
 namespace Pankapu
 {

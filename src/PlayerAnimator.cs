@@ -4,8 +4,6 @@ using Spine;
 using Spine.Unity;
 using System;
 using Pankapu.Helper.Math;
-using Pankapu.Sound;
-using Pankapu.Interpolators;
 
 namespace Pankapu
 {

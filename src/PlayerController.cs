@@ -2,7 +2,6 @@ using Pankapu.Helper;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Pankapu.Input;
 
 namespace Pankapu
 {

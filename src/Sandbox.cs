@@ -1,6 +1,4 @@
 using UnityEngine;
-using Teltafen;
-using Teltafen.Collections;
 
 namespace Pankapu
 {

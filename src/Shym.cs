@@ -1,7 +1,4 @@
 using UnityEngine;
-using Pankapu.StateMachine;
-using Pankapu.Details;
-using Nexus;
 
 namespace Pankapu
 {

@@ -1,7 +1,5 @@
 using UnityEngine;
-using Pankapu.StateMachine;
 using Spine;
-using Pankapu.StateMachine.Reseter;
 
 namespace Pankapu
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Pankapu.StateMachine;
 
 namespace Pankapu
 {

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-using Pankapu.Events;
 
 namespace Pankapu
 {

@@ -3,8 +3,6 @@ using UnityEngine;
 
 using Spine.Unity;
 
-using Pankapu.ParameterObjects;
-using Pankapu.Events;
 
 namespace Pankapu
 {

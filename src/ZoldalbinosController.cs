@@ -1,10 +1,7 @@
 using System;
 using UnityEngine;
 
-using Pankapu.Actions;
-using Pankapu.Events;
 using Pankapu.Helper;
-using Pankapu.TriggerObjects;
 
 namespace Pankapu
 {

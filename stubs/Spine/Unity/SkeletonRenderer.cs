@@ -1,0 +1,51 @@
+// Stand-in for the Spine runtime for Unity (spine-unity): the component owning a skeleton instance (nothing is drawn).
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Spine.Unity
+{
+	public class SkeletonRenderer : MonoBehaviour
+	{
+		public SkeletonDataAsset skeletonDataAsset;
+		public string initialSkinName;
+		public bool initialFlipX, initialFlipY;
+		public bool renderMeshes = true;
+		public bool valid;
+		public Skeleton skeleton;
+		private Dictionary<Slot, Material> m_customSlotMaterials = new Dictionary<Slot, Material>();
+
+		public SkeletonDataAsset SkeletonDataAsset { get { return skeletonDataAsset; } }
+		public Skeleton Skeleton { get { Initialize(false); return skeleton; } }
+		public Dictionary<Slot, Material> CustomSlotMaterials { get { return m_customSlotMaterials; } }
+
+		// A copy made by Instantiate builds its own skeleton instead of sharing the original's.
+		public virtual void Awake()
+		{
+			valid = false;
+			m_customSlotMaterials = new Dictionary<Slot, Material>();
+			Initialize(false);
+		}
+
+		public virtual void ClearState()
+		{
+			valid = false;
+			skeleton = null;
+		}
+
+		// Without a data asset the skeleton gets empty data, so names asked for get default bones and animations.
+		public virtual void Initialize(bool overwrite)
+		{
+			if (valid && !overwrite) return;
+			ClearState();
+			var data = skeletonDataAsset != null ? skeletonDataAsset.GetSkeletonData(false) : new SkeletonData();
+			skeleton = new Skeleton(data) { FlipX = initialFlipX, FlipY = initialFlipY };
+			if (!string.IsNullOrEmpty(initialSkinName) && initialSkinName != "default") skeleton.SetSkin(initialSkinName);
+			valid = true;
+		}
+
+		public virtual void LateUpdate()
+		{
+			if (valid) skeleton.UpdateWorldTransform();
+		}
+	}
+}

@@ -1,0 +1,9 @@
+// Stand-in for the engine (UnityEngine.Assertions): assertions that log a failure.
+namespace UnityEngine.Assertions
+{
+	public static class Assert
+	{
+		public static void IsTrue(bool condition, string message = null) { if (!condition) Debug.LogError("Assertion failed. " + message); }
+		public static void IsNotNull(object value, string message = null) { if (value == null || value is Object o && o == null) Debug.LogError("Assertion failed. Value was Null. " + message); }
+	}
+}

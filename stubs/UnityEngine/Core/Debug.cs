@@ -1,0 +1,39 @@
+// Stand-in for the engine (UnityEngine): log to the console; drawing is a no-op.
+using System;
+
+namespace UnityEngine
+{
+	public static class Debug
+	{
+		public static bool isDebugBuild { get { return true; } }
+		public static bool Quiet { get; set; }
+
+		private static void Write(string kind, object message, Object context)
+		{
+			if (Quiet) return;
+			var text = (kind.Length > 0 ? "[" + kind + "] " : "") + (message ?? "Null");
+			if (kind == "Error" || kind == "Exception") Console.Error.WriteLine(text); else Console.WriteLine(text);
+		}
+
+		public static void Log(object message) { Write("", message, null); }
+		public static void Log(object message, Object context) { Write("", message, context); }
+		public static void LogFormat(string format, params object[] args) { Write("", string.Format(format, args), null); }
+		public static void LogWarning(object message) { Write("Warning", message, null); }
+		public static void LogWarning(object message, Object context) { Write("Warning", message, context); }
+		public static void LogWarningFormat(string format, params object[] args) { Write("Warning", string.Format(format, args), null); }
+		public static void LogError(object message) { Write("Error", message, null); }
+		public static void LogError(object message, Object context) { Write("Error", message, context); }
+		public static void LogErrorFormat(string format, params object[] args) { Write("Error", string.Format(format, args), null); }
+		public static void LogException(Exception exception) { Write("Exception", exception, null); }
+		public static void LogException(Exception exception, Object context) { Write("Exception", exception, context); }
+
+		public static void Assert(bool condition) { if (!condition) Write("Error", "Assertion failed", null); }
+		public static void Assert(bool condition, object message) { if (!condition) Write("Error", message, null); }
+
+		public static void DrawLine(Vector3 start, Vector3 end) { }
+		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
+		public static void DrawRay(Vector3 start, Vector3 dir) { }
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true) { }
+		public static void Break() { }
+	}
+}

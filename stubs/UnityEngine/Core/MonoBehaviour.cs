@@ -1,0 +1,101 @@
+// Stand-in for the engine (UnityEngine): base of the game's scripts (messages, coroutines, Invoke).
+using System.Collections;
+
+namespace UnityEngine
+{
+	public class MonoBehaviour : Behaviour
+	{
+		internal bool m_awoken;
+		internal bool m_started;
+		internal bool m_enableSent;
+
+		public bool useGUILayout { get; set; } = true;
+
+		#region Lifecycle
+		internal override void OnActivated()
+		{
+			if (!m_awoken)
+			{
+				m_awoken = true;
+				Simulation.Track(this);
+				Messages.Call(this, "Awake");
+			}
+			if (enabled && !m_destroyed && gameObject.activeInHierarchy) SendEnable();
+		}
+
+		internal override void OnDeactivated()
+		{
+			SendDisable();
+			Simulation.StopCoroutines(this, null);
+		}
+
+		internal override void OnEnabledChanged(bool value)
+		{
+			if (value) OnActivated(); else SendDisable();
+		}
+
+		internal override void OnDestroyed()
+		{
+			SendDisable();
+			Simulation.StopCoroutines(this, null);
+			Simulation.CancelInvokes(this, null);
+			if (m_awoken) Messages.Call(this, "OnDestroy");
+		}
+
+		private void SendEnable()
+		{
+			if (m_enableSent) return;
+			m_enableSent = true;
+			Messages.Call(this, "OnEnable");
+			if (!m_started) Simulation.QueueStart(this);
+		}
+
+		private void SendDisable()
+		{
+			if (!m_enableSent) return;
+			m_enableSent = false;
+			Messages.Call(this, "OnDisable");
+		}
+		#endregion
+
+		#region Coroutines
+		public Coroutine StartCoroutine(IEnumerator routine)
+		{
+			if (routine == null) return null;
+			if (m_destroyed || gameObject == null || !gameObject.activeInHierarchy)
+			{
+				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+				return null;
+			}
+			var c = new Coroutine(this, routine, null);
+			Simulation.AddCoroutine(c);
+			return c;
+		}
+		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
+		public Coroutine StartCoroutine(string methodName, object value)
+		{
+			var m = GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+			if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
+			var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 1 ? new[] { value } : null);
+			var c = StartCoroutine(routine);
+			if (c != null) c.m_methodName = methodName;
+			return c;
+		}
+		public void StopCoroutine(IEnumerator routine) { if (routine != null) Simulation.StopCoroutines(this, c => c.m_routine == routine); }
+		public void StopCoroutine(Coroutine routine) { if (routine != null) Simulation.StopCoroutines(this, c => c == routine); }
+		public void StopCoroutine(string methodName) { Simulation.StopCoroutines(this, c => c.m_methodName == methodName); }
+		public void StopAllCoroutines() { Simulation.StopCoroutines(this, null); }
+		#endregion
+
+		#region Invoke
+		public void Invoke(string methodName, float time) { Simulation.AddInvoke(this, methodName, time, -1f); }
+		public void InvokeRepeating(string methodName, float time, float repeatRate) { Simulation.AddInvoke(this, methodName, time, repeatRate); }
+		public void CancelInvoke() { Simulation.CancelInvokes(this, null); }
+		public void CancelInvoke(string methodName) { Simulation.CancelInvokes(this, methodName); }
+		public bool IsInvoking() { return Simulation.IsInvoking(this, null); }
+		public bool IsInvoking(string methodName) { return Simulation.IsInvoking(this, methodName); }
+		#endregion
+
+		public static void print(object message) { Debug.Log(message); }
+	}
+}

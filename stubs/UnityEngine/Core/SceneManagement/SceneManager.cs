@@ -1,0 +1,186 @@
+// Stand-in for the engine (UnityEngine.SceneManagement): loads the scenes the start program or a test registered.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.SceneManagement
+{
+	public static class SceneManager
+	{
+		internal sealed class SceneInfo
+		{
+			public int Handle;
+			public string Name;
+			public int BuildIndex;
+			public bool Loaded;
+		}
+
+		private sealed class Pending
+		{
+			public string Name;
+			public LoadSceneMode Mode;
+			public Scene Unload;
+			public AsyncOperation Operation;
+			public int Frame;
+		}
+
+		private static readonly List<string> s_buildOrder = new List<string>();
+		private static readonly Dictionary<string, Action<Scene>> s_builders = new Dictionary<string, Action<Scene>>();
+		private static readonly List<SceneInfo> s_scenes = new List<SceneInfo>();
+		private static readonly List<Pending> s_pending = new List<Pending>();
+		private static int s_nextHandle = 1;
+		private static SceneInfo s_active;
+		private static SceneInfo s_building;
+
+		public static event Action<Scene, LoadSceneMode> sceneLoaded;
+		public static event Action<Scene> sceneUnloaded;
+		public static event Action<Scene, Scene> activeSceneChanged;
+
+		// What the scene of that name creates when it is loaded (its build index is the registration order).
+		public static void RegisterScene(string name, Action<Scene> build)
+		{
+			if (!s_buildOrder.Contains(name)) s_buildOrder.Add(name);
+			s_builders[name] = build;
+		}
+
+		public static int sceneCount { get { return s_scenes.Count; } }
+		public static int sceneCountInBuildSettings { get { return s_buildOrder.Count; } }
+
+		internal static SceneInfo Info(Scene scene) { return s_scenes.Find(s => s.Handle == scene.m_handle); }
+
+		public static Scene GetActiveScene()
+		{
+			if (s_active == null) s_active = Create("Untitled");
+			return new Scene(s_active.Handle);
+		}
+		internal static Scene SceneForNewObject() { return s_building != null ? new Scene(s_building.Handle) : GetActiveScene(); }
+
+		public static bool SetActiveScene(Scene scene)
+		{
+			var info = Info(scene);
+			if (info == null || !info.Loaded) return false;
+			var old = new Scene(s_active != null ? s_active.Handle : 0);
+			s_active = info;
+			if (old != scene) activeSceneChanged?.Invoke(old, scene);
+			return true;
+		}
+		public static Scene GetSceneAt(int index) { return new Scene(s_scenes[index].Handle); }
+		public static Scene GetSceneByName(string name)
+		{
+			var info = s_scenes.Find(s => s.Name == name);
+			return new Scene(info != null ? info.Handle : 0);
+		}
+		public static Scene GetSceneByBuildIndex(int buildIndex)
+		{
+			var info = s_scenes.Find(s => s.BuildIndex == buildIndex);
+			return new Scene(info != null ? info.Handle : 0);
+		}
+
+		#region Loading
+		public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
+		public static void LoadScene(string sceneName, LoadSceneMode mode) { Queue(sceneName, mode, true); }
+		public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) { Queue(NameOf(sceneBuildIndex), mode, true); }
+		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) { return Queue(sceneName, mode, false); }
+		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) { return Queue(NameOf(sceneBuildIndex), mode, false); }
+
+		public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }
+		public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) { return UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex)); }
+		public static AsyncOperation UnloadSceneAsync(Scene scene)
+		{
+			var info = Info(scene);
+			if (info == null || !info.Loaded || s_scenes.Count <= 1)
+			{
+				Debug.LogError("Unloading the scene is not valid: " + (info?.Name ?? "unknown scene"));
+				return null;
+			}
+			var p = new Pending { Unload = scene, Operation = new AsyncOperation(), Frame = Time.frameCount };
+			s_pending.Add(p);
+			return p.Operation;
+		}
+
+		private static string NameOf(int buildIndex) { return buildIndex >= 0 && buildIndex < s_buildOrder.Count ? s_buildOrder[buildIndex] : "#" + buildIndex; }
+
+		private static AsyncOperation Queue(string sceneName, LoadSceneMode mode, bool sync)
+		{
+			if (sceneName == null || !s_builders.ContainsKey(sceneName))
+			{
+				Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings (SceneManager.RegisterScene).");
+				return null;
+			}
+			var p = new Pending { Name = sceneName, Mode = mode, Operation = new AsyncOperation(), Frame = sync ? -1 : Time.frameCount };
+			s_pending.Add(p);
+			return p.Operation;
+		}
+
+		// Called at the start of each frame: a load requested last frame (or earlier) is done now; an async load
+		// reports progress first and waits at 0.9 while allowSceneActivation is off, as the engine does.
+		internal static void Tick()
+		{
+			foreach (var p in s_pending.ToArray())
+			{
+				if (p.Name == null)
+				{
+					s_pending.Remove(p);
+					DoUnload(Info(p.Unload));
+					p.Operation.Complete();
+					continue;
+				}
+				if (p.Frame >= 0)
+				{
+					if (Time.frameCount - p.Frame < 2) { p.Operation.progress = 0.5f; continue; }
+					if (!p.Operation.allowSceneActivation) { p.Operation.progress = 0.9f; continue; }
+				}
+				s_pending.Remove(p);
+				DoLoad(p.Name, p.Mode);
+				p.Operation.Complete();
+			}
+		}
+
+		private static void DoLoad(string name, LoadSceneMode mode)
+		{
+			if (mode == LoadSceneMode.Single)
+				foreach (var old in s_scenes.ToArray()) DoUnload(old);
+			var info = Create(name);
+			var scene = new Scene(info.Handle);
+			if (mode == LoadSceneMode.Single || s_active == null) SetActiveScene(scene);
+			Time.levelLoadTime = Time.time;
+			s_building = info;
+			try { s_builders[name]?.Invoke(scene); }
+			catch (Exception e) { Simulation.Report(e, null); }
+			finally { s_building = null; }
+			sceneLoaded?.Invoke(scene, mode);
+		}
+
+		private static void DoUnload(SceneInfo info)
+		{
+			if (info == null || !info.Loaded) return;
+			var scene = new Scene(info.Handle);
+			foreach (var root in scene.GetRootGameObjects()) Simulation.DestroyNow(root);
+			info.Loaded = false;
+			s_scenes.Remove(info);
+			if (s_active == info)
+			{
+				s_active = null;
+				var next = s_scenes.Find(s => s.Loaded);
+				if (next != null) SetActiveScene(new Scene(next.Handle));
+			}
+			sceneUnloaded?.Invoke(scene);
+		}
+
+		private static SceneInfo Create(string name)
+		{
+			var info = new SceneInfo { Handle = s_nextHandle++, Name = name, BuildIndex = s_buildOrder.IndexOf(name), Loaded = true };
+			s_scenes.Add(info);
+			return info;
+		}
+		#endregion
+
+		// Scenes are unloaded and forgotten; the registrations stay.
+		internal static void Reset()
+		{
+			s_pending.Clear();
+			s_scenes.Clear();
+			s_active = null;
+			s_building = null;
+		}
+	}
+}

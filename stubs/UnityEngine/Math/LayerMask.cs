@@ -1,0 +1,50 @@
+// Stand-in for the engine (UnityEngine): bit mask of layers, and the project's layer names.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public struct LayerMask
+	{
+		int m_mask;
+
+		public int value { get { return m_mask; } set { m_mask = value; } }
+
+		public static implicit operator int(LayerMask mask) => mask.m_mask;
+		public static implicit operator LayerMask(int mask) => new LayerMask { m_mask = mask };
+
+		// Built-in layers plus the layers the game's code names; a test may register more.
+		static readonly Dictionary<int, string> s_names = new Dictionary<int, string>
+		{
+			{ 0, "Default" }, { 1, "TransparentFX" }, { 2, "Ignore Raycast" }, { 4, "Water" }, { 5, "UI" },
+			{ 8, "Position" }, { 9, "Obstacle" }, { 10, "Projectile" }, { 11, "CharacterBodyHit" }, { 12, "CharacterWeaponHit" },
+			{ 13, "InGameMenuRTT" }, { 14, "InGameMenuRTTPage" }, { 29, "NegativeBody" }
+		};
+
+		public static void SetLayerName(int layer, string name)
+		{
+			foreach (var kv in s_names)
+				if (kv.Value == name) { s_names.Remove(kv.Key); break; }
+			s_names[layer] = name;
+		}
+
+		public static string LayerToName(int layer) => s_names.TryGetValue(layer, out string n) ? n : "";
+
+		public static int NameToLayer(string name)
+		{
+			foreach (var kv in s_names)
+				if (kv.Value == name) return kv.Key;
+			return -1;
+		}
+
+		public static int GetMask(params string[] names)
+		{
+			int mask = 0;
+			foreach (string n in names)
+			{
+				int l = NameToLayer(n);
+				if (l >= 0) mask |= 1 << l;
+			}
+			return mask;
+		}
+	}
+}

@@ -1,0 +1,15 @@
+// Stand-in for the engine (UnityEngine): canvas and canvas group holding their settings (no drawing).
+namespace UnityEngine
+{
+	public sealed class Canvas : Behaviour
+	{
+		public Camera worldCamera { get; set; }
+	}
+
+	public sealed class CanvasGroup : Component
+	{
+		public float alpha { get; set; } = 1f;
+		public bool interactable { get; set; } = true;
+		public bool blocksRaycasts { get; set; } = true;
+	}
+}
