@@ -112,7 +112,7 @@ namespace Pankapu
 			}
 		}
 
-		public abstract void Move(Vector2 localDeltaMovement, float deltaTime, 
+		public abstract void Move(Vector2 localDeltaMovement, float deltaTime = 0f, 
 		                          bool computeVerticalVelocityWithRealDisplacement = false, 
 		                          bool overrideGravityValue = false, float overridedGravityValue = 0.0f);
 		

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using Pankapu.Helper.Math;
+using static Pankapu.Helper.Math;
 using Spine.Unity;
 using Spine;
 

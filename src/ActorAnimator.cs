@@ -611,7 +611,7 @@ namespace Pankapu
 			}
 		}
 
-		public int GetBaseAttackId(bool air)
+		public int GetBaseAttackId(bool air = false)
 		{
 			return air ? m_baseAttackIdAir : m_baseAttackIdGround;
 		}
@@ -732,7 +732,7 @@ namespace Pankapu
 			}
 		}
 
-		protected virtual void PlayBaseAttack(int attackId, int combo, bool air)
+		protected virtual void PlayBaseAttack(int attackId, int combo, bool air = false)
 		{
 			// The combo index starts at 0 but the animation names start at 01: combo 0 gives
 			// "OK_attack_01".

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Pankapu.Helper.Math;
+using static Pankapu.Helper.Math;
 
 namespace Pankapu
 {

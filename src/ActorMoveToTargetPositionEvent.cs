@@ -1,6 +1,6 @@
 namespace Pankapu
 {
-    using Pankapu.Helper.Math;
+    using static Pankapu.Helper.Math;
     using UnityEngine;
 
     /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using Bifrost.Event;
 using Spine;
 using Spine.Unity.Modules;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Bifrost.Event;
 using UnityEngine;
 using UnityEngine.Assertions;
 

@@ -3,7 +3,6 @@ using UnityEngine;
 namespace Pankapu
 {
 	using FMODUnity;
-	using Bifrost.Event;
 
 	/// <summary>
 	/// Spin loop tied to movement start and end, plus a transform cue when the actor leaves a
@@ -45,7 +44,7 @@ namespace Pankapu
 			TransformEmitter = null;
 		}
 
-		void onMovementStartEventHandler(Bifrost.Event.PankapuEventArgs args)
+		void onMovementStartEventHandler(PankapuEventArgs args)
 		{
 			MovementStartEvent ev = args.Event as MovementStartEvent;
 			if (ev.Target == Actor)
@@ -54,7 +53,7 @@ namespace Pankapu
 			}
 		}
 
-		void onMovementEndEventHandler(Bifrost.Event.PankapuEventArgs args)
+		void onMovementEndEventHandler(PankapuEventArgs args)
 		{
 			MovementEndEvent ev = args.Event as MovementEndEvent;
 			if (ev.Target == Actor)

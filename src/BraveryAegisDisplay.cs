@@ -182,7 +182,7 @@ namespace Pankapu
             if ( Body.state == null ) {
                 return;
             }
-            if ( PlayerPreferences.Singleton.SpecialSkin != PlayerPreferences.ESpecialSkin.Undefined ) {
+            if ( PlayerPreferences.Singleton.SpecialSkin != ESpecialSkin.None ) {
                 // Track 1 plays the flame loop on top of the base animation on track 0.
                 Body.state.SetAnimation( 1, "OK_HeadFlame", true );
             }

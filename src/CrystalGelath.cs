@@ -71,7 +71,7 @@ namespace Pankapu
 			EventDispatcher.Singleton.removeEventHandler(EEventType.WeaponHit, EventDispatcher.EPriority.Modifier, OnWeaponHitEventHandler);
 		}
 
-		private void OnLifePointsChangeEventHandler(Bifrost.Event.PankapuEventArgs args)
+		private void OnLifePointsChangeEventHandler(PankapuEventArgs args)
 		{
 			LifePointsChangeEvent ev = args.Event as LifePointsChangeEvent;
 			// Only lethal-zone damage is cancelled here, and only while the armour holds.
@@ -81,7 +81,7 @@ namespace Pankapu
 			}
 		}
 
-		private void OnWeaponHitEventHandler(Bifrost.Event.PankapuEventArgs args)
+		private void OnWeaponHitEventHandler(PankapuEventArgs args)
 		{
 			WeaponHitEvent ev = args.Event as WeaponHitEvent;
 			if (ev.Target == this && m_invulnerable)

@@ -1,4 +1,3 @@
-using Bifrost.Event;
 using Spine.Unity;
 using UnityEngine;
 
@@ -66,7 +65,7 @@ namespace Pankapu
             }
         }
 
-        void OnWeaponHitEventHandler(Bifrost.Event.PankapuEventArgs args)
+        void OnWeaponHitEventHandler(PankapuEventArgs args)
         {
             var ev = args.Event as WeaponHitEvent;
             // Runs once: after the crystal flag clears, further crystal-destroying hits do nothing

@@ -53,7 +53,7 @@ namespace Pankapu
 			}
 		}
 
-		protected override void onSpawnStartEventHandler(Bifrost.Event.PankapuEventArgs args)
+		protected override void onSpawnStartEventHandler(PankapuEventArgs args)
 		{
 			base.onSpawnStartEventHandler(args);
 			SpawnStartEvent ev = args.Event as SpawnStartEvent;
@@ -65,7 +65,7 @@ namespace Pankapu
 			}
 		}
 
-		protected override void onWeapontHitEventHandler(Bifrost.Event.PankapuEventArgs args)
+		protected override void onWeapontHitEventHandler(PankapuEventArgs args)
 		{
 			WeaponHitEvent ev = args.Event as WeaponHitEvent;
 			// Only the first crystal-destroying hit after a spawn plays the break sound; later

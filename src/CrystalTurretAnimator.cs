@@ -158,7 +158,7 @@ namespace Pankapu
         {
             base.startSpawnImpl(e);
 
-            if (e.SpawnID == this.SPAWN_ID_INVOKED)
+            if (e.SpawnID == SPAWN_ID_INVOKED)
             {
                 // The body stays hidden until the spawn effect raises DisplayBody.
                 this.Skeleton.GetComponent<UnityEngine.MeshRenderer>().enabled = false;
@@ -187,7 +187,7 @@ namespace Pankapu
         /// </summary>
         protected override void despawnStartImpl(DespawnStartEvent e)
         {
-            if(e.DespawnID.Equals(this.DESPAWN_ID_DEATH))
+            if(e.DespawnID.Equals(DESPAWN_ID_DEATH))
             {
                 this.Skeleton.GetComponent<UnityEngine.MeshRenderer>().enabled = false;
 

@@ -3,7 +3,7 @@ namespace Pankapu
 	using System;
 	using System.Collections.Generic;
 	using CinemaDirector;
-	using Helper.Math;
+	using static Helper.Math;
 	using UnityEngine;
 
 	/// <summary>
@@ -163,7 +163,7 @@ namespace Pankapu
 
 					if (info.MustBeGrounded)
 					{
-						if (movable.Behaviour.Type == EActorMovementBehaviourType.Gravity)
+						if (movable.Behaviour.Type == AbstractActorMovementBehaviour.EType.Gravity)
 						{
 							if (!movable.IsGrounded)
 							{

@@ -68,7 +68,7 @@ namespace Pankapu
 			EventDispatcher.Singleton.removeEventHandler(EEventType.LifePointsChange, EventDispatcher.EPriority.Indicator, OnLifePointsChangeEventHandler);
 		}
 
-		private void OnLifePointsChangeEventHandler(Bifrost.Event.PankapuEventArgs args)
+		private void OnLifePointsChangeEventHandler(PankapuEventArgs args)
 		{
 			LifePointsChangeEvent ev = args.Event as LifePointsChangeEvent;
 			if (ev.Target.Equals(this) && IsDead)

@@ -1,4 +1,3 @@
-using Bifrost.Event;
 using Spine;
 using Spine.Unity;
 using UnityEngine;
@@ -132,7 +131,7 @@ namespace Pankapu
 			}
 		}
 
-		void OnAttackStartEventHandler(Bifrost.Event.PankapuEventArgs args)
+		void OnAttackStartEventHandler(PankapuEventArgs args)
 		{
 			AttackStartEvent ev = args.Event as AttackStartEvent;
 			if (ev.Weapon.Owner == Actor)
@@ -141,7 +140,7 @@ namespace Pankapu
 			}
 		}
 
-		void OnGroundChangeEventHandler(Bifrost.Event.PankapuEventArgs args)
+		void OnGroundChangeEventHandler(PankapuEventArgs args)
 		{
 			GroundChangeEvent ev = args.Event as GroundChangeEvent;
 			// Spawn-frame landings are ignored; real landings end the current movement.

@@ -1,4 +1,3 @@
-using Bifrost.Event;
 using UnityEngine;
 using UnityEngine.Assertions;
 
@@ -124,7 +123,7 @@ namespace Pankapu
 			}
 		}
 
-        void OnLifePointsChangeEventHandler(Bifrost.Event.PankapuEventArgs args)
+        void OnLifePointsChangeEventHandler(PankapuEventArgs args)
         {
             var ev = args.Event as LifePointsChangeEvent;
             // Bravery explosion kills do not set off this enemy's own explosion.

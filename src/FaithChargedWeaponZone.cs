@@ -459,7 +459,7 @@ namespace Pankapu
 				isProjectile = false;
 				element = actor;
 			}
-			else if (ColliderUtils.TryGetWeaponCollider(collider, out weaponCollider) && (weaponCollider.HitType & EHitType.AsProjectile) != 0 && weaponCollider.Weapon.IsProjectile && weaponCollider.Weapon.Owner.ActorType == EActorType.Enemy)
+			else if (ColliderUtils.TryGetWeaponCollider(collider, out weaponCollider) && (weaponCollider.HitType & WeaponCollider.EHitType.AsProjectile) != 0 && weaponCollider.Weapon.IsProjectile && weaponCollider.Weapon.Owner.ActorType == EActorType.Enemy)
 			{
 				isProjectile = true;
 				element = weaponCollider.Weapon as Projectile;

@@ -114,7 +114,7 @@ namespace Pankapu
             if(distance < 15f)
             {
                 float feeling = 1f - distance / 15f;
-                GameManager.Singleton.MainCamera.ShakeShakeShake(new Vector2(0f, feeling * m_spawnShadowTimerDuration));
+                GameManager.Singleton.MainCamera.ShakeShakeShake(new Vector2(0f, feeling * m_spawnShadowTimerDuration), 0.15f);
             }
             FallEmitter.Stop();
             ImpactEmitter.Play();

@@ -1290,6 +1290,7 @@ namespace Pankapu
         // following.
         Vector3                             currentPosition   = PositionWithoutShake;
         Vector3                             targetPosition    = currentPosition;
+        float                               localHalfHeight, localHalfWidth, lockPositionLeft, lockPositionRight, lockPositionBottom, lockPositionTop;
 
         // Zoom tween
         if (m_zoomTweenTimerEnabled)
@@ -1327,13 +1328,13 @@ namespace Pankapu
           // If zoom out, verify we have not left the limits
           if (Camera.orthographicSize > oldOrthographicSize)
           {
-            float   localHalfHeight = Camera.orthographicSize;
-            float   localHalfWidth  = localHalfHeight * Camera.aspect;
+            localHalfHeight = Camera.orthographicSize;
+            localHalfWidth  = localHalfHeight * Camera.aspect;
 
-            float lockPositionLeft  = GetHorizontalLimit(currentPosition, AppliedLeftLimits, localHalfWidth, true);
-            float lockPositionRight = GetHorizontalLimit(currentPosition, AppliedRightLimits, localHalfWidth, false);
-            float lockPositionBottom = GetVerticalLimit(currentPosition, AppliedBottomLimits, localHalfHeight, true);
-            float lockPositionTop = GetVerticalLimit(currentPosition, AppliedTopLimits, localHalfHeight, false);
+            lockPositionLeft  = GetHorizontalLimit(currentPosition, AppliedLeftLimits, localHalfWidth, true);
+            lockPositionRight = GetHorizontalLimit(currentPosition, AppliedRightLimits, localHalfWidth, false);
+            lockPositionBottom = GetVerticalLimit(currentPosition, AppliedBottomLimits, localHalfHeight, true);
+            lockPositionTop = GetVerticalLimit(currentPosition, AppliedTopLimits, localHalfHeight, false);
 
             // Zooming out can push the view past limits. Limits are reapplied only when the
             // pre-zoom view size fit at the frame's starting position (with a 0.01 tolerance),
@@ -1372,13 +1373,13 @@ namespace Pankapu
         bool    outOfHorizontalLimit    = false;
         bool    outOfVerticalLimit      = false;
 
-        float localHalfHeight         = Camera.orthographicSize;
-        float localHalfWidth          = localHalfHeight * Camera.aspect;
+        localHalfHeight         = Camera.orthographicSize;
+        localHalfWidth          = localHalfHeight * Camera.aspect;
 
-        float   lockPositionLeft  = GetHorizontalLimit(currentPosition, AppliedLeftLimits, localHalfWidth, true);
-        float   lockPositionRight = GetHorizontalLimit(currentPosition, AppliedRightLimits, localHalfWidth, false);
-        float   lockPositionBottom = GetVerticalLimit(currentPosition, AppliedBottomLimits, localHalfHeight, true);
-        float   lockPositionTop = GetVerticalLimit(currentPosition, AppliedTopLimits, localHalfHeight, false);
+        lockPositionLeft  = GetHorizontalLimit(currentPosition, AppliedLeftLimits, localHalfWidth, true);
+        lockPositionRight = GetHorizontalLimit(currentPosition, AppliedRightLimits, localHalfWidth, false);
+        lockPositionBottom = GetVerticalLimit(currentPosition, AppliedBottomLimits, localHalfHeight, true);
+        lockPositionTop = GetVerticalLimit(currentPosition, AppliedTopLimits, localHalfHeight, false);
 
         if (currentPosition.x - localHalfWidth < lockPositionLeft)
         {

@@ -1,7 +1,7 @@
 using Spine;
 using UnityEngine;
 
-using Pankapu.Helper.Math;
+using static Pankapu.Helper.Math;
 
 namespace Pankapu
 {

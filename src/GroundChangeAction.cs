@@ -1,13 +1,20 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Pankapu
 {
 	/// <summary>
-	/// Tells that Target left PreviousGround for NewGround.
+	/// Tells that Target left PreviousGround for NewGround (null when it takes off). On a landing,
+	/// FallDistance is the height lost since the target last took off.
 	/// </summary>
 	public class GroundChangeAction : PooledAbstractAction
 	{
 		//-------------------------------------------------------------------------
+		/// <summary>
+		/// Height of each target when it last left the ground.
+		/// </summary>
+		private static Dictionary<IGroundedGameElement, float> s_takeOffHeights = new Dictionary<IGroundedGameElement, float>();
+
 		private GroundChangeEvent m_startEvent = new GroundChangeEvent();
 
 		//-------------------------------------------------------------------------
@@ -48,8 +55,33 @@ namespace Pankapu
 			m_startEvent.PreviousGround = PreviousGround;
 			m_startEvent.FromAnotherGround = FromAnotherGround;
 			m_startEvent.FromSpawnFrame = FromSpawnFrame;
+			m_startEvent.FallDistance = fallDistance();
 
 			StartEvents.Add(m_startEvent);
+		}
+
+		//-------------------------------------------------------------------------
+		private float fallDistance()
+		{
+			if (Target == null)
+			{
+				return 0f;
+			}
+
+			float height = Target.Position.y;
+			if (NewGround == null)
+			{
+				s_takeOffHeights[Target] = height;
+				return 0f;
+			}
+
+			float takeOffHeight;
+			if (s_takeOffHeights.TryGetValue(Target, out takeOffHeight))
+			{
+				s_takeOffHeights.Remove(Target);
+				return Mathf.Max(0f, takeOffHeight - height);
+			}
+			return 0f;
 		}
 	}
 }

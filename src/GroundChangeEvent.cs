@@ -29,6 +29,7 @@ namespace Pankapu
         public bool FromAnotherGround { get; set; }
         public bool FromSpawnFrame { get; set; }
         public bool NewGroundCauseJump { get; set; }
+        public float FallDistance { get; set; }
         #endregion
     }
 }

@@ -89,7 +89,7 @@ namespace Pankapu {
 			}
 		}
 		
-		protected void InvokeObject(int index, float timeElapsedSinceThrow) {
+		protected void InvokeObject(int index, float timeElapsedSinceThrow = 0f) {
 			var invokedObject = m_pool.GetObject();
 			// Initialised before activation so the object is already set up when it becomes
 			// active.

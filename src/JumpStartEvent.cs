@@ -21,6 +21,7 @@ namespace Pankapu
         public override void InitializeExecutionVars()
         {
             base.InitializeExecutionVars();
+            AirJump = false;
             FromWallJump = false;
         }
         #endregion
@@ -32,6 +33,7 @@ namespace Pankapu
         public float JumpHeight { get; set; }
         public Vector2 ParabolaTopPosition { get; set; }
         public float ParabolaTargetDisplacement { get; set; }
+        public bool AirJump { get; set; }
         public bool FromWallJump { get; set; }
         public WallJumpZone.EWallDirection FromWallJumpDirection { get; set; }
         #endregion

@@ -120,7 +120,7 @@ namespace Pankapu
             // clears it.
             this.Skeleton.state.SetAnimation(2, FLAME_LOOP, true);
 
-            if (e.SpawnID == this.SPAWN_ID_INVOKED)
+            if (e.SpawnID == SPAWN_ID_INVOKED)
             {
                 this.Skeleton.GetComponent<UnityEngine.MeshRenderer>().enabled = false;
 
@@ -142,7 +142,7 @@ namespace Pankapu
 
         protected override void despawnStartImpl(DespawnStartEvent e)
         {
-            if (e.DespawnID.Equals(this.DESPAWN_ID_DEATH))
+            if (e.DespawnID.Equals(DESPAWN_ID_DEATH))
             {
                 // Held so no other animation overrides the death before it ends; EndDespawn
                 // follows when it finishes.

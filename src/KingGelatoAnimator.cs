@@ -1,5 +1,5 @@
 using System;
-using Pankapu.Helper.Math;
+using static Pankapu.Helper.Math;
 using UnityEngine;
 
 namespace Pankapu

@@ -164,7 +164,7 @@ namespace Pankapu
         /// <summary>
         /// Calls made while a load is running are deferred until that load activates its scene.
         /// </summary>
-        public static void LoadScene(string LevelToLoad, LoadSceneMode loadSceneMode, bool destroyGameScene, bool updateCameraFade = true)
+        public static void LoadScene(string LevelToLoad, LoadSceneMode loadSceneMode = LoadSceneMode.Single, bool destroyGameScene = false, bool updateCameraFade = true)
         {
             if (s_isLoading)
             {

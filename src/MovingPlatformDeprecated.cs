@@ -467,7 +467,7 @@ namespace Pankapu
               if (overlapCollider.tag == "ActorCollider")
               {
                 ActorCollider actorCollider = overlapCollider.GetComponent<ActorCollider>();
-                if (actorCollider.MovableActor && actorCollider.MovableActor.Behaviour.Type == EActorMovementBehaviour.Gravity && actorCollider.MovableActor.Ground == null)
+                if (actorCollider.MovableActor && actorCollider.MovableActor.Behaviour.Type == AbstractActorMovementBehaviour.EType.Gravity && actorCollider.MovableActor.Ground == null)
                 {
                   GravityActorMovementBehaviour gravityBehaviour = actorCollider.MovableActor.Behaviour as GravityActorMovementBehaviour;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Spine;
 using Spine.Unity;
 using System;
-using Pankapu.Helper.Math;
+using static Pankapu.Helper.Math;
 
 namespace Pankapu
 {

@@ -281,7 +281,7 @@ namespace Pankapu
             sendBackImpl(normal);
         }
         
-        protected abstract void sendBackImpl(Vector3 normal);
+        protected virtual void sendBackImpl(Vector3 normal) { }
         
         ///////////////////////////
         // Projectile Avec VS    //

@@ -64,31 +64,31 @@ namespace Pankapu
             // Handlers are registered at Display priority, so they see each event after the
             // priorities that may change or cancel it.
             EventDispatcher.Singleton.addEventHandler(
-                Event.EEventType.AttackStart,
+                EEventType.AttackStart,
                 EventDispatcher.EPriority.Display,
                 this.OnAttackStartEventHandler
             );
 
             EventDispatcher.Singleton.addEventHandler(
-                Event.EEventType.AttackEnd,
+                EEventType.AttackEnd,
                 EventDispatcher.EPriority.Display,
                 this.OnAttackEndEventHandler
             );
 
             EventDispatcher.Singleton.addEventHandler(
-                Event.EEventType.BlockStart,
+                EEventType.BlockStart,
                 EventDispatcher.EPriority.Display,
                 this.OnBlockStartEventHandler
             );
 
             EventDispatcher.Singleton.addEventHandler(
-                Event.EEventType.BlockEnd,
+                EEventType.BlockEnd,
                 EventDispatcher.EPriority.Display,
                 this.OnBlockEndEventHandler
             );
 
             EventDispatcher.Singleton.addEventHandler(
-                Event.EEventType.WeaponHit,
+                EEventType.WeaponHit,
                 EventDispatcher.EPriority.Display,
                 this.OnWeaponHitEventHandler
             );
@@ -98,31 +98,31 @@ namespace Pankapu
             base.OnDisable();
 
             EventDispatcher.Singleton.removeEventHandler(
-                Event.EEventType.AttackStart,
+                EEventType.AttackStart,
                 EventDispatcher.EPriority.Display,
                 this.OnAttackStartEventHandler
             );
 
             EventDispatcher.Singleton.removeEventHandler(
-                Event.EEventType.AttackEnd,
+                EEventType.AttackEnd,
                 EventDispatcher.EPriority.Display,
                 this.OnAttackEndEventHandler
             );
 
             EventDispatcher.Singleton.removeEventHandler(
-                Event.EEventType.BlockStart,
+                EEventType.BlockStart,
                 EventDispatcher.EPriority.Display,
                 this.OnBlockStartEventHandler
             );
 
             EventDispatcher.Singleton.removeEventHandler(
-                Event.EEventType.BlockEnd,
+                EEventType.BlockEnd,
                 EventDispatcher.EPriority.Display,
                 this.OnBlockEndEventHandler
             );
 
             EventDispatcher.Singleton.removeEventHandler(
-                Event.EEventType.WeaponHit,
+                EEventType.WeaponHit,
                 EventDispatcher.EPriority.Display,
                 this.OnWeaponHitEventHandler
             );

@@ -24,13 +24,13 @@ namespace Pankapu
             // Condition priority runs before Display, so the sound plays as the event is handled,
             // ahead of the animation.
             EventDispatcher.Singleton.addEventHandler(
-                Event.EEventType.AttackStart,
+                EEventType.AttackStart,
                 EventDispatcher.EPriority.Condition,
                 this.onAttackStartEventHandler
             );
 
             EventDispatcher.Singleton.addEventHandler(
-                Event.EEventType.WeaponHit,
+                EEventType.WeaponHit,
                 EventDispatcher.EPriority.Condition,
                 this.onWeaponHitEventHandler
             );
@@ -42,13 +42,13 @@ namespace Pankapu
             this.Animator.AnimationStart -= new Spine.AnimationState.TrackEntryDelegate(this.OnAnimationStartedEventHandler);
 
             EventDispatcher.Singleton.removeEventHandler(
-                Event.EEventType.AttackStart,
+                EEventType.AttackStart,
                 EventDispatcher.EPriority.Condition,
                 this.onAttackStartEventHandler
             );
 
             EventDispatcher.Singleton.removeEventHandler(
-                Event.EEventType.WeaponHit,
+                EEventType.WeaponHit,
                 EventDispatcher.EPriority.Condition,
                 this.onWeaponHitEventHandler
             );

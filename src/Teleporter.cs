@@ -30,7 +30,7 @@ namespace Pankapu
 
             MovableActor target;
             if (ColliderUtils.TryGetPositionCollider(collider, out target) &&
-                target.Behaviour.Type == BaseActorMovementBehaviour.EBehaviourType.Gravity &&
+                target.Behaviour.Type == AbstractActorMovementBehaviour.EType.Gravity &&
                 !m_ignoreList.Contains(target))
             {
                 // The destination is told to ignore the actor before the move, since the move puts

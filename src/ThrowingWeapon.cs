@@ -132,7 +132,7 @@ namespace Pankapu
             }
         }
 
-        protected void ThrowProjectile(int index, float timeElapsedSinceThrow)
+        protected void ThrowProjectile(int index = 0, float timeElapsedSinceThrow = 0f)
         {
             Projectile projectile = instantiateProjectile();
             projectile.Owner = Owner;

@@ -1,5 +1,5 @@
 using HutongGames.PlayMaker;
-using Pankapu.Helper.Math;
+using static Pankapu.Helper.Math;
 using Spine;
 using UnityEngine;
 

@@ -23,7 +23,8 @@ namespace Pankapu
         public enum EHitType
         {
             HitActor = 1 << 0,
-            HitObstacle = 1 << 1
+            HitObstacle = 1 << 1,
+            AsProjectile = 1 << 2
         }
         
         protected override void Awake()

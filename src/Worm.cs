@@ -78,7 +78,7 @@ namespace Pankapu
             // Registered at Invulnerability priority; that handler turns off push-back, so
             // dizziness never moves the worm.
             EventDispatcher.Singleton.addEventHandler(
-                Event.EEventType.DizzinessStart,
+                EEventType.DizzinessStart,
                 EventDispatcher.EPriority.Invulnerability,
                 this.onDizzinessStartEventHandler
             );
@@ -86,7 +86,7 @@ namespace Pankapu
             // Registered at Validator priority, where a life change can be cancelled before it
             // applies.
             EventDispatcher.Singleton.addEventHandler(
-                Event.EEventType.LifePointsChange,
+                EEventType.LifePointsChange,
                 EventDispatcher.EPriority.Validator,
                 this.onLifePointsChangeEventHandler
             );
@@ -94,7 +94,7 @@ namespace Pankapu
             // Registered at Modifier priority, where a hit is marked blocked before later handlers
             // react.
             EventDispatcher.Singleton.addEventHandler(
-                Event.EEventType.WeaponHit,
+                EEventType.WeaponHit,
                 EventDispatcher.EPriority.Modifier,
                 this.onWeaponHitEventHandler
             );
@@ -104,19 +104,19 @@ namespace Pankapu
             base.OnDisable();
 
             EventDispatcher.Singleton.removeEventHandler(
-                Event.EEventType.DizzinessStart,
+                EEventType.DizzinessStart,
                 EventDispatcher.EPriority.Invulnerability,
                 this.onDizzinessStartEventHandler
             );
 
             EventDispatcher.Singleton.removeEventHandler(
-                Event.EEventType.LifePointsChange,
+                EEventType.LifePointsChange,
                 EventDispatcher.EPriority.Validator,
                 this.onLifePointsChangeEventHandler
             );
 
             EventDispatcher.Singleton.removeEventHandler(
-                Event.EEventType.WeaponHit,
+                EEventType.WeaponHit,
                 EventDispatcher.EPriority.Modifier,
                 this.onWeaponHitEventHandler
             );

@@ -81,13 +81,13 @@ namespace Pankapu
             base.OnEnable();
 
             EventDispatcher.Singleton.addEventHandler(
-                Event.EEventType.AttackStart,
+                EEventType.AttackStart,
                 EventDispatcher.EPriority.Display,
                 this.onAttackStartEventHandler
             );
 
             EventDispatcher.Singleton.addEventHandler(
-                Event.EEventType.AttackEnd,
+                EEventType.AttackEnd,
                 EventDispatcher.EPriority.Display,
                 this.onAttackEndEventHandler
             );
@@ -97,13 +97,13 @@ namespace Pankapu
             base.OnDisable();
 
             EventDispatcher.Singleton.removeEventHandler(
-                Event.EEventType.AttackStart,
+                EEventType.AttackStart,
                 EventDispatcher.EPriority.Display,
                 this.onAttackStartEventHandler
             );
 
             EventDispatcher.Singleton.removeEventHandler(
-                Event.EEventType.AttackEnd,
+                EEventType.AttackEnd,
                 EventDispatcher.EPriority.Display,
                 this.onAttackEndEventHandler
             );

@@ -1,4 +1,4 @@
-using Pankapu.Helper.Math;
+using static Pankapu.Helper.Math;
 using Spine;
 using UnityEngine;
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 using Pankapu;
-using Pankapu.Helper.Math;
+using static Pankapu.Helper.Math;
 
 namespace Pankapu.Playmaker
 {

@@ -1,4 +1,4 @@
-// Stand-in for the FMOD integration for Unity (FMODUnity): the runtime's instances, VCAs and one-shots, recorded (no sound).
+// Stand-in for the FMOD integration for Unity (FMODUnity): the runtime's instances and VCAs, recorded (no sound).
 using System.Collections.Generic;
 using FMOD.Studio;
 using UnityEngine;
@@ -11,8 +11,7 @@ namespace FMODUnity
 
 		static RuntimeManager() { Simulation.Resetting += Clear; }
 
-		// Every one-shot played (event path and position), and every instance created, in order.
-		public static readonly List<KeyValuePair<string, Vector3>> PlayedOneShots = new List<KeyValuePair<string, Vector3>>();
+		// Every instance created, in order.
 		public static readonly List<EventInstance> CreatedInstances = new List<EventInstance>();
 
 		public static EventInstance CreateInstance(string path)
@@ -20,11 +19,6 @@ namespace FMODUnity
 			var instance = new EventInstance(path);
 			CreatedInstances.Add(instance);
 			return instance;
-		}
-
-		public static void PlayOneShot(string path, Vector3 position = default(Vector3))
-		{
-			PlayedOneShots.Add(new KeyValuePair<string, Vector3>(path, position));
 		}
 
 		// One VCA per path, so a volume set through one reference is read through every other.
@@ -38,7 +32,6 @@ namespace FMODUnity
 		public static void Clear()
 		{
 			s_vcas.Clear();
-			PlayedOneShots.Clear();
 			CreatedInstances.Clear();
 		}
 	}

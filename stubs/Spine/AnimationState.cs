@@ -9,8 +9,6 @@ namespace Spine
 		public delegate void TrackEntryDelegate(TrackEntry trackEntry);
 		public delegate void TrackEntryEventDelegate(TrackEntry trackEntry, Spine.Event e);
 
-		private static readonly Animation EmptyAnimation = new Animation("<empty>", 0);
-
 		private enum EventType { Start, Interrupt, End, Dispose, Complete, Event }
 
 		private readonly List<(EventType type, TrackEntry entry, Spine.Event e)> m_queue = new List<(EventType, TrackEntry, Spine.Event)>();
@@ -26,7 +24,7 @@ namespace Spine
 		public float TimeScale { get; set; } = 1f;
 
 		// Advances every track's time; a queued entry takes over once its delay has passed, an entry
-		// past its track end is removed, and a finished mix ends the entry mixed out.
+		// past its track end is removed.
 		public void Update(float delta)
 		{
 			delta *= TimeScale;
@@ -57,22 +55,11 @@ namespace Spine
 						continue;
 					}
 				}
-				else if (current.trackLast >= current.TrackEnd && current.mixingFrom == null)
+				else if (current.trackLast >= current.TrackEnd)
 				{
 					Tracks.Items[i] = null;
 					Queue(EventType.End, current);
 					continue;
-				}
-				var from = current.mixingFrom;
-				if (from != null)
-				{
-					from.TrackTime += delta * from.TimeScale;
-					current.MixTime += delta;
-					if (current.MixTime >= current.MixDuration)
-					{
-						current.mixingFrom = null;
-						Queue(EventType.End, from);
-					}
 				}
 				current.TrackTime += currentDelta;
 			}
@@ -132,17 +119,16 @@ namespace Spine
 			{
 				if (current.nextTrackLast == -1)
 				{
-					// Never applied: it is replaced without mixing.
-					Tracks.Items[trackIndex] = current.mixingFrom;
+					// Never applied: it is simply replaced.
+					Tracks.Items[trackIndex] = null;
 					Queue(EventType.Interrupt, current);
 					Queue(EventType.End, current);
 					DisposeNext(current);
-					current = current.mixingFrom;
 					interrupt = false;
 				}
 				else DisposeNext(current);
 			}
-			var entry = NewTrackEntry(trackIndex, animation, loop, current);
+			var entry = new TrackEntry(trackIndex, animation, loop);
 			SetCurrent(trackIndex, entry, interrupt);
 			Drain();
 			return entry;
@@ -153,13 +139,13 @@ namespace Spine
 			return AddAnimation(trackIndex, Data.SkeletonData.FindAnimation(animationName), loop, delay);
 		}
 
-		// A delay <= 0 counts from the end of the previous entry's current loop, less the mix duration.
+		// A delay <= 0 counts from the end of the previous entry's current loop.
 		public TrackEntry AddAnimation(int trackIndex, Animation animation, bool loop, float delay)
 		{
 			if (animation == null) throw new ArgumentNullException("animation");
 			var last = ExpandToIndex(trackIndex);
 			if (last != null) while (last.Next != null) last = last.Next;
-			var entry = NewTrackEntry(trackIndex, animation, loop, last);
+			var entry = new TrackEntry(trackIndex, animation, loop);
 			if (last == null)
 			{
 				SetCurrent(trackIndex, entry, true);
@@ -175,7 +161,6 @@ namespace Spine
 					{
 						if (last.Loop) delay += duration * (1 + (int)(last.TrackTime / duration));
 						else delay += Math.Max(duration, last.TrackTime);
-						delay -= Data.GetMix(last.Animation, animation);
 					}
 					else delay = last.TrackTime;
 				}
@@ -184,38 +169,19 @@ namespace Spine
 			return entry;
 		}
 
-		public TrackEntry SetEmptyAnimation(int trackIndex, float mixDuration)
-		{
-			var entry = SetAnimation(trackIndex, EmptyAnimation, false);
-			entry.MixDuration = mixDuration;
-			entry.TrackEnd = mixDuration;
-			return entry;
-		}
-
-		public TrackEntry AddEmptyAnimation(int trackIndex, float mixDuration, float delay)
-		{
-			if (delay <= 0) delay -= mixDuration;
-			var entry = AddAnimation(trackIndex, EmptyAnimation, false, delay);
-			entry.MixDuration = mixDuration;
-			entry.TrackEnd = mixDuration;
-			return entry;
-		}
-
-		public void SetEmptyAnimations(float mixDuration)
-		{
-			for (int i = 0; i < Tracks.Count; i++)
-				if (Tracks.Items[i] != null) SetEmptyAnimation(i, mixDuration);
-		}
-
 		public TrackEntry GetCurrent(int trackIndex)
 		{
 			return trackIndex < Tracks.Count ? Tracks.Items[trackIndex] : null;
 		}
 
+		// The End listeners run once every track is cleared.
 		public void ClearTracks()
 		{
+			bool draining = m_draining;
+			m_draining = true;
 			for (int i = 0; i < Tracks.Count; i++) ClearTrack(i);
 			Tracks.Clear();
+			m_draining = draining;
 			Drain();
 		}
 
@@ -225,8 +191,6 @@ namespace Spine
 			if (current == null) return;
 			Queue(EventType.End, current);
 			DisposeNext(current);
-			for (var from = current.mixingFrom; from != null; from = from.mixingFrom) Queue(EventType.End, from);
-			current.mixingFrom = null;
 			Tracks.Items[trackIndex] = null;
 			Drain();
 		}
@@ -238,33 +202,14 @@ namespace Spine
 			return null;
 		}
 
-		private TrackEntry NewTrackEntry(int trackIndex, Animation animation, bool loop, TrackEntry last)
-		{
-			return new TrackEntry(trackIndex, animation, loop)
-			{
-				MixDuration = last == null ? 0 : Data.GetMix(last.Animation, animation),
-			};
-		}
-
-		// Interrupt and End of the replaced entry; without a mix duration it ends at once, after the new Start.
+		// The replaced entry is interrupted, and ends after the new one starts (no mixing: nothing is posed).
 		private void SetCurrent(int index, TrackEntry current, bool interrupt)
 		{
 			var from = ExpandToIndex(index);
 			Tracks.Items[index] = current;
-			if (from != null)
-			{
-				if (interrupt) Queue(EventType.Interrupt, from);
-				for (var older = from.mixingFrom; older != null; older = older.mixingFrom) Queue(EventType.End, older);
-				from.mixingFrom = null;
-				current.mixingFrom = from;
-				current.MixTime = 0;
-			}
+			if (from != null && interrupt) Queue(EventType.Interrupt, from);
 			Queue(EventType.Start, current);
-			if (from != null && current.MixDuration <= 0)
-			{
-				current.mixingFrom = null;
-				Queue(EventType.End, from);
-			}
+			if (from != null) Queue(EventType.End, from);
 		}
 
 		private void DisposeNext(TrackEntry entry)
@@ -307,7 +252,6 @@ namespace Spine
 
 	public class TrackEntry
 	{
-		internal TrackEntry mixingFrom;
 		internal float animationLast = -1f, nextAnimationLast = -1f, trackLast = -1f, nextTrackLast = -1f;
 		public Animation animation;
 
@@ -325,18 +269,13 @@ namespace Spine
 		public int TrackIndex { get; private set; }
 		public Animation Animation { get { return animation; } }
 		public TrackEntry Next { get; internal set; }
-		public TrackEntry MixingFrom { get { return mixingFrom; } }
 		public bool Loop { get; set; }
 		public float Delay { get; set; }
 		public float TrackTime { get; set; }
 		public float TrackEnd { get; set; } = float.MaxValue;
 		public float AnimationStart { get; set; }
 		public float AnimationEnd { get; set; }
-		public float AnimationLast { get { return animationLast; } set { animationLast = nextAnimationLast = value; } }
 		public float TimeScale { get; set; } = 1f;
-		public float Alpha { get; set; } = 1f;
-		public float MixTime { get; set; }
-		public float MixDuration { get; set; }
 
 		// The time within the animation: wrapped for a loop, held at the end for a one-shot.
 		public float AnimationTime

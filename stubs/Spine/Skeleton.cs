@@ -20,7 +20,6 @@ namespace Spine
 		public SkeletonData Data { get; private set; }
 		public ExposedList<Bone> Bones { get; } = new ExposedList<Bone>();
 		public ExposedList<Slot> Slots { get; } = new ExposedList<Slot>();
-		public Bone RootBone { get { return Bones.Count == 0 ? null : Bones.Items[0]; } }
 		public Skin Skin { get { return m_skin; } set { SetSkin(value); } }
 		public float R { get { return r; } set { r = value; } }
 		public float G { get { return g; } set { g = value; } }
@@ -30,8 +29,6 @@ namespace Spine
 		public float Y { get; set; }
 		public float ScaleX { get; set; } = 1f;
 		public float ScaleY { get; set; } = 1f;
-		public bool FlipX { get { return ScaleX < 0; } set { ScaleX = Math.Abs(ScaleX) * (value ? -1 : 1); } }
-		public bool FlipY { get { return ScaleY < 0; } set { ScaleY = Math.Abs(ScaleY) * (value ? -1 : 1); } }
 
 		private Bone AddBone(BoneData data)
 		{
@@ -188,7 +185,6 @@ namespace Spine
 
 		public SlotData Data { get; private set; }
 		public Bone Bone { get; private set; }
-		public Skeleton Skeleton { get { return Bone.Skeleton; } }
 		public Attachment Attachment { get; set; }
 		public float R { get { return r; } set { r = value; } }
 		public float G { get { return g; } set { g = value; } }

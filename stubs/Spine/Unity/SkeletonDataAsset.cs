@@ -1,11 +1,10 @@
-// Stand-in for the Spine runtime for Unity (spine-unity): the asset holding a skeleton's data and mix settings.
+// Stand-in for the Spine runtime for Unity (spine-unity): the asset holding a skeleton's data.
 using UnityEngine;
 
 namespace Spine.Unity
 {
 	public class SkeletonDataAsset : ScriptableObject
 	{
-		public float defaultMix;
 		private SkeletonData m_skeletonData;
 		private AnimationStateData m_stateData;
 
@@ -19,7 +18,7 @@ namespace Spine.Unity
 
 		public AnimationStateData GetAnimationStateData()
 		{
-			if (m_stateData == null) m_stateData = new AnimationStateData(GetSkeletonData(true)) { DefaultMix = defaultMix };
+			if (m_stateData == null) m_stateData = new AnimationStateData(GetSkeletonData(true));
 			return m_stateData;
 		}
 

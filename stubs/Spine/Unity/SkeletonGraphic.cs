@@ -1,24 +1,22 @@
 // Stand-in for the Spine runtime for Unity (spine-unity): a skeleton animated on a UI canvas (nothing is drawn).
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Spine.Unity
 {
-	public class SkeletonGraphic : MonoBehaviour
+	public class SkeletonGraphic : MaskableGraphic
 	{
 		public SkeletonDataAsset skeletonDataAsset;
-		public string initialSkinName;
-		public string startingAnimation;
-		public bool startingLoop;
 		public float timeScale = 1f;
 		private Skeleton m_skeleton;
 		private AnimationState m_state;
 
 		public Skeleton Skeleton { get { Initialize(false); return m_skeleton; } }
 		public AnimationState AnimationState { get { Initialize(false); return m_state; } }
-		public bool IsValid { get { return m_skeleton != null; } }
 
-		public virtual void Awake()
+		protected override void Awake()
 		{
+			base.Awake();
 			m_skeleton = null;
 			Initialize(false);
 		}
@@ -29,12 +27,6 @@ namespace Spine.Unity
 			var data = skeletonDataAsset != null ? skeletonDataAsset.GetSkeletonData(false) : new SkeletonData();
 			m_skeleton = new Skeleton(data);
 			m_state = new AnimationState(skeletonDataAsset != null ? skeletonDataAsset.GetAnimationStateData() : new AnimationStateData(data));
-			if (!string.IsNullOrEmpty(initialSkinName) && initialSkinName != "default") m_skeleton.SetSkin(initialSkinName);
-			if (!string.IsNullOrEmpty(startingAnimation))
-			{
-				m_state.SetAnimation(0, startingAnimation, startingLoop);
-				Update(0);
-			}
 		}
 
 		public virtual void Update()

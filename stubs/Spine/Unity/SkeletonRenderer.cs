@@ -7,8 +7,6 @@ namespace Spine.Unity
 	public class SkeletonRenderer : MonoBehaviour
 	{
 		public SkeletonDataAsset skeletonDataAsset;
-		public string initialSkinName;
-		public bool initialFlipX, initialFlipY;
 		public bool renderMeshes = true;
 		public bool valid;
 		public Skeleton skeleton;
@@ -38,8 +36,7 @@ namespace Spine.Unity
 			if (valid && !overwrite) return;
 			ClearState();
 			var data = skeletonDataAsset != null ? skeletonDataAsset.GetSkeletonData(false) : new SkeletonData();
-			skeleton = new Skeleton(data) { FlipX = initialFlipX, FlipY = initialFlipY };
-			if (!string.IsNullOrEmpty(initialSkinName) && initialSkinName != "default") skeleton.SetSkin(initialSkinName);
+			skeleton = new Skeleton(data);
 			valid = true;
 		}
 

@@ -54,7 +54,7 @@ namespace UnityEngine
 
 		private static GameObject Shallow(GameObject src, Dictionary<object, object> map, List<KeyValuePair<Component, Component>> pairs)
 		{
-			var dst = new GameObject(src.name) { layer = src.layer, tag = src.tag, isStatic = src.isStatic };
+			var dst = new GameObject(src.name) { layer = src.layer, tag = src.tag };
 			dst.m_activeSelf = src.m_activeSelf;
 			map[src] = dst;
 			foreach (var c in src.m_components)
@@ -97,7 +97,7 @@ namespace UnityEngine
 				foreach (var f in t.GetFields(Fields))
 				{
 					if (f.IsLiteral || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
-					if (!engine && (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || !Serialized(f.FieldType))) continue;
+					if (!engine && (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || !Serialized(f.FieldType))) continue;
 					f.SetValue(dst, CopyValue(f.GetValue(src), map, engine));
 				}
 			}
@@ -132,7 +132,7 @@ namespace UnityEngine
 			{
 				var copy = (IList)Activator.CreateInstance(type);
 				map[v] = copy;
-				foreach (var e in list) copy.Add(CopyValue(e, map, engine));
+				foreach (var e in list) if (!(e is Delegate)) copy.Add(CopyValue(e, map, engine));
 				return copy;
 			}
 			if (v is IDictionary dict && type.GetConstructor(Type.EmptyTypes) != null)

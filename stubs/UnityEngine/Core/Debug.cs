@@ -5,7 +5,6 @@ namespace UnityEngine
 {
 	public static class Debug
 	{
-		public static bool isDebugBuild { get { return true; } }
 		public static bool Quiet { get; set; }
 
 		private static void Write(string kind, object message, Object context)
@@ -20,10 +19,8 @@ namespace UnityEngine
 		public static void LogFormat(string format, params object[] args) { Write("", string.Format(format, args), null); }
 		public static void LogWarning(object message) { Write("Warning", message, null); }
 		public static void LogWarning(object message, Object context) { Write("Warning", message, context); }
-		public static void LogWarningFormat(string format, params object[] args) { Write("Warning", string.Format(format, args), null); }
 		public static void LogError(object message) { Write("Error", message, null); }
 		public static void LogError(object message, Object context) { Write("Error", message, context); }
-		public static void LogErrorFormat(string format, params object[] args) { Write("Error", string.Format(format, args), null); }
 		public static void LogException(Exception exception) { Write("Exception", exception, null); }
 		public static void LogException(Exception exception, Object context) { Write("Exception", exception, context); }
 
@@ -34,6 +31,5 @@ namespace UnityEngine
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
 		public static void DrawRay(Vector3 start, Vector3 dir) { }
 		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true) { }
-		public static void Break() { }
 	}
 }

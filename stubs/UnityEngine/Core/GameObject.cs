@@ -12,6 +12,7 @@ namespace UnityEngine
 		internal bool m_activeSelf = true;
 		internal Scene m_scene;
 		internal bool m_isAsset;
+		internal bool InAsset { get { return transform.root.gameObject.m_isAsset; } }
 		private string m_tag = "Untagged";
 
 		public GameObject() : this("New Game Object") { }
@@ -32,7 +33,6 @@ namespace UnityEngine
 		public Transform transform { get; internal set; }
 		public GameObject gameObject { get { return this; } }
 		public int layer { get; set; }
-		public bool isStatic { get; set; }
 		public string tag { get { return m_tag; } set { m_tag = value ?? "Untagged"; } }
 		public Scene scene { get { return transform.root.gameObject.m_scene; } }
 		public bool activeSelf { get { return m_activeSelf; } }
@@ -41,9 +41,10 @@ namespace UnityEngine
 			get
 			{
 				if (m_destroyed) return false;
-				for (var t = transform; t != null; t = t.parent)
+				var t = transform;
+				for (; t.parent != null; t = t.parent)
 					if (!t.gameObject.m_activeSelf) return false;
-				return true;
+				return t.gameObject.m_activeSelf && !t.gameObject.m_isAsset;
 			}
 		}
 
@@ -80,6 +81,7 @@ namespace UnityEngine
 			foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
 				foreach (var r in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
 					if (r != null && !r.IsAbstract && GetComponent(r) == null) AddComponent(r);
+			if (typeof(Transform).IsAssignableFrom(type) && type.IsInstanceOfType(transform)) return transform;
 			var c = (Component)Activator.CreateInstance(type, true);
 			c.gameObject = this;
 			if (typeof(Transform).IsAssignableFrom(type))
@@ -111,12 +113,6 @@ namespace UnityEngine
 			foreach (var c in m_components) if (type.IsInstanceOfType(c) && !c.m_destroyed) return c;
 			return null;
 		}
-		public Component GetComponent(string type)
-		{
-			foreach (var c in m_components) if (c.GetType().Name == type && !c.m_destroyed) return c;
-			return null;
-		}
-		public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
 		public T[] GetComponents<T>() { var l = new List<T>(); GetComponents(l); return l.ToArray(); }
 		public void GetComponents<T>(List<T> results)
 		{
@@ -136,11 +132,6 @@ namespace UnityEngine
 			return null;
 		}
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return Collect(typeof(T), true, includeInactive).ConvertAll(c => (T)(object)c).ToArray(); }
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-		{
-			results.Clear();
-			results.AddRange(GetComponentsInChildren<T>(includeInactive));
-		}
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return Collect(type, true, includeInactive).ToArray(); }
 
 		public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
@@ -153,13 +144,6 @@ namespace UnityEngine
 				if (c != null) return c;
 			}
 			return null;
-		}
-		public T[] GetComponentsInParent<T>(bool includeInactive = false)
-		{
-			var l = new List<T>();
-			for (var t = transform; t != null; t = t.parent)
-				if (includeInactive || t.gameObject.activeInHierarchy) l.AddRange(t.gameObject.GetComponents<T>());
-			return l.ToArray();
 		}
 
 		private List<Component> Collect(Type type, bool children, bool includeInactive)
@@ -185,12 +169,6 @@ namespace UnityEngine
 		{
 			if (!Deliver(methodName, value) && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			bool any = false;
-			for (var t = transform; t != null; t = t.parent) any |= t.gameObject.Deliver(methodName, value);
-			if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessageUpwards " + methodName + " has no receiver!");
 		}
 		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
@@ -225,16 +203,6 @@ namespace UnityEngine
 				else if (go.name == name) return go;
 			}
 			return null;
-		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			foreach (var go in Simulation.AllGameObjects()) if (go.activeInHierarchy && go.m_tag == tag) return go;
-			return null;
-		}
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			return Simulation.AllGameObjects().FindAll(go => go.activeInHierarchy && go.m_tag == tag).ToArray();
 		}
 		#endregion
 	}

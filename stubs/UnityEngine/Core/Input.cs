@@ -94,7 +94,6 @@ namespace UnityEngine
 			if (axisName == "Vertical") return (GetKey(KeyCode.UpArrow) || GetKey(KeyCode.W) ? 1f : 0f) - (GetKey(KeyCode.DownArrow) || GetKey(KeyCode.S) ? 1f : 0f);
 			return 0f;
 		}
-		public static string[] GetJoystickNames() { return new string[0]; }
 		#endregion
 	}
 }

@@ -9,8 +9,6 @@ namespace UnityEngine
 		internal bool m_started;
 		internal bool m_enableSent;
 
-		public bool useGUILayout { get; set; } = true;
-
 		#region Lifecycle
 		internal override void OnActivated()
 		{

@@ -55,7 +55,6 @@ namespace UnityEngine
 		}
 		public static void DestroyImmediate(Object obj) { Simulation.DestroyNow(obj); }
 		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { Simulation.DestroyNow(obj); }
-		public static void DestroyObject(Object obj) { Destroy(obj); }
 
 		public static void DontDestroyOnLoad(Object target)
 		{

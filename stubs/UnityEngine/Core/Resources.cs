@@ -53,7 +53,6 @@ namespace UnityEngine
 			return found.ToArray();
 		}
 
-		public static void UnloadAsset(Object assetToUnload) { }
 		public static AsyncOperation UnloadUnusedAssets()
 		{
 			var op = new AsyncOperation();

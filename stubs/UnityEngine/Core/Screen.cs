@@ -14,7 +14,6 @@ namespace UnityEngine
 		public static int width { get; private set; } = 1920;
 		public static int height { get; private set; } = 1080;
 		public static bool fullScreen { get; set; } = true;
-		public static float dpi { get { return 96f; } }
 		public static Resolution[] resolutions { get { return (Resolution[])s_resolutions.Clone(); } }
 		public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
 
@@ -38,8 +37,5 @@ namespace UnityEngine
 	public static class Cursor
 	{
 		public static bool visible { get; set; } = true;
-		public static CursorLockMode lockState { get; set; }
 	}
-
-	public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
 }

@@ -37,7 +37,7 @@ namespace UnityEngine
 		{
 			ProcessDestroys();
 			Time.unscaledDeltaTime = deltaTime;
-			Time.s_deltaTime = Math.Min(deltaTime, Time.maximumDeltaTime) * Time.timeScale;
+			Time.s_deltaTime = deltaTime * Time.timeScale;
 			Time.time += Time.s_deltaTime;
 			Time.unscaledTime += deltaTime;
 			Time.realtimeSinceStartup += deltaTime;
@@ -47,13 +47,10 @@ namespace UnityEngine
 			RunStarts();
 
 			float frameDelta = Time.s_deltaTime;
-			Time.inFixedTimeStep = true;
 			Time.s_deltaTime = Time.fixedDeltaTime;
-			Time.fixedTime += Time.fixedDeltaTime;
 			Send("FixedUpdate");
-			Guard(Triggers);
+			Guard(Physics2D.UpdateTriggers);
 			RunCoroutines(1);
-			Time.inFixedTimeStep = false;
 			Time.s_deltaTime = frameDelta;
 
 			RunStarts();
@@ -68,6 +65,7 @@ namespace UnityEngine
 			RunCoroutines(2);
 		}
 
+		// For tests: destroys every object (assets too), forgets registered scenes and resources, input, time and prefs in memory.
 		public static void Reset()
 		{
 			foreach (var go in s_objects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
@@ -92,7 +90,7 @@ namespace UnityEngine
 		private static void Send(string message)
 		{
 			foreach (var mb in s_behaviours.ToArray())
-				if (mb.m_started && mb.m_enableSent && !mb.m_destroyed && !mb.gameObject.m_isAsset) Messages.Call(mb, message);
+				if (mb.m_started && mb.m_enableSent && !mb.m_destroyed ) Messages.Call(mb, message);
 		}
 
 		private static void RunStarts()
@@ -103,22 +101,11 @@ namespace UnityEngine
 				s_pendingStart.Clear();
 				foreach (var mb in batch)
 				{
-					if (mb.m_started || mb.m_destroyed || !mb.m_enableSent || mb.gameObject.m_isAsset) continue;
+					if (mb.m_started || mb.m_destroyed || !mb.m_enableSent) continue;
 					mb.m_started = true;
 					Messages.Call(mb, "Start");
 				}
 			}
-		}
-
-		private static Action s_triggers;
-		private static void Triggers()
-		{
-			if (s_triggers == null)
-			{
-				var m = typeof(Simulation).Assembly.GetType("UnityEngine.Physics2D")?.GetMethod("UpdateTriggers", Type.EmptyTypes);
-				s_triggers = m != null ? (Action)Delegate.CreateDelegate(typeof(Action), m) : () => { };
-			}
-			s_triggers();
 		}
 
 		private static void Guard(Action action)
@@ -139,7 +126,7 @@ namespace UnityEngine
 		internal static void Track(MonoBehaviour mb) { s_behaviours.Add(mb); }
 		internal static void QueueStart(MonoBehaviour mb) { if (!s_pendingStart.Contains(mb)) s_pendingStart.Add(mb); }
 
-		internal static List<GameObject> AllGameObjects() { return s_objects.FindAll(go => !go.m_destroyed && !go.m_isAsset); }
+		internal static List<GameObject> AllGameObjects() { return s_objects.FindAll(go => !go.m_destroyed && !go.InAsset); }
 
 		internal static List<Object> FindAll(Type type, bool includeInactive)
 		{
@@ -148,23 +135,31 @@ namespace UnityEngine
 				foreach (var so in s_scriptables) if (type.IsInstanceOfType(so) && !so.m_destroyed) result.Add(so);
 			foreach (var go in s_objects)
 			{
-				if (go.m_destroyed || go.m_isAsset || (!includeInactive && !go.activeInHierarchy)) continue;
+				if (go.m_destroyed || go.InAsset || (!includeInactive && !go.activeInHierarchy)) continue;
 				if (type.IsInstanceOfType(go)) result.Add(go);
 				foreach (var c in go.m_components) if (type.IsInstanceOfType(c) && !c.m_destroyed) result.Add(c);
 			}
 			return result;
 		}
 
-		// Takes a GameObject out of the scene: a prefab-like asset that gets no messages and is found by no search.
+		// A prefab: a GameObject out of the scene (its scripts get no Awake or other message, no search finds it)
+		// that keeps activeSelf, so its copies made by Instantiate are active and awake.
+		public static GameObject CreatePrefab(string name, params Type[] components)
+		{
+			var go = new GameObject(name);
+			go.m_isAsset = true;
+			foreach (var type in components) go.AddComponent(type);
+			return go;
+		}
+
+		// Takes an existing GameObject (its root) out of the scene, as CreatePrefab; its scripts get OnDisable.
 		public static T MarkAsAsset<T>(T asset) where T : Object
 		{
-			var go = asset as GameObject ?? (asset as Component)?.gameObject;
-			if (go == null) return asset;
-			foreach (var t in go.GetComponentsInChildren<Transform>(true))
-			{
-				t.gameObject.m_isAsset = true;
-				StopCoroutines(null, c => c.m_owner.gameObject == t.gameObject);
-			}
+			var go = (asset as GameObject ?? (asset as Component)?.gameObject)?.transform.root.gameObject;
+			if (go == null || go.m_isAsset) return asset;
+			bool was = go.activeInHierarchy;
+			go.m_isAsset = true;
+			if (was) go.PropagateActive(false);
 			return asset;
 		}
 		#endregion

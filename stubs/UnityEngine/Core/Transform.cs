@@ -48,8 +48,8 @@ namespace UnityEngine
 			if (wasActive != isActive) gameObject.PropagateActive(isActive);
 		}
 
-		public void DetachChildren() { foreach (var c in m_children.ToArray()) c.SetParent(null, true); }
 		public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.m_parent) if (t == p) return true; return false; }
+		public void DetachChildren() { foreach (var c in m_children.ToArray()) c.SetParent(null, true); }
 		public int GetSiblingIndex() { return m_parent != null ? m_parent.m_children.IndexOf(this) : 0; }
 		public void SetSiblingIndex(int index)
 		{
@@ -58,8 +58,6 @@ namespace UnityEngine
 			l.Remove(this);
 			l.Insert(System.Math.Max(0, System.Math.Min(index, l.Count)), this);
 		}
-		public void SetAsFirstSibling() { SetSiblingIndex(0); }
-		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 
 		public Transform Find(string n)
 		{
@@ -137,18 +135,14 @@ namespace UnityEngine
 			var local = Rot(m_localRotation, Mul(m_localScale, p)) + m_localPosition;
 			return m_parent != null ? m_parent.TransformPoint(local) : local;
 		}
-		public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
 			var local = m_parent != null ? m_parent.InverseTransformPoint(p) : p;
 			var v = Rot(Inv(m_localRotation), local - m_localPosition);
 			return new Vector3(Div(v.x, m_localScale.x), Div(v.y, m_localScale.y), Div(v.z, m_localScale.z));
 		}
-		public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
 		public Vector3 TransformDirection(Vector3 d) { return Rot(rotation, d); }
 		public Vector3 InverseTransformDirection(Vector3 d) { return Rot(Inv(rotation), d); }
-		public Vector3 TransformVector(Vector3 v) { return TransformPoint(v) - TransformPoint(new Vector3()); }
-		public Vector3 InverseTransformVector(Vector3 v) { return InverseTransformPoint(v) - InverseTransformPoint(new Vector3()); }
 
 		public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
 		public void Translate(Vector3 translation, Space relativeTo)
@@ -156,10 +150,6 @@ namespace UnityEngine
 			position = position + (relativeTo == Space.Self ? TransformDirection(translation) : translation);
 		}
 		public void Translate(float x, float y, float z, Space relativeTo = Space.Self) { Translate(new Vector3(x, y, z), relativeTo); }
-		public void Translate(Vector3 translation, Transform relativeTo)
-		{
-			position = position + (relativeTo != null ? relativeTo.TransformDirection(translation) : translation);
-		}
 
 		public void Rotate(Vector3 eulers, Space relativeTo = Space.Self) { Turn(Quaternion.Euler(eulers), relativeTo); }
 		public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo = Space.Self) { Turn(Quaternion.Euler(xAngle, yAngle, zAngle), relativeTo); }

@@ -13,9 +13,6 @@ namespace UnityEngine
 			Array.Sort(m_keys, (a, b) => a.time.CompareTo(b.time));
 		}
 
-		public Keyframe[] keys => (Keyframe[])m_keys.Clone();
-		public int length => m_keys.Length;
-
 		// Outside the keys the curve holds its first/last value (the engine's default clamp).
 		public float Evaluate(float time)
 		{

@@ -16,8 +16,8 @@ namespace UnityEngine
 		static readonly Dictionary<int, string> s_names = new Dictionary<int, string>
 		{
 			{ 0, "Default" }, { 1, "TransparentFX" }, { 2, "Ignore Raycast" }, { 4, "Water" }, { 5, "UI" },
-			{ 8, "Position" }, { 9, "Obstacle" }, { 10, "Projectile" }, { 11, "CharacterBodyHit" }, { 12, "CharacterWeaponHit" },
-			{ 13, "InGameMenuRTT" }, { 14, "InGameMenuRTTPage" }, { 29, "NegativeBody" }
+			{ 8, "ObjectNegative" }, { 9, "Position" }, { 10, "Obstacle" }, { 11, "Projectile" }, { 12, "CharacterBodyHit" },
+			{ 13, "CharacterWeaponHit" }, { 14, "InGameMenuRTT" }, { 15, "InGameMenuRTTPage" }, { 29, "NegativeBody" }
 		};
 
 		public static void SetLayerName(int layer, string name)
@@ -26,8 +26,6 @@ namespace UnityEngine
 				if (kv.Value == name) { s_names.Remove(kv.Key); break; }
 			s_names[layer] = name;
 		}
-
-		public static string LayerToName(int layer) => s_names.TryGetValue(layer, out string n) ? n : "";
 
 		public static int NameToLayer(string name)
 		{

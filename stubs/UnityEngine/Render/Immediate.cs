@@ -42,6 +42,7 @@ namespace UnityEngine
 
 	public sealed class TextMesh : Component
 	{
+		public string text { get; set; } = "";
 		public Color color { get; set; } = Color.white;
 	}
 }

@@ -3,7 +3,7 @@ using HutongGames.PlayMaker;
 using Opertoon.Panoply;
 
 using Pankapu;
-using Pankapu.Helper.Math;
+using static Pankapu.Helper.Math;
 
 namespace HutongGames.Playmaker.Actions
 {

@@ -11,11 +11,9 @@ namespace UnityEngine.SceneManagement
 
 		public int handle { get { return m_handle; } }
 		public string name { get { return m_handle == -1 ? "DontDestroyOnLoad" : SceneManager.Info(this)?.Name; } }
-		public string path { get { return name; } }
 		public int buildIndex { get { return SceneManager.Info(this)?.BuildIndex ?? -1; } }
 		public bool isLoaded { get { return m_handle == -1 || (SceneManager.Info(this)?.Loaded ?? false); } }
 		public bool IsValid() { return m_handle != 0; }
-		public int rootCount { get { return GetRootGameObjects().Length; } }
 
 		public GameObject[] GetRootGameObjects()
 		{

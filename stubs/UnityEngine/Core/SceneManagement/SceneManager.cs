@@ -69,21 +69,13 @@ namespace UnityEngine.SceneManagement
 			var info = s_scenes.Find(s => s.Name == name);
 			return new Scene(info != null ? info.Handle : 0);
 		}
-		public static Scene GetSceneByBuildIndex(int buildIndex)
-		{
-			var info = s_scenes.Find(s => s.BuildIndex == buildIndex);
-			return new Scene(info != null ? info.Handle : 0);
-		}
 
 		#region Loading
 		public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
 		public static void LoadScene(string sceneName, LoadSceneMode mode) { Queue(sceneName, mode, true); }
-		public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) { Queue(NameOf(sceneBuildIndex), mode, true); }
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) { return Queue(sceneName, mode, false); }
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) { return Queue(NameOf(sceneBuildIndex), mode, false); }
 
 		public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }
-		public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) { return UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex)); }
 		public static AsyncOperation UnloadSceneAsync(Scene scene)
 		{
 			var info = Info(scene);
@@ -96,8 +88,6 @@ namespace UnityEngine.SceneManagement
 			s_pending.Add(p);
 			return p.Operation;
 		}
-
-		private static string NameOf(int buildIndex) { return buildIndex >= 0 && buildIndex < s_buildOrder.Count ? s_buildOrder[buildIndex] : "#" + buildIndex; }
 
 		private static AsyncOperation Queue(string sceneName, LoadSceneMode mode, bool sync)
 		{
@@ -142,7 +132,6 @@ namespace UnityEngine.SceneManagement
 			var info = Create(name);
 			var scene = new Scene(info.Handle);
 			if (mode == LoadSceneMode.Single || s_active == null) SetActiveScene(scene);
-			Time.levelLoadTime = Time.time;
 			s_building = info;
 			try { s_builders[name]?.Invoke(scene); }
 			catch (Exception e) { Simulation.Report(e, null); }
@@ -174,9 +163,10 @@ namespace UnityEngine.SceneManagement
 		}
 		#endregion
 
-		// Scenes are unloaded and forgotten; the registrations stay.
 		internal static void Reset()
 		{
+			s_buildOrder.Clear();
+			s_builders.Clear();
 			s_pending.Clear();
 			s_scenes.Clear();
 			s_active = null;

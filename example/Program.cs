@@ -1,0 +1,398 @@
+// The start: does the engine's part and no more. It registers the scenes with what their files would hold
+// (objects, components, serialized values, the data assets they point to), runs the frame loop with scripted keys
+// and prints what the game's own classes do. Every move, hit, spawn, pause and scene change below is the game's code.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Pankapu;
+using Spine.Unity;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+static class Program
+{
+	const string Level = "C01_L01_P01";
+	static Player s_player;
+	static Gelath s_enemy;
+
+	static void Main()
+	{
+		SceneManager.RegisterScene("FirstScreen", s => Add<FirstScreen>(Obj("FirstScreen")));
+		SceneManager.RegisterScene("Loading", BuildLoading);
+		SceneManager.RegisterScene("SplashScreen", s => Obj("Splash"));
+		SceneManager.RegisterScene(Level, BuildLevel);
+		SceneManager.RegisterScene("BookMenu", BuildBookMenu);
+		SceneManager.sceneLoaded += (s, m) => Print("scene loaded: " + s.name + " (" + m + ")");
+		SceneManager.sceneUnloaded += s => Print("scene unloaded: " + s.name);
+		Listen();
+
+		// The engine opens the first scene of the build.
+		SceneManager.LoadScene("FirstScreen");
+		Until(() => SceneManager.GetActiveScene().name == "SplashScreen", 300);
+
+		// What the main menu does on "new game": a save slot is started, the level is loaded through the loading screen.
+		GameDataManager.Singleton.StartGame(0);
+		Loading.LoadScene(Level, LoadSceneMode.Single, true);
+		Until(() => s_player != null && s_player.IsInGame, 600);
+		State("player in game");
+
+		Print("-- run right");
+		Hold(KeyCode.RightArrow, 40, 10);
+		Print("-- jump");
+		Hold(KeyCode.Space, 12, 3);
+		Until(() => s_player.IsGrounded, 240, 5);
+		State("landed");
+		Print("-- attack the enemy");
+		for (int i = 0; i < 40 && s_enemy.HasSpawned && !s_enemy.IsDead; i++)
+		{
+			s_player.LookingToTheRight = s_enemy.Position.x > s_player.Position.x;
+			if (Mathf.Abs(s_enemy.Position.x - s_player.Position.x) > 1.5f) Hold(s_enemy.Position.x > s_player.Position.x ? KeyCode.RightArrow : KeyCode.LeftArrow, 6, 0);
+			else Hold(KeyCode.X, 2, 0);
+			Steps(20);
+		}
+		Until(() => !s_enemy.HasSpawned, 240);
+		State("enemy gone");
+		Print("-- change aegis");
+		Hold(KeyCode.E, 2, 0);
+		Steps(30);
+		State("aegis " + s_player.CurrentAegisType);
+		Print("-- pause");
+		Hold(KeyCode.Escape, 2, 0);
+		Steps(60);
+		Hold(KeyCode.Escape, 2, 0);
+		Steps(90);
+		State("end");
+	}
+
+	#region Frame loop
+	static void Steps(int n, int every = 0)
+	{
+		for (int i = 1; i <= n; i++)
+		{
+			Simulation.Step(1f / 60f);
+			if (every > 0 && i % every == 0) State("");
+		}
+	}
+
+	static void Until(Func<bool> done, int maxFrames, int every = 0)
+	{
+		for (int i = 1; i <= maxFrames && !done(); i++)
+		{
+			Simulation.Step(1f / 60f);
+			if (every > 0 && i % every == 0) State("");
+		}
+	}
+
+	static void Hold(KeyCode key, int frames, int every)
+	{
+		Input.SetKey(key, true);
+		Steps(frames, every);
+		Input.SetKey(key, false);
+		Steps(1);
+	}
+	#endregion
+
+	#region Printing
+	static void Print(string text) { Console.WriteLine("[" + Time.time.ToString("0.00") + "s] " + text); }
+
+	static void State(string what)
+	{
+		var p = s_player;
+		Print((what.Length > 0 ? what + ": " : "") + "player at (" + p.Position.x.ToString("0.00") + ", " + p.Position.y.ToString("0.00") + ")" +
+			(p.IsGrounded ? " grounded" : " in the air") + ", life " + p.CurrentLifePoints + "/" + p.TotalLifePoints +
+			", action points " + p.CurrentActionPoints + "/" + p.TotalActionPoints);
+	}
+
+	// Listens at the last priority, so only events that no validator cancelled are printed.
+	static void Listen()
+	{
+		var types = new[] { EEventType.LevelStart, EEventType.SpawnEnd, EEventType.CheckpointActivate, EEventType.MovementStart,
+			EEventType.MovementEnd, EEventType.JumpStart, EEventType.JumpEnd, EEventType.GroundChange, EEventType.AttackStart,
+			EEventType.WeaponHit, EEventType.LifePointsChange, EEventType.ActionPointsChange, EEventType.DespawnEnd,
+			EEventType.AegisChangeApply, EEventType.PauseStart, EEventType.PauseEnd };
+		foreach (var type in types)
+			EventDispatcher.Singleton.addEventHandler(type, EventDispatcher.EPriority.Condition, args => Print("event " + Describe(args.Event)));
+	}
+
+	static string Describe(AbstractEvent e)
+	{
+		var text = e.Type.ToString();
+		foreach (var name in new[] { "Target", "Actor", "Weapon", "Checkpoint", "NewGround", "Modifier", "AegisType", "PauseType" })
+		{
+			var p = e.GetType().GetProperty(name);
+			var v = p != null ? p.GetValue(e) : null;
+			if (v is UnityEngine.Object o) v = o ? o.name : null;
+			if (v != null) text += " " + name + "=" + v;
+		}
+		return text;
+	}
+	#endregion
+
+	#region Scene files
+	// An object as a scene file holds it; roots are built inactive and woken together once the scene is read.
+	static readonly List<GameObject> s_roots = new List<GameObject>();
+
+	static GameObject Obj(string name, Transform parent = null, float x = 0, float y = 0, string layer = null, bool active = true)
+	{
+		var go = new GameObject(name);
+		if (parent == null) { go.SetActive(false); if (active) s_roots.Add(go); }
+		else { go.transform.SetParent(parent, false); go.SetActive(active); }
+		go.transform.localPosition = new Vector3(x, y, 0);
+		if (layer != null) go.layer = LayerMask.NameToLayer(layer);
+		return go;
+	}
+
+	static void Wake()
+	{
+		foreach (var go in s_roots) go.SetActive(true);
+		s_roots.Clear();
+	}
+
+	static T Add<T>(GameObject go, params object[] fields) where T : Component { return Set(Fill(go.GetComponent<T>() ?? go.AddComponent<T>(), 0), fields); }
+
+	// A value read from a file is never null where the engine serializes it: strings, arrays, lists and
+	// [Serializable] classes come back empty or with their defaults; only object references may be missing.
+	static T Fill<T>(T target, int depth)
+	{
+		for (var t = target.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject); t = t.BaseType)
+			foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || (!f.IsPublic && !f.IsDefined(typeof(SerializeField))) || f.GetValue(target) != null) continue;
+				var type = f.FieldType;
+				object v = null;
+				if (type == typeof(string)) v = "";
+				else if (type.IsArray) v = Array.CreateInstance(type.GetElementType(), 0);
+				else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(type);
+				else if (depth < 7 && type.IsClass && !type.IsAbstract && type.IsSerializable && !typeof(UnityEngine.Object).IsAssignableFrom(type)
+					&& !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null) v = Fill(Activator.CreateInstance(type), depth + 1);
+				if (v != null) f.SetValue(target, v);
+			}
+		return target;
+	}
+
+	// Serialized fields as the engine fills them from the file: public ones and private [SerializeField] ones.
+	static T Set<T>(T target, params object[] fields)
+	{
+		for (int i = 0; i < fields.Length; i += 2)
+		{
+			FieldInfo f = null;
+			for (var t = target.GetType(); f == null && t != null; t = t.BaseType)
+				f = t.GetField((string)fields[i], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+			if (f == null) throw new MissingFieldException(target.GetType().Name, (string)fields[i]);
+			object v = fields[i + 1];
+			if (v is Array a && f.FieldType.IsArray && !f.FieldType.IsInstanceOfType(v))
+			{
+				var typed = Array.CreateInstance(f.FieldType.GetElementType(), a.Length);
+				Array.Copy(a, typed, a.Length);
+				v = typed;
+			}
+			f.SetValue(target, v);
+		}
+		return target;
+	}
+
+	static T Asset<T>(string name, params object[] fields) where T : ScriptableObject
+	{
+		var asset = Fill(ScriptableObject.CreateInstance<T>(), 0);
+		asset.name = name;
+		return Set(asset, fields);
+	}
+
+	static BoxCollider2D Box(GameObject go, float w, float h, float oy = 0, bool trigger = true)
+	{
+		var box = go.AddComponent<BoxCollider2D>();
+		box.size = new Vector2(w, h);
+		box.offset = new Vector2(0, oy);
+		box.isTrigger = trigger;
+		return box;
+	}
+	#endregion
+
+	#region Scenes
+	static void BuildLoading(Scene scene)
+	{
+		var cam = Add<Camera>(Obj("LoadingCamera"));
+		var canvas = Obj("Canvas");
+		var bar = Add<UnityEngine.UI.Image>(Obj("LoadingBar", canvas.transform));
+		bar.rectTransform.sizeDelta = new Vector2(400, 20);
+		var text = Add<UnityEngine.UI.Text>(Obj("LoadingText", canvas.transform));
+		Add<Loading>(Obj("Loading"), "Camera", cam, "Localization", new LocalizationInfo(), "LoadingBar", bar, "LoadingText", text);
+		Wake();
+	}
+
+	static void BuildLevel(Scene scene)
+	{
+		Add<GameManager>(Obj("GameManager"));
+		Add<InGameDialogManager>(Obj("InGameDialogManager"));
+
+		// Ground: a platform collider 60 units wide whose top is at y = 0.
+		var ground = Add<PolygonCollider2D>(Obj("Ground", layer: "Obstacle"));
+		ground.points = new[] { new Vector2(-30, -2), new Vector2(-30, 0), new Vector2(30, 0), new Vector2(30, -2) };
+
+		var cp = Add<Checkpoint>(Obj("Checkpoint0", x: -6), "Index", 0, "Default", true, "SpawnType", Checkpoint.ESpawnType.Instant);
+		Box(cp.gameObject, 1, 4, 2);
+		var cp1 = Add<Checkpoint>(Obj("Checkpoint1", x: -2), "Index", 1, "SpawnType", Checkpoint.ESpawnType.Instant);
+		Box(cp1.gameObject, 1, 4, 2);
+
+		var player = BuildPlayer();
+
+		var camGo = Obj("MainCamera", x: -6, y: 3);
+		camGo.tag = "MainCamera";
+		camGo.transform.position = new Vector3(-6, 3, -10);
+		var cam = Add<Camera>(camGo);
+		cam.orthographic = true;
+		cam.orthographicSize = 7;
+		Add<Camera>(Obj("BlackBarCamera", camGo.transform));
+		Add<GameCamera>(camGo, "Camera", cam, "Target", player.transform, "LeftLimits", new Transform[0], "RightLimits", new Transform[0],
+			"TopLimits", new Transform[0], "BottomLimits", new Transform[0]);
+
+		BuildEnemy(6);
+		Wake();
+	}
+
+	static SkeletonAnimation Skeleton(GameObject owner, string name, params (string, float, string[])[] animations)
+	{
+		var data = Asset<SkeletonDataAsset>(name + "Data");
+		var skeletonData = data.GetSkeletonData(true);
+		foreach (var (anim, length, events) in animations)
+		{
+			var evs = new List<Spine.Event>();
+			for (int i = 0; events != null && i < events.Length; i++)
+				evs.Add(new Spine.Event(length * (i + 1) / (events.Length + 1), new Spine.EventData(events[i])));
+			skeletonData.AddAnimation(anim, length, evs.ToArray());
+		}
+		return Add<SkeletonAnimation>(Obj(name, owner.transform), "skeletonDataAsset", data);
+	}
+
+	static MovableActor Body<T>(GameObject go, float w, float h) where T : MovableActor
+	{
+		var actor = go.AddComponent<T>();
+		var pos = Obj("Position", go.transform, layer: "Position");
+		var body = Obj("BodyHit", go.transform, layer: "CharacterBodyHit");
+		var hit = Obj("WeaponHit", go.transform, layer: "CharacterWeaponHit");
+		body.tag = hit.tag = ActorCollider.ActorColliderTag;
+		Set(actor, "PositionCollider", Add<PositionCollider>(pos, "Target", actor, "Collider", Box(pos, w, h, h / 2, false)),
+			"BodyHitColliders", new[] { Add<ActorCollider>(body, "Actor", actor, "Type", ActorCollider.EType.BodyHit, "Collider", Box(body, w, h, h / 2)) },
+			"WeaponHitColliders", new[] { Add<ActorCollider>(hit, "Actor", actor, "Type", ActorCollider.EType.WeaponHit, "Collider", Box(hit, w, h, h / 2)) });
+		var gravity = Add<GravityBehaviourSelector>(go);
+		Set(gravity, "Behaviours", new AbstractGravityBehaviour[] { Add<GravityBehaviour>(go, "PositionCollider", actor.PositionCollider.Collider,
+			"PlatformLayers", (LayerMask)LayerMask.GetMask("Obstacle")), go.GetComponent<CircleGravityBehaviour>() });
+		Set(actor, "Behaviour", Add<GravityActorMovementBehaviour>(go, "Actor", actor, "GravityBehaviourSelector", gravity));
+		return actor;
+	}
+
+	static Player BuildPlayer()
+	{
+		var go = Obj("Player", x: -6);
+		var player = (Player)Body<Player>(go, 1, 2);
+		s_player = player;
+		var attacks = new[] { ("OK_attack_01", 0.4f, new[] { "comboStart", "colliderActive", "colliderInactive", "comboEnd" }),
+			("OK_attack_02", 0.4f, new[] { "comboStart", "colliderActive", "colliderInactive", "comboEnd" }),
+			("OK_attack_03", 0.5f, new[] { "colliderActive", "colliderInactive" }) };
+		var skeleton = Skeleton(go, "Bravery", attacks);
+		var bravery = BuildBravery(go, player, skeleton);
+		var ardour = BuildAegis<ArdourAegis>(go, player, EAegisType.Ardour, skeleton);
+		Set(player, "AegisCollection", new Aegis[] { bravery, ardour }, "AegisDisplayCollection", new AegisDisplay[0],
+			"CharacterBodyHitMask", (LayerMask)LayerMask.GetMask("CharacterBodyHit"));
+		Add<PlayerController>(go, "Target", player, "Behaviour", player.Behaviour);
+		Add<PlayerAnimator>(go, "Actor", player, "Skeletons", new[] { skeleton }, "BraveryBody", skeleton, "ArdourBody", skeleton,
+			"Behaviour", player.Behaviour, "_fxSpawnObject", Obj("SpawnFX", go.transform), "_fxDeathObject", Obj("DeathFX", go.transform));
+		return player;
+	}
+
+	static AegisData AegisData(EAegisType type)
+	{
+		var level = Asset<AegisLevelData>(type + "Level0", "ActionList", new ActionDataList());
+		return Asset<AegisData>(type + "Data", "AegisType", type, "Resistance", 0, "Damages", 25, "MaxCombo", 3, "MaxAirCombo", 2,
+			"Animyths", new AnimythData[0], "Levels", new[] { level });
+	}
+
+	static Aegis BuildBravery(GameObject player, Player owner, SkeletonAnimation skeleton)
+	{
+		var go = Obj("Bravery", player.transform, active: false);
+		var aegis = go.AddComponent<BraveryAegis>();
+		var combo = new HittingWeapon.ComboInfo { Damages = 25 };
+		var sword = Weapon<BraverySwordGround>(go, "SwordGround", owner, skeleton, true, "Aegis", aegis,
+			"Collision", (LayerMask)LayerMask.GetMask("CharacterWeaponHit"), "Combos", new HittingWeapon.ComboInfoList { Items = new[] { combo, combo, combo } });
+		var blade = Obj("Blade", sword.transform, 1, 1);
+		Add<WeaponCollider>(blade, "Weapon", sword, "Collider", Box(blade, 2, 1.5f));
+		Set(aegis, "Data", AegisData(EAegisType.Bravery), "Owner", owner, "StartUnlocked", true, "ActionPointsGeneration", new[] { 25 },
+			"BaseWeapon", sword, "BaseAirWeapon", Weapon<BraverySwordAir>(go, "SwordAir", owner, skeleton, true),
+			"SpecialWeapon", Weapon<BraverySwordThrow>(go, "SwordThrow", owner, skeleton, true),
+			"ChargedSpecialWeapon", Weapon<BraveryExplosion>(go, "Explosion", owner, skeleton, true),
+			"SpecialAirWeapon", Weapon<BraveryRodeoWeapon>(go, "Rodeo", owner, skeleton, true),
+			"InyanLaserBeam", Weapon<BraveryInyanLaserBeam>(go, "InyanLaserBeam", owner, skeleton, false),
+			"InyanMineThrower", Weapon<BraveryInyanMineThrower>(go, "InyanMineThrower", owner, skeleton, false),
+			"SuwataSatelliteThrower", Weapon<SuwataSatelliteThrower>(go, "SuwataSatelliteThrower", owner, skeleton, false),
+			"TimakoDamageBoost", Weapon<BraveryTimakoDamageBoost>(go, "TimakoDamageBoost", owner, skeleton, false),
+			"UspewaExplosion", Weapon<BraveryExplosion>(go, "UspewaExplosion", owner, skeleton, false),
+			"InyanRodeoCrystalThrower", Obj("InyanRodeoCrystalThrower", go.transform, active: false),
+			"UswpewaBlockFX", Obj("UspewaBlockFX", go.transform, active: false));
+		Set(aegis, "Weapons", go.GetComponentsInChildren<AbstractWeapon>(true));
+		return aegis;
+	}
+
+	static Aegis BuildAegis<T>(GameObject player, Player owner, EAegisType type, SkeletonAnimation skeleton) where T : Aegis
+	{
+		var go = Obj(type.ToString(), player.transform, active: false);
+		var aegis = Add<T>(go, "Data", AegisData(type), "Owner", owner, "StartUnlocked", true);
+		Set(aegis, "Weapons", go.GetComponentsInChildren<AbstractWeapon>(true));
+		return aegis;
+	}
+
+	static T Weapon<T>(GameObject aegis, string name, Actor owner, SkeletonAnimation skeleton, bool active, params object[] fields) where T : AbstractWeapon
+	{
+		var weapon = Add<T>(Obj(name, aegis.transform, active: active), "Owner", owner, "Skeleton", skeleton);
+		return Set(weapon, fields);
+	}
+
+	static void BuildEnemy(float x)
+	{
+		var activatorGo = Obj("EnemyActivator", x: x);
+		var go = Obj("Gelath", activatorGo.transform);
+		var gelath = (Gelath)Body<Gelath>(go, 1, 1);
+		s_enemy = gelath;
+		var body = Skeleton(go, "GelathBody", ("OK_run", 0.6f, null), ("OK_hit", 0.3f, null), ("OK_death", 0.5f, null));
+		var animator = go.AddComponent<GelathAnimator>();
+		var controller = Add<GelathController>(go, "Target", gelath, "Behaviour", gelath.Behaviour, "Animator", animator);
+		Set(animator, "Actor", gelath, "Skeletons", new[] { body }, "Body", body, "Behaviour", gelath.Behaviour, "Controller", controller);
+		Add<ActorActivator>(activatorGo, "Actors", new List<Actor> { gelath }, "Behaviours", new List<AbstractActorMovementBehaviour> { gelath.Behaviour },
+			"Animators", new List<ActorAnimator> { animator }, "Controllers", new List<ActorController> { controller });
+		foreach (var c in new Behaviour[] { gelath, animator, controller, gelath.Behaviour }) c.enabled = false;
+		Set(gelath, "Activator", activatorGo.GetComponent<ActorActivator>());
+	}
+
+	// The book menu opened by a pause, without its pages: its fades, its controls and closing.
+	static void BuildBookMenu(Scene scene)
+	{
+		Add<MenuCursor>(Obj("MenuCursor"));
+		var go = Obj("BookMenu");
+		Animator Anim(string name) => Add<Animator>(Obj(name, go.transform));
+		SkeletonGraphic Graphic(string name) => Add<SkeletonGraphic>(Obj(name, go.transform));
+		var back = Add<LocalizedUIText>(Obj("Back", go.transform), "Text", Add<UnityEngine.UI.Text>(Obj("BackText", go.transform)));
+		Add<BookMenu>(go, "Animator", Add<Animator>(go), "Camera", Obj("BookCamera", go.transform), "Background", Obj("Background", go.transform),
+			"Darken", Obj("Darken", go.transform), "MusicPlayer", Obj("MusicPlayer", go.transform), "BookBackground", Graphic("BookBackground"),
+			"PageContent", Graphic("PageContent"), "PageTurn", Graphic("PageTurn"), "PageTurnContent", Graphic("PageTurnContent"),
+			"SwitchPageLeftKeyboard", Anim("LeftKeyboard"), "SwitchPageLeftConsole", Anim("LeftConsole"), "SwitchPageRightKeyboard", Anim("RightKeyboard"),
+			"SwitchPageRightConsole", Anim("RightConsole"), "Back", back, "PopEventEmitter", Add<FMODUnity.StudioEventEmitter>(go),
+			"PageEventEmitter", Add<FMODUnity.StudioEventEmitter>(Obj("PageSound", go.transform)));
+		Add<FadeClips>(go);
+		Wake();
+	}
+	#endregion
+}
+
+// The engine's animator playing the book's fade clips: as the clips say, each fade sends its end message when it is over.
+sealed class FadeClips : MonoBehaviour
+{
+	float m_time;
+	bool m_in, m_out;
+
+	void Update()
+	{
+		m_time += Time.unscaledDeltaTime;
+		if (!m_in && m_time >= 0.5f) { m_in = true; SendMessage("FadeInFinished"); }
+		if (!m_out && GetComponent<Animator>().GetBool("out")) { m_out = true; m_time = 0; }
+		else if (m_out && m_time >= 0.5f) { enabled = false; SendMessage("FadeOutFinished"); }
+	}
+}

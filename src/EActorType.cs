@@ -1,0 +1,11 @@
+namespace Pankapu
+{
+	/// <summary>
+	/// Side an actor fights for.
+	/// </summary>
+	public enum EActorType
+	{
+		Player,
+		Enemy,
+	}
+}

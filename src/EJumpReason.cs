@@ -1,0 +1,10 @@
+namespace Pankapu
+{
+	/// <summary>
+	/// Why a jump was applied.
+	/// </summary>
+	public enum EJumpReason
+	{
+		Regular,
+	}
+}

@@ -1,0 +1,12 @@
+namespace Pankapu
+{
+	/// <summary>
+	/// Why a level ended.
+	/// </summary>
+	public enum ELevelEndReason
+	{
+		Undefined,
+		Death,
+		EndReached,
+	}
+}

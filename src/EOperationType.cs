@@ -1,0 +1,13 @@
+namespace Pankapu
+{
+	/// <summary>
+	/// How a modifier is applied to a value.
+	/// </summary>
+	public enum EOperationType
+	{
+		Set,
+		Add,
+		AddPercent,
+		AddPercentRelativeToMaxValue,
+	}
+}

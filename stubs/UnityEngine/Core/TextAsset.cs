@@ -1,0 +1,11 @@
+// Stand-in for the engine (UnityEngine): a text file asset.
+namespace UnityEngine
+{
+	public class TextAsset : Object
+	{
+		public TextAsset() : this("") { }
+		public TextAsset(string text) { this.text = text; }
+		public string text { get; }
+		public override string ToString() { return text; }
+	}
+}
