@@ -147,7 +147,7 @@ namespace Pankapu
 				}
 			}
 			if (CurrentData != null) {
-				foreach (var memolith in MemolithData.GetAll(MemolithData.EType.Undefined)) {
+				foreach (var memolith in MemolithData.GetAll()) {
 					if (!CurrentData.CaughtMemoliths.Contains(memolith.ID)) {
 						memolith.RemoveListeners();
 					}
@@ -172,7 +172,7 @@ namespace Pankapu
 		
 		private void addMemolithListeners()
 		{
-			foreach (var memolith in MemolithData.GetAll(MemolithData.EType.Undefined)) {
+			foreach (var memolith in MemolithData.GetAll()) {
 				if (!CurrentData.CaughtMemoliths.Contains(memolith.ID)) {
 					memolith.AddListeners();
 				}

@@ -1538,6 +1538,72 @@ namespace Pankapu
             return collided;
         }
 
+        /// <summary>
+        /// Probe of doVerticalDetection, the counterpart of horizontalDetection's set-up along
+        /// gravity: the face met first (the feet when falling or still, the head when going up),
+        /// that face pulled back 0.01 and pushed by the movement plus 0.02, and the area between.
+        /// </summary>
+        private void getVerticalDetectionVars(  Vector2 centerOfCollider , Bounds positionColliderBounds , Vector2 verticalDeltaMovement , 
+                                                Vector2 horizontalDeltaMovement , bool addPerpendicularDeltaMovement , 
+                                                out Rect collisionRectangle , out bool isGoingUp , 
+                                                out Vector2 collisionLinePt1 , out Vector2 collisionLinePt2 , 
+                                                out Vector2 oppositeLinePt1 , out Vector2 oppositeLinePt2 , 
+                                                out Vector2 collisionLinePt1WithOffset , out Vector2 collisionLinePt2WithOffset , 
+                                                out Vector2 collisionLinePt1WithMovementAndOffset , out Vector2 collisionLinePt2WithMovementAndOffset , 
+                                                out Vector2 perpendicularCollisionPt1 , out Vector2 perpendicularCollisionPt2 , 
+                                                out float directionSize , out float directionMidSize , 
+                                                out float perpendicularDirectionSize , out float perpendicularDirectionMidSize )
+        {
+            isGoingUp = Vector2.Dot( verticalDeltaMovement , GravityDirection ) < 0;
+            Vector2 detectionSideDirection = isGoingUp ? -GravityDirection : GravityDirection;
+            Vector2 lineBaseline = addPerpendicularDeltaMovement ? centerOfCollider + horizontalDeltaMovement : centerOfCollider;
+
+            //half size toward the face met first, and half size across it (0.01 inside for the lines)
+            Vector2 sideExtent;
+            Vector2 acrossExtent;
+            if(GravityDirection.y != 0)
+            {
+                directionSize = positionColliderBounds.size.y;
+                directionMidSize = positionColliderBounds.extents.y;
+                perpendicularDirectionSize = positionColliderBounds.size.x;
+                perpendicularDirectionMidSize = positionColliderBounds.extents.x;
+                sideExtent = new Vector2( 0 , positionColliderBounds.extents.y * Mathf.Sign( detectionSideDirection.y ) );
+                acrossExtent = new Vector2( positionColliderBounds.extents.x , 0 );
+            }
+            else
+            {
+                directionSize = positionColliderBounds.size.x;
+                directionMidSize = positionColliderBounds.extents.x;
+                perpendicularDirectionSize = positionColliderBounds.size.y;
+                perpendicularDirectionMidSize = positionColliderBounds.extents.y;
+                sideExtent = new Vector2( positionColliderBounds.extents.x * Mathf.Sign( detectionSideDirection.x ) , 0 );
+                acrossExtent = new Vector2( 0 , positionColliderBounds.extents.y );
+            }
+            Vector2 acrossLineExtent = acrossExtent - 0.01f * acrossExtent.normalized;
+
+            collisionLinePt1 = lineBaseline + sideExtent - acrossLineExtent;
+            collisionLinePt2 = lineBaseline + sideExtent + acrossLineExtent;
+            oppositeLinePt1 = lineBaseline - sideExtent - acrossLineExtent;
+            oppositeLinePt2 = lineBaseline - sideExtent + acrossLineExtent;
+
+            Vector2 distanceSideOffset = -0.01f * detectionSideDirection;
+            collisionLinePt1WithOffset = collisionLinePt1 + distanceSideOffset;
+            collisionLinePt2WithOffset = collisionLinePt2 + distanceSideOffset;
+
+            Vector2 sideOffset = 0.02f * detectionSideDirection;
+            collisionLinePt1WithMovementAndOffset = collisionLinePt1 + verticalDeltaMovement + sideOffset;
+            collisionLinePt2WithMovementAndOffset = collisionLinePt2 + verticalDeltaMovement + sideOffset;
+
+            perpendicularCollisionPt1 = centerOfCollider + sideExtent - acrossExtent;
+            perpendicularCollisionPt2 = centerOfCollider + sideExtent + acrossExtent;
+
+            //from the centre line to the moved face
+            Vector2 areaPt1 = lineBaseline - acrossLineExtent;
+            Vector2 areaPt2 = collisionLinePt2 + verticalDeltaMovement;
+            collisionRectangle = new Rect(  Mathf.Min( areaPt1.x , areaPt2.x ) , Mathf.Min( areaPt1.y , areaPt2.y ) , 
+                                            Mathf.Abs( areaPt2.x - areaPt1.x ) , Mathf.Abs( areaPt2.y - areaPt1.y ) );
+        }
+
         private bool doVerticalDetection( Vector2 centerOfCollider , Bounds positionColliderBounds , 
                                             ref Vector2 verticalDeltaMovement , ref Vector2 horizontalDeltaMovement , 
                                             bool addPerpendicularDeltaMovement , bool firstCollisionDetection , 

@@ -110,7 +110,7 @@ namespace Pankapu
 
                     // A missing selector counts as default gravity, which casts along
                     // Target.GravityDirection.
-                    if (GravityBehaviourSelector == null ||  GravityBehaviourSelector.SelectedBehaviour.BehaviourType == AbstractGravityBehaviour.EGravityBehaviourType.Default)
+                    if (GravityBehaviourSelector == null ||  GravityBehaviourSelector.SelectedBehaviour.BehaviourType == AbstractGravityBehaviour.EGravityBehaviourType.Normal)
                     {
                         result = ShadowProjection.ComputeProjection(Target.GravityDirection, MaxGroundProjection, out distance, out groundType, out shadowSortingOrder);
                     }

@@ -90,7 +90,7 @@ namespace Pankapu {
 
 			// Shown only when this chapter has just reached 25 mudjins and no other chapter
 			// already had 25, so the hint fires once across all chapters.
-			if (evt.Operation == EMudjinCountChangeOperation.Add && evt.Modifier > 0 && GameDataManager.Singleton.CurrentData.ChaptersData.GetCaughtMudjinsCount(InSceneSingleton<GameManager>.Singleton.Chapter) == 25) {
+			if (evt.Operation == EOperationType.Add && evt.Modifier > 0 && GameDataManager.Singleton.CurrentData.ChaptersData.GetCaughtMudjinsCount(InSceneSingleton<GameManager>.Singleton.Chapter) == 25) {
 				for (int i = 0; i < Helper.ChapterHelper.ChaptersValue.Length; ++i) {
 					int chapter = Helper.ChapterHelper.ChaptersValue[i];
 					if (chapter == InSceneSingleton<GameManager>.Singleton.Chapter) {

@@ -143,7 +143,7 @@ namespace Pankapu
 				{
 					this.m_endProjectileTimerEnabled = false;
 					this.m_actor.Laser.EndAttack( false );
-					this.m_actor.ProjectileThrower.StartAutoShoot( min: 1, max: 1, rate: 0.4f );
+					this.m_actor.ProjectileThrower.StartAutoShoot( offset: 1, projectileCount: 1, interval: 0.4f );
 					this.StompDialog.SetActive( true );
 				}
 			}

@@ -2,6 +2,7 @@ using Pankapu;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Pankapu.Helper;
 
 namespace Pankapu
 {

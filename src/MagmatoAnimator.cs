@@ -29,6 +29,16 @@ namespace Pankapu
 
 		private const string ANIMATION_NAME_EXPLOSION_03_END = "OK_explosion_03_end";
 
+		public const string OK_run = "OK_run";
+
+		public const string OK_spit = "OK_spit";
+
+		public const string OK_explosion_01_start = "OK_explosion_01_start";
+
+		public const string OK_explosion_02_loop = "OK_explosion_02_loop";
+
+		public const string OK_explosion_03_end = ANIMATION_NAME_EXPLOSION_03_END;
+
 		private const string EVENT_NAME_START_MOVING = "startMoving";
 
 		private const string EVENT_NAME_END_MOVING = "endMoving";

@@ -173,7 +173,7 @@ namespace Pankapu
 			{
 				// In a time trial the saved aegis choice is ignored and the value 1 is always used
 				// as the starting aegis.
-				EAegisType selectedAegis = (EAegisType)(GameManager.TimeTrialEnabled ? 1 : GameDataManager.Singleton.CurrentData.SelectedAegis);
+				EAegisType selectedAegis = (EAegisType)(GameManager.TimeTrialEnabled ? 1 : (int)GameDataManager.Singleton.CurrentData.SelectedAegis);
 				int maxLifePoints = GameDataManager.Singleton.CurrentData.MaxLifePoints;
 				int maxActionPoints = GameDataManager.Singleton.CurrentData.MaxActionPoints;
 				

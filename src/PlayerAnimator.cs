@@ -1106,7 +1106,7 @@ namespace Pankapu
 		void onMudjinsCountChangeEventHandler(PankapuEventArgs args)
 		{
 			MudjinCountChangeEvent e = args.Event as MudjinCountChangeEvent;
-			if(e.Operation == EMudjinCountOperationType.Set)
+			if(e.Operation == EOperationType.Set)
 			{
                 if (e.Modifier > 0)
                 {

@@ -160,6 +160,18 @@ namespace Pankapu
 			}
 		}
 		
+		/// <summary>
+		/// Launch velocity and gravity of the arc that peaks at apex (relative to the launch) halfway
+		/// through duration and lands back at the launch height; e.g. apex (2, 3) over 1 s gives
+		/// velocity (4, 12) and gravity -24.
+		/// </summary>
+		public static void ComputeVelocityAndGravity(float duration, Vector3 apex, out Vector3 velocity, out float gravity)
+		{
+			float halfDuration = duration * 0.5f;
+			velocity = new Vector3(apex.x / halfDuration, 2f * apex.y / halfDuration, 0f);
+			gravity = -velocity.y / halfDuration;
+		}
+		
 		protected virtual void initializeProjectile(ProjectileObstacle projectile)
 		{
 		}

@@ -127,7 +127,7 @@ namespace Pankapu
                 // the despawn instead.
                 ++BlockingAnimationCount;
                 
-                PlayAnimation(DEATH, Loop: false); 
+                PlayAnimation(DEATH, loop: false); 
                 // Track 1 is cleared so the wings stop flapping during the death animation.
                 Skeleton.state.ClearTrack(1);
             }
@@ -147,7 +147,7 @@ namespace Pankapu
                 {
                     ++BlockingAnimationCount;
 
-                    PlayAnimation(ATTACK_ANIMATION, Loop: false); 
+                    PlayAnimation(ATTACK_ANIMATION, loop: false); 
                 }
                 else
                 {
@@ -184,7 +184,7 @@ namespace Pankapu
 
         protected override void PlayAppropriateAnimationImpl()
         {
-            PlayAnimation(STATIC, Loop: false);
+            PlayAnimation(STATIC, loop: false);
         }
 
         protected override void onAnimationEndEventHandler(Spine.TrackEntry trackEntry)
@@ -200,7 +200,7 @@ namespace Pankapu
                 case ATTACK_ANIMATION:
                     // The main weapon's attack ends when the animation ends, with no cooldown; the
                     // pause between attacks comes from ShmupController.
-                    m_actor.Weapon.EndAttack(ComputeCooldown: false);
+                    m_actor.Weapon.EndAttack(false);
                     break;
             }
         }

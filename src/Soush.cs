@@ -81,7 +81,7 @@ namespace Pankapu {
             // The minimum is int.MinValue, so damage may drive life points below zero, and IsDead
             // still holds.
             LifePointsFeature.Initialize(LifePoints, int.MinValue, LifePoints);
-            SetGround(LinkedToGround, null);
+            SetGround(LinkedToGround, null, 0, Vector2.zero);
         }
 
         private void onSpawnEndEventHandler(PankapuEventArgs args) {

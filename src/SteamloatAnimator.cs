@@ -144,11 +144,11 @@ namespace Pankapu
         {            
             if (ActorIsMoving)
             {
-                PlayAnimation(RUN, Loop: false);
+                PlayAnimation(RUN, loop: false);
             }
             else
             {
-                PlayAnimation(IdleAnimation, Loop: false);
+                PlayAnimation(IdleAnimation, loop: false);
             }
         }
 
@@ -205,7 +205,7 @@ namespace Pankapu
             {
                 ++BlockingAnimationCount;
 
-                PlayAnimation(DEATH, Loop: false);
+                PlayAnimation(DEATH, loop: false);
 
                 BackgroundSmoke.SetActive(false);
                 SpheresTransform.gameObject.SetActive(false);

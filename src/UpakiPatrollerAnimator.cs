@@ -39,14 +39,14 @@ namespace Pankapu
                 // finishes the despawn instead.
                 ++BlockingAnimationCount;
 
-                PlayAnimation(DEATH, Loop: false);
+                PlayAnimation(DEATH, loop: false);
             }
         }
 
         protected override void PlayAppropriateAnimationImpl()
         {
             // The patroller always runs; it has no idle state.
-            PlayAnimation(RUN, Loop: false);
+            PlayAnimation(RUN, loop: false);
         }
         
         protected override void onAnimationEndEventHandler(Spine.TrackEntry trackEntry)

@@ -7,7 +7,7 @@ namespace Pankapu.Helper
 	// Use this class to try to cast a random 2d collider to an actor collider or a weapon collider.
 	// I assume that for more performance you will only use colliders with actor colliders or weapon colliders assigned to them
 	// and this class tries to get the actor or weapon with the fewest possible calls to save memory on the process.
-	public class ColliderUtils
+	public static class ColliderUtils
 	{
 		/// <summary>
 		/// Reusable set of outline paths. Setting Count clears the first Count lists and adds empty
@@ -112,13 +112,13 @@ namespace Pankapu.Helper
 		/// <returns><c>true</c>, if actor collider was found, <c>false</c> otherwise.</returns>
 		/// <param name="collider2d">The collider.</param>
 		/// <param name="actorCollider">Gives the actor collider.</param>
-		public static bool TryGetActorCollider(Collider2D collider2d, out ActorCollider actorCollider)
+		public static bool TryGetActorCollider(this Collider2D collider2d, out ActorCollider actorCollider)
 		{
 			Actor actor;
 			return TryGetActor (collider2d, out actor, out actorCollider);
 		}
 
-		public static bool TryGetActorCollider(Collider2D collider, ActorCollider.EType type, out ActorCollider actorCollider)
+		public static bool TryGetActorCollider(this Collider2D collider, ActorCollider.EType type, out ActorCollider actorCollider)
 		{
 			if (TryGetActorCollider (collider, out actorCollider) && actorCollider.Type == type)
 				return true;
@@ -155,7 +155,7 @@ namespace Pankapu.Helper
 			return false;
 		}
 
-		public static bool TryGetPositionCollider(Collider2D collider, out PositionCollider positionCollider) 
+		public static bool TryGetPositionCollider(this Collider2D collider, out PositionCollider positionCollider) 
 		{
 			if (!m_positionColliderCache.TryGetValue (collider, out positionCollider)) {
 				positionCollider = collider.GetComponent<PositionCollider> ();
@@ -165,7 +165,7 @@ namespace Pankapu.Helper
 			return positionCollider;
 		}
 
-		public static bool TryGetPositionCollider<T>(Collider2D collider, out T result) where T : class
+		public static bool TryGetPositionCollider<T>(this Collider2D collider, out T result) where T : class
 		{
 			PositionCollider positionCollider;
 			if (TryGetPositionCollider (collider, out positionCollider)) {

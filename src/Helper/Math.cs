@@ -290,15 +290,18 @@ namespace Pankapu.Helper
 		/// <summary>Where the ray from origin towards direction meets the segment (p1, p2).</summary>
 		public static bool RayIntersectionWithSegment(Vector2 origin, Vector2 direction, Vector2 p1, Vector2 p2, out Vector2 intersection)
 		{
-			return RayIntersectionWithSegmentOptimized(origin, direction, p1, p2 - p1, out intersection);
+			return RayIntersectionWithSegmentOptimized(origin, new Vector2(-direction.y, direction.x), p1, p2 - p1, out intersection);
 		}
 
 		/// <summary>
-		/// RayIntersectionWithSegment with the segment given by its start and its vector.
+		/// RayIntersectionWithSegment with the ray given by its perpendicular (-y, x) and the
+		/// segment by its start and its vector: GravityBehaviour casts its feet rays along gravity
+		/// by passing (-gravity.y, gravity.x).
 		/// </summary>
-		public static bool RayIntersectionWithSegmentOptimized(Vector2 origin, Vector2 direction, Vector2 segmentStart, Vector2 segment, out Vector2 intersection)
+		public static bool RayIntersectionWithSegmentOptimized(Vector2 origin, Vector2 perpendicular, Vector2 segmentStart, Vector2 segment, out Vector2 intersection)
 		{
 			intersection = Vector2.zero;
+			Vector2 direction = new Vector2(perpendicular.y, -perpendicular.x);
 			float denominator = cross(direction, segment);
 			if (denominator == 0f)
 			{

@@ -1,6 +1,7 @@
 // Stand-in for the engine (UnityEngine): canvas and canvas group holding their settings (no drawing).
 namespace UnityEngine
 {
+	[RequireComponent(typeof(RectTransform))]
 	public sealed class Canvas : Behaviour
 	{
 		public Camera worldCamera { get; set; }

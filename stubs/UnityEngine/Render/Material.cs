@@ -19,11 +19,12 @@ namespace UnityEngine
 	public class Material : Object
 	{
 		private Dictionary<string, object> m_values = new Dictionary<string, object>();
+		internal Renderer m_owner;
 
 		public Shader shader { get; set; }
 
 		public Material(Shader shader) { this.shader = shader; }
-		public Material(Material source) { name = source.name; shader = source.shader; m_values = new Dictionary<string, object>(source.m_values); }
+		public Material(Material source) { name = source.name + " (Instance)"; shader = source.shader; m_values = new Dictionary<string, object>(source.m_values); }
 
 		private T Get<T>(string key, T fallback) { object v; return m_values.TryGetValue(key, out v) && v is T ? (T)v : fallback; }
 

@@ -8,10 +8,14 @@ namespace UnityEngine
 		private Vector3[] m_vertices = new Vector3[0];
 		private List<int[]> m_triangles = new List<int[]> { new int[0] };
 		private Vector3[] m_normals = new Vector3[0];
+		private Vector2[] m_uv = new Vector2[0];
+		private Color[] m_colors = new Color[0];
+		internal MeshFilter m_owner;
 
+		// Like the engine, arrays go in and come out as copies.
 		public Vector3[] vertices { get { return (Vector3[])m_vertices.Clone(); } set { m_vertices = value != null ? (Vector3[])value.Clone() : new Vector3[0]; ComputeBounds(); } }
-		public Vector2[] uv { get; set; } = new Vector2[0];
-		public Color[] colors { get; set; } = new Color[0];
+		public Vector2[] uv { get { return (Vector2[])m_uv.Clone(); } set { m_uv = value != null ? (Vector2[])value.Clone() : new Vector2[0]; } }
+		public Color[] colors { get { return (Color[])m_colors.Clone(); } set { m_colors = value != null ? (Color[])value.Clone() : new Color[0]; } }
 		public Color32[] colors32 { get { return System.Array.ConvertAll(colors, c => (Color32)c); } set { colors = System.Array.ConvertAll(value, c => (Color)c); } }
 		public Bounds bounds { get; set; }
 
@@ -60,9 +64,9 @@ namespace UnityEngine
 			m_normals = n;
 		}
 
-		internal Mesh Copy()
+		internal Mesh Copy(MeshFilter owner)
 		{
-			var copy = new Mesh { name = name, m_vertices = m_vertices, uv = uv, colors = colors, m_normals = m_normals, bounds = bounds };
+			var copy = new Mesh { m_owner = owner, name = name + " Instance", m_vertices = m_vertices, m_uv = m_uv, m_colors = m_colors, m_normals = m_normals, bounds = bounds };
 			copy.m_triangles = new List<int[]>(m_triangles);
 			return copy;
 		}

@@ -11,7 +11,6 @@ namespace UnityEngine
 	{
 		private bool m_enabled = true;
 		private Material[] m_materials = new Material[] { new Material((Shader)null) };
-		private bool m_instanced;
 		private bool m_wasVisible;
 
 		// As the engine does when drawing, tells the object's scripts when it comes into or leaves every camera's view.
@@ -58,24 +57,21 @@ namespace UnityEngine
 		public Material sharedMaterial
 		{
 			get { return m_materials.Length > 0 ? m_materials[0] : null; }
-			set { if (m_materials.Length == 0) m_materials = new Material[1]; m_materials[0] = value; m_instanced = false; }
+			set { if (m_materials.Length == 0) m_materials = new Material[1]; m_materials[0] = value; }
 		}
 
-		public Material[] sharedMaterials { get { return (Material[])m_materials.Clone(); } set { m_materials = value != null ? (Material[])value.Clone() : new Material[0]; m_instanced = false; } }
+		public Material[] sharedMaterials { get { return (Material[])m_materials.Clone(); } set { m_materials = value != null ? (Material[])value.Clone() : new Material[0]; } }
 
-		// Like the engine, reading material gives this renderer its own copies the first time.
+		// Like the engine, reading material gives this renderer its own copy the first time (a copy of the renderer gets its own again).
 		public Material material
 		{
-			get { Instance(); return m_materials.Length > 0 ? m_materials[0] : null; }
-			set { sharedMaterial = value; m_instanced = true; }
-		}
-
-		private void Instance()
-		{
-			if (m_instanced) return;
-			for (int i = 0; i < m_materials.Length; i++)
-				if (m_materials[i] != null) m_materials[i] = new Material(m_materials[i]);
-			m_instanced = true;
+			get
+			{
+				if (m_materials.Length == 0 || m_materials[0] == null) return null;
+				if (m_materials[0].m_owner != this) m_materials[0] = new Material(m_materials[0]) { m_owner = this };
+				return m_materials[0];
+			}
+			set { sharedMaterial = value; if (value != null && value.m_owner == null) value.m_owner = this; }
 		}
 	}
 
@@ -98,13 +94,12 @@ namespace UnityEngine
 	public class MeshFilter : Component
 	{
 		private Mesh m_mesh;
-		private bool m_own;
-		public Mesh sharedMesh { get { return m_mesh; } set { m_mesh = value; m_own = false; } }
-		// Like the engine, reading mesh gives this filter its own copy the first time.
+		public Mesh sharedMesh { get { return m_mesh; } set { m_mesh = value; } }
+		// Like the engine, reading mesh gives this filter its own copy the first time; a mesh set here is used as it is.
 		public Mesh mesh
 		{
-			get { if (!m_own) { m_mesh = m_mesh != null ? m_mesh.Copy() : new Mesh(); m_own = true; } return m_mesh; }
-			set { m_mesh = value; m_own = true; }
+			get { if (m_mesh == null || m_mesh.m_owner != this) m_mesh = m_mesh != null ? m_mesh.Copy(this) : new Mesh { m_owner = this }; return m_mesh; }
+			set { m_mesh = value; if (value != null && value.m_owner == null) value.m_owner = this; }
 		}
 	}
 

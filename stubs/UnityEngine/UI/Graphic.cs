@@ -11,6 +11,7 @@ namespace UnityEngine.EventSystems
 
 namespace UnityEngine.UI
 {
+	[RequireComponent(typeof(RectTransform))]
 	public class Graphic : EventSystems.UIBehaviour
 	{
 		protected static Texture2D s_WhiteTexture = new Texture2D(4, 4) { name = "UnityWhite" };
