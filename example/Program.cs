@@ -17,14 +17,19 @@ static class Program
 
 	static void Main()
 	{
-		SceneManager.RegisterScene("FirstScreen", s => Add<FirstScreen>(Obj("FirstScreen")));
+		SceneManager.RegisterScene("FirstScreen", s => { Add<FirstScreen>(Obj("FirstScreen")); Wake(); });
 		SceneManager.RegisterScene("Loading", BuildLoading);
-		SceneManager.RegisterScene("SplashScreen", s => Obj("Splash"));
+		SceneManager.RegisterScene("SplashScreen", s => { }); // logos only: no game class in it
 		SceneManager.RegisterScene(Level, BuildLevel);
 		SceneManager.RegisterScene("BookMenu", BuildBookMenu);
 		SceneManager.sceneLoaded += (s, m) => Print("scene loaded: " + s.name + " (" + m + ")");
 		SceneManager.sceneUnloaded += s => Print("scene unloaded: " + s.name);
 		Listen();
+		// The data assets the game loads from its resources.
+		var vars = Asset<GameDataVarList>("GameDataVarsList");
+		vars.AddItem("C01_GelathDeaths");
+		Resources.Register("GameDataVarsList", vars);
+		Resources.Register("MainQuestOrder", Asset<MainQuestOrder>("MainQuestOrder", "Order", new[] { Asset<QuestData>("FirstQuest", "ID", 1) }));
 
 		// The engine opens the first scene of the build.
 		SceneManager.LoadScene("FirstScreen");
@@ -43,17 +48,22 @@ static class Program
 		Until(() => s_player.IsGrounded, 240, 5);
 		State("landed");
 		Print("-- attack the enemy");
-		for (int i = 0; i < 40 && s_enemy.HasSpawned && !s_enemy.IsDead; i++)
+		// Walk toward the enemy, face it and strike when it is within reach.
+		for (int i = 0; i < 200 && s_enemy.HasSpawned && !s_enemy.IsDead; i++)
 		{
-			s_player.LookingToTheRight = s_enemy.Position.x > s_player.Position.x;
-			if (Mathf.Abs(s_enemy.Position.x - s_player.Position.x) > 1.5f) Hold(s_enemy.Position.x > s_player.Position.x ? KeyCode.RightArrow : KeyCode.LeftArrow, 6, 0);
-			else Hold(KeyCode.X, 2, 0);
-			Steps(20);
+			float dx = s_enemy.Position.x - s_player.Position.x;
+			var toward = dx > 0 ? KeyCode.RightArrow : KeyCode.LeftArrow;
+			if (Mathf.Abs(dx) > 1.4f) { Hold(toward, 4, 0); continue; }
+			if (s_player.LookingToTheRight != dx > 0) Hold(toward, 1, 0);
+			Hold(KeyCode.X, 2, 0);
+			Steps(24);
+			Print("enemy at " + s_enemy.Position.x.ToString("0.00") + ", life " + s_enemy.LifePointsFeature.Value + "; " + Describe(s_player));
 		}
 		Until(() => !s_enemy.HasSpawned, 240);
 		State("enemy gone");
+		Print("game variable C01_GelathDeaths = " + GameDataManager.Singleton.CurrentData.GetIntVariable("C01_GelathDeaths"));
 		Print("-- change aegis");
-		Hold(KeyCode.E, 2, 0);
+		Hold(KeyCode.S, 2, 0);
 		Steps(30);
 		State("aegis " + s_player.CurrentAegisType);
 		Print("-- pause");
@@ -95,20 +105,21 @@ static class Program
 	#region Printing
 	static void Print(string text) { Console.WriteLine("[" + Time.time.ToString("0.00") + "s] " + text); }
 
-	static void State(string what)
+	static void State(string what) { Print((what.Length > 0 ? what + ": " : "") + Describe(s_player)); }
+
+	static string Describe(Player p)
 	{
-		var p = s_player;
-		Print((what.Length > 0 ? what + ": " : "") + "player at (" + p.Position.x.ToString("0.00") + ", " + p.Position.y.ToString("0.00") + ")" +
+		return "player at (" + p.Position.x.ToString("0.00") + ", " + p.Position.y.ToString("0.00") + ")" +
 			(p.IsGrounded ? " grounded" : " in the air") + ", life " + p.CurrentLifePoints + "/" + p.TotalLifePoints +
-			", action points " + p.CurrentActionPoints + "/" + p.TotalActionPoints);
+			", action points " + p.CurrentActionPoints + "/" + p.TotalActionPoints;
 	}
 
 	// Listens at the last priority, so only events that no validator cancelled are printed.
 	static void Listen()
 	{
 		var types = new[] { EEventType.LevelStart, EEventType.SpawnEnd, EEventType.CheckpointActivate, EEventType.MovementStart,
-			EEventType.MovementEnd, EEventType.JumpStart, EEventType.JumpEnd, EEventType.GroundChange, EEventType.AttackStart,
-			EEventType.WeaponHit, EEventType.LifePointsChange, EEventType.ActionPointsChange, EEventType.DespawnEnd,
+			EEventType.MovementEnd, EEventType.JumpStart, EEventType.JumpEnd, EEventType.GroundChange, EEventType.AttackStart, EEventType.AttackEnd,
+			EEventType.WeaponHit, EEventType.LifePointsChange, EEventType.ActionPointsChange, EEventType.DespawnStart, EEventType.DespawnEnd,
 			EEventType.AegisChangeApply, EEventType.PauseStart, EEventType.PauseEnd };
 		foreach (var type in types)
 			EventDispatcher.Singleton.addEventHandler(type, EventDispatcher.EPriority.Condition, args => Print("event " + Describe(args.Event)));
@@ -119,6 +130,7 @@ static class Program
 		var text = e.Type.ToString();
 		foreach (var name in new[] { "Target", "Actor", "Weapon", "Checkpoint", "NewGround", "Modifier", "AegisType", "PauseType" })
 		{
+			if (name == "Weapon" && !e.Type.ToString().Contains("Attack") && e.Type != EEventType.WeaponHit) continue;
 			var p = e.GetType().GetProperty(name);
 			var v = p != null ? p.GetValue(e) : null;
 			if (v is UnityEngine.Object o) v = o ? o.name : null;
@@ -141,6 +153,11 @@ static class Program
 		if (layer != null) go.layer = LayerMask.NameToLayer(layer);
 		return go;
 	}
+
+	// A prefab the scene points to: out of the scene, copied by Instantiate.
+	static T Prefab<T>(string name, params object[] fields) where T : Component { return Add<T>(Simulation.CreatePrefab(name), fields); }
+
+	static GameObject Ui(GameObject go) { go.AddComponent<RectTransform>(); return go; }
 
 	static void Wake()
 	{
@@ -213,10 +230,10 @@ static class Program
 	{
 		var cam = Add<Camera>(Obj("LoadingCamera"));
 		var canvas = Obj("Canvas");
-		var bar = Add<UnityEngine.UI.Image>(Obj("LoadingBar", canvas.transform));
+		var bar = Add<UnityEngine.UI.Image>(Ui(Obj("LoadingBar", canvas.transform)));
 		bar.rectTransform.sizeDelta = new Vector2(400, 20);
-		var text = Add<UnityEngine.UI.Text>(Obj("LoadingText", canvas.transform));
-		Add<Loading>(Obj("Loading"), "Camera", cam, "Localization", new LocalizationInfo(), "LoadingBar", bar, "LoadingText", text);
+		var text = Add<UnityEngine.UI.Text>(Ui(Obj("LoadingText", canvas.transform)));
+		Add<Loading>(Obj("Loading"), "Camera", cam, "LoadingBar", bar, "LoadingText", text);
 		Wake();
 	}
 
@@ -224,6 +241,7 @@ static class Program
 	{
 		Add<GameManager>(Obj("GameManager"));
 		Add<InGameDialogManager>(Obj("InGameDialogManager"));
+		Add<CacheManager>(Obj("CacheManager"));
 
 		// Ground: a platform collider 60 units wide whose top is at y = 0.
 		var ground = Add<PolygonCollider2D>(Obj("Ground", layer: "Obstacle"));
@@ -240,7 +258,6 @@ static class Program
 		camGo.tag = "MainCamera";
 		camGo.transform.position = new Vector3(-6, 3, -10);
 		var cam = Add<Camera>(camGo);
-		cam.orthographic = true;
 		cam.orthographicSize = 7;
 		Add<Camera>(Obj("BlackBarCamera", camGo.transform));
 		Add<GameCamera>(camGo, "Camera", cam, "Target", player.transform, "LeftLimits", new Transform[0], "RightLimits", new Transform[0],
@@ -250,7 +267,7 @@ static class Program
 		Wake();
 	}
 
-	static SkeletonAnimation Skeleton(GameObject owner, string name, params (string, float, string[])[] animations)
+	static SkeletonAnimation Skeleton(GameObject owner, string name, bool active, params (string, float, string[])[] animations)
 	{
 		var data = Asset<SkeletonDataAsset>(name + "Data");
 		var skeletonData = data.GetSkeletonData(true);
@@ -261,7 +278,7 @@ static class Program
 				evs.Add(new Spine.Event(length * (i + 1) / (events.Length + 1), new Spine.EventData(events[i])));
 			skeletonData.AddAnimation(anim, length, evs.ToArray());
 		}
-		return Add<SkeletonAnimation>(Obj(name, owner.transform), "skeletonDataAsset", data);
+		return Add<SkeletonAnimation>(Obj(name, owner.transform, active: active), "skeletonDataAsset", data);
 	}
 
 	static MovableActor Body<T>(GameObject go, float w, float h) where T : MovableActor
@@ -289,14 +306,20 @@ static class Program
 		var attacks = new[] { ("OK_attack_01", 0.4f, new[] { "comboStart", "colliderActive", "colliderInactive", "comboEnd" }),
 			("OK_attack_02", 0.4f, new[] { "comboStart", "colliderActive", "colliderInactive", "comboEnd" }),
 			("OK_attack_03", 0.5f, new[] { "colliderActive", "colliderInactive" }) };
-		var skeleton = Skeleton(go, "Bravery", attacks);
-		var bravery = BuildBravery(go, player, skeleton);
-		var ardour = BuildAegis<ArdourAegis>(go, player, EAegisType.Ardour, skeleton);
-		Set(player, "AegisCollection", new Aegis[] { bravery, ardour }, "AegisDisplayCollection", new AegisDisplay[0],
+		// Each aegis sits on its body skeleton: the animator shows one body, which wakes that aegis and its weapons.
+		var bravery = BuildBravery(Skeleton(go, "BraveryBody", false, attacks), player);
+		var faith = BuildFaith(Skeleton(go, "FaithBody", false, attacks), player);
+		Set(player, "AegisCollection", new Aegis[] { bravery, faith }, "AegisDisplayCollection", new AegisDisplay[0],
 			"CharacterBodyHitMask", (LayerMask)LayerMask.GetMask("CharacterBodyHit"));
-		Add<PlayerController>(go, "Target", player, "Behaviour", player.Behaviour);
-		Add<PlayerAnimator>(go, "Actor", player, "Skeletons", new[] { skeleton }, "BraveryBody", skeleton, "ArdourBody", skeleton,
-			"Behaviour", player.Behaviour, "_fxSpawnObject", Obj("SpawnFX", go.transform), "_fxDeathObject", Obj("DeathFX", go.transform));
+		// The controller is saved disabled: the player's spawn end enables it.
+		Add<PlayerController>(go, "Target", player, "Behaviour", player.Behaviour).enabled = false;
+		Add<PlayerAnimator>(go, "Actor", player, "Skeletons", new[] { bravery.GetComponent<SkeletonAnimation>(), faith.GetComponent<SkeletonAnimation>() },
+			"BraveryBody", bravery.GetComponent<SkeletonAnimation>(), "FaithBody", faith.GetComponent<SkeletonAnimation>(),
+			"Behaviour", player.Behaviour, "BraverySwitch", Obj("BraverySwitchFX", go.transform, active: false),
+			"FaithSwitch", Obj("FaithSwitchFX", go.transform, active: false), "_fxSpawnObject", Obj("SpawnFX", go.transform), "_fxDeathObject", Obj("DeathFX", go.transform),
+			"LifeStealPrefab", Prefab<PankapuLifeStealDisplay>("LifeSteal", "Follower", null));
+		var steal = player.GetComponent<PlayerAnimator>().LifeStealPrefab;
+		Set(steal, "Follower", Add<BezierCurveFollower>(steal.gameObject));
 		return player;
 	}
 
@@ -307,35 +330,53 @@ static class Program
 			"Animyths", new AnimythData[0], "Levels", new[] { level });
 	}
 
-	static Aegis BuildBravery(GameObject player, Player owner, SkeletonAnimation skeleton)
+	static Aegis BuildBravery(SkeletonAnimation skeleton, Player owner)
 	{
-		var go = Obj("Bravery", player.transform, active: false);
+		var go = skeleton.gameObject;
 		var aegis = go.AddComponent<BraveryAegis>();
-		var combo = new HittingWeapon.ComboInfo { Damages = 25 };
+		var combo = Fill(new HittingWeapon.ComboInfo { Damages = 25 }, 0);
 		var sword = Weapon<BraverySwordGround>(go, "SwordGround", owner, skeleton, true, "Aegis", aegis,
 			"Collision", (LayerMask)LayerMask.GetMask("CharacterWeaponHit"), "Combos", new HittingWeapon.ComboInfoList { Items = new[] { combo, combo, combo } });
 		var blade = Obj("Blade", sword.transform, 1, 1);
 		Add<WeaponCollider>(blade, "Weapon", sword, "Collider", Box(blade, 2, 1.5f));
+		var air = Weapon<HittingWeapon>(go, "SwordAir", owner, skeleton, true, "Combos", new HittingWeapon.ComboInfoList { Items = new[] { combo, combo } });
+		Add<BraverySwordAir>(air.gameObject, "Aegis", aegis, "Weapon", air, "Skeleton", skeleton);
 		Set(aegis, "Data", AegisData(EAegisType.Bravery), "Owner", owner, "StartUnlocked", true, "ActionPointsGeneration", new[] { 25 },
-			"BaseWeapon", sword, "BaseAirWeapon", Weapon<BraverySwordAir>(go, "SwordAir", owner, skeleton, true),
+			"MagnetKeyObject", Asset<KeyObjectData>("Magnet", "ID", 1),
+			"BaseWeapon", sword, "BaseAirWeapon", air,
 			"SpecialWeapon", Weapon<BraverySwordThrow>(go, "SwordThrow", owner, skeleton, true),
-			"ChargedSpecialWeapon", Weapon<BraveryExplosion>(go, "Explosion", owner, skeleton, true),
-			"SpecialAirWeapon", Weapon<BraveryRodeoWeapon>(go, "Rodeo", owner, skeleton, true),
+			"ChargedSpecialWeapon", Explosion(go, "Explosion", owner, skeleton, true),
+			"SpecialAirWeapon", Weapon<HittingWeapon>(go, "Stomp", owner, skeleton, true),
 			"InyanLaserBeam", Weapon<BraveryInyanLaserBeam>(go, "InyanLaserBeam", owner, skeleton, false),
 			"InyanMineThrower", Weapon<BraveryInyanMineThrower>(go, "InyanMineThrower", owner, skeleton, false),
 			"SuwataSatelliteThrower", Weapon<SuwataSatelliteThrower>(go, "SuwataSatelliteThrower", owner, skeleton, false),
 			"TimakoDamageBoost", Weapon<BraveryTimakoDamageBoost>(go, "TimakoDamageBoost", owner, skeleton, false),
-			"UspewaExplosion", Weapon<BraveryExplosion>(go, "UspewaExplosion", owner, skeleton, false),
+			"UspewaExplosion", Explosion(go, "UspewaExplosion", owner, skeleton, false),
 			"InyanRodeoCrystalThrower", Obj("InyanRodeoCrystalThrower", go.transform, active: false),
 			"UswpewaBlockFX", Obj("UspewaBlockFX", go.transform, active: false));
 		Set(aegis, "Weapons", go.GetComponentsInChildren<AbstractWeapon>(true));
 		return aegis;
 	}
 
-	static Aegis BuildAegis<T>(GameObject player, Player owner, EAegisType type, SkeletonAnimation skeleton) where T : Aegis
+	static BraveryExplosion Explosion(GameObject aegis, string name, Actor owner, SkeletonAnimation skeleton, bool active)
 	{
-		var go = Obj(type.ToString(), player.transform, active: false);
-		var aegis = Add<T>(go, "Data", AegisData(type), "Owner", owner, "StartUnlocked", true);
+		var weapon = Weapon<BraveryExplosion>(aegis, name, owner, skeleton, active);
+		return Set(weapon, "Explosions", Add<AnimatorController>(Obj("Explosions", weapon.transform)), "ExplosionFX", Skeleton(weapon.gameObject, "ExplosionFX", true));
+	}
+
+	static Aegis BuildFaith(SkeletonAnimation skeleton, Player owner)
+	{
+		var go = skeleton.gameObject;
+		var aegis = go.AddComponent<FaithAegis>();
+		var projectile = Prefab<FaithBaseWeaponProjectile>("FaithProjectile");
+		T Thrower<T>(string name, bool active) where T : FaithBaseWeapon => Weapon<T>(go, name, owner, skeleton, active, "ProjectilePrefab", projectile);
+		Set(aegis, "Data", AegisData(EAegisType.Faith), "Owner", owner, "StartUnlocked", true, "ActionPointsGeneration", new[] { 25 },
+			"BaseWeapon", Thrower<FaithBaseGroundWeapon>("GroundWeapon", true), "BaseAirWeapon", Thrower<FaithBaseAirWeapon>("AirWeapon", true),
+			"InyanBaseGroundWeapon", Thrower<FaithBaseGroundWeapon>("InyanGroundWeapon", false), "InyanBaseAirWeapon", Thrower<FaithBaseAirWeapon>("InyanAirWeapon", false),
+			"Nebula3BaseGroundWeapon", Thrower<FaithBaseGroundWeapon>("TimakoGroundWeapon", false), "Nebula3BaseAirWeapon", Thrower<FaithBaseAirWeapon>("TimakoAirWeapon", false),
+			// The specials this start never uses, kept off.
+			"SpecialWeapon", Weapon<HittingWeapon>(go, "Special", owner, skeleton, false), "ChargedSpecialWeapon", Weapon<HittingWeapon>(go, "Charged", owner, skeleton, false),
+			"SpecialAirWeapon", Weapon<HittingWeapon>(go, "SpecialAir", owner, skeleton, false));
 		Set(aegis, "Weapons", go.GetComponentsInChildren<AbstractWeapon>(true));
 		return aegis;
 	}
@@ -343,21 +384,35 @@ static class Program
 	static T Weapon<T>(GameObject aegis, string name, Actor owner, SkeletonAnimation skeleton, bool active, params object[] fields) where T : AbstractWeapon
 	{
 		var weapon = Add<T>(Obj(name, aegis.transform, active: active), "Owner", owner, "Skeleton", skeleton);
+		var combos = weapon.GetType().GetField("Combos");
+		if (combos != null)
+		{
+			// One attack with the default values, as a combo list holds it.
+			var items = combos.FieldType.GetField("Items");
+			var list = Array.CreateInstance(items.FieldType.GetElementType(), 1);
+			list.SetValue(Fill(Activator.CreateInstance(list.GetType().GetElementType()), 0), 0);
+			Set(weapon, "Combos", Set(Fill(Activator.CreateInstance(combos.FieldType), 0), "Items", list));
+		}
 		return Set(weapon, fields);
 	}
 
 	static void BuildEnemy(float x)
 	{
-		var activatorGo = Obj("EnemyActivator", x: x);
+		// Placed a little above the ground and not warped onto it: it drops and lands when it wakes.
+		var activatorGo = Obj("EnemyActivator", x: x, y: 0.5f);
 		var go = Obj("Gelath", activatorGo.transform);
-		var gelath = (Gelath)Body<Gelath>(go, 1, 1);
+		var left = Obj("PatrolLeft", activatorGo.transform, -3).transform;
+		var right = Obj("PatrolRight", activatorGo.transform, 3).transform;
+		var gelath = Set((Gelath)Body<Gelath>(go, 1, 1), "DeathVar", "C01_GelathDeaths");
 		s_enemy = gelath;
-		var body = Skeleton(go, "GelathBody", ("OK_run", 0.6f, null), ("OK_hit", 0.3f, null), ("OK_death", 0.5f, null));
+		var body = Skeleton(go, "GelathBody", true, ("OK_run", 1.2f, new[] { "startMoving", "endMoving" }), ("OK_jump_00_startup", 0.3f, new[] { "startJumping" }),
+			("OK_jump_04_recover", 0.3f, null), ("OK_hit", 0.3f, null), ("OK_death", 0.5f, null));
 		var animator = go.AddComponent<GelathAnimator>();
-		var controller = Add<GelathController>(go, "Target", gelath, "Behaviour", gelath.Behaviour, "Animator", animator);
+		var controller = Add<GelathController>(go, "Target", gelath, "Behaviour", gelath.Behaviour, "Animator", animator,
+			"PatrolLeftLimit", left, "PatrolRightLimit", right);
 		Set(animator, "Actor", gelath, "Skeletons", new[] { body }, "Body", body, "Behaviour", gelath.Behaviour, "Controller", controller);
 		Add<ActorActivator>(activatorGo, "Actors", new List<Actor> { gelath }, "Behaviours", new List<AbstractActorMovementBehaviour> { gelath.Behaviour },
-			"Animators", new List<ActorAnimator> { animator }, "Controllers", new List<ActorController> { controller });
+			"Animators", new List<ActorAnimator> { animator }, "Controllers", new List<ActorController> { controller }, "WarpToGround", false);
 		foreach (var c in new Behaviour[] { gelath, animator, controller, gelath.Behaviour }) c.enabled = false;
 		Set(gelath, "Activator", activatorGo.GetComponent<ActorActivator>());
 	}
@@ -368,8 +423,8 @@ static class Program
 		Add<MenuCursor>(Obj("MenuCursor"));
 		var go = Obj("BookMenu");
 		Animator Anim(string name) => Add<Animator>(Obj(name, go.transform));
-		SkeletonGraphic Graphic(string name) => Add<SkeletonGraphic>(Obj(name, go.transform));
-		var back = Add<LocalizedUIText>(Obj("Back", go.transform), "Text", Add<UnityEngine.UI.Text>(Obj("BackText", go.transform)));
+		SkeletonGraphic Graphic(string name) => Add<SkeletonGraphic>(Ui(Obj(name, go.transform)));
+		var back = Add<LocalizedUIText>(Obj("Back", go.transform), "Text", Add<UnityEngine.UI.Text>(Ui(Obj("BackText", go.transform))));
 		Add<BookMenu>(go, "Animator", Add<Animator>(go), "Camera", Obj("BookCamera", go.transform), "Background", Obj("Background", go.transform),
 			"Darken", Obj("Darken", go.transform), "MusicPlayer", Obj("MusicPlayer", go.transform), "BookBackground", Graphic("BookBackground"),
 			"PageContent", Graphic("PageContent"), "PageTurn", Graphic("PageTurn"), "PageTurnContent", Graphic("PageTurnContent"),

@@ -307,7 +307,7 @@ namespace Pankapu
             this.Behaviour.HoldJump = PlayerPreferences.GameInput.Jump.IsPressed;
 
             // Float
-            if (m_player.CurrentAegis.AegisType == EAegisType.Faith)
+            if (m_player.CurrentAegisType == EAegisType.Faith)
             {
                 if (this.Behaviour.HoldJump && !m_player.IsFloating)
                 {
@@ -399,7 +399,7 @@ namespace Pankapu
             }
 
             // Aegis - Block
-            switch (m_player.CurrentAegis.AegisType)
+            switch (m_player.CurrentAegisType)
             {
                 case EAegisType.Bravery:
                     // Block

@@ -8,7 +8,7 @@ namespace Pankapu
 	/// The player's settings, kept in PlayerPrefs so they survive a restart: language, controls
 	/// display, circle control, vibrations, skin, volumes and graphics, plus the two input action
 	/// sets (game and interface) whose bindings are saved too. Load reads every value (missing ones
-	/// keep their defaults) and Save writes them all.
+	/// keep their defaults) and applies the graphics ones; Save writes them all.
 	/// </summary>
 	public class PlayerPreferences
 	{
@@ -248,6 +248,9 @@ namespace Pankapu
 			Vibrations = true;
 			SpecialSkin = AegisDisplay.ESpecialSkin.None;
 			AvailableSpecialSkins = new List<AegisDisplay.ESpecialSkin>() { AegisDisplay.ESpecialSkin.None };
+			// Until the player chooses, the graphics settings are the engine's own.
+			m_vSync = QualitySettings.vSyncCount > 0;
+			m_antialiasing = QualitySettings.antiAliasing;
 		}
 
 		#endregion
@@ -282,6 +285,7 @@ namespace Pankapu
 			m_fullscreen = PlayerPrefs.GetInt(FULLSCREEN_KEY, m_fullscreen ? 1 : 0) != 0;
 			m_vSync = PlayerPrefs.GetInt(VSYNC_KEY, m_vSync ? 1 : 0) != 0;
 			m_antialiasing = PlayerPrefs.GetInt(ANTIALIASING_KEY, m_antialiasing);
+			ApplyGraphicalPreferences();
 		}
 
 		public void Save()

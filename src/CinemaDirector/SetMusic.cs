@@ -16,6 +16,7 @@ namespace CinemaDirector
 			SetMusicAction action = new SetMusicAction();
 			action.FmodEvent = FmodEvent;
 			action.AllowFadeOutPreviousMusic = AllowFadeOutOnPreviousMusic;
+			action.Start();
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for the engine (UnityEngine): renderers hold what the game sets (no drawing).
+// Stand-in for the engine (UnityEngine): renderers hold what the game sets and send OnBecameVisible/OnBecameInvisible as they enter or leave the cameras' view (no drawing).
 namespace UnityEngine.Rendering
 {
 	public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }

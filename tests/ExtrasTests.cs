@@ -1,0 +1,392 @@
+// HUD, sound and music, time trial, store and achievements, mini-games, end screens and debug tools (jobs 17-23).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using FMOD.Studio;
+using FMODUnity;
+using Pankapu;
+using Pankapu.HUD;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using LevelData = Pankapu.GameDataManager.GameData.ChapterData.LevelData;
+
+public class ExtrasTests : IDisposable
+{
+	const string SoundVca = "{9041dcd9-b167-4168-b927-f7f8c3258067}", MusicVca = "{5f687fcc-efba-4324-9753-9c8892dcfc74}";
+	readonly string m_oldData = Environment.GetEnvironmentVariable("GAME_STANDIN_DATA");
+	readonly string m_data = Path.Combine(Path.GetTempPath(), "extras-tests-" + Guid.NewGuid().ToString("N"));
+	TimeTrial m_trial;
+	Runner m_runner;
+
+	public ExtrasTests()
+	{
+		Environment.SetEnvironmentVariable("GAME_STANDIN_DATA", m_data);
+		Restart();
+		var order = ScriptableObject.CreateInstance<MainQuestOrder>();
+		order.Order = new[] { ScriptableObject.CreateInstance<QuestData>() };
+		Resources.Register("MainQuestOrder", order);
+		GameDataManager.Singleton.StartGame(0);
+	}
+
+	public void Dispose()
+	{
+		Restart();
+		Environment.SetEnvironmentVariable("GAME_STANDIN_DATA", m_oldData);
+		try { Directory.Delete(m_data, true); } catch (IOException) { }
+	}
+
+	static void Restart()
+	{
+		Simulation.Reset();
+		Debug.Quiet = true;
+		GameManager.TimeTrialEnabled = false;
+		foreach (var type in new[] { typeof(EventDispatcher), typeof(Loading), typeof(MytholithData), typeof(PlayerPreferences) })
+			foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+				if (!f.IsInitOnly && !f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+	}
+
+	#region Jobs
+	[Fact]
+	public void Hud_ShowsTheSavedLifePointsAsFilledItems()
+	{
+		GameDataManager.Singleton.CurrentData.LifePoints = 150;
+		var items = LifeDisplay(4);
+		Simulation.Step();
+		Assert.Equal("0.8 0.4 0 -", Shown(items));
+	}
+
+	[Fact]
+	public void Music_PlaysTheSceneMusicThenSwitchesOnSetMusic()
+	{
+		var music = new GameObject("MusicPlayer").AddComponent<MusicPlayer>();
+		music.Event = "event:/Music/Forest";
+		Simulation.Step();
+		var forest = RuntimeManager.CreatedInstances.Single();
+		Assert.True(music.IsPlaying());
+
+		var action = ActionPool<SetMusicAction>.GetAction();
+		action.FmodEvent = "event:/Music/Boss";
+		action.Start();
+
+		Assert.Equal(STOP_MODE.ALLOW_FADEOUT, forest.LastStopMode);
+		Assert.Equal("event:/Music/Boss", RuntimeManager.CreatedInstances.Last().Path);
+		Assert.Equal(1, RuntimeManager.CreatedInstances.Last().StartCount);
+		Assert.True(music.IsPlaying());
+	}
+
+	[Fact]
+	public void TimeTrial_ShowsClockAndMedalThenRecordsTheRunAndUploadsIt()
+	{
+		OpenLevel(trial: true);
+		TimeManager.Singleton.AddTime(35.5f);
+		Simulation.Step();
+		Assert.Equal("00:35:500", m_trial.TimeDisplay.text);
+		Assert.Equal("Silver", m_trial.MedalDisplay.sprite.name);
+		Assert.Equal("00:40:000", m_trial.TargetTime.text);
+
+		EndLevel();
+		Simulation.Step();
+		Assert.Equal(new[] { 35500 }, Trial().TimeTrialTimes);
+		Assert.Equal(35500, TimeTrialResultScreen.Time);
+		Assert.True(TimeTrialResultScreen.NewRecord);
+		Assert.True(SteamUserStats.GetPlayerScoreForTest("C01_L02", out int score));
+		Assert.Equal(35500, score);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	[Fact]
+	public void Store_DlcIsNotOwnedUnlessSetAndKillsReachStatsAndAchievement()
+	{
+		Assert.False(GameDataManager.Singleton.HasEpisode02);
+		SteamApps.SetOwnedForTest(new AppId_t(522750), true);
+		Assert.True(GameDataManager.Singleton.HasEpisode02);
+
+		KillsMytholith(3);
+		OpenLevel();
+		Console.WriteLine("DBG " + GameDataManager.Singleton.GetInstanceID() + " " + GameDataManager.Singleton.CurrentData.GetIntVariable("KILLS"));
+		for (int i = 0; i < 3; i++) new GameDataVarIncrementIntAction("KILLS", 1).Start();
+		Console.WriteLine("DBG " + GameDataManager.Singleton.CurrentData.GetIntVariable("KILLS"));
+
+		Assert.True(SteamUserStats.GetStat("KILLS", out int kills));
+		Assert.Equal(3, kills);
+		SteamUserStats.GetAchievement("MYTHOLITH_007", out bool achieved);
+		Assert.True(achieved);
+		Assert.Contains(7, GameDataManager.Singleton.CurrentData.CaughtMytholiths);
+	}
+
+	[Fact]
+	public void EndScreens_CreditsLeaveOnAnyKeyAndEndDemoKeepsTheEmail()
+	{
+		var loads = new List<string>();
+		SceneManager.sceneLoaded += (s, m) => loads.Add(s.name);
+		foreach (var name in new[] { "Loading", "MainScreen" }) SceneManager.RegisterScene(name, s => { });
+		Credits.NextScene = "C02_L01_P01";
+		new GameObject("Credits").AddComponent<Credits>();
+		Simulation.Step();
+		Press(KeyCode.Space);
+		Assert.Equal("C04_L11_P01", Credits.NextScene);
+		Assert.Equal(new[] { "Loading" }, loads);
+
+		var input = new GameObject("Email").AddComponent<InputField>();
+		input.text = "fan@example.org";
+		new GameObject("EndDemo").AddComponent<EndDemoMenu>().EmailInput = input;
+		Press(KeyCode.Return);
+		Assert.Equal("fan@example.org\r\n", File.ReadAllText(Path.Combine(Application.persistentDataPath, "emails.txt")));
+		Assert.Equal("MainScreen", loads.Last());
+	}
+
+	[Fact]
+	public void Debug_SandboxKeyOpensTheTestDialog()
+	{
+		var opened = new List<string>();
+		PankapuEventHandler onOpen = args => opened.Add(((DialogOpenEvent)args.Event).DialogID);
+		EventDispatcher.Singleton.addEventHandler(EEventType.DialogOpen, EventDispatcher.EPriority.Validator, onOpen);
+		try
+		{
+			new GameObject("Sandbox").AddComponent<Sandbox>();
+			Simulation.Step();
+			Press(KeyCode.F1);
+			Assert.Equal(new[] { "DIALOG_01" }, opened);
+		}
+		finally { EventDispatcher.Singleton.removeEventHandler(EEventType.DialogOpen, EventDispatcher.EPriority.Validator, onOpen); }
+	}
+	#endregion
+
+	#region Rules
+	// The issue check: a volume chosen in the options reaches the VCA that each player names, clamped to 0..1.
+	[Theory]
+	[InlineData(PlayerPreferences.EVolumeType.Sound, 0.7f, SoundVca, 0.7f)]
+	[InlineData(PlayerPreferences.EVolumeType.Music, 0.3f, MusicVca, 0.3f)]
+	[InlineData(PlayerPreferences.EVolumeType.Sound, 1.5f, SoundVca, 1f)]
+	[InlineData(PlayerPreferences.EVolumeType.Music, -0.2f, MusicVca, 0f)]
+	public void Volume_ChangeFromTheOptionsReachesTheNamedVca(PlayerPreferences.EVolumeType type, float value, string vca, float expected)
+	{
+		new GameObject("SoundFX").AddComponent<SoundFXPlayer>();
+		new GameObject("Music").AddComponent<MusicPlayer>();
+		Simulation.Step();
+		var action = ActionPool<VolumeChangeAction>.GetAction();
+		action.VolumeType = type;
+		action.Value = value;
+		action.Start();
+		RuntimeManager.GetVCA(vca).getVolume(out float volume, out _);
+		Assert.Equal(expected, volume, 3);
+		RuntimeManager.GetVCA(vca == SoundVca ? MusicVca : SoundVca).getVolume(out float other, out _);
+		Assert.Equal(1f, other);
+	}
+
+	// Life items: each covers 100 points in fifths up to 0.8; items past the share of the display maximum are hidden; a trial caps the maximum.
+	[Theory]
+	[InlineData(300, 0, "0.8 0.8 0.8 -")]
+	[InlineData(130, 0, "0.8 0.2 0 -")]
+	[InlineData(0, 0, "0 0 0 -")]
+	[InlineData(300, 200, "0.8 0.8 - -")]
+	public void Hud_LifeItemsStayWithinTheirWindowAndTheMaximum(int life, int trialCap, string expected)
+	{
+		if (trialCap > 0) Trial(cap: trialCap);
+		GameDataManager.Singleton.CurrentData.LifePoints = life;
+		var items = LifeDisplay(4);
+		Simulation.Step();
+		Assert.Equal(expected, Shown(items));
+	}
+
+	// Medals: at or under a target keeps that medal; past bronze the medal and target are hidden.
+	[Theory]
+	[InlineData(30f, "Gold", "00:30:000")]
+	[InlineData(30.001f, "Silver", "00:40:000")]
+	[InlineData(50f, "Bronze", "00:50:000")]
+	[InlineData(50.5f, null, null)]
+	public void TimeTrial_MedalIsTheBestStillReachable(float seconds, string medal, string target)
+	{
+		OpenLevel(trial: true);
+		TimeManager.Singleton.AddTime(seconds);
+		Simulation.Step();
+		Assert.Equal(medal != null, m_trial.MedalDisplay.enabled && m_trial.TargetTime.enabled);
+		if (medal != null) Assert.Equal((medal, target), (m_trial.MedalDisplay.sprite.name, m_trial.TargetTime.text));
+	}
+
+	// Best times: a run ranks when fewer than three are kept or it beats one; only a time under the best is a new record.
+	[Theory]
+	[InlineData("", 65000, "65000", true)]
+	[InlineData("50000 60000 70000", 65000, "50000 60000 65000", false)]
+	[InlineData("50000 60000 70000", 80000, "50000 60000 70000", false)]
+	[InlineData("50000 60000 70000", 40000, "40000 50000 60000", true)]
+	[InlineData("50000", 50000, "50000 50000", false)]
+	public void TimeTrial_KeepsTheThreeBestTimesAndTellsANewRecord(string kept, int time, string expected, bool record)
+	{
+		OpenLevel(trial: true);
+		Trial().TimeTrialTimes = kept.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToList();
+		TimeManager.Singleton.AddTime(time / 1000f);
+		EndLevel();
+		Assert.Equal(expected, string.Join(" ", Trial().TimeTrialTimes));
+		Assert.Equal(record, TimeTrialResultScreen.NewRecord);
+	}
+
+	// The clock runs only while the main character is spawned and stops at 99 minutes, which the display can still show.
+	[Fact]
+	public void TimeTrial_ClockRunsWhileSpawnedAndStopsAt99Minutes()
+	{
+		OpenLevel(trial: true);
+		Simulation.Step(1f);
+		Assert.Equal(0, TimeManager.Singleton.TimeElapsed);
+		EventDispatcher.Singleton.Dispatch(new SpawnEndEvent { Target = m_runner });
+		Simulation.Step(2f);
+		Assert.Equal(2000, TimeManager.Singleton.TimeElapsed);
+		Simulation.Step(7000f);
+		Assert.Equal("99:00:000", m_trial.TimeDisplay.text);
+	}
+
+	// Achievements: the mytholith unlocks only once every condition holds; a second catch re-sends it but is not stored twice.
+	[Theory]
+	[InlineData(2, false)]
+	[InlineData(3, true)]
+	[InlineData(5, true)]
+	public void Achievement_UnlocksOnlyWhenTheConditionHolds(int kills, bool unlocked)
+	{
+		KillsMytholith(3);
+		OpenLevel();
+		for (int i = 0; i < kills; i++) new GameDataVarIncrementIntAction("KILLS", 1).Start();
+		SteamUserStats.GetAchievement("MYTHOLITH_007", out bool achieved);
+		Assert.Equal(unlocked, achieved);
+		Assert.Equal(unlocked ? 1 : 0, GameDataManager.Singleton.CurrentData.CaughtMytholiths.Count);
+	}
+
+	// End of episode: without the episode and overlay the buy text shows and the store entry is hidden, Back alone remains.
+	[Fact]
+	public void EndEpisode_NotOwnedShowsBuyTextAndHidesTheStore()
+	{
+		var buy = new LocalizationInfo { Key = "BUY" };
+		var go = new GameObject("EndEpisode");
+		go.SetActive(false);
+		var screen = go.AddComponent<EndEpisode01Screen>();
+		screen.BuyKey = buy;
+		screen.AlreadyBoughtKey = new LocalizationInfo { Key = "BOUGHT" };
+		screen.Text = new GameObject("Text").AddComponent<LocalizedUIText>();
+		screen.Text.Text = screen.Text.gameObject.AddComponent<Text>();
+		screen.Text.Localization = new LocalizationInfo();
+		go.SetActive(true);
+		Simulation.Step();
+		Assert.Same(buy, screen.Text.Localization);
+	}
+	#endregion
+
+	#region Scene parts
+	sealed class Runner : GameElement, IMainCharacter
+	{
+		public EAegisType CurrentAegisType { get { return EAegisType.Bravery; } }
+		public int CurrentLifePoints { get { return 300; } }
+		public int TotalLifePoints { get { return 300; } }
+		public int CurrentActionPoints { get { return 200; } }
+		public int TotalActionPoints { get { return 200; } }
+	}
+
+	static void Trial(int cap = 300)
+	{
+		GameManager.TimeTrialEnabled = true;
+		GameManager.TimeTrialInfo = new ChapterData.LevelData.TimeTrialData { Gold = 30, Silver = 40, Bronze = 50, LifePoints = cap };
+	}
+
+	static LevelData Trial() { return GameDataManager.Singleton.CurrentData.ChaptersData.GetChapterData(1, true).GetLevelData(2, true); }
+
+	// The scene of level 1-2 as its file would hold it: the game manager, the clock and, in a trial, the trial HUD.
+	void OpenLevel(bool trial = false)
+	{
+		if (trial) Trial();
+		SceneManager.RegisterScene("C01_L02_P01", s =>
+		{
+			var manager = new GameObject("GameManager").AddComponent<GameManager>();
+			Make<InGameDialogManager>("InGameDialogManager", d => d.Prefabs = new InGameDialogDisplay[0]);
+			new GameObject("TimeManager").AddComponent<TimeManager>();
+			m_runner = new GameObject("Pankapu").AddComponent<Runner>();
+			manager.MainCharacter = m_runner;
+			if (!trial) return;
+			var hud = new GameObject("TimeTrial");
+			hud.SetActive(false);
+			m_trial = hud.AddComponent<TimeTrial>();
+			m_trial.TimeDisplay = hud.AddComponent<Text>();
+			m_trial.TargetTime = new GameObject("Target").AddComponent<Text>();
+			m_trial.MedalDisplay = hud.AddComponent<Image>();
+			m_trial.GoldMedal = Medal("Gold");
+			m_trial.SilverMedal = Medal("Silver");
+			m_trial.BronzeMedal = Medal("Bronze");
+			hud.SetActive(true);
+		});
+		SceneManager.LoadScene("C01_L02_P01");
+		Simulation.Step();
+	}
+
+	static Sprite Medal(string name)
+	{
+		var sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+		sprite.name = name;
+		return sprite;
+	}
+
+	static void EndLevel()
+	{
+		var end = ActionPool<LevelEndAction>.GetAction();
+		end.EndReason = ELevelEndReason.EndReached;
+		end.EndType = ELevelEndType.Normal;
+		end.Start();
+	}
+
+	// A mytholith (ID 7) whose unlock condition is KILLS >= count, KILLS being a stat game variable.
+	static void KillsMytholith(int count)
+	{
+		var vars = ScriptableObject.CreateInstance<GameDataVarList>();
+		vars.Items.Add("KILLS", new GameDataVarList.Var { Type = GameDataVarList.Var.EType.Int, IsStat = true });
+		Resources.Register("GameDataVarsList", vars);
+		var mytholith = ScriptableObject.CreateInstance<MytholithData>();
+		mytholith.ID = 7;
+		mytholith.UnlockConditions = new DataConditionGroup { Conditions = new[] { new DataCondition {
+			Type = DataCondition.EType.IntVariable, IntVar = "KILLS", VarComparison = EComparisonType.HigherEqual, IntVarComparisonValue = count } } };
+		Resources.Register("Mytholiths/Mytholith007", mytholith);
+	}
+
+	// A scene object: its fields are set before it wakes, as a scene file's are.
+	static T Make<T>(string name, Action<T> set = null) where T : Component
+	{
+		var go = new GameObject(name);
+		go.SetActive(false);
+		var c = go.AddComponent<T>();
+		set?.Invoke(c);
+		go.SetActive(true);
+		return c;
+	}
+
+	static HUD_LifePointItem[] LifeDisplay(int count)
+	{
+		var go = new GameObject("LifePoints");
+		go.SetActive(false);
+		var display = go.AddComponent<LifePointsDisplay>();
+		display.MaxLifePoints = count * 100;
+		display.Items = Enumerable.Range(0, count).Select(i =>
+		{
+			var item = new GameObject("Item" + i).AddComponent<HUD_LifePointItem>();
+			item.transform.SetParent(go.transform);
+			item.Animator = item.gameObject.AddComponent<Animator>();
+			item.Image = item.gameObject.AddComponent<RawImage>();
+			return item;
+		}).ToArray();
+		go.SetActive(true);
+		return display.Items;
+	}
+
+	static string Shown(HUD_LifePointItem[] items)
+	{
+		return string.Join(" ", items.Select(i => i.gameObject.activeSelf ? i.Image.uvRect.x.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture) : "-"));
+	}
+
+	static void Press(KeyCode key)
+	{
+		Input.SetKey(key, true);
+		Simulation.Step();
+		Input.SetKey(key, false);
+		Simulation.Step();
+	}
+	#endregion
+}

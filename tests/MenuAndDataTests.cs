@@ -1,0 +1,683 @@
+// Boot, main screen menus, save slots, preferences and localization, through the game's own classes.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using FMODUnity;
+using Pankapu;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using Id = Pankapu.MainScreenAbstractMenu.EIdentifier;
+
+public class MenuAndDataTests : IDisposable
+{
+	// The localization sheet as the game's data holds it; the editor import turns it into one asset per language.
+	const string Sheet = "KEY;en;fr\nLOADING;Loading;Chargement\nMENU_NEW;New game;Nouvelle partie\nMENU_CONTINUE;Continue;Continuer\nHINT_JUMP;Jump: {INPUT_JUMP};Saut : {INPUT_JUMP}\nON;On;Oui\nOFF;Off;Non\n";
+	readonly string m_oldData = Environment.GetEnvironmentVariable("GAME_STANDIN_DATA");
+	readonly string m_data = Path.Combine(Path.GetTempPath(), "menu-tests-" + Guid.NewGuid().ToString("N"));
+	readonly List<GameObject> m_roots = new List<GameObject>();
+	readonly List<string> m_loaded = new List<string>();
+	readonly Action<Scene, LoadSceneMode> m_onLoaded;
+	MainScreen m_screen;
+	LocalizedUIText m_hint;
+
+	public MenuAndDataTests()
+	{
+		Environment.SetEnvironmentVariable("GAME_STANDIN_DATA", m_data);
+		m_onLoaded = (s, m) => m_loaded.Add(s.name);
+		SceneManager.sceneLoaded += m_onLoaded;
+		Restart();
+	}
+
+	public void Dispose()
+	{
+		SceneManager.sceneLoaded -= m_onLoaded;
+		Restart();
+		Environment.SetEnvironmentVariable("GAME_STANDIN_DATA", m_oldData);
+		try { Directory.Delete(m_data, true); } catch (IOException) { }
+	}
+
+	#region Jobs
+	[Fact]
+	public void Boot_LoadsThePreferencesThenTheSplashThenTheMainScreen()
+	{
+		PlayerPreferences.Singleton.Language = ELanguage.fr;
+		PlayerPreferences.Singleton.Save();
+		Restart();
+
+		SceneManager.LoadScene("FirstScreen");
+		Until(() => Menu<MainScreenMainMenu>() && Menu<MainScreenMainMenu>().HasFocus, 300);
+
+		Assert.Equal(ELanguage.fr, PlayerPreferences.Singleton.Language);
+		Assert.Equal(new[] { "FirstScreen", "Loading", "SplashScreen", "Loading", "MainScreen" }, m_loaded);
+		Assert.Equal("MainScreen", SceneManager.GetActiveScene().name);
+		Assert.Equal("PlayButton", Menu<MainScreenMainMenu>().SelectedChild.name);
+		NoErrors();
+	}
+
+	[Fact]
+	public void MainMenu_NavigatesToOptionsRemapAndBackThenOpensCredits()
+	{
+		OpenMainScreen();
+		var main = Menu<MainScreenMainMenu>();
+		Press(KeyCode.DownArrow);
+		Assert.Equal("OptionsButton", main.SelectedChild.name);
+
+		Press(KeyCode.Return);
+		var options = Menu<MainScreenOptionsMenu>();
+		Assert.True(options.HasFocus && !main.gameObject.activeSelf);
+		Assert.True(m_screen.Background.GetBool("sub"));
+
+		Press(KeyCode.DownArrow);
+		Press(KeyCode.DownArrow);
+		Press(KeyCode.Return);
+		Assert.True(Menu<MainScreenRemapMenu>().HasFocus && !options.gameObject.activeSelf);
+		Assert.Equal(MainScreenRemapMenu.ERemapType.Keyboard, MainScreenRemapMenu.RemapType);
+
+		Press(KeyCode.Backspace);
+		Assert.True(options.HasFocus && !Menu<MainScreenRemapMenu>().gameObject.activeSelf);
+		Press(KeyCode.Backspace);
+		Assert.True(main.HasFocus && !options.gameObject.activeSelf);
+		Assert.False(m_screen.Background.GetBool("sub"));
+
+		Press(KeyCode.DownArrow);
+		Press(KeyCode.Return);
+		Until(() => SceneManager.GetActiveScene().name == "Credits", 120);
+		Assert.Equal("MainScreen", Credits.NextScene);
+		NoErrors();
+	}
+	[Fact]
+	public void SaveSlots_ContinueLoadsTheSavedProgressOfTheChosenSlot()
+	{
+		var saved = GameDataManager.Singleton.CreateGame(1);
+		saved.Time = 3661;
+		saved.UnlockLevel(1, 2);
+		SaveGames(() => GameDataManager.Singleton.Save());
+		Restart();
+
+		OpenMainScreen();
+		Press(KeyCode.Return);
+		var play = Menu<MainScreenPlayMenu>();
+		var slot0 = (MainScreenPlayMenuSlotsItem)play.Slots.Childs[0];
+		var slot1 = (MainScreenPlayMenuSlotsItem)play.Slots.Childs[1];
+		Assert.True(play.Slots.HasFocus && slot0.IsSelected);
+		Assert.True(slot0.NewGame.activeSelf);
+		Assert.False(slot1.NewGame.activeSelf);
+		Assert.Equal("01:01:01", slot1.Time.text);
+		Assert.Equal(3, slot1.Life.LifeOrbs.Count(o => o.gameObject.activeSelf));
+
+		Press(KeyCode.DownArrow);
+		Press(KeyCode.Return);
+		Assert.True(play.Buttons.HasFocus && play.Buttons.Childs[1].gameObject.activeSelf);
+		Assert.Equal("Continue", play.Buttons.PlayButtonText.Text.text);
+		Press(KeyCode.Return);
+		Until(() => SceneManager.GetActiveScene().name == "BookMenu", 120);
+
+		Assert.Equal(1, GameDataManager.Singleton.CurrentDataIndex);
+		Assert.Equal(3661u, GameDataManager.Singleton.CurrentData.Time);
+		Assert.True(GameDataManager.Singleton.CurrentData.HasUnlockedLevel(1, 2));
+		Assert.True(BookMenu.FromSave);
+		NoErrors();
+	}
+
+	[Fact]
+	public void Options_LanguageVolumeAndRemapAreAppliedSavedAndLoadedAgain()
+	{
+		var volumes = new List<float>();
+		PankapuEventHandler onVolume = args => volumes.Add(((VolumeChangeEvent)args.Event).Value);
+		EventDispatcher.Singleton.addEventHandler(EEventType.VolumeChange, EventDispatcher.EPriority.Condition, onVolume);
+		try
+		{
+			OpenMainScreen();
+			Press(KeyCode.DownArrow);
+			Press(KeyCode.Return);
+			Press(KeyCode.RightArrow);
+			Assert.Equal(ELanguage.fr, PlayerPreferences.Singleton.Language);
+			Assert.Equal("Saut : Space", m_hint.Text.text);
+
+			Press(KeyCode.DownArrow);
+			Press(KeyCode.LeftArrow);
+			Assert.Equal(new[] { 0.9f }, volumes);
+
+			Press(KeyCode.DownArrow);
+			Press(KeyCode.Return);
+			var item = (MainScreenRemapMenuItem)Menu<MainScreenRemapMenu>().Childs[0];
+			Press(KeyCode.Return);
+			Press(KeyCode.Z);
+			Assert.Equal("Space,Z", item.InputDisplay.text);
+			Press(KeyCode.Backspace);
+			Press(KeyCode.Backspace);
+			Assert.True(Menu<MainScreenMainMenu>().HasFocus);
+			NoErrors();
+		}
+		finally { EventDispatcher.Singleton.removeEventHandler(EEventType.VolumeChange, EventDispatcher.EPriority.Condition, onVolume); }
+
+		Restart();
+		OpenMainScreen();
+		Assert.Equal(ELanguage.fr, PlayerPreferences.Singleton.Language);
+		Assert.Equal(0.9f, PlayerPreferences.Singleton.GetVolume(PlayerPreferences.EVolumeType.Music, 1f));
+		Assert.Equal("Saut : Space", m_hint.Text.text);
+		Input.SetKey(KeyCode.Z, true);
+		Simulation.Step();
+		Assert.True(PlayerPreferences.GameInput.Jump.IsPressed);
+	}
+
+	[Fact]
+	public void Localization_TextsAndImagesComeInTheChosenLanguage()
+	{
+		PlayerPreferences.Singleton.Language = ELanguage.fr;
+		PlayerPreferences.Singleton.Save();
+		Restart();
+		var logos = new Dictionary<ELanguage, Sprite>();
+		foreach (var language in new[] { ELanguage.en, ELanguage.fr })
+		{
+			logos[language] = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero);
+			Resources.Load<GameLocalizationData>(language + "/Common").SetSprite("LOGO", logos[language]);
+		}
+
+		Add<DataLoader>(Obj("DataLoader"), "LocalizationGroup", new[] { new LocalizationGroup() }, "EditGameData", false);
+		var title = Obj("Title");
+		var text = LocText(title, "Continue", "MENU_CONTINUE");
+		text.UpperCase = true;
+		var logo = Add<LocalizedImage>(title, "Target", Add<Image>(Obj("Logo", title.transform)), "Localization", new LocalizationSpriteInfo { Key = "LOGO" });
+		Wake();
+		Simulation.Steps(2);
+
+		Assert.Equal("CONTINUER", text.Text.text);
+		Assert.Same(logos[ELanguage.fr], logo.Target.sprite);
+		Assert.Equal("Nouvelle partie", LocalizationManager.Singleton["MENU_NEW"]);
+		Assert.Equal("", LocalizationManager.Singleton["NOT_IN_SHEET"]);
+		NoErrors();
+	}
+	#endregion
+
+	#region Issue checks
+	[Fact]
+	public void DlcCheck_AnswersNotOwnedUnlessTheTestSetsIt()
+	{
+		Assert.False(GameDataManager.Singleton.HasEpisode02);
+		Steamworks.SteamApps.SetOwnedForTest(new Steamworks.AppId_t(522750), true);
+		Assert.True(GameDataManager.Singleton.HasEpisode02);
+	}
+
+	[Fact]
+	public void Preferences_SavedByOneRunAreReadBackByTheNext()
+	{
+		var prefs = PlayerPreferences.Singleton;
+		prefs.Language = ELanguage.de;
+		prefs.ControlsDisplay = PlayerPreferences.EControlsDisplay.PS;
+		prefs.Vibrations = false;
+		prefs.SetVolume(PlayerPreferences.EVolumeType.Voice, 0.3f);
+		prefs.SetResolution(Screen.resolutions[1], false);
+		prefs.Save();
+		Restart();
+
+		Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "PlayerPrefs.json")));
+		prefs = PlayerPreferences.Singleton;
+		Assert.Equal(ELanguage.en, prefs.Language);
+		prefs.Load();
+		Assert.Equal(ELanguage.de, prefs.Language);
+		Assert.Equal(PlayerPreferences.EControlsDisplay.PS, prefs.ControlsDisplay);
+		Assert.False(prefs.Vibrations);
+		Assert.Equal(0.3f, prefs.GetVolume(PlayerPreferences.EVolumeType.Voice, 1f));
+		Assert.Equal(1f, prefs.GetVolume(PlayerPreferences.EVolumeType.Music, 1f));
+		Assert.Equal(Screen.resolutions[1].width, prefs.GetResolutionWidth());
+		Assert.False(prefs.GetFullscreen());
+	}
+	#endregion
+
+	#region Rules and error paths
+	[Fact]
+	public void SaveSlots_EraseIsWrittenAtOnceAndANewGameOnTheEmptySlotOpensTheIntro()
+	{
+		GameDataManager.Singleton.CreateGame(0).Time = 50;
+		SaveGames(() => GameDataManager.Singleton.Save());
+		Restart();
+		OpenMainScreen();
+		Press(KeyCode.Return);
+		var play = Menu<MainScreenPlayMenu>();
+		var slot0 = (MainScreenPlayMenuSlotsItem)play.Slots.Childs[0];
+		Press(KeyCode.Return);
+		Press(KeyCode.DownArrow);
+		SaveGames(() => Press(KeyCode.Return));
+		Assert.True(slot0.NewGame.activeSelf && play.Slots.HasFocus);
+
+		Press(KeyCode.Return);
+		Assert.False(play.Buttons.Childs[1].gameObject.activeSelf);
+		Assert.Equal("New game", play.Buttons.PlayButtonText.Text.text);
+		Press(KeyCode.Return);
+		Until(() => SceneManager.GetActiveScene().name == "C01_Intro", 120);
+		Assert.Equal(0u, GameDataManager.Singleton.CurrentData.Time);
+		Assert.False(BookMenu.FromSave);
+
+		Restart();
+		GameDataManager.Singleton.Load();
+		Assert.False(GameDataManager.Singleton.HasGameData(0));
+		NoErrors();
+	}
+
+	[Fact]
+	public void GameData_EveryProgressFieldSurvivesSaveAndLoad()
+	{
+		var data = GameDataManager.Singleton.CreateGame(2);
+		data.LifePoints = 250;
+		data.Time = 4000;
+		data.SetCurrentLevel(2, 3);
+		data.UnlockLevel(2, 3);
+		data.ClearNewlyUnlocked(1, 0);
+		data.VisitLevel(1, 1, 2);
+		data.SeenDialogs.Add("D1");
+		data.SeenHints.Add(4);
+		data.SeenMiniHints.Add(5);
+		data.ChaptersData.AddCaugthMudjin(1, 1, 0, 2);
+		data.ChaptersData.AddNagito(1, 1, 1, 3);
+		data.ChaptersData.AddLutanite(1, 2, 0, 1);
+		data.ChaptersData.AddLutaniteFragment(2, 1, 0, 7);
+		var level = data.ChaptersData.GetChapterData(1).GetLevelData(1);
+		level.TimeTrialTimes.Add(9000);
+		level.TimeTrialGhost.Add(new TimeManager.GhostPositionInfo(1.5f, new Vector2(2, 3), 2));
+		data.CaughtAnimyths.Add(7);
+		data.CaughtKeyObjects.Add(11);
+		data.CaughtMemoliths.Add(12);
+		data.CaughtMytholiths.Add(13);
+		data.StartedQuests.Remove(1);
+		data.CompletedQuests.Add(1);
+		data.StartedQuests[5] = new GameDataManager.GameData.QuestInfo();
+		data.StartedQuests[5].CompletedObjectives.Add(1);
+		data.SetBoolVariable("Door", true);
+		data.SetIntVariable("Coins", 42);
+		data.CaughtNebulas.Add(NebulaData.ENabulaGroup.Inyan);
+		data.EquipNebula(EAegisType.Ardour, 21);
+		data.SetNebulaAtSlot(EAegisType.Faith, 3, 22);
+		SaveGames(() => GameDataManager.Singleton.Save());
+		Restart();
+
+		GameDataManager.Singleton.Load();
+		var back = GameDataManager.Singleton.GetGameData(2);
+		Assert.True(new[] { 0, 1, 3 }.All(i => !GameDataManager.Singleton.HasGameData(i)));
+		Assert.Equal((250, 4000u), (back.LifePoints, back.Time));
+		back.GetCurrentLevel(out int chapter, out int levelIndex);
+		Assert.Equal((2, 3), (chapter, levelIndex));
+		Assert.True(back.HasUnlockedLevel(2, 3) && back.IsNewlyUnlocked(2, 3) && !back.IsNewlyUnlocked(1, 0) && back.HasVisitedLevel(1, 1, 2));
+		Assert.True(back.SeenDialogs.Contains("D1") && back.SeenHints.Contains(4) && back.SeenMiniHints.Contains(5));
+		Assert.True(back.ChaptersData.HasCaugthMudjin(1, 1, 0, 2) && back.ChaptersData.HasCaughtNagito(1, 1, 1, 3));
+		Assert.True(back.ChaptersData.HasCaughtLutanite(1, 2, 0, 1) && back.ChaptersData.HasCaughtLutaniteFragment(2, 1, 0, 7));
+		var backLevel = back.ChaptersData.GetChapterData(1).GetLevelData(1);
+		Assert.Equal(new[] { 9000 }, backLevel.TimeTrialTimes);
+		Assert.Equal((1.5f, new Vector2(2, 3), 2), (backLevel.TimeTrialGhost[0].Time, backLevel.TimeTrialGhost[0].Position, backLevel.TimeTrialGhost[0].Part));
+		Assert.True(back.CaughtAnimyths.Contains(7) && back.CaughtKeyObjects.Contains(11) && back.CaughtMemoliths.Contains(12) && back.CaughtMytholiths.Contains(13));
+		Assert.Equal(new[] { 5 }, back.StartedQuests.Keys);
+		Assert.Equal(new[] { 1 }, back.StartedQuests[5].CompletedObjectives);
+		Assert.Equal(new[] { 1 }, back.CompletedQuests);
+		Assert.True(back.GetBoolVariable("Door"));
+		Assert.Equal(42, back.GetIntVariable("Coins"));
+		Assert.Equal(new[] { NebulaData.ENabulaGroup.Inyan }, back.CaughtNebulas);
+		Assert.Equal(21, back.GetEquipedNebula(EAegisType.Ardour));
+		Assert.Equal(22, back.GetNebulaAtSlot(EAegisType.Faith, 3));
+	}
+
+	[Theory]
+	[InlineData(0)]
+	[InlineData(21)]
+	[InlineData(-1)]
+	public void GameData_LoadOfAMissingOrBrokenFileReportsFailure(int keptBytes)
+	{
+		GameDataManager.Singleton.CreateGame(0).Time = 7;
+		SaveGames(() => GameDataManager.Singleton.Save());
+		var path = Path.Combine(Application.persistentDataPath, "savedGames.bin");
+		if (keptBytes < 0) File.Delete(path);
+		else File.WriteAllBytes(path, File.ReadAllBytes(path).Take(keptBytes).ToArray());
+		Restart();
+
+		var results = new List<bool>();
+		GameDataManager.Singleton.LoadingEnd += results.Add;
+		GameDataManager.Singleton.Load();
+		Assert.Equal(new[] { false }, results);
+	}
+
+	[Fact]
+	public void Loading_ARequestDuringALoadRunsAfterItAndOnlyTheLatestOne()
+	{
+		Loading.LoadScene("Credits");
+		Loading.LoadScene("BookMenu");
+		Loading.LoadScene("C01_Intro");
+		Simulation.Steps(30);
+		Assert.Equal(new[] { "Loading", "Credits", "Loading", "C01_Intro" }, m_loaded);
+		NoErrors();
+	}
+
+	[Theory]
+	[InlineData(ELanguage.en, "MENU_CONTINUE", "Continue")]
+	[InlineData(ELanguage.fr, "MENU_CONTINUE", "Continuer")]
+	[InlineData(ELanguage.jp, "MENU_CONTINUE", "as authored")]
+	[InlineData(ELanguage.en, "NOT_IN_SHEET", "")]
+	public void Localization_TextOfAKeyInTheChosenLanguage(ELanguage language, string key, string expected)
+	{
+		PlayerPreferences.Singleton.Language = language;
+		Add<DataLoader>(Obj("DataLoader"), "LocalizationGroup", new[] { new LocalizationGroup() }, "EditGameData", false);
+		var text = LocText(Obj("Title"), "Label", key);
+		text.Text.text = "as authored";
+		Wake();
+		Simulation.Steps(2);
+		Assert.Equal(expected, text.Text.text ?? "");
+		NoErrors();
+	}
+
+	[Theory]
+	[InlineData(-0.5f, 0f, "0")]
+	[InlineData(1.7f, 1f, "10")]
+	[InlineData(0.74f, 0.74f, "7")]
+	public void Preferences_VolumeStaysInBoundsAndShowsAsTheNearestStep(float set, float kept, string step)
+	{
+		PlayerPreferences.Singleton.SetVolume(PlayerPreferences.EVolumeType.Sound, set);
+		PlayerPreferences.Singleton.Save();
+		Restart();
+		OpenMainScreen();
+		Press(KeyCode.DownArrow);
+		Press(KeyCode.Return);
+		Assert.Equal(kept, PlayerPreferences.Singleton.GetVolume(PlayerPreferences.EVolumeType.Sound, 1f));
+		Assert.Equal(step, Menu<MainScreenOptionsMenu>().SoundItem.ValueDisplay.text);
+	}
+
+	[Fact]
+	public void Preferences_VSyncTurnedOffIsAppliedAgainOnTheNextRun()
+	{
+		OpenMainScreen();
+		Press(KeyCode.DownArrow);
+		Press(KeyCode.Return);
+		var options = Menu<MainScreenOptionsMenu>();
+		for (int i = 0; i < 3; i++) Press(KeyCode.DownArrow);
+		Press(KeyCode.RightArrow);
+		Assert.Equal(0, QualitySettings.vSyncCount);
+		Press(KeyCode.Backspace);
+		Restart();
+
+		SceneManager.LoadScene("FirstScreen");
+		Until(() => Menu<MainScreenMainMenu>() && Menu<MainScreenMainMenu>().HasFocus, 300);
+		Assert.Equal(0, QualitySettings.vSyncCount);
+		Press(KeyCode.DownArrow);
+		Press(KeyCode.Return);
+		Assert.Equal("Off", Menu<MainScreenOptionsMenu>().VSyncItem.ValueDisplay.text);
+		NoErrors();
+	}
+
+	[Fact]
+	public void Preferences_ASavedSkinThatIsNoLongerAvailableFallsBackToTheRegularOne()
+	{
+		PlayerPreferences.Singleton.SpecialSkin = AegisDisplay.ESpecialSkin.Nightmare;
+		PlayerPreferences.Singleton.Save();
+		Restart();
+		PlayerPreferences.Singleton.Load();
+		Assert.Equal(AegisDisplay.ESpecialSkin.None, PlayerPreferences.Singleton.SpecialSkin);
+	}
+	#endregion
+
+	#region Frames and input
+	static void NoErrors() { Assert.True(Simulation.Exceptions.Count == 0, string.Join("\n", Simulation.Exceptions)); }
+
+	static void Until(Func<bool> done, int maxFrames)
+	{
+		for (int i = 0; i < maxFrames && !done(); i++) Simulation.Step();
+		Assert.True(done(), "not reached in " + maxFrames + " frames");
+	}
+
+	static void Press(KeyCode key, int after = 40)
+	{
+		Input.SetKey(key, true);
+		Simulation.Step();
+		Input.SetKey(key, false);
+		Simulation.Steps(after);
+	}
+
+	// Runs what saves the slots and waits for the save's worker to end.
+	static void SaveGames(Action save)
+	{
+		using (var done = new System.Threading.ManualResetEventSlim())
+		{
+			EventHandler<GameDataManager.SaveEventArgs> onEnd = (s, e) => { Assert.True(e.Success); done.Set(); };
+			GameDataManager.Singleton.SaveEnded += onEnd;
+			save();
+			Assert.True(done.Wait(5000), "the save did not end");
+			GameDataManager.Singleton.SaveEnded -= onEnd;
+		}
+	}
+
+	T Menu<T>() where T : MainScreenAbstractMenu { return m_screen ? m_screen.Menus.OfType<T>().FirstOrDefault() : null; }
+	#endregion
+
+	#region A new run and the game's files
+	// A new run of the game: the engine forgets all but the files on disk; the game's static state starts again.
+	void Restart()
+	{
+		Simulation.Reset();
+		Debug.Quiet = true;
+		Clear(typeof(PlayerPreferences));
+		Clear(typeof(Loading));
+		Clear(typeof(QuestData));
+		GameManager.TimeTrialEnabled = LevelSelectionMenu.Enabled = KaiScreen.Enabled = false;
+		typeof(LocalizationManager).GetField("s_singleton", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		m_roots.Clear();
+
+		ImportSheet(Sheet);
+		var sounds = Simulation.CreatePrefab("InterfaceSoundManager", typeof(InterfaceSoundManager));
+		Set(sounds.GetComponent<InterfaceSoundManager>(), "NavigationEmitter", sounds.AddComponent<StudioEventEmitter>(),
+			"ValidationEmitter", sounds.AddComponent<StudioEventEmitter>(), "ReturnEmitter", sounds.AddComponent<StudioEventEmitter>());
+		Resources.Register("InterfaceSoundManager", sounds);
+		var quest = ScriptableObject.CreateInstance<QuestData>();
+		quest.ID = 1;
+		Resources.Register("Quests/Quest001", quest);
+		var order = ScriptableObject.CreateInstance<MainQuestOrder>();
+		order.Order = new[] { quest };
+		Resources.Register("MainQuestOrder", order);
+
+		SceneManager.RegisterScene("FirstScreen", s => { Add<FirstScreen>(Obj("FirstScreen")); Wake(); });
+		SceneManager.RegisterScene("Loading", s => BuildLoading());
+		SceneManager.RegisterScene("SplashScreen", s =>
+		{
+			Add<PlayMakerFSM>(Obj("Splash")).Fsm.AddState("Load", new Pankapu.Playmaker.LoadLevel { Level = "MainScreen" });
+			Wake();
+		});
+		SceneManager.RegisterScene("MainScreen", s => BuildMainScreen());
+		foreach (var name in new[] { "Credits", "C01_Intro", "BookMenu" }) SceneManager.RegisterScene(name, s => { });
+		m_loaded.Clear();
+	}
+
+	static void Clear(Type type)
+	{
+		foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+			if (!f.IsInitOnly && !f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+	}
+
+	// What the editor's import makes of the sheet: one GameLocalizationData per language, in Resources under "<language>/<group>".
+	static void ImportSheet(string csv, LocalizationGroup group = null)
+	{
+		var reader = new fgCSVReader();
+		reader.Parse(csv);
+		var header = reader.Lines[0];
+		for (int column = 1; column < header.Count; column++)
+		{
+			var data = ScriptableObject.CreateInstance<GameLocalizationData>();
+			data.FillTexts(reader.Lines.Skip(1).ToDictionary(row => row[0], row => row[column]));
+			Resources.Register(GameLocalizationData.GenerateResourcePath(Enum.Parse<ELanguage>(header[column]), group ?? new LocalizationGroup()), data);
+		}
+	}
+
+	void OpenMainScreen()
+	{
+		SceneManager.LoadScene("MainScreen");
+		Until(() => Menu<MainScreenMainMenu>() && Menu<MainScreenMainMenu>().HasFocus, 120);
+	}
+	#endregion
+
+	#region Scenes
+	void BuildLoading()
+	{
+		var canvas = Obj("Canvas");
+		var bar = Add<Image>(Obj("Bar", canvas.transform));
+		bar.rectTransform.sizeDelta = new Vector2(400, 20);
+		Add<Loading>(Obj("Loading"), "Camera", Add<Camera>(Obj("Camera")), "Localization", Info("LOADING"), "LoadingBar", bar,
+			"LoadingText", Add<Text>(Obj("Text", canvas.transform)));
+		Wake();
+	}
+
+	void BuildMainScreen()
+	{
+		Add<DataLoader>(Obj("DataLoader"), "LocalizationGroup", new[] { new LocalizationGroup() }, "EditGameData", false);
+		var root = Obj("MainScreen");
+		var background = Add<Animator>(Obj("Background", root.transform));
+		Add<Clips>(background.gameObject);
+
+		var main = Menu<MainScreenMainMenu>(root, Id.Main, "PlayButton", "OptionsButton", "CreditsButton", "QuitButton");
+
+		var play = Menu<MainScreenPlayMenu>(root, Id.Play);
+		var slots = Obj("Slots", play.transform);
+		Add<MainScreenPlayMenuSlots>(slots, "Animator", play.GetComponent<Animator>(), "Childs", Grid(Enumerable.Range(0, 3).Select(i => Slot(slots, i)).ToArray()));
+		var buttons = Obj("Buttons", play.transform);
+		Add<MainScreenPlayMenuButtons>(buttons, "PlayButtonText", LocText(buttons, "PlayText", ""), "StartKey", Info("MENU_NEW"),
+			"ContinueKey", Info("MENU_CONTINUE"), "Childs", Grid(Item<MenuElement>(buttons, "PlayButton"), Item<MenuElement>(buttons, "EraseButton")));
+		Set(play, "Slots", slots.GetComponent<MainScreenPlayMenuSlots>(), "Buttons", buttons.GetComponent<MainScreenPlayMenuButtons>(),
+			"GameEnterEmitter", Add<StudioEventEmitter>(play.gameObject));
+
+		var options = Menu<MainScreenOptionsMenu>(root, Id.Options);
+		MenuRadioElement Radio(string name)
+		{
+			var go = Obj(name, options.transform);
+			var text = Add<Text>(Obj("Value", go.transform));
+			return Add<MenuRadioElement>(go, "ValueDisplay", text, "LocalizedValueDisplay", Add<LocalizedUIText>(text.gameObject, "Text", text));
+		}
+		Set(options, "LanguageItem", Radio("Language"), "MusicItem", Radio("Music"), "ControlsDisplayItem", Radio("ControlsDisplay"),
+			"ControllerVibrationItem", Radio("Vibration"), "ResolutionsItem", Radio("Resolution"), "FullscreenItem", Radio("Fullscreen"),
+			"VSyncItem", Radio("VSync"), "AntialiasingItem", Radio("Antialiasing"), "SoundItem", Radio("Sound"), "VoiceItem", Radio("Voice"));
+		Set(options, "Childs", Grid(options.LanguageItem, options.MusicItem, Item<MenuElement>(options.gameObject, "CustomizeKeyboard"), options.VSyncItem),
+			"VSync", new[] { new MainScreenOptionsMenu.BoolInfo { Value = true, Label = Info("ON") }, new MainScreenOptionsMenu.BoolInfo { Value = false, Label = Info("OFF") } });
+
+		var remap = Menu<MainScreenRemapMenu>(root, Id.Remap);
+		Set(remap, "Title", LocText(remap.gameObject, "Title", ""), "Childs", Grid(Item<MainScreenRemapMenuItem>(remap.gameObject, "Jump", "Action", "Jump",
+			"InputDisplay", Add<Text>(Obj("Keys", remap.transform)))));
+
+		m_screen = Add<MainScreen>(root, "Background", background, "BackgroundScript", Add<MainScreenBackground>(background.gameObject),
+			"Menus", new MainScreenAbstractMenu[] { main, play, options, remap }, "VersionDisplay", Add<Text>(Obj("Version", root.transform)));
+		m_hint = LocText(root, "Hint", "HINT_JUMP");
+		Add<MenuCursor>(Obj("MenuCursor"));
+		Wake();
+	}
+
+	T Menu<T>(GameObject root, Id id, params string[] buttons) where T : MainScreenAbstractMenu
+	{
+		var go = Obj(typeof(T).Name, root.transform);
+		var menu = Add<T>(go, "ID", id, "AutoFocus", false, "Childs", Grid(buttons.Select(b => Item<MainScreenMainMenuButton>(go, b)).ToArray()));
+		var animator = Add<Animator>(go);
+		Add<Clips>(go);
+		if (typeof(T).GetField("Animator") != null) Set(menu, "Animator", animator);
+		return menu;
+	}
+
+	MainScreenPlayMenuSlotsItem Slot(GameObject parent, int index)
+	{
+		var go = Obj("Slot" + index, parent.transform);
+		var life = Obj("Life", go.transform);
+		var orbs = Enumerable.Range(0, 5).Select(i => Add<RawImage>(Obj("Orb" + i, life.transform))).ToArray();
+		return Add<MainScreenPlayMenuSlotsItem>(go, "NewGame", Obj("NewGame", go.transform), "LifeContainer", life, "Time", Add<Text>(Obj("Time", go.transform)),
+			"QuestName", Add<Text>(Obj("Quest", go.transform)), "Animator", Add<Animator>(go), "Life", Add<MainScreenPlayMenuSlotsItemLife>(life, "LifeOrbs", orbs),
+			"NoQuest", Info("NO_QUEST"));
+	}
+
+	LocalizedUIText LocText(GameObject parent, string name, string key)
+	{
+		var text = Add<Text>(Obj(name, parent.transform));
+		return Add<LocalizedUIText>(text.gameObject, "Text", text, "Localization", Info(key));
+	}
+
+	T Item<T>(GameObject parent, string name, params object[] fields) where T : MenuElement { return Add<T>(Obj(name, parent.transform), fields); }
+	static MenuContainer.ChildsArray Grid(params MenuElement[] items) { return new MenuContainer.ChildsArray { Rows = items.Length, Items = items }; }
+	static LocalizationInfo Info(string key) { return new LocalizationInfo { Group = new LocalizationGroup(), Key = key }; }
+	#endregion
+
+	#region Scene files
+	// An object as a scene file holds it: roots are built inactive and woken together once the scene is read.
+	GameObject Obj(string name, Transform parent = null)
+	{
+		var go = new GameObject(name);
+		if (parent != null) go.transform.SetParent(parent, false);
+		else { go.SetActive(false); m_roots.Add(go); }
+		return go;
+	}
+
+	void Wake()
+	{
+		foreach (var go in m_roots.ToArray()) go.SetActive(true);
+		m_roots.Clear();
+	}
+
+	static T Add<T>(GameObject go, params object[] fields) where T : Component { return Set(Fill(go.AddComponent<T>()), fields); }
+
+	// As the engine reads a file: strings, arrays, lists and serializable classes are never null.
+	static T Fill<T>(T target)
+	{
+		for (var t = target.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+			foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (f.IsInitOnly || (!f.IsPublic && !f.IsDefined(typeof(SerializeField))) || f.GetValue(target) != null) continue;
+				var type = f.FieldType;
+				if (type == typeof(string)) f.SetValue(target, "");
+				else if (type.IsArray) f.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
+				else if (type.IsClass && type.IsSerializable && !typeof(UnityEngine.Object).IsAssignableFrom(type) && !typeof(Delegate).IsAssignableFrom(type)
+					&& type.GetConstructor(Type.EmptyTypes) != null) f.SetValue(target, Fill(Activator.CreateInstance(type)));
+			}
+		return target;
+	}
+
+	static T Set<T>(T target, params object[] fields)
+	{
+		for (int i = 0; i < fields.Length; i += 2)
+		{
+			FieldInfo f = null;
+			for (var t = target.GetType(); f == null && t != null; t = t.BaseType)
+				f = t.GetField((string)fields[i], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+			f.SetValue(target, fields[i + 1]);
+		}
+		return target;
+	}
+	#endregion
+}
+
+// The engine's animator playing a menu's clips: the fade-in clip when enabled, the fade-out clip once "in" goes off and
+// the background's transition when "sub" changes; each clip sends its end message as its animation event does.
+sealed class Clips : MonoBehaviour
+{
+	const float Length = 0.25f;
+	Animator m_animator;
+	float m_fadeIn = -1, m_fadeOut = -1, m_transition = -1;
+	bool m_in, m_sub;
+
+	void OnEnable()
+	{
+		m_animator = GetComponent<Animator>();
+		m_animator.SetBool("in", m_in = true);
+		m_fadeIn = Length;
+		m_fadeOut = -1;
+	}
+
+	void Update()
+	{
+		if (m_in && !m_animator.GetBool("in")) m_fadeOut = Length;
+		if (m_sub != m_animator.GetBool("sub")) m_transition = Length;
+		m_in = m_animator.GetBool("in");
+		m_sub = m_animator.GetBool("sub");
+		if (Ends(ref m_fadeIn)) SendMessage("fadeInFinished", SendMessageOptions.DontRequireReceiver);
+		if (Ends(ref m_transition)) SendMessage("transitionFinished", SendMessageOptions.DontRequireReceiver);
+		if (Ends(ref m_fadeOut)) SendMessage("fadeOutFinished", SendMessageOptions.DontRequireReceiver);
+	}
+
+	static bool Ends(ref float timer)
+	{
+		if (timer < 0) return false;
+		timer -= Time.deltaTime;
+		if (timer >= 0) return false;
+		timer = -1;
+		return true;
+	}
+}

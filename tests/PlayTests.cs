@@ -1,0 +1,315 @@
+// Level flow, player movement and combat (jobs 6-8), through a small level built as its scene file would hold it.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Pankapu;
+using Spine.Unity;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class PlayTests
+{
+	const string Scene = "C01_L01_P01";
+	Player m_player;
+	GameManager m_manager;
+	readonly List<GameObject> m_roots = new List<GameObject>();
+
+	public PlayTests()
+	{
+		Simulation.Reset();
+		Debug.Quiet = true;
+		foreach (var f in typeof(Loading).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+			if (!f.IsInitOnly && !f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+		ActionManager.Singleton.ClearActions();
+		GameManager.TimeTrialEnabled = false;
+		GameManager.ForcedEntryPoint = -1;
+		var quest = ScriptableObject.CreateInstance<QuestData>();
+		Resources.Register("MainQuestOrder", Asset<MainQuestOrder>("Order", new[] { quest }));
+		Resources.Register("GameDataVarsList", Asset<GameDataVarList>());
+		GameDataManager.Singleton.CreateGame(0);
+		GameDataManager.Singleton.StartGame(0);
+	}
+
+	#region Level
+	// Loads the level scene (ground from x=-30 to 30 with its top at y=0, checkpoints 0 (default) at x=-6 and 1 at x=-2),
+	// waits for the level start and the player's spawn.
+	void StartLevel(Action<Transform> more = null)
+	{
+		SceneManager.RegisterScene(Scene, s => BuildLevel(more));
+		SceneManager.RegisterScene("Loading", s => BuildLoading());
+		SceneManager.LoadScene(Scene);
+		Until(() => m_player != null && m_player.IsInGame, 300);
+		Assert.True(m_player != null && m_player.IsInGame, "not spawned: " + string.Join("\n", Simulation.Exceptions));
+		Steps(10);
+	}
+
+	void BuildLevel(Action<Transform> more)
+	{
+		// The game's part that outlives a level reload (its singletons are kept on load): built with the first level only.
+		if (!GameManager.Singleton)
+		{
+			m_manager = Add<GameManager>(Obj("GameManager"));
+			var fade = Obj("Fade");
+			Add<UnityEngine.UI.Image>(fade);
+			Add<CameraFade>(fade);
+		}
+		Add<InGameDialogManager>(Obj("InGameDialogManager"));
+		var ground = Add<PolygonCollider2D>(Obj("Ground", layer: "Obstacle"));
+		ground.points = new[] { new Vector2(-30, -2), new Vector2(-30, 0), new Vector2(30, 0), new Vector2(30, -2) };
+		for (int i = 0; i < 2; i++)
+			Box(Add<Checkpoint>(Obj("Checkpoint" + i, x: -6 + 4 * i), "Index", i, "Default", i == 0).gameObject, 1, 4, 2);
+		m_player = BuildPlayer();
+		var camGo = Obj("MainCamera", x: -6, y: 3);
+		camGo.tag = "MainCamera";
+		var cam = Add<Camera>(camGo);
+		cam.orthographicSize = 7;
+		Add<Camera>(Obj("BlackBarCamera", camGo.transform));
+		Add<GameCamera>(camGo, "Camera", cam, "Target", m_player.transform, "LeftLimits", new Transform[0], "RightLimits", new Transform[0],
+			"TopLimits", new Transform[0], "BottomLimits", new Transform[0]);
+		more?.Invoke(m_player.transform);
+		foreach (var go in m_roots) go.SetActive(true);
+		m_roots.Clear();
+	}
+
+	Player BuildPlayer()
+	{
+		var go = Obj("Player", x: -6);
+		var player = go.AddComponent<Player>();
+		var pos = Obj("Position", go.transform, layer: "Position");
+		var body = Obj("BodyHit", go.transform, layer: "CharacterBodyHit");
+		var hit = Obj("WeaponHit", go.transform, layer: "CharacterWeaponHit");
+		body.tag = hit.tag = ActorCollider.ActorColliderTag;
+		Set(player, "PositionCollider", Add<PositionCollider>(pos, "Target", player, "Collider", Box(pos, 1, 2, 1, false)),
+			"BodyHitColliders", new[] { Add<ActorCollider>(body, "Actor", player, "Type", ActorCollider.EType.BodyHit, "Collider", Box(body, 1, 2, 1)) },
+			"WeaponHitColliders", new[] { Add<ActorCollider>(hit, "Actor", player, "Type", ActorCollider.EType.WeaponHit, "Collider", Box(hit, 1, 2, 1)) });
+		var selector = Add<GravityBehaviourSelector>(go);
+		Set(selector, "Behaviours", new AbstractGravityBehaviour[] { Add<GravityBehaviour>(go, "PositionCollider", player.PositionCollider.Collider,
+			"PlatformLayers", (LayerMask)LayerMask.GetMask("Obstacle")), null });
+		Set(player, "Behaviour", Add<GravityActorMovementBehaviour>(go, "Actor", player, "GravityBehaviourSelector", selector));
+		var data = Fill(ScriptableObject.CreateInstance<SkeletonDataAsset>(), 0);
+		var skeleton = Add<SkeletonAnimation>(Obj("Body", go.transform), "skeletonDataAsset", data);
+		var aegises = new List<Aegis>();
+		foreach (var type in new[] { EAegisType.Bravery, EAegisType.Ardour })
+		{
+			var ago = Obj(type.ToString(), go.transform, active: false);
+			var aegis = (Aegis)ago.AddComponent(type == EAegisType.Bravery ? typeof(BraveryAegis) : typeof(Aegis));
+			var level = Asset<AegisLevelData>("ActionList", new ActionDataList());
+			Add(aegis, "Data", Asset<AegisData>("AegisType", type, "Damages", 25, "MaxCombo", 3, "MaxAirCombo", 2, "Animyths", new AnimythData[0],
+				"Levels", new[] { level }), "Owner", player, "StartUnlocked", true);
+			if (type == EAegisType.Bravery)
+			{
+				AbstractWeapon W(string name, Type kind, bool active = true)
+				{
+					var weapon = Add((AbstractWeapon)Obj(name, ago.transform, active: active).AddComponent(kind), "Owner", player, "Skeleton", skeleton);
+					if (weapon is HittingWeapon hitting)
+					{
+						var combo = new HittingWeapon.ComboInfo { Damages = 25 };
+						if (kind.GetField("Aegis") != null) Set(hitting, "Aegis", aegis);
+						Set(hitting, "Collision", (LayerMask)LayerMask.GetMask("CharacterWeaponHit"),
+							"Combos", new HittingWeapon.ComboInfoList { Items = new[] { combo, combo, combo } });
+					}
+					if (weapon is BraveryExplosion)
+						Set(weapon, "ExplosionFX", Add<SkeletonAnimation>(Obj("FX", weapon.transform), "skeletonDataAsset", data),
+							"Explosions", Add<AnimatorController>(Obj("Explosions", weapon.transform, active: false)), "ZoneFX", Add<ParticleSystemController>(Obj("Zone", weapon.transform)));
+					return weapon;
+				}
+				var sword = W("SwordGround", typeof(BraverySwordGround));
+				var blade = Obj("Blade", sword.transform, 1, 1);
+				Add<WeaponCollider>(blade, "Weapon", sword, "Collider", Box(blade, 2, 1.5f));
+				Set(aegis, "ActionPointsGeneration", new[] { 25 }, "MagnetKeyObject", Asset<KeyObjectData>(), "BaseWeapon", sword, "BaseAirWeapon", W("SwordAir", typeof(HittingWeapon)),
+					"SpecialWeapon", W("SwordThrow", typeof(BraverySwordThrow)), "ChargedSpecialWeapon", W("Explosion", typeof(BraveryExplosion)),
+					"SpecialAirWeapon", W("Rodeo", typeof(BraveryRodeoWeapon)), "InyanLaserBeam", W("Laser", typeof(BraveryInyanLaserBeam), false),
+					"InyanMineThrower", W("Mines", typeof(BraveryInyanMineThrower), false), "SuwataSatelliteThrower", W("Satellites", typeof(SuwataSatelliteThrower), false),
+					"TimakoDamageBoost", W("Boost", typeof(BraveryTimakoDamageBoost), false), "UspewaExplosion", W("UspewaExplosion", typeof(BraveryExplosion), false),
+					"InyanRodeoCrystalThrower", Obj("Crystals", ago.transform, active: false), "UswpewaBlockFX", Obj("BlockFX", ago.transform, active: false));
+			}
+			Set(aegis, "Weapons", ago.GetComponentsInChildren<AbstractWeapon>(true));
+			aegises.Add(aegis);
+		}
+		Set(player, "AegisCollection", aegises.ToArray(), "AegisDisplayCollection", new AegisDisplay[0],
+			"CharacterBodyHitMask", (LayerMask)LayerMask.GetMask("CharacterBodyHit"));
+		Add<PlayerController>(go, "Target", player, "Behaviour", player.Behaviour);
+		Add<PlayerAnimator>(go, "Actor", player, "Skeletons", new[] { skeleton }, "BraveryBody", skeleton, "ArdourBody", skeleton,
+			"Behaviour", player.Behaviour, "_fxSpawnObject", Obj("SpawnFX", go.transform), "_fxDeathObject", Obj("DeathFX", go.transform),
+			"LifeStealPrefab", LifeSteal());
+		return player;
+	}
+	void BuildLoading()
+	{
+		var bar = Add<UnityEngine.UI.Image>(Obj("Bar"));
+		Add<Loading>(Obj("Loading"), "Camera", Add<Camera>(Obj("LoadingCamera")), "Localization", Fill(new LocalizationInfo(), 0), "LoadingBar", bar,
+			"LoadingText", Add<UnityEngine.UI.Text>(Obj("Text")));
+		foreach (var go in m_roots) go.SetActive(true);
+		m_roots.Clear();
+	}
+
+	static PankapuLifeStealDisplay LifeSteal()
+	{
+		var prefab = Simulation.CreatePrefab("LifeSteal", typeof(BezierCurveFollower), typeof(PankapuLifeStealDisplay));
+		return Set(prefab.GetComponent<PankapuLifeStealDisplay>(), "Follower", prefab.GetComponent<BezierCurveFollower>());
+	}
+	#endregion
+
+	#region Scene file helpers
+	GameObject Obj(string name, Transform parent = null, float x = 0, float y = 0, string layer = null, bool active = true)
+	{
+		var go = new GameObject(name);
+		if (parent == null) { go.SetActive(false); m_roots.Add(go); }
+		else { go.transform.SetParent(parent, false); go.SetActive(active); }
+		go.transform.localPosition = new Vector3(x, y, 0);
+		if (layer != null) go.layer = LayerMask.NameToLayer(layer);
+		return go;
+	}
+
+	static T Add<T>(GameObject go, params object[] fields) where T : Component { return Add(go.GetComponent<T>() ?? go.AddComponent<T>(), fields); }
+	static T Add<T>(T c, params object[] fields) { return Set(Fill(c, 0), fields); }
+	static T Asset<T>(params object[] fields) where T : ScriptableObject { return Add(ScriptableObject.CreateInstance<T>(), fields); }
+
+	// Values read from a scene file are never null: strings, arrays, lists and serializable classes come back empty.
+	static T Fill<T>(T target, int depth)
+	{
+		for (var t = target.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject); t = t.BaseType)
+			foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && !f.IsDefined(typeof(SerializeField))) || f.GetValue(target) != null) continue;
+				var type = f.FieldType;
+				object v = null;
+				if (type == typeof(string)) v = "";
+				else if (type.IsArray) v = Array.CreateInstance(type.GetElementType(), 0);
+				else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(type);
+				else if (depth < 7 && type.IsClass && !type.IsAbstract && (type.Attributes & TypeAttributes.Serializable) != 0 && !typeof(UnityEngine.Object).IsAssignableFrom(type)
+					&& type.GetConstructor(Type.EmptyTypes) != null) v = Fill(Activator.CreateInstance(type), depth + 1);
+				if (v != null) f.SetValue(target, v);
+			}
+		return target;
+	}
+
+	static T Set<T>(T target, params object[] fields)
+	{
+		for (int i = 0; i < fields.Length; i += 2)
+		{
+			FieldInfo f = null;
+			for (var t = target.GetType(); f == null && t != null; t = t.BaseType)
+				f = t.GetField((string)fields[i], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+			object v = fields[i + 1];
+			if (v is Array a && f.FieldType.IsArray && !f.FieldType.IsInstanceOfType(v))
+			{
+				var typed = Array.CreateInstance(f.FieldType.GetElementType(), a.Length);
+				Array.Copy(a, typed, a.Length);
+				v = typed;
+			}
+			f.SetValue(target, v);
+		}
+		return target;
+	}
+
+	static BoxCollider2D Box(GameObject go, float w, float h, float oy = 0, bool trigger = true)
+	{
+		var box = go.AddComponent<BoxCollider2D>();
+		box.size = new Vector2(w, h);
+		box.offset = new Vector2(0, oy);
+		box.isTrigger = trigger;
+		return box;
+	}
+
+	void Change(EFeatureType type, EOperationType op, float value, EFeatureChangeReason reason = EFeatureChangeReason.ActorHit)
+	{
+		var action = ActionPool<FeatureChangeAction>.GetAction();
+		action.Target = m_player;
+		action.FeatureType = type;
+		action.Operation = op;
+		action.BaseModifier = value;
+		action.Reason = reason;
+		action.Start();
+	}
+
+	static void Steps(int n) { Simulation.Steps(n, 1f / 60f); }
+	static void Until(Func<bool> done, int max) { for (int i = 0; i < max && !done(); i++) Simulation.Step(1f / 60f); }
+	static void Hold(KeyCode key, int frames) { Input.SetKey(key, true); Steps(frames); Input.SetKey(key, false); Steps(1); }
+	#endregion
+
+	// Job 6: the level starts at the entry checkpoint; walking through the next checkpoint activates it; after a death
+	// the level reloads and the player respawns with full life.
+	[Fact]
+	public void LevelStartCheckpointDeathAndRespawn()
+	{
+		StartLevel();
+		Assert.True(m_manager.LevelHasStarted);
+		Assert.Equal(0, m_manager.EntryPoint);
+		Assert.Equal(-6f, m_player.Position.x, 2);
+		Assert.True(m_player.IsGrounded);
+		Hold(KeyCode.RightArrow, 60);
+		Assert.True(m_player.Position.x > -1, "walked past checkpoint 1: " + m_player.Position.x);
+		Assert.Equal(1, m_manager.LastCheckPoint.Index);
+
+		var dead = m_player;
+		Change(EFeatureType.LifePoints, EOperationType.Add, -25, EFeatureChangeReason.Suicide);
+		Assert.True(dead.IsDead);
+		Until(() => m_player != dead && m_player.IsInGame, 900);
+		Assert.True(m_player != dead && m_player.IsInGame, "respawned");
+		Assert.Equal(Scene, SceneManager.GetActiveScene().name);
+		Assert.Equal(m_player.TotalLifePoints, m_player.CurrentLifePoints);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// Job 7: running right moves the player along the ground; a jump leaves the ground, rises and lands back on it.
+	[Fact]
+	public void PlayerRunsJumpsAndLands()
+	{
+		StartLevel();
+		float x = m_player.Position.x;
+		Hold(KeyCode.RightArrow, 30);
+		Assert.True(m_player.Position.x > x + 1, "ran: " + m_player.Position.x);
+		Assert.True(m_player.IsGrounded);
+		Input.SetKey(KeyCode.Space, true);
+		float top = 0;
+		for (int i = 0; i < 20; i++) { Steps(1); top = Mathf.Max(top, m_player.Position.y); }
+		Input.SetKey(KeyCode.Space, false);
+		Assert.False(m_player.IsGrounded);
+		Until(() => m_player.IsGrounded, 300);
+		Assert.True(top > 1, "jump height " + top);
+		Assert.True(m_player.IsGrounded);
+		Assert.Equal(0f, m_player.Position.y, 1);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// Job 8: the attack key swings the Bravery sword, which ends with its animation; the next-aegis key changes to Ardour.
+	[Fact]
+	public void PlayerAttacksAndChangesAegis()
+	{
+		StartLevel();
+		var sword = m_player.CurrentAegis.BaseWeapon;
+		Hold(KeyCode.X, 1);
+		Assert.True(sword.IsAttacking);
+		Until(() => !sword.IsAttacking, 120);
+		Assert.False(sword.IsAttacking);
+		Hold(KeyCode.S, 1);
+		Assert.True(m_player.IsChangingAegis);
+		Steps(30);
+		Assert.Equal(EAegisType.Ardour, m_player.CurrentAegisType);
+		Assert.False(m_player.IsChangingAegis);
+		Assert.Empty(Simulation.Exceptions);
+	}
+}
+public class PlayDebug : PlayTests
+{
+	[Fact]
+	public void Dbg()
+	{
+		var t = typeof(PlayTests);
+		t.GetMethod("StartLevel", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(this, new object[] { null });
+		var p = Player.Singleton;
+		var log = new List<string>();
+		foreach (EventDispatcher.EPriority pr in Enum.GetValues(typeof(EventDispatcher.EPriority)))
+		{
+			var prio = pr;
+			EventDispatcher.Singleton.addEventHandler(EEventType.AegisChangeStart, prio, a => log.Add(prio + " c=" + a.Event.IsCancelled));
+		}
+		bool ok = p.SelectAegis(EAegisType.Ardour);
+		log.Add("ok=" + ok + " ingame=" + p.IsInGame + " dizzy=" + p.IsDizzy + " unl=" + p.GetAegisByType(EAegisType.Ardour).IsUnlocked + " cur=" + p.CurrentAegisType);
+		ok = p.SelectAegis(EAegisType.Ardour);
+		log.Add("ok=" + ok);
+		throw new Exception(string.Join("\n", log) + string.Join("\n", Simulation.Exceptions));
+	}
+}
