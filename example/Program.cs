@@ -41,6 +41,8 @@ static class Program
 		Until(() => s_player != null && s_player.IsInGame, 600);
 		State("player in game");
 
+		// Keys as the game's PlayerPreferences binds them by default: arrows move, Space jumps, X attacks, S picks the
+		// next aegis, Escape pauses and, in the book menu, closes it.
 		Print("-- run right");
 		Hold(KeyCode.RightArrow, 40, 10);
 		Print("-- jump");
@@ -49,12 +51,27 @@ static class Program
 		State("landed");
 		Print("-- attack the enemy");
 		// Walk toward the enemy, face it and strike when it is within reach.
-		for (int i = 0; i < 200 && s_enemy.HasSpawned && !s_enemy.IsDead; i++)
+		for (int i = 0; i < 200 && s_enemy.HasSpawned && !s_enemy.IsDead && !s_player.IsDead; i++)
 		{
-			float dx = s_enemy.Position.x - s_player.Position.x;
-			var toward = dx > 0 ? KeyCode.RightArrow : KeyCode.LeftArrow;
-			if (Mathf.Abs(dx) > 1.4f) { Hold(toward, 4, 0); continue; }
-			if (s_player.LookingToTheRight != dx > 0) Hold(toward, 1, 0);
+			Func<float> dx = () => s_enemy.Position.x - s_player.Position.x;
+			bool right = dx() > 0;
+			var toward = right ? KeyCode.RightArrow : KeyCode.LeftArrow;
+			if (Mathf.Abs(dx()) > 1.4f)
+			{
+				Input.SetKey(toward, true);
+				Until(() => Mathf.Abs(dx()) <= 1.4f || dx() > 0 != right, 60);
+				Input.SetKey(toward, false);
+				Steps(1);
+				continue;
+			}
+			if (s_player.IsDizzy) { Steps(10); continue; }
+			if (s_player.LookingToTheRight != right)
+			{
+				Input.SetKey(toward, true);
+				Until(() => s_player.LookingToTheRight == right, 20);
+				Input.SetKey(toward, false);
+				Steps(1);
+			}
 			Hold(KeyCode.X, 2, 0);
 			Steps(24);
 			Print("enemy at " + s_enemy.Position.x.ToString("0.00") + ", life " + s_enemy.LifePointsFeature.Value + "; " + Describe(s_player));
@@ -180,7 +197,7 @@ static class Program
 				if (type == typeof(string)) v = "";
 				else if (type.IsArray) v = Array.CreateInstance(type.GetElementType(), 0);
 				else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(type);
-				else if (depth < 7 && type.IsClass && !type.IsAbstract && type.IsSerializable && !typeof(UnityEngine.Object).IsAssignableFrom(type)
+				else if (depth < 7 && type.IsClass && !type.IsAbstract && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(UnityEngine.Object).IsAssignableFrom(type)
 					&& !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null) v = Fill(Activator.CreateInstance(type), depth + 1);
 				if (v != null) f.SetValue(target, v);
 			}
@@ -260,8 +277,7 @@ static class Program
 		var cam = Add<Camera>(camGo);
 		cam.orthographicSize = 7;
 		Add<Camera>(Obj("BlackBarCamera", camGo.transform));
-		Add<GameCamera>(camGo, "Camera", cam, "Target", player.transform, "LeftLimits", new Transform[0], "RightLimits", new Transform[0],
-			"TopLimits", new Transform[0], "BottomLimits", new Transform[0]);
+		Add<GameCamera>(camGo, "Camera", cam, "Target", player.transform);
 
 		BuildEnemy(6);
 		Wake();
@@ -309,32 +325,29 @@ static class Program
 		// Each aegis sits on its body skeleton: the animator shows one body, which wakes that aegis and its weapons.
 		var bravery = BuildBravery(Skeleton(go, "BraveryBody", false, attacks), player);
 		var faith = BuildFaith(Skeleton(go, "FaithBody", false, attacks), player);
-		Set(player, "AegisCollection", new Aegis[] { bravery, faith }, "AegisDisplayCollection", new AegisDisplay[0],
-			"CharacterBodyHitMask", (LayerMask)LayerMask.GetMask("CharacterBodyHit"));
+		Set(player, "AegisCollection", new Aegis[] { bravery, faith }, "CharacterBodyHitMask", (LayerMask)LayerMask.GetMask("CharacterBodyHit"));
+		var steal = Simulation.CreatePrefab("LifeSteal");
 		// The controller is saved disabled: the player's spawn end enables it.
 		Add<PlayerController>(go, "Target", player, "Behaviour", player.Behaviour).enabled = false;
 		Add<PlayerAnimator>(go, "Actor", player, "Skeletons", new[] { bravery.GetComponent<SkeletonAnimation>(), faith.GetComponent<SkeletonAnimation>() },
 			"BraveryBody", bravery.GetComponent<SkeletonAnimation>(), "FaithBody", faith.GetComponent<SkeletonAnimation>(),
 			"Behaviour", player.Behaviour, "BraverySwitch", Obj("BraverySwitchFX", go.transform, active: false),
 			"FaithSwitch", Obj("FaithSwitchFX", go.transform, active: false), "_fxSpawnObject", Obj("SpawnFX", go.transform), "_fxDeathObject", Obj("DeathFX", go.transform),
-			"LifeStealPrefab", Prefab<PankapuLifeStealDisplay>("LifeSteal", "Follower", null));
-		var steal = player.GetComponent<PlayerAnimator>().LifeStealPrefab;
-		Set(steal, "Follower", Add<BezierCurveFollower>(steal.gameObject));
+			"LifeStealPrefab", Add<PankapuLifeStealDisplay>(steal, "Follower", Add<BezierCurveFollower>(steal)));
 		return player;
 	}
 
 	static AegisData AegisData(EAegisType type)
 	{
 		var level = Asset<AegisLevelData>(type + "Level0", "ActionList", new ActionDataList());
-		return Asset<AegisData>(type + "Data", "AegisType", type, "Resistance", 0, "Damages", 25, "MaxCombo", 3, "MaxAirCombo", 2,
-			"Animyths", new AnimythData[0], "Levels", new[] { level });
+		return Asset<AegisData>(type + "Data", "AegisType", type, "Damages", 25, "MaxCombo", 3, "MaxAirCombo", 2, "Levels", new[] { level });
 	}
 
 	static Aegis BuildBravery(SkeletonAnimation skeleton, Player owner)
 	{
 		var go = skeleton.gameObject;
 		var aegis = go.AddComponent<BraveryAegis>();
-		var combo = Fill(new HittingWeapon.ComboInfo { Damages = 25 }, 0);
+		var combo = Fill(new HittingWeapon.ComboInfo { Damages = 34 }, 0);
 		var sword = Weapon<BraverySwordGround>(go, "SwordGround", owner, skeleton, true, "Aegis", aegis,
 			"Collision", (LayerMask)LayerMask.GetMask("CharacterWeaponHit"), "Combos", new HittingWeapon.ComboInfoList { Items = new[] { combo, combo, combo } });
 		var blade = Obj("Blade", sword.transform, 1, 1);

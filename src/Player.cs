@@ -872,6 +872,9 @@ namespace Pankapu
 					break;
 				}
 			}
+			// Only the selected aegis is active (Awake leaves them all hidden until selected).
+			for (int i = 0; i < AegisCollection.Length; i++)
+				AegisCollection[i].gameObject.SetActive(AegisCollection[i] == CurrentAegis);
 		}
 
 		//	Invoke Lure

@@ -98,9 +98,9 @@ namespace Pankapu
             if (m_timerEnabled)
             {
                 m_timeElapsed += Time.deltaTime;
-                // m_timeElapsed is in seconds, so this cap allows 5,940,000 seconds, far above 99
-                // minutes.
-                m_timeElapsed = Mathf.Min(99 * 60 * 1000, m_timeElapsed);
+                // m_timeElapsed is in seconds: the clock stops at 99 minutes, the most the
+                // display shows.
+                m_timeElapsed = Mathf.Min(99 * 60, m_timeElapsed);
                 if (m_positionTimerEnabled)
                 {
                     m_positionTimer += Time.deltaTime;

@@ -45,7 +45,7 @@ public class ExtrasTests : IDisposable
 		Simulation.Reset();
 		Debug.Quiet = true;
 		GameManager.TimeTrialEnabled = false;
-		foreach (var type in new[] { typeof(EventDispatcher), typeof(Loading), typeof(MytholithData), typeof(PlayerPreferences) })
+		foreach (var type in new[] { typeof(EventDispatcher), typeof(GameDataManager), typeof(Loading), typeof(MytholithData), typeof(PlayerPreferences) })
 			foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic))
 				if (!f.IsInitOnly && !f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
 	}
@@ -91,7 +91,7 @@ public class ExtrasTests : IDisposable
 
 		EndLevel();
 		Simulation.Step();
-		Assert.Equal(new[] { 35500 }, Trial().TimeTrialTimes);
+		Assert.Equal(new[] { 35500 }, Times().TimeTrialTimes);
 		Assert.Equal(35500, TimeTrialResultScreen.Time);
 		Assert.True(TimeTrialResultScreen.NewRecord);
 		Assert.True(SteamUserStats.GetPlayerScoreForTest("C01_L02", out int score));
@@ -108,15 +108,31 @@ public class ExtrasTests : IDisposable
 
 		KillsMytholith(3);
 		OpenLevel();
-		Console.WriteLine("DBG " + GameDataManager.Singleton.GetInstanceID() + " " + GameDataManager.Singleton.CurrentData.GetIntVariable("KILLS"));
 		for (int i = 0; i < 3; i++) new GameDataVarIncrementIntAction("KILLS", 1).Start();
-		Console.WriteLine("DBG " + GameDataManager.Singleton.CurrentData.GetIntVariable("KILLS"));
 
 		Assert.True(SteamUserStats.GetStat("KILLS", out int kills));
 		Assert.Equal(3, kills);
 		SteamUserStats.GetAchievement("MYTHOLITH_007", out bool achieved);
 		Assert.True(achieved);
 		Assert.Contains(7, GameDataManager.Singleton.CurrentData.CaughtMytholiths);
+	}
+
+	[Fact]
+	public void Shmup_ShipAbsorbsShotsOfItsShieldColourAndIsHurtByOthers()
+	{
+		SpaceChii ship = null;
+		OpenLevel(more: () => ship = BuildShip());
+		Simulation.Steps(120);
+		foreach (var e in Simulation.Exceptions) Console.WriteLine("EXC " + e);
+		Console.WriteLine("EXC state " + ship.IsInGame + " " + ship.CurrentLifePoints + " " + ship.CurrentActionPoints);
+		Assert.True(ship.IsInGame);
+		int life = ship.CurrentLifePoints, points = ship.CurrentActionPoints;
+
+		Shoot(ship, EAegisType.Bravery);
+		Assert.Equal((life, points + 25), (ship.CurrentLifePoints, ship.CurrentActionPoints));
+		Shoot(ship, EAegisType.Faith);
+		Assert.Equal(life - 50, ship.CurrentLifePoints);
+		Assert.Empty(Simulation.Exceptions);
 	}
 
 	[Fact]
@@ -187,7 +203,7 @@ public class ExtrasTests : IDisposable
 	[InlineData(300, 200, "0.8 0.8 - -")]
 	public void Hud_LifeItemsStayWithinTheirWindowAndTheMaximum(int life, int trialCap, string expected)
 	{
-		if (trialCap > 0) Trial(cap: trialCap);
+		if (trialCap > 0) StartTrial(trialCap);
 		GameDataManager.Singleton.CurrentData.LifePoints = life;
 		var items = LifeDisplay(4);
 		Simulation.Step();
@@ -219,10 +235,10 @@ public class ExtrasTests : IDisposable
 	public void TimeTrial_KeepsTheThreeBestTimesAndTellsANewRecord(string kept, int time, string expected, bool record)
 	{
 		OpenLevel(trial: true);
-		Trial().TimeTrialTimes = kept.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToList();
+		Times().TimeTrialTimes = kept.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToList();
 		TimeManager.Singleton.AddTime(time / 1000f);
 		EndLevel();
-		Assert.Equal(expected, string.Join(" ", Trial().TimeTrialTimes));
+		Assert.Equal(expected, string.Join(" ", Times().TimeTrialTimes));
 		Assert.Equal(record, TimeTrialResultScreen.NewRecord);
 	}
 
@@ -284,25 +300,70 @@ public class ExtrasTests : IDisposable
 		public int TotalActionPoints { get { return 200; } }
 	}
 
-	static void Trial(int cap = 300)
+	SpaceChii BuildShip()
+	{
+		Make<Checkpoint>("Checkpoint", c => { c.Index = 0; c.Default = true; c.SpawnType = Checkpoint.ESpawnType.Instant; });
+		var cam = Make<Camera>("MainCamera", c => c.gameObject.tag = "MainCamera");
+		cam.gameObject.SetActive(false);
+		new GameObject("BlackBarCamera").AddComponent<Camera>().transform.SetParent(cam.transform);
+		var game = cam.gameObject.AddComponent<GameCamera>();
+		game.Camera = cam;
+		game.LeftLimits = game.RightLimits = game.TopLimits = game.BottomLimits = new Transform[0];
+		var go = new GameObject("SpaceChii");
+		go.SetActive(false);
+		var ship = go.AddComponent<SpaceChii>();
+		var fx = Simulation.CreatePrefab("AbsorbFX", typeof(SkeletonAnimationAutoDisable));
+		ship.AbsorbFX = fx.GetComponent<SkeletonAnimationAutoDisable>();
+		ship.AbsorbFXContainer = go.transform;
+		var body = new GameObject("Body").AddComponent<Spine.Unity.SkeletonAnimation>();
+		body.skeletonDataAsset = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
+		body.transform.SetParent(go.transform);
+		var animator = go.AddComponent<SpaceChiiAnimator>();
+		animator.Actor = ship;
+		animator.Skeletons = new[] { body };
+		animator.ShootFxPrefab = Simulation.CreatePrefab("ShootFX", typeof(SpaceChiiShootFX)).GetComponent<SpaceChiiShootFX>();
+		ship.Animator = animator;
+		game.Target = go.transform;
+		cam.gameObject.SetActive(true);
+		go.SetActive(true);
+		return ship;
+	}
+
+	static void Shoot(SpaceChii ship, EAegisType aegis)
+	{
+		var go = new GameObject("Shot");
+		go.SetActive(false);
+		var shot = go.AddComponent<ShmupProjectile>();
+		shot.Aegis = aegis;
+		var hit = ActionPool<FeatureChangeAction>.GetAction();
+		hit.Target = ship;
+		hit.FeatureType = EFeatureType.LifePoints;
+		hit.Operation = EOperationType.Add;
+		hit.BaseModifier = -50;
+		hit.Reason = EFeatureChangeReason.AttackHit;
+		hit.Weapon = shot;
+		hit.Start();
+	}
+
+	static void StartTrial(int cap = 300)
 	{
 		GameManager.TimeTrialEnabled = true;
 		GameManager.TimeTrialInfo = new ChapterData.LevelData.TimeTrialData { Gold = 30, Silver = 40, Bronze = 50, LifePoints = cap };
 	}
 
-	static LevelData Trial() { return GameDataManager.Singleton.CurrentData.ChaptersData.GetChapterData(1, true).GetLevelData(2, true); }
+	static LevelData Times() { return GameDataManager.Singleton.CurrentData.ChaptersData.GetChapterData(1, true).GetLevelData(2, true); }
 
 	// The scene of level 1-2 as its file would hold it: the game manager, the clock and, in a trial, the trial HUD.
-	void OpenLevel(bool trial = false)
+	void OpenLevel(bool trial = false, Action more = null)
 	{
-		if (trial) Trial();
+		if (trial) StartTrial();
 		SceneManager.RegisterScene("C01_L02_P01", s =>
 		{
 			var manager = new GameObject("GameManager").AddComponent<GameManager>();
 			Make<InGameDialogManager>("InGameDialogManager", d => d.Prefabs = new InGameDialogDisplay[0]);
 			new GameObject("TimeManager").AddComponent<TimeManager>();
-			m_runner = new GameObject("Pankapu").AddComponent<Runner>();
-			manager.MainCharacter = m_runner;
+			if (more != null) more();
+			else manager.MainCharacter = m_runner = new GameObject("Pankapu").AddComponent<Runner>();
 			if (!trial) return;
 			var hud = new GameObject("TimeTrial");
 			hud.SetActive(false);

@@ -10,12 +10,15 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static UnityEngine.KeyCode;
 using Id = Pankapu.MainScreenAbstractMenu.EIdentifier;
+using Volume = Pankapu.PlayerPreferences.EVolumeType;
 
 public class MenuAndDataTests : IDisposable
 {
 	// The localization sheet as the game's data holds it; the editor import turns it into one asset per language.
-	const string Sheet = "KEY;en;fr\nLOADING;Loading;Chargement\nMENU_NEW;New game;Nouvelle partie\nMENU_CONTINUE;Continue;Continuer\nHINT_JUMP;Jump: {INPUT_JUMP};Saut : {INPUT_JUMP}\nON;On;Oui\nOFF;Off;Non\n";
+	const string Sheet = "KEY;en;fr\nLOADING;Loading;Chargement\nMENU_NEW;New game;Nouvelle partie\nMENU_CONTINUE;Continue;Continuer\n" +
+		"HINT_JUMP;Jump: {INPUT_JUMP};Saut : {INPUT_JUMP}\nON;On;Oui\nOFF;Off;Non\n";
 	readonly string m_oldData = Environment.GetEnvironmentVariable("GAME_STANDIN_DATA");
 	readonly string m_data = Path.Combine(Path.GetTempPath(), "menu-tests-" + Guid.NewGuid().ToString("N"));
 	readonly List<GameObject> m_roots = new List<GameObject>();
@@ -23,6 +26,7 @@ public class MenuAndDataTests : IDisposable
 	readonly Action<Scene, LoadSceneMode> m_onLoaded;
 	MainScreen m_screen;
 	LocalizedUIText m_hint;
+	ELanguage m_languageAtSplash;
 
 	public MenuAndDataTests()
 	{
@@ -40,20 +44,19 @@ public class MenuAndDataTests : IDisposable
 		try { Directory.Delete(m_data, true); } catch (IOException) { }
 	}
 
+	static PlayerPreferences Prefs { get { return PlayerPreferences.Singleton; } }
+	static GameDataManager Games { get { return GameDataManager.Singleton; } }
+
 	#region Jobs
 	[Fact]
 	public void Boot_LoadsThePreferencesThenTheSplashThenTheMainScreen()
 	{
-		PlayerPreferences.Singleton.Language = ELanguage.fr;
-		PlayerPreferences.Singleton.Save();
+		Prefs.Language = ELanguage.fr;
+		Prefs.Save();
 		Restart();
-
-		SceneManager.LoadScene("FirstScreen");
-		Until(() => Menu<MainScreenMainMenu>() && Menu<MainScreenMainMenu>().HasFocus, 300);
-
-		Assert.Equal(ELanguage.fr, PlayerPreferences.Singleton.Language);
+		Boot();
+		Assert.Equal(ELanguage.fr, m_languageAtSplash);
 		Assert.Equal(new[] { "FirstScreen", "Loading", "SplashScreen", "Loading", "MainScreen" }, m_loaded);
-		Assert.Equal("MainScreen", SceneManager.GetActiveScene().name);
 		Assert.Equal("PlayButton", Menu<MainScreenMainMenu>().SelectedChild.name);
 		NoErrors();
 	}
@@ -63,63 +66,47 @@ public class MenuAndDataTests : IDisposable
 	{
 		OpenMainScreen();
 		var main = Menu<MainScreenMainMenu>();
-		Press(KeyCode.DownArrow);
-		Assert.Equal("OptionsButton", main.SelectedChild.name);
-
-		Press(KeyCode.Return);
 		var options = Menu<MainScreenOptionsMenu>();
-		Assert.True(options.HasFocus && !main.gameObject.activeSelf);
-		Assert.True(m_screen.Background.GetBool("sub"));
-
-		Press(KeyCode.DownArrow);
-		Press(KeyCode.DownArrow);
-		Press(KeyCode.Return);
+		Press(DownArrow);
+		Assert.Equal("OptionsButton", main.SelectedChild.name);
+		Press(Return);
+		Assert.True(options.HasFocus && !main.gameObject.activeSelf && m_screen.Background.GetBool("sub"));
+		Press(DownArrow, DownArrow, Return);
 		Assert.True(Menu<MainScreenRemapMenu>().HasFocus && !options.gameObject.activeSelf);
 		Assert.Equal(MainScreenRemapMenu.ERemapType.Keyboard, MainScreenRemapMenu.RemapType);
-
-		Press(KeyCode.Backspace);
+		Press(Backspace);
 		Assert.True(options.HasFocus && !Menu<MainScreenRemapMenu>().gameObject.activeSelf);
-		Press(KeyCode.Backspace);
-		Assert.True(main.HasFocus && !options.gameObject.activeSelf);
-		Assert.False(m_screen.Background.GetBool("sub"));
+		Press(Backspace);
+		Assert.True(main.HasFocus && !options.gameObject.activeSelf && !m_screen.Background.GetBool("sub"));
 
-		Press(KeyCode.DownArrow);
-		Press(KeyCode.Return);
+		Press(DownArrow, Return);
 		Until(() => SceneManager.GetActiveScene().name == "Credits", 120);
 		Assert.Equal("MainScreen", Credits.NextScene);
 		NoErrors();
 	}
+
 	[Fact]
 	public void SaveSlots_ContinueLoadsTheSavedProgressOfTheChosenSlot()
 	{
-		var saved = GameDataManager.Singleton.CreateGame(1);
+		var saved = Games.CreateGame(1);
 		saved.Time = 3661;
 		saved.UnlockLevel(1, 2);
-		SaveGames(() => GameDataManager.Singleton.Save());
+		SaveGames(Games.Save);
 		Restart();
-
 		OpenMainScreen();
-		Press(KeyCode.Return);
+		Press(Return);
 		var play = Menu<MainScreenPlayMenu>();
-		var slot0 = (MainScreenPlayMenuSlotsItem)play.Slots.Childs[0];
-		var slot1 = (MainScreenPlayMenuSlotsItem)play.Slots.Childs[1];
-		Assert.True(play.Slots.HasFocus && slot0.IsSelected);
-		Assert.True(slot0.NewGame.activeSelf);
-		Assert.False(slot1.NewGame.activeSelf);
-		Assert.Equal("01:01:01", slot1.Time.text);
-		Assert.Equal(3, slot1.Life.LifeOrbs.Count(o => o.gameObject.activeSelf));
+		Assert.True(play.Slots.HasFocus && Slot(0).IsSelected && Slot(0).NewGame.activeSelf && !Slot(1).NewGame.activeSelf);
+		Assert.Equal("01:01:01", Slot(1).Time.text);
+		Assert.Equal(3, Slot(1).Life.LifeOrbs.Count(o => o.gameObject.activeSelf));
 
-		Press(KeyCode.DownArrow);
-		Press(KeyCode.Return);
+		Press(DownArrow, Return);
 		Assert.True(play.Buttons.HasFocus && play.Buttons.Childs[1].gameObject.activeSelf);
 		Assert.Equal("Continue", play.Buttons.PlayButtonText.Text.text);
-		Press(KeyCode.Return);
+		Press(Return);
 		Until(() => SceneManager.GetActiveScene().name == "BookMenu", 120);
-
-		Assert.Equal(1, GameDataManager.Singleton.CurrentDataIndex);
-		Assert.Equal(3661u, GameDataManager.Singleton.CurrentData.Time);
-		Assert.True(GameDataManager.Singleton.CurrentData.HasUnlockedLevel(1, 2));
-		Assert.True(BookMenu.FromSave);
+		Assert.Equal((1, 3661u), (Games.CurrentDataIndex, Games.CurrentData.Time));
+		Assert.True(Games.CurrentData.HasUnlockedLevel(1, 2) && BookMenu.FromSave);
 		NoErrors();
 	}
 
@@ -132,24 +119,14 @@ public class MenuAndDataTests : IDisposable
 		try
 		{
 			OpenMainScreen();
-			Press(KeyCode.DownArrow);
-			Press(KeyCode.Return);
-			Press(KeyCode.RightArrow);
-			Assert.Equal(ELanguage.fr, PlayerPreferences.Singleton.Language);
+			Press(DownArrow, Return, RightArrow);
+			Assert.Equal(ELanguage.fr, Prefs.Language);
 			Assert.Equal("Saut : Space", m_hint.Text.text);
-
-			Press(KeyCode.DownArrow);
-			Press(KeyCode.LeftArrow);
+			Press(DownArrow, LeftArrow);
 			Assert.Equal(new[] { 0.9f }, volumes);
-
-			Press(KeyCode.DownArrow);
-			Press(KeyCode.Return);
-			var item = (MainScreenRemapMenuItem)Menu<MainScreenRemapMenu>().Childs[0];
-			Press(KeyCode.Return);
-			Press(KeyCode.Z);
-			Assert.Equal("Space,Z", item.InputDisplay.text);
-			Press(KeyCode.Backspace);
-			Press(KeyCode.Backspace);
+			Press(DownArrow, Return, Return, Z);
+			Assert.Equal("Space,Z", ((MainScreenRemapMenuItem)Menu<MainScreenRemapMenu>().Childs[0]).InputDisplay.text);
+			Press(Backspace, Backspace);
 			Assert.True(Menu<MainScreenMainMenu>().HasFocus);
 			NoErrors();
 		}
@@ -157,39 +134,58 @@ public class MenuAndDataTests : IDisposable
 
 		Restart();
 		OpenMainScreen();
-		Assert.Equal(ELanguage.fr, PlayerPreferences.Singleton.Language);
-		Assert.Equal(0.9f, PlayerPreferences.Singleton.GetVolume(PlayerPreferences.EVolumeType.Music, 1f));
+		Assert.Equal((ELanguage.fr, 0.9f), (Prefs.Language, Prefs.GetVolume(Volume.Music, 1f)));
 		Assert.Equal("Saut : Space", m_hint.Text.text);
-		Input.SetKey(KeyCode.Z, true);
+		Input.SetKey(Z, true);
 		Simulation.Step();
 		Assert.True(PlayerPreferences.GameInput.Jump.IsPressed);
 	}
 
 	[Fact]
+	public void BookOptions_VolumeChangedInThePauseBookIsSavedWhenQuittingToTheMainScreen()
+	{
+		Games.StartGame(0);
+		var go = Obj("OptionsPage");
+		var container = Add<MenuContainer>(Obj("Container", go.transform));
+		MenuRadioElement Radio(string name) { var text = Add<Text>(Obj(name, container.transform)); return Add<MenuRadioElement>(text.gameObject, "ValueDisplay", text); }
+		var quit = Item<MenuElement>(container.gameObject, "Quit");
+		Set(container, "Childs", Grid(Radio("Music"), quit));
+		var page = Add<BookMenuOptionsPage>(go, "Container", container, "HintDisplay", Hidden(Add<BookMenuHintDisplay>(Obj("Hints", go.transform))),
+			"VerticalGroup", Add<Image>(Obj("Group", go.transform)).rectTransform, "MusicItem", container.Childs[0], "SoundItem", Radio("Sound"),
+			"VoiceItem", Radio("Voice"), "ControlsDisplayItem", Radio("ControlsDisplay"), "ControllerVibrationItem", Radio("Vibration"), "SkinItem", Radio("Skin"),
+			"HintsButton", Item<MenuElement>(go, "HintsButton"), "CloseButton", Item<MenuElement>(go, "CloseButton"), "QuitButton", quit);
+		Add<MenuCursor>(Obj("MenuCursor"));
+		Wake();
+		Simulation.Step();
+		page.Initialize();
+		Simulation.Step();
+
+		Press(LeftArrow, LeftArrow, DownArrow, Return);
+		Until(() => SceneManager.GetActiveScene().name == "MainScreen", 120);
+		Assert.False(Games.GameStarted);
+		NoErrors();
+		Restart();
+		Prefs.Load();
+		Assert.Equal(0.8f, Prefs.GetVolume(Volume.Music, 1f));
+	}
+
+	[Fact]
 	public void Localization_TextsAndImagesComeInTheChosenLanguage()
 	{
-		PlayerPreferences.Singleton.Language = ELanguage.fr;
-		PlayerPreferences.Singleton.Save();
+		Prefs.Language = ELanguage.fr;
+		Prefs.Save();
 		Restart();
-		var logos = new Dictionary<ELanguage, Sprite>();
-		foreach (var language in new[] { ELanguage.en, ELanguage.fr })
-		{
-			logos[language] = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero);
-			Resources.Load<GameLocalizationData>(language + "/Common").SetSprite("LOGO", logos[language]);
-		}
-
-		Add<DataLoader>(Obj("DataLoader"), "LocalizationGroup", new[] { new LocalizationGroup() }, "EditGameData", false);
+		var logos = new[] { ELanguage.en, ELanguage.fr }.ToDictionary(l => l, l => Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero));
+		foreach (var pair in logos) Resources.Load<GameLocalizationData>(pair.Key + "/Common").SetSprite("LOGO", pair.Value);
 		var title = Obj("Title");
-		var text = LocText(title, "Continue", "MENU_CONTINUE");
+		var text = Title(title, "MENU_CONTINUE");
 		text.UpperCase = true;
 		var logo = Add<LocalizedImage>(title, "Target", Add<Image>(Obj("Logo", title.transform)), "Localization", new LocalizationSpriteInfo { Key = "LOGO" });
 		Wake();
 		Simulation.Steps(2);
-
 		Assert.Equal("CONTINUER", text.Text.text);
 		Assert.Same(logos[ELanguage.fr], logo.Target.sprite);
 		Assert.Equal("Nouvelle partie", LocalizationManager.Singleton["MENU_NEW"]);
-		Assert.Equal("", LocalizationManager.Singleton["NOT_IN_SHEET"]);
 		NoErrors();
 	}
 	#endregion
@@ -198,34 +194,27 @@ public class MenuAndDataTests : IDisposable
 	[Fact]
 	public void DlcCheck_AnswersNotOwnedUnlessTheTestSetsIt()
 	{
-		Assert.False(GameDataManager.Singleton.HasEpisode02);
+		Assert.False(Games.HasEpisode02);
 		Steamworks.SteamApps.SetOwnedForTest(new Steamworks.AppId_t(522750), true);
-		Assert.True(GameDataManager.Singleton.HasEpisode02);
+		Assert.True(Games.HasEpisode02);
 	}
 
 	[Fact]
 	public void Preferences_SavedByOneRunAreReadBackByTheNext()
 	{
-		var prefs = PlayerPreferences.Singleton;
-		prefs.Language = ELanguage.de;
-		prefs.ControlsDisplay = PlayerPreferences.EControlsDisplay.PS;
-		prefs.Vibrations = false;
-		prefs.SetVolume(PlayerPreferences.EVolumeType.Voice, 0.3f);
-		prefs.SetResolution(Screen.resolutions[1], false);
-		prefs.Save();
+		Prefs.Language = ELanguage.de;
+		Prefs.ControlsDisplay = PlayerPreferences.EControlsDisplay.PS;
+		Prefs.Vibrations = false;
+		Prefs.SetVolume(Volume.Voice, 0.3f);
+		Prefs.SetResolution(Screen.resolutions[1], false);
+		Prefs.Save();
 		Restart();
-
 		Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "PlayerPrefs.json")));
-		prefs = PlayerPreferences.Singleton;
-		Assert.Equal(ELanguage.en, prefs.Language);
-		prefs.Load();
-		Assert.Equal(ELanguage.de, prefs.Language);
-		Assert.Equal(PlayerPreferences.EControlsDisplay.PS, prefs.ControlsDisplay);
-		Assert.False(prefs.Vibrations);
-		Assert.Equal(0.3f, prefs.GetVolume(PlayerPreferences.EVolumeType.Voice, 1f));
-		Assert.Equal(1f, prefs.GetVolume(PlayerPreferences.EVolumeType.Music, 1f));
-		Assert.Equal(Screen.resolutions[1].width, prefs.GetResolutionWidth());
-		Assert.False(prefs.GetFullscreen());
+		Assert.Equal(ELanguage.en, Prefs.Language);
+		Prefs.Load();
+		Assert.Equal((ELanguage.de, PlayerPreferences.EControlsDisplay.PS, false), (Prefs.Language, Prefs.ControlsDisplay, Prefs.Vibrations));
+		Assert.Equal((0.3f, 1f), (Prefs.GetVolume(Volume.Voice, 1f), Prefs.GetVolume(Volume.Music, 1f)));
+		Assert.Equal((Screen.resolutions[1].width, false), (Prefs.GetResolutionWidth(), Prefs.GetFullscreen()));
 	}
 	#endregion
 
@@ -233,109 +222,53 @@ public class MenuAndDataTests : IDisposable
 	[Fact]
 	public void SaveSlots_EraseIsWrittenAtOnceAndANewGameOnTheEmptySlotOpensTheIntro()
 	{
-		GameDataManager.Singleton.CreateGame(0).Time = 50;
-		SaveGames(() => GameDataManager.Singleton.Save());
+		Games.CreateGame(0).Time = 50;
+		SaveGames(Games.Save);
 		Restart();
 		OpenMainScreen();
-		Press(KeyCode.Return);
 		var play = Menu<MainScreenPlayMenu>();
-		var slot0 = (MainScreenPlayMenuSlotsItem)play.Slots.Childs[0];
-		Press(KeyCode.Return);
-		Press(KeyCode.DownArrow);
-		SaveGames(() => Press(KeyCode.Return));
-		Assert.True(slot0.NewGame.activeSelf && play.Slots.HasFocus);
-
-		Press(KeyCode.Return);
+		Press(Return, Return, DownArrow);
+		SaveGames(() => Press(Return));
+		Assert.True(Slot(0).NewGame.activeSelf && play.Slots.HasFocus);
+		Press(Return);
 		Assert.False(play.Buttons.Childs[1].gameObject.activeSelf);
 		Assert.Equal("New game", play.Buttons.PlayButtonText.Text.text);
-		Press(KeyCode.Return);
+		Press(Return);
 		Until(() => SceneManager.GetActiveScene().name == "C01_Intro", 120);
-		Assert.Equal(0u, GameDataManager.Singleton.CurrentData.Time);
+		Assert.Equal(0u, Games.CurrentData.Time);
 		Assert.False(BookMenu.FromSave);
-
-		Restart();
-		GameDataManager.Singleton.Load();
-		Assert.False(GameDataManager.Singleton.HasGameData(0));
 		NoErrors();
+		Restart();
+		Games.Load();
+		Assert.False(Games.HasGameData(0));
 	}
 
 	[Fact]
-	public void GameData_EveryProgressFieldSurvivesSaveAndLoad()
+	public void PlayMenu_OpensOnTheFirstSlotAgainAfterGoingBack()
 	{
-		var data = GameDataManager.Singleton.CreateGame(2);
-		data.LifePoints = 250;
-		data.Time = 4000;
-		data.SetCurrentLevel(2, 3);
-		data.UnlockLevel(2, 3);
-		data.ClearNewlyUnlocked(1, 0);
-		data.VisitLevel(1, 1, 2);
-		data.SeenDialogs.Add("D1");
-		data.SeenHints.Add(4);
-		data.SeenMiniHints.Add(5);
-		data.ChaptersData.AddCaugthMudjin(1, 1, 0, 2);
-		data.ChaptersData.AddNagito(1, 1, 1, 3);
-		data.ChaptersData.AddLutanite(1, 2, 0, 1);
-		data.ChaptersData.AddLutaniteFragment(2, 1, 0, 7);
-		var level = data.ChaptersData.GetChapterData(1).GetLevelData(1);
-		level.TimeTrialTimes.Add(9000);
-		level.TimeTrialGhost.Add(new TimeManager.GhostPositionInfo(1.5f, new Vector2(2, 3), 2));
-		data.CaughtAnimyths.Add(7);
-		data.CaughtKeyObjects.Add(11);
-		data.CaughtMemoliths.Add(12);
-		data.CaughtMytholiths.Add(13);
-		data.StartedQuests.Remove(1);
-		data.CompletedQuests.Add(1);
-		data.StartedQuests[5] = new GameDataManager.GameData.QuestInfo();
-		data.StartedQuests[5].CompletedObjectives.Add(1);
-		data.SetBoolVariable("Door", true);
-		data.SetIntVariable("Coins", 42);
-		data.CaughtNebulas.Add(NebulaData.ENabulaGroup.Inyan);
-		data.EquipNebula(EAegisType.Ardour, 21);
-		data.SetNebulaAtSlot(EAegisType.Faith, 3, 22);
-		SaveGames(() => GameDataManager.Singleton.Save());
-		Restart();
-
-		GameDataManager.Singleton.Load();
-		var back = GameDataManager.Singleton.GetGameData(2);
-		Assert.True(new[] { 0, 1, 3 }.All(i => !GameDataManager.Singleton.HasGameData(i)));
-		Assert.Equal((250, 4000u), (back.LifePoints, back.Time));
-		back.GetCurrentLevel(out int chapter, out int levelIndex);
-		Assert.Equal((2, 3), (chapter, levelIndex));
-		Assert.True(back.HasUnlockedLevel(2, 3) && back.IsNewlyUnlocked(2, 3) && !back.IsNewlyUnlocked(1, 0) && back.HasVisitedLevel(1, 1, 2));
-		Assert.True(back.SeenDialogs.Contains("D1") && back.SeenHints.Contains(4) && back.SeenMiniHints.Contains(5));
-		Assert.True(back.ChaptersData.HasCaugthMudjin(1, 1, 0, 2) && back.ChaptersData.HasCaughtNagito(1, 1, 1, 3));
-		Assert.True(back.ChaptersData.HasCaughtLutanite(1, 2, 0, 1) && back.ChaptersData.HasCaughtLutaniteFragment(2, 1, 0, 7));
-		var backLevel = back.ChaptersData.GetChapterData(1).GetLevelData(1);
-		Assert.Equal(new[] { 9000 }, backLevel.TimeTrialTimes);
-		Assert.Equal((1.5f, new Vector2(2, 3), 2), (backLevel.TimeTrialGhost[0].Time, backLevel.TimeTrialGhost[0].Position, backLevel.TimeTrialGhost[0].Part));
-		Assert.True(back.CaughtAnimyths.Contains(7) && back.CaughtKeyObjects.Contains(11) && back.CaughtMemoliths.Contains(12) && back.CaughtMytholiths.Contains(13));
-		Assert.Equal(new[] { 5 }, back.StartedQuests.Keys);
-		Assert.Equal(new[] { 1 }, back.StartedQuests[5].CompletedObjectives);
-		Assert.Equal(new[] { 1 }, back.CompletedQuests);
-		Assert.True(back.GetBoolVariable("Door"));
-		Assert.Equal(42, back.GetIntVariable("Coins"));
-		Assert.Equal(new[] { NebulaData.ENabulaGroup.Inyan }, back.CaughtNebulas);
-		Assert.Equal(21, back.GetEquipedNebula(EAegisType.Ardour));
-		Assert.Equal(22, back.GetNebulaAtSlot(EAegisType.Faith, 3));
+		OpenMainScreen();
+		var slots = Menu<MainScreenPlayMenu>().Slots;
+		Press(Return, DownArrow);
+		Assert.Same(Slot(1), slots.SelectedChild);
+		Press(Backspace, Return);
+		Assert.True(slots.HasFocus);
+		Assert.Same(Slot(0), slots.SelectedChild);
+		NoErrors();
 	}
 
 	[Theory]
-	[InlineData(0)]
-	[InlineData(21)]
-	[InlineData(-1)]
-	public void GameData_LoadOfAMissingOrBrokenFileReportsFailure(int keptBytes)
+	[InlineData(null, 5, "QuitButton")]
+	[InlineData("CreditsButton", 2, "QuitButton")]
+	[InlineData("OptionsButton", 1, "CreditsButton")]
+	public void MainMenu_SelectionSkipsHiddenButtonsAndStopsAtTheEnd(string hidden, int downs, string selected)
 	{
-		GameDataManager.Singleton.CreateGame(0).Time = 7;
-		SaveGames(() => GameDataManager.Singleton.Save());
-		var path = Path.Combine(Application.persistentDataPath, "savedGames.bin");
-		if (keptBytes < 0) File.Delete(path);
-		else File.WriteAllBytes(path, File.ReadAllBytes(path).Take(keptBytes).ToArray());
-		Restart();
-
-		var results = new List<bool>();
-		GameDataManager.Singleton.LoadingEnd += results.Add;
-		GameDataManager.Singleton.Load();
-		Assert.Equal(new[] { false }, results);
+		OpenMainScreen();
+		var main = Menu<MainScreenMainMenu>();
+		if (hidden != null) main.Childs.Items.First(b => b.name == hidden).gameObject.SetActive(false);
+		Press(Enumerable.Repeat(DownArrow, downs).ToArray());
+		Assert.Equal(selected, main.SelectedChild.name);
+		Press(UpArrow);
+		Assert.NotEqual(selected, main.SelectedChild.name);
 	}
 
 	[Fact]
@@ -349,6 +282,60 @@ public class MenuAndDataTests : IDisposable
 		NoErrors();
 	}
 
+	[Fact]
+	public void GameData_EveryProgressFieldSurvivesSaveAndLoad()
+	{
+		var data = Games.CreateGame(2);
+		data.LifePoints = 250; data.Time = 4000; data.SetCurrentLevel(2, 3); data.UnlockLevel(2, 3); data.ClearNewlyUnlocked(1, 0); data.VisitLevel(1, 1, 2);
+		data.SeenDialogs.Add("D1"); data.SeenHints.Add(4); data.SeenMiniHints.Add(5);
+		data.ChaptersData.AddCaugthMudjin(1, 1, 0, 2); data.ChaptersData.AddNagito(1, 1, 1, 3); data.ChaptersData.AddLutanite(1, 2, 0, 1); data.ChaptersData.AddLutaniteFragment(2, 1, 0, 7);
+		var level = data.ChaptersData.GetChapterData(1).GetLevelData(1);
+		level.TimeTrialTimes.Add(9000); level.TimeTrialGhost.Add(new TimeManager.GhostPositionInfo(1.5f, new Vector2(2, 3), 2));
+		data.CaughtAnimyths.Add(7); data.CaughtKeyObjects.Add(11); data.CaughtMemoliths.Add(12); data.CaughtMytholiths.Add(13);
+		data.StartedQuests.Remove(1); data.CompletedQuests.Add(1);
+		data.StartedQuests[5] = new GameDataManager.GameData.QuestInfo(); data.StartedQuests[5].CompletedObjectives.Add(1);
+		data.SetBoolVariable("Door", true); data.SetIntVariable("Coins", 42);
+		data.CaughtNebulas.Add(NebulaData.ENabulaGroup.Inyan); data.EquipNebula(EAegisType.Ardour, 21); data.SetNebulaAtSlot(EAegisType.Faith, 3, 22);
+		SaveGames(Games.Save);
+		Restart();
+
+		Games.Load();
+		var back = Games.GetGameData(2);
+		Assert.True(new[] { 0, 1, 3 }.All(i => !Games.HasGameData(i)));
+		back.GetCurrentLevel(out int chapter, out int levelIndex);
+		Assert.Equal((250, 4000u, 2, 3), (back.LifePoints, back.Time, chapter, levelIndex));
+		Assert.True(back.HasUnlockedLevel(2, 3) && back.IsNewlyUnlocked(2, 3) && !back.IsNewlyUnlocked(1, 0) && back.HasVisitedLevel(1, 1, 2));
+		Assert.True(back.SeenDialogs.Contains("D1") && back.SeenHints.Contains(4) && back.SeenMiniHints.Contains(5));
+		Assert.True(back.ChaptersData.HasCaugthMudjin(1, 1, 0, 2) && back.ChaptersData.HasCaughtNagito(1, 1, 1, 3)
+			&& back.ChaptersData.HasCaughtLutanite(1, 2, 0, 1) && back.ChaptersData.HasCaughtLutaniteFragment(2, 1, 0, 7));
+		level = back.ChaptersData.GetChapterData(1).GetLevelData(1);
+		Assert.Equal(new[] { 9000 }, level.TimeTrialTimes);
+		Assert.Equal((1.5f, new Vector2(2, 3), 2), (level.TimeTrialGhost[0].Time, level.TimeTrialGhost[0].Position, level.TimeTrialGhost[0].Part));
+		Assert.True(back.CaughtAnimyths.Contains(7) && back.CaughtKeyObjects.Contains(11) && back.CaughtMemoliths.Contains(12) && back.CaughtMytholiths.Contains(13));
+		Assert.Equal((5, 1, 1), (back.StartedQuests.Keys.Single(), back.StartedQuests[5].CompletedObjectives.Single(), back.CompletedQuests.Single()));
+		Assert.Equal((true, 42), (back.GetBoolVariable("Door"), back.GetIntVariable("Coins")));
+		Assert.Equal(NebulaData.ENabulaGroup.Inyan, back.CaughtNebulas.Single());
+		Assert.Equal((21, 22), (back.GetEquipedNebula(EAegisType.Ardour), back.GetNebulaAtSlot(EAegisType.Faith, 3)));
+	}
+
+	[Theory]
+	[InlineData(0)]
+	[InlineData(21)]
+	[InlineData(-1)]
+	public void GameData_LoadOfAMissingOrBrokenFileReportsFailure(int keptBytes)
+	{
+		Games.CreateGame(0).Time = 7;
+		SaveGames(Games.Save);
+		var path = Path.Combine(Application.persistentDataPath, "savedGames.bin");
+		if (keptBytes < 0) File.Delete(path);
+		else File.WriteAllBytes(path, File.ReadAllBytes(path).Take(keptBytes).ToArray());
+		Restart();
+		var results = new List<bool>();
+		Games.LoadingEnd += results.Add;
+		Games.Load();
+		Assert.Equal(new[] { false }, results);
+	}
+
 	[Theory]
 	[InlineData(ELanguage.en, "MENU_CONTINUE", "Continue")]
 	[InlineData(ELanguage.fr, "MENU_CONTINUE", "Continuer")]
@@ -356,14 +343,25 @@ public class MenuAndDataTests : IDisposable
 	[InlineData(ELanguage.en, "NOT_IN_SHEET", "")]
 	public void Localization_TextOfAKeyInTheChosenLanguage(ELanguage language, string key, string expected)
 	{
-		PlayerPreferences.Singleton.Language = language;
-		Add<DataLoader>(Obj("DataLoader"), "LocalizationGroup", new[] { new LocalizationGroup() }, "EditGameData", false);
-		var text = LocText(Obj("Title"), "Label", key);
+		Prefs.Language = language;
+		var text = Title(Obj("Title"), key);
 		text.Text.text = "as authored";
 		Wake();
 		Simulation.Steps(2);
 		Assert.Equal(expected, text.Text.text ?? "");
+		if (language != ELanguage.jp) Assert.Equal(expected, LocalizationManager.Singleton[key]);
 		NoErrors();
+	}
+
+	[Theory]
+	[InlineData("KEY;en\nA;x\n", "KEY,en|A,x")]
+	[InlineData("K;\"a;b\";\"say \"\"hi\"\"\"\r\nL;;\"two\nlines\"", "K,a;b,say \"hi\"|L,,two\nlines")]
+	[InlineData("K;v;", "K,v")]
+	public void LocalizationSheet_CellsKeepQuotedSemicolonsQuotesAndLineBreaks(string csv, string expected)
+	{
+		var reader = new fgCSVReader();
+		reader.Parse(csv);
+		Assert.Equal(expected, string.Join("|", reader.Lines.Select(line => string.Join(",", line))));
 	}
 
 	[Theory]
@@ -372,13 +370,12 @@ public class MenuAndDataTests : IDisposable
 	[InlineData(0.74f, 0.74f, "7")]
 	public void Preferences_VolumeStaysInBoundsAndShowsAsTheNearestStep(float set, float kept, string step)
 	{
-		PlayerPreferences.Singleton.SetVolume(PlayerPreferences.EVolumeType.Sound, set);
-		PlayerPreferences.Singleton.Save();
+		Prefs.SetVolume(Volume.Sound, set);
+		Prefs.Save();
 		Restart();
 		OpenMainScreen();
-		Press(KeyCode.DownArrow);
-		Press(KeyCode.Return);
-		Assert.Equal(kept, PlayerPreferences.Singleton.GetVolume(PlayerPreferences.EVolumeType.Sound, 1f));
+		Press(DownArrow, Return);
+		Assert.Equal(kept, Prefs.GetVolume(Volume.Sound, 1f));
 		Assert.Equal(step, Menu<MainScreenOptionsMenu>().SoundItem.ValueDisplay.text);
 	}
 
@@ -386,20 +383,13 @@ public class MenuAndDataTests : IDisposable
 	public void Preferences_VSyncTurnedOffIsAppliedAgainOnTheNextRun()
 	{
 		OpenMainScreen();
-		Press(KeyCode.DownArrow);
-		Press(KeyCode.Return);
-		var options = Menu<MainScreenOptionsMenu>();
-		for (int i = 0; i < 3; i++) Press(KeyCode.DownArrow);
-		Press(KeyCode.RightArrow);
+		Press(DownArrow, Return, DownArrow, DownArrow, DownArrow, RightArrow);
 		Assert.Equal(0, QualitySettings.vSyncCount);
-		Press(KeyCode.Backspace);
+		Press(Backspace);
 		Restart();
-
-		SceneManager.LoadScene("FirstScreen");
-		Until(() => Menu<MainScreenMainMenu>() && Menu<MainScreenMainMenu>().HasFocus, 300);
+		Boot();
 		Assert.Equal(0, QualitySettings.vSyncCount);
-		Press(KeyCode.DownArrow);
-		Press(KeyCode.Return);
+		Press(DownArrow, Return);
 		Assert.Equal("Off", Menu<MainScreenOptionsMenu>().VSyncItem.ValueDisplay.text);
 		NoErrors();
 	}
@@ -407,15 +397,15 @@ public class MenuAndDataTests : IDisposable
 	[Fact]
 	public void Preferences_ASavedSkinThatIsNoLongerAvailableFallsBackToTheRegularOne()
 	{
-		PlayerPreferences.Singleton.SpecialSkin = AegisDisplay.ESpecialSkin.Nightmare;
-		PlayerPreferences.Singleton.Save();
+		Prefs.SpecialSkin = AegisDisplay.ESpecialSkin.Nightmare;
+		Prefs.Save();
 		Restart();
-		PlayerPreferences.Singleton.Load();
-		Assert.Equal(AegisDisplay.ESpecialSkin.None, PlayerPreferences.Singleton.SpecialSkin);
+		Prefs.Load();
+		Assert.Equal(AegisDisplay.ESpecialSkin.None, Prefs.SpecialSkin);
 	}
 	#endregion
 
-	#region Frames and input
+	#region Frames, input and runs
 	static void NoErrors() { Assert.True(Simulation.Exceptions.Count == 0, string.Join("\n", Simulation.Exceptions)); }
 
 	static void Until(Func<bool> done, int maxFrames)
@@ -424,12 +414,16 @@ public class MenuAndDataTests : IDisposable
 		Assert.True(done(), "not reached in " + maxFrames + " frames");
 	}
 
-	static void Press(KeyCode key, int after = 40)
+	// Each key is pressed for a frame, then the menus get time for their fades.
+	static void Press(params KeyCode[] keys)
 	{
-		Input.SetKey(key, true);
-		Simulation.Step();
-		Input.SetKey(key, false);
-		Simulation.Steps(after);
+		foreach (var key in keys)
+		{
+			Input.SetKey(key, true);
+			Simulation.Step();
+			Input.SetKey(key, false);
+			Simulation.Steps(40);
+		}
 	}
 
 	// Runs what saves the slots and waits for the save's worker to end.
@@ -438,17 +432,28 @@ public class MenuAndDataTests : IDisposable
 		using (var done = new System.Threading.ManualResetEventSlim())
 		{
 			EventHandler<GameDataManager.SaveEventArgs> onEnd = (s, e) => { Assert.True(e.Success); done.Set(); };
-			GameDataManager.Singleton.SaveEnded += onEnd;
+			Games.SaveEnded += onEnd;
 			save();
 			Assert.True(done.Wait(5000), "the save did not end");
-			GameDataManager.Singleton.SaveEnded -= onEnd;
+			Games.SaveEnded -= onEnd;
 		}
 	}
 
-	T Menu<T>() where T : MainScreenAbstractMenu { return m_screen ? m_screen.Menus.OfType<T>().FirstOrDefault() : null; }
-	#endregion
+	void Boot()
+	{
+		SceneManager.LoadScene("FirstScreen");
+		Until(() => Menu<MainScreenMainMenu>() && Menu<MainScreenMainMenu>().HasFocus, 300);
+	}
 
-	#region A new run and the game's files
+	void OpenMainScreen()
+	{
+		SceneManager.LoadScene("MainScreen");
+		Until(() => Menu<MainScreenMainMenu>() && Menu<MainScreenMainMenu>().HasFocus, 120);
+	}
+
+	T Menu<T>() where T : MainScreenAbstractMenu { return m_screen ? m_screen.Menus.OfType<T>().FirstOrDefault() : null; }
+	MainScreenPlayMenuSlotsItem Slot(int index) { return (MainScreenPlayMenuSlotsItem)Menu<MainScreenPlayMenu>().Slots.Childs[index]; }
+
 	// A new run of the game: the engine forgets all but the files on disk; the game's static state starts again.
 	void Restart()
 	{
@@ -460,6 +465,7 @@ public class MenuAndDataTests : IDisposable
 		GameManager.TimeTrialEnabled = LevelSelectionMenu.Enabled = KaiScreen.Enabled = false;
 		typeof(LocalizationManager).GetField("s_singleton", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 		m_roots.Clear();
+		m_loaded.Clear();
 
 		ImportSheet(Sheet);
 		var sounds = Simulation.CreatePrefab("InterfaceSoundManager", typeof(InterfaceSoundManager));
@@ -477,12 +483,12 @@ public class MenuAndDataTests : IDisposable
 		SceneManager.RegisterScene("Loading", s => BuildLoading());
 		SceneManager.RegisterScene("SplashScreen", s =>
 		{
+			m_languageAtSplash = Prefs.Language;
 			Add<PlayMakerFSM>(Obj("Splash")).Fsm.AddState("Load", new Pankapu.Playmaker.LoadLevel { Level = "MainScreen" });
 			Wake();
 		});
 		SceneManager.RegisterScene("MainScreen", s => BuildMainScreen());
 		foreach (var name in new[] { "Credits", "C01_Intro", "BookMenu" }) SceneManager.RegisterScene(name, s => { });
-		m_loaded.Clear();
 	}
 
 	static void Clear(Type type)
@@ -492,7 +498,7 @@ public class MenuAndDataTests : IDisposable
 	}
 
 	// What the editor's import makes of the sheet: one GameLocalizationData per language, in Resources under "<language>/<group>".
-	static void ImportSheet(string csv, LocalizationGroup group = null)
+	static void ImportSheet(string csv)
 	{
 		var reader = new fgCSVReader();
 		reader.Parse(csv);
@@ -501,14 +507,8 @@ public class MenuAndDataTests : IDisposable
 		{
 			var data = ScriptableObject.CreateInstance<GameLocalizationData>();
 			data.FillTexts(reader.Lines.Skip(1).ToDictionary(row => row[0], row => row[column]));
-			Resources.Register(GameLocalizationData.GenerateResourcePath(Enum.Parse<ELanguage>(header[column]), group ?? new LocalizationGroup()), data);
+			Resources.Register(GameLocalizationData.GenerateResourcePath(Enum.Parse<ELanguage>(header[column]), new LocalizationGroup()), data);
 		}
-	}
-
-	void OpenMainScreen()
-	{
-		SceneManager.LoadScene("MainScreen");
-		Until(() => Menu<MainScreenMainMenu>() && Menu<MainScreenMainMenu>().HasFocus, 120);
 	}
 	#endregion
 
@@ -516,16 +516,14 @@ public class MenuAndDataTests : IDisposable
 	void BuildLoading()
 	{
 		var canvas = Obj("Canvas");
-		var bar = Add<Image>(Obj("Bar", canvas.transform));
-		bar.rectTransform.sizeDelta = new Vector2(400, 20);
-		Add<Loading>(Obj("Loading"), "Camera", Add<Camera>(Obj("Camera")), "Localization", Info("LOADING"), "LoadingBar", bar,
+		Add<Loading>(Obj("Loading"), "Camera", Add<Camera>(Obj("Camera")), "Localization", Info("LOADING"), "LoadingBar", Add<Image>(Obj("Bar", canvas.transform)),
 			"LoadingText", Add<Text>(Obj("Text", canvas.transform)));
 		Wake();
 	}
 
 	void BuildMainScreen()
 	{
-		Add<DataLoader>(Obj("DataLoader"), "LocalizationGroup", new[] { new LocalizationGroup() }, "EditGameData", false);
+		Loader();
 		var root = Obj("MainScreen");
 		var background = Add<Animator>(Obj("Background", root.transform));
 		Add<Clips>(background.gameObject);
@@ -538,7 +536,7 @@ public class MenuAndDataTests : IDisposable
 		var buttons = Obj("Buttons", play.transform);
 		Add<MainScreenPlayMenuButtons>(buttons, "PlayButtonText", LocText(buttons, "PlayText", ""), "StartKey", Info("MENU_NEW"),
 			"ContinueKey", Info("MENU_CONTINUE"), "Childs", Grid(Item<MenuElement>(buttons, "PlayButton"), Item<MenuElement>(buttons, "EraseButton")));
-		Set(play, "Slots", slots.GetComponent<MainScreenPlayMenuSlots>(), "Buttons", buttons.GetComponent<MainScreenPlayMenuButtons>(),
+		Set(play, "Childs", Grid(slots.GetComponent<MainScreenPlayMenuSlots>()), "Slots", slots.GetComponent<MainScreenPlayMenuSlots>(), "Buttons", buttons.GetComponent<MainScreenPlayMenuButtons>(),
 			"GameEnterEmitter", Add<StudioEventEmitter>(play.gameObject));
 
 		var options = Menu<MainScreenOptionsMenu>(root, Id.Options);
@@ -585,6 +583,9 @@ public class MenuAndDataTests : IDisposable
 			"NoQuest", Info("NO_QUEST"));
 	}
 
+	void Loader() { Add<DataLoader>(Obj("DataLoader"), "LocalizationGroup", new[] { new LocalizationGroup() }, "EditGameData", false); }
+	LocalizedUIText Title(GameObject root, string key) { Loader(); return LocText(root, "Label", key); }
+
 	LocalizedUIText LocText(GameObject parent, string name, string key)
 	{
 		var text = Add<Text>(Obj(name, parent.transform));
@@ -592,6 +593,7 @@ public class MenuAndDataTests : IDisposable
 	}
 
 	T Item<T>(GameObject parent, string name, params object[] fields) where T : MenuElement { return Add<T>(Obj(name, parent.transform), fields); }
+	static T Hidden<T>(T component) where T : Component { component.gameObject.SetActive(false); return component; }
 	static MenuContainer.ChildsArray Grid(params MenuElement[] items) { return new MenuContainer.ChildsArray { Rows = items.Length, Items = items }; }
 	static LocalizationInfo Info(string key) { return new LocalizationInfo { Group = new LocalizationGroup(), Key = key }; }
 	#endregion
@@ -606,11 +608,7 @@ public class MenuAndDataTests : IDisposable
 		return go;
 	}
 
-	void Wake()
-	{
-		foreach (var go in m_roots.ToArray()) go.SetActive(true);
-		m_roots.Clear();
-	}
+	void Wake() { m_roots.ForEach(go => go.SetActive(true)); m_roots.Clear(); }
 
 	static T Add<T>(GameObject go, params object[] fields) where T : Component { return Set(Fill(go.AddComponent<T>()), fields); }
 
@@ -648,36 +646,32 @@ public class MenuAndDataTests : IDisposable
 // the background's transition when "sub" changes; each clip sends its end message as its animation event does.
 sealed class Clips : MonoBehaviour
 {
-	const float Length = 0.25f;
-	Animator m_animator;
 	float m_fadeIn = -1, m_fadeOut = -1, m_transition = -1;
 	bool m_in, m_sub;
 
 	void OnEnable()
 	{
-		m_animator = GetComponent<Animator>();
-		m_animator.SetBool("in", m_in = true);
-		m_fadeIn = Length;
+		GetComponent<Animator>().SetBool("in", m_in = true);
+		m_fadeIn = 0.25f;
 		m_fadeOut = -1;
 	}
 
 	void Update()
 	{
-		if (m_in && !m_animator.GetBool("in")) m_fadeOut = Length;
-		if (m_sub != m_animator.GetBool("sub")) m_transition = Length;
-		m_in = m_animator.GetBool("in");
-		m_sub = m_animator.GetBool("sub");
-		if (Ends(ref m_fadeIn)) SendMessage("fadeInFinished", SendMessageOptions.DontRequireReceiver);
-		if (Ends(ref m_transition)) SendMessage("transitionFinished", SendMessageOptions.DontRequireReceiver);
-		if (Ends(ref m_fadeOut)) SendMessage("fadeOutFinished", SendMessageOptions.DontRequireReceiver);
+		var animator = GetComponent<Animator>();
+		if (m_in && !animator.GetBool("in")) m_fadeOut = 0.25f;
+		if (m_sub != animator.GetBool("sub")) m_transition = 0.25f;
+		m_in = animator.GetBool("in");
+		m_sub = animator.GetBool("sub");
+		End(ref m_fadeIn, "fadeInFinished");
+		End(ref m_transition, "transitionFinished");
+		End(ref m_fadeOut, "fadeOutFinished");
 	}
 
-	static bool Ends(ref float timer)
+	void End(ref float timer, string message)
 	{
-		if (timer < 0) return false;
-		timer -= Time.deltaTime;
-		if (timer >= 0) return false;
+		if (timer < 0 || (timer -= Time.deltaTime) >= 0) return;
 		timer = -1;
-		return true;
+		SendMessage(message, SendMessageOptions.DontRequireReceiver);
 	}
 }

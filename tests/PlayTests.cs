@@ -88,7 +88,9 @@ public class PlayTests
 			"PlatformLayers", (LayerMask)LayerMask.GetMask("Obstacle")), null });
 		Set(player, "Behaviour", Add<GravityActorMovementBehaviour>(go, "Actor", player, "GravityBehaviourSelector", selector));
 		var data = Fill(ScriptableObject.CreateInstance<SkeletonDataAsset>(), 0);
-		var skeleton = Add<SkeletonAnimation>(Obj("Body", go.transform), "skeletonDataAsset", data);
+		var bodyGo = Obj("Body", go.transform);
+		bodyGo.AddComponent<MeshRenderer>();
+		var skeleton = Add<SkeletonAnimation>(bodyGo, "skeletonDataAsset", data);
 		var aegises = new List<Aegis>();
 		foreach (var type in new[] { EAegisType.Bravery, EAegisType.Ardour })
 		{
@@ -130,9 +132,9 @@ public class PlayTests
 		Set(player, "AegisCollection", aegises.ToArray(), "AegisDisplayCollection", new AegisDisplay[0],
 			"CharacterBodyHitMask", (LayerMask)LayerMask.GetMask("CharacterBodyHit"));
 		Add<PlayerController>(go, "Target", player, "Behaviour", player.Behaviour);
-		Add<PlayerAnimator>(go, "Actor", player, "Skeletons", new[] { skeleton }, "BraveryBody", skeleton, "ArdourBody", skeleton,
-			"Behaviour", player.Behaviour, "_fxSpawnObject", Obj("SpawnFX", go.transform), "_fxDeathObject", Obj("DeathFX", go.transform),
-			"LifeStealPrefab", LifeSteal());
+		Wire(Add<PlayerAnimator>(go, "Actor", player, "Skeletons", new[] { skeleton }, "BraveryBody", skeleton, "ArdourBody", skeleton,
+			"Behaviour", player.Behaviour, "_fxSpawnObject", Fx<SpawnFX>(go, data), "_fxDeathObject", Fx<DeathFX>(go, data),
+			"LifeStealPrefab", LifeSteal()));
 		return player;
 	}
 	void BuildLoading()
@@ -142,6 +144,13 @@ public class PlayTests
 			"LoadingText", Add<UnityEngine.UI.Text>(Obj("Text")));
 		foreach (var go in m_roots) go.SetActive(true);
 		m_roots.Clear();
+	}
+
+	GameObject Fx<T>(GameObject owner, SkeletonDataAsset data) where T : Component
+	{
+		var go = Obj(typeof(T).Name, owner.transform, active: false);
+		Add<T>(go, "Skeleton", Add<SkeletonAnimation>(go, "skeletonDataAsset", data));
+		return go;
 	}
 
 	static PankapuLifeStealDisplay LifeSteal()
@@ -183,6 +192,18 @@ public class PlayTests
 				if (v != null) f.SetValue(target, v);
 			}
 		return target;
+	}
+
+	// The scene's effect objects a component points to and the test does not look at: empty inactive children.
+	T Wire<T>(T c) where T : Component
+	{
+		foreach (var f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+			if (f.GetValue(c) as UnityEngine.Object == null && (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract))
+			{
+				var go = Obj(f.Name, c.transform, active: f.FieldType == typeof(Transform));
+				f.SetValue(c, f.FieldType == typeof(GameObject) ? go : f.FieldType == typeof(Transform) ? go.transform : go.AddComponent(f.FieldType));
+			}
+		return c;
 	}
 
 	static T Set<T>(T target, params object[] fields)
@@ -306,10 +327,19 @@ public class PlayDebug : PlayTests
 			var prio = pr;
 			EventDispatcher.Singleton.addEventHandler(EEventType.AegisChangeStart, prio, a => log.Add(prio + " c=" + a.Event.IsCancelled));
 		}
-		bool ok = p.SelectAegis(EAegisType.Ardour);
-		log.Add("ok=" + ok + " ingame=" + p.IsInGame + " dizzy=" + p.IsDizzy + " unl=" + p.GetAegisByType(EAegisType.Ardour).IsUnlocked + " cur=" + p.CurrentAegisType);
-		ok = p.SelectAegis(EAegisType.Ardour);
-		log.Add("ok=" + ok);
+		foreach (var et in new[] { EEventType.LifePointsChange, EEventType.DespawnStart, EEventType.DespawnEnd, EEventType.LevelEnd, EEventType.LevelChange, EEventType.LevelStart, EEventType.SpawnStart, EEventType.SpawnEnd })
+		{
+			var ett = et;
+			EventDispatcher.Singleton.addEventHandler(et, EventDispatcher.EPriority.Condition, a => log.Add(Time.frameCount + " " + ett + " c=" + a.Event.IsCancelled + " scene=" + SceneManager.GetActiveScene().name));
+		}
+		var action = ActionPool<FeatureChangeAction>.GetAction();
+		action.Target = p; action.FeatureType = EFeatureType.LifePoints; action.Operation = EOperationType.Add; action.BaseModifier = -25; action.Reason = EFeatureChangeReason.Suicide;
+		action.Start();
+		log.Add("dead=" + p.IsDead + " life=" + p.CurrentLifePoints);
+		for (int k = 0; k < 600; k++) Simulation.Step(1f/60);
+		var np = Player.Singleton;
+		log.Add("same=" + (np == p) + " spawning=" + np.IsSpawning + " ingame=" + np.IsInGame + " fx=" + np.transform.Find("SpawnFX").gameObject.activeSelf + " mc=" + (GameManager.Singleton.MainCharacter == (IMainCharacter)np) + " ex=" + Simulation.Exceptions.Count);
+		log.Add("player=" + (Player.Singleton != null) + " scene=" + SceneManager.GetActiveScene().name + " fade=" + (CameraFade.Singleton ? CameraFade.Singleton.FadeValue : -1));
 		throw new Exception(string.Join("\n", log) + string.Join("\n", Simulation.Exceptions));
 	}
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using Pankapu;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class SceneryTests
@@ -84,6 +85,86 @@ public class SceneryTests
 		while (LocalizationManager.Singleton.ContainsData(group)) LocalizationManager.Singleton.RemoveData(group);
 		LocalizationManager.Singleton.AddData(group, data);
 		return new LocalizationInfo { Group = group, Key = key };
+	}
+
+	// The book menu scene: the book, its tabs and its pages (each page given as (page, tab)).
+	static void BookScene(params (BookMenuPage page, BookMenuPage.ETabIdentifier tab)[] pages)
+	{
+		SceneManager.RegisterScene("BookMenu", scene =>
+		{
+			var go = Obj("BookMenu");
+			go.SetActive(false);
+			Add<MenuCursor>(Obj("MenuCursor", go.transform));
+			Animator Anim(string name) => Add<Animator>(Obj(name, go.transform));
+			Spine.Unity.SkeletonGraphic Graphic(string name) => Add<Spine.Unity.SkeletonGraphic>(Obj(name, go.transform));
+			var tabs = new List<BookMenuTab>();
+			foreach (var (page, tab) in pages)
+			{
+				page.transform.SetParent(go.transform, false);
+				if (!tabs.Exists(t => t.TabIdentifier == tab)) tabs.Add(Add<BookMenuTab>(Obj("Tab" + tab, go.transform), "TabIdentifier", tab, "Animator", Anim("TabAnim")));
+			}
+			Add<BookMenu>(go, "Animator", Add<Animator>(go), "Camera", Obj("BookCamera", go.transform), "Background", Obj("Background", go.transform),
+				"Darken", Obj("Darken", go.transform), "MusicPlayer", Obj("MusicPlayer", go.transform), "BookBackground", Graphic("BookBackground"),
+				"PageContent", Graphic("PageContent"), "PageTurn", Graphic("PageTurn"), "PageTurnContent", Graphic("PageTurnContent"),
+				"SwitchPageLeftKeyboard", Anim("LeftKeyboard"), "SwitchPageLeftConsole", Anim("LeftConsole"), "SwitchPageRightKeyboard", Anim("RightKeyboard"),
+				"SwitchPageRightConsole", Anim("RightConsole"), "Back", Add<LocalizedUIText>(Obj("Back", go.transform), "Localization", new LocalizationInfo { Group = new LocalizationGroup(), Key = "BACK" }, "Text", Add<UnityEngine.UI.Text>(Obj("BackText", go.transform))),
+				"PopEventEmitter", Add<FMODUnity.StudioEventEmitter>(go), "PageEventEmitter", Add<FMODUnity.StudioEventEmitter>(Obj("PageSound", go.transform)),
+				"RTTCamera", Add<Camera>(Obj("RTTCamera", go.transform)), "TurnPageRTTCamera", Add<Camera>(Obj("TurnPageCamera", go.transform)),
+				"BookPageCanvas", Obj("BookPageCanvas", go.transform).transform, "Pages", Array.ConvertAll(pages, p => p.page), "Tabs", tabs.ToArray());
+			go.SetActive(true);
+		});
+	}
+
+	// A mytholith's details page, as the book holds it (inactive until shown).
+	static BookMenuMytholithDetailPage DetailPage(BookMenuPage.EIdentifier id = BookMenuPage.EIdentifier.MytholithsDetails)
+	{
+		var go = Obj("DetailPage");
+		go.SetActive(false);
+		return Add<BookMenuMytholithDetailPage>(go, "Identifier", id, "Display", Add<UnityEngine.UI.Image>(Obj("Display", go.transform)),
+			"Name", Add<UnityEngine.UI.Text>(Obj("Name", go.transform)), "Description", Add<UnityEngine.UI.Text>(Obj("Description", go.transform)),
+			"LeftPart", Obj("Left", go.transform), "RightPart", Obj("Right", go.transform));
+	}
+
+	// The hint panel of the game's interface (its container waits inactive for a hint).
+	static Hint HintPanel()
+	{
+		var go = Obj("HintPanel");
+		go.SetActive(false);
+		var container = Obj("Container", go.transform);
+		container.SetActive(false);
+		var sprites = new Sprite[4];
+		for (int i = 0; i < 4; i++) sprites[i] = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
+		var hint = Add<Hint>(go, "Container", Add<HintContainer>(container), "ContainerAnimator", Add<Animator>(container),
+			"Background", Add<UnityEngine.UI.Image>(Obj("Background", go.transform)), "Image", Add<UnityEngine.UI.Image>(Obj("Image", go.transform)),
+			"Title", Add<UnityEngine.UI.Text>(Obj("Title", go.transform)), "Text", Add<UnityEngine.UI.Text>(Obj("Text", go.transform)),
+			"Backgrounds", sprites, "TitleColors", new Color[4], "FadeInEmitter", Add<FMODUnity.StudioEventEmitter>(go));
+		go.SetActive(true);
+		return hint;
+	}
+
+	static HintData HintAsset(HintData.EColor color)
+	{
+		var data = ScriptableObject.CreateInstance<HintData>();
+		data.Color = color;
+		return data;
+	}
+
+	// What the hint panel's animator does: the fade-in clip ends, a key is pressed, the fade-out clip ends.
+	static void ReadHint(Hint panel)
+	{
+		panel.Container.SendMessage("FadeInEnd");
+		Press(KeyCode.Space);
+		Assert.True(panel.ContainerAnimator.GetBool("fadeOut"));
+		panel.Container.SendMessage("End");
+		Simulation.Step();
+	}
+
+	static void Press(KeyCode key)
+	{
+		Input.SetKey(key, true);
+		Simulation.Step();
+		Input.SetKey(key, false);
+		Simulation.Step();
 	}
 
 	// The level scene: game manager, dialog manager, a player and the main camera following it.
@@ -180,6 +261,180 @@ public class SceneryTests
 		dialog.Desactivate();
 		Simulation.Steps(40);
 		Assert.False(bubble.gameObject.activeSelf);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// Job 13: a scripted state opens the pause book on a mytholith's page (the game pauses, the book scene loads and the
+	// page shows the mytholith); pause closes the book once its fade-out is over and the game goes on.
+	[Fact]
+	public void Book_opens_on_the_mytholith_page_and_closes_on_pause()
+	{
+		var (cam, player) = Level();
+		Simulation.Steps(40);
+		var mytholith = ScriptableObject.CreateInstance<MytholithData>();
+		mytholith.ID = 7;
+		Text("MYTHOLITH_007_NAME", "Old tree");
+		BookScene((DetailPage(), BookMenuPage.ETabIdentifier.Mytholiths));
+		var fsm = Add<PlayMakerFSM>(Obj("Script"));
+		fsm.Fsm.AddState("Show", new Pankapu.Playmaker.OpenMytholithDetailsPage { Mytholith = mytholith });
+		Simulation.Steps(3);
+		var book = BookMenu.Singleton;
+		Assert.Equal(EPauseType.Pause, GameManager.Singleton.PauseEnabled);
+		var page = UnityEngine.Object.FindObjectOfType<BookMenuMytholithDetailPage>();
+		Assert.Equal("Old tree", page.Name.text);
+		book.SendMessage("FadeInFinished");
+		Press(KeyCode.Escape);
+		Assert.True(book.Animator.GetBool("out"));
+		book.SendMessage("FadeOutFinished");
+		Simulation.Steps(3);
+		Assert.Equal(EPauseType.None, GameManager.Singleton.PauseEnabled);
+		Assert.False(book);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// Hints opened together queue: one is shown at a time, the game stays paused until the last one is read, and the
+	// hint closed event comes once, at the end.
+	[Fact]
+	public void Hints_queue_and_the_pause_lasts_until_the_last_is_read()
+	{
+		Level();
+		var panel = HintPanel();
+		int closed = 0;
+		EventDispatcher.Singleton.addEventHandler(EEventType.HintClosed, EventDispatcher.EPriority.Indicator, a => closed++);
+		foreach (var color in new[] { HintData.EColor.Green, HintData.EColor.Grey })
+		{
+			var action = ActionPool<HintAction>.GetAction();
+			action.Hint = HintAsset(color);
+			action.Start();
+		}
+		Simulation.Step();
+		Assert.Same(panel.Backgrounds[1], panel.Background.sprite);
+		Assert.Equal(EPauseType.Hint, GameManager.Singleton.PauseEnabled);
+		ReadHint(panel);
+		Assert.Same(panel.Backgrounds[3], panel.Background.sprite);
+		Assert.Equal(EPauseType.Hint, GameManager.Singleton.PauseEnabled);
+		Assert.Equal(0, closed);
+		ReadHint(panel);
+		Assert.False(panel.Container.gameObject.activeSelf);
+		Assert.Equal(EPauseType.None, GameManager.Singleton.PauseEnabled);
+		Assert.Equal(1, closed);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// A cutscene's dialog or hint item pauses the cutscene until that dialog or hint is closed; it then plays on to its
+	// end and raises its finished event.
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void Cutscene_waits_for_its_dialog_or_hint_to_close(bool hint)
+	{
+		Level();
+		var panel = HintPanel();
+		var go = Obj("Cutscene");
+		var cutscene = Add<CinemaDirector.Cutscene>(go, "Duration", 1f);
+		if (hint) Add<CinemaDirector.Hint>(Obj("Hint", go.transform), "Firetime", 0.1f, "Data", HintAsset(HintData.EColor.Red));
+		else Add<CinemaDirector.Dialog>(Obj("Dialog", go.transform), "Firetime", 0.1f, "DialogID", new DialogID { Value = "DIALOG_01" });
+		bool finished = false;
+		cutscene.CutsceneFinished += (o, e) => finished = true;
+		cutscene.Play();
+		Simulation.Steps(120);
+		Assert.False(finished);
+		Assert.Equal(CinemaDirector.CutsceneState.Paused, cutscene.State);
+		if (hint) ReadHint(panel);
+		else EventDispatcher.Singleton.Dispatch(new DialogClosedEvent { DialogID = "DIALOG_01" });
+		Simulation.Steps(60);
+		Assert.True(finished);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// A scripted dialog state either finishes at once or, when told to wait, stays until the dialog is closed.
+	[Theory]
+	[InlineData(false, "After")]
+	[InlineData(true, "Dialog")]
+	public void Dialog_state_waits_for_the_close_only_when_asked(bool wait, string stateBeforeClose)
+	{
+		Level();
+		var opened = new List<string>();
+		EventDispatcher.Singleton.addEventHandler(EEventType.DialogOpen, EventDispatcher.EPriority.Indicator, a => opened.Add(((DialogOpenEvent)a.Event).DialogID));
+		var fsm = Add<PlayMakerFSM>(Obj("Script"));
+		fsm.Fsm.AddState("Dialog", new Pankapu.Playmaker.OpenDialog { DialogID = "DIALOG_02", Wait = wait }).AddTransition("FINISHED", "After");
+		fsm.Fsm.AddState("After");
+		Simulation.Steps(5);
+		Assert.Equal(new[] { "DIALOG_02" }, opened);
+		Assert.Equal(stateBeforeClose, fsm.ActiveStateName);
+		EventDispatcher.Singleton.Dispatch(new DialogClosedEvent { DialogID = "DIALOG_02" });
+		Simulation.Step();
+		Assert.Equal("After", fsm.ActiveStateName);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// Inside a camera zone the camera stops at the zone's left and right limits (the view's edge on the limit), unless a
+	// forced mode that ignores limits is on.
+	[Theory]
+	[InlineData(30f, false)]
+	[InlineData(-30f, false)]
+	[InlineData(30f, true)]
+	public void Camera_zone_limits_clamp_the_view(float playerX, bool forcedIgnoringLimits)
+	{
+		var (cam, player) = Level();
+		var go = Obj("Zone");
+		go.SetActive(false);
+		Add<BoxCollider2D>(go, "size", new Vector2(100, 100), "isTrigger", true);
+		Add<CameraZone>(go, "Camera", cam, "ChangeLeftLimit", true, "LeftLimits", new[] { Obj("Left", go.transform, -15).transform },
+			"ChangeRightLimit", true, "RightLimits", new[] { Obj("Right", go.transform, 15).transform });
+		go.SetActive(true);
+		Simulation.Steps(5);
+		if (forcedIgnoringLimits) cam.ForceMode(GameCamera.ECameraType.Centered, player.transform, Vector2.zero, true);
+		player.transform.position = new Vector3(playerX, 0, 0);
+		Simulation.Steps(120);
+		float halfWidth = cam.Camera.orthographicSize * cam.Camera.aspect;
+		if (forcedIgnoringLimits) Assert.True(cam.Position.x + halfWidth > 16);
+		else Assert.Equal(Mathf.Sign(playerX) * (15 - halfWidth), cam.Position.x, 1);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// A zoom zone eases the view in while the player is inside and back out once the player has left it.
+	[Fact]
+	public void Zoom_zone_zooms_in_while_inside_and_out_after_leaving()
+	{
+		var (cam, player) = Level();
+		var go = Obj("Zone");
+		go.SetActive(false);
+		Add<BoxCollider2D>(go, "size", new Vector2(10, 10), "isTrigger", true);
+		Add<CameraZone>(go, "Camera", cam, "ChangeZoom", true, "Zoom", 2f, "ZoomSpeed", 1f);
+		go.SetActive(true);
+		Simulation.Steps(90);
+		Assert.Equal(2.5f, cam.Camera.orthographicSize, 2);
+		player.transform.position = new Vector3(30, 0, 0);
+		Simulation.Steps(90);
+		Assert.Equal(5f, cam.Camera.orthographicSize, 2);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// At a cutscene's end its action hands the camera over as told (mode, fixed position) and drops the cutscene's
+	// forced zoom unless told to keep it.
+	[Theory]
+	[InlineData(true, 1f)]
+	[InlineData(false, 2f)]
+	public void Cutscene_end_sets_the_camera_and_drops_its_zoom_when_asked(bool dropZoom, float zoomAfter)
+	{
+		var (cam, player) = Level();
+		Simulation.Steps(40);
+		var go = Obj("Cutscene");
+		var cutscene = Add<CinemaDirector.Cutscene>(go, "Duration", 1f);
+		var group = Add<CinemaDirector.ActorTrackGroup>(Obj("CameraGroup", go.transform), "Actor", cam.transform);
+		Add<CinemaDirector.CameraZoom>(Obj("Zoom", group.transform), "Firetime", 0.1f, "Duration", 0.5f, "Zoom", 2f);
+		var action = new CutSceneAction { Cutscene = cutscene, CameraEndInfoEnabled = true, DisableForcedZoomAtEnd = dropZoom,
+			CameraEndInfo = new CutSceneAction.CameraInfo { Mode = GameCamera.ECameraType.Fixed, FixedPosition = new Vector2(4, 5) } };
+		action.Start();
+		Simulation.Steps(50);
+		Assert.Equal(2f, cam.AppliedZoom);
+		Simulation.Steps(20);
+		Assert.False(action.IsRunning);
+		Assert.Equal(zoomAfter, cam.AppliedZoom);
+		Assert.Equal(GameCamera.ECameraType.Fixed, cam.CameraType);
+		Assert.Equal(new Vector2(4, 5), cam.FixedPosition);
+		Assert.Equal(EPauseType.None, GameManager.Singleton.PauseEnabled);
 		Assert.Empty(Simulation.Exceptions);
 	}
 }

@@ -255,6 +255,32 @@ public class WorldTests
 		Assert.Empty(Simulation.Exceptions);
 	}
 
+	[Fact]
+	public void Breaking_platform_breaks_under_the_player_drops_it_and_comes_back()
+	{
+		BreakingPlatform platform = null;
+		Level(() =>
+		{
+			var go = Obj("BreakingPlatform", x: 10, y: 3, layer: "Obstacle");
+			platform = Add<BreakingPlatform>(go, "Collider", Box(go, 4, 1, -0.5f, false), "BreakTimer", 1f, "RespawnTimer", 2f);
+		});
+		Steps(60);
+		m_player.ClearGround();
+		m_player.Position = new Vector3(10, 5, 0);
+		for (int i = 0; i < 60 && !m_player.IsGrounded; i++) Steps(1);
+		Assert.Equal(platform.gameObject, m_player.Ground);
+		Assert.InRange(m_player.Position.y, 2.99f, 3.01f);
+		Steps(55);
+		Assert.True(platform.Collider.enabled);
+		Steps(10);
+		Assert.False(platform.Collider.enabled);
+		Steps(60);
+		Assert.InRange(m_player.Position.y, -0.01f, 0.01f);
+		Steps(90);
+		Assert.True(platform.Collider.enabled);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
 	// What a hitting weapon does to what it touches (HittingWeapon's hit condition): damage, then dizziness.
 	static void Hit(Actor source, Actor target, int damage, bool dizzy = true)
 	{

@@ -68,7 +68,9 @@ namespace UnityEngine
 		// For tests: destroys every object (assets too), forgets registered scenes and resources, input, time and prefs in memory.
 		public static void Reset()
 		{
-			foreach (var go in s_objects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
+			// Newest first, as a teardown unwinds; objects that scripts create while being destroyed go too.
+			for (int round = 0; round < 4 && s_objects.Exists(go => !go.m_destroyed); round++)
+				for (int i = s_objects.Count - 1; i >= 0; i--) if (i < s_objects.Count && s_objects[i].transform.parent == null) DestroyNow(s_objects[i]);
 			foreach (var so in s_scriptables.ToArray()) DestroyNow(so);
 			s_objects.Clear();
 			s_behaviours.Clear();

@@ -145,6 +145,7 @@ namespace UnityEngine.SceneManagement
 			var scene = new Scene(info.Handle);
 			foreach (var root in scene.GetRootGameObjects()) Simulation.DestroyNow(root);
 			info.Loaded = false;
+			sceneUnloaded?.Invoke(scene); // the name is still known here, as in the engine
 			s_scenes.Remove(info);
 			if (s_active == info)
 			{
@@ -152,7 +153,6 @@ namespace UnityEngine.SceneManagement
 				var next = s_scenes.Find(s => s.Loaded);
 				if (next != null) SetActiveScene(new Scene(next.Handle));
 			}
-			sceneUnloaded?.Invoke(scene);
 		}
 
 		private static SceneInfo Create(string name)
