@@ -6,7 +6,8 @@ namespace Pankapu
 	public enum ELevelEndType
 	{
 		Normal,
-		EndLevel,
+		// The same end as Normal: GameManager picks the next scene on EndLevel, GameDataManager and HUD commit on Normal.
+		EndLevel = Normal,
 		EndPartLevel,
 		Completed,
 	}

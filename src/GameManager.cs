@@ -509,10 +509,10 @@ namespace Pankapu
 				{
 				case ELevelEndReason.Death:
 				{
-					// On death the same scene reloads, starting at the entry point carried by the
-					// event.
+					// On death the same scene reloads, starting at the last checkpoint reached
+					// (the entry point carried by the event when none was).
 					NextScene = SceneManager.GetActiveScene().name;
-					EntryPoint = levelEndEvent.EntryPoint;
+					EntryPoint = LastCheckPoint ? LastCheckPoint.Index : levelEndEvent.EntryPoint;
 				}
 				break;
 				case ELevelEndReason.EndReached:

@@ -30,6 +30,7 @@ public class ExtrasTests : IDisposable
 		var order = ScriptableObject.CreateInstance<MainQuestOrder>();
 		order.Order = new[] { ScriptableObject.CreateInstance<QuestData>() };
 		Resources.Register("MainQuestOrder", order);
+		Resources.Register("GameDataVarsList", ScriptableObject.CreateInstance<GameDataVarList>());
 		GameDataManager.Singleton.StartGame(0);
 	}
 
@@ -123,13 +124,12 @@ public class ExtrasTests : IDisposable
 		SpaceChii ship = null;
 		OpenLevel(more: () => ship = BuildShip());
 		Simulation.Steps(120);
-		foreach (var e in Simulation.Exceptions) Console.WriteLine("EXC " + e);
-		Console.WriteLine("EXC state " + ship.IsInGame + " " + ship.CurrentLifePoints + " " + ship.CurrentActionPoints);
 		Assert.True(ship.IsInGame);
-		int life = ship.CurrentLifePoints, points = ship.CurrentActionPoints;
+		Change(ship, EFeatureType.ActionPoints, EOperationType.Set, 100, EFeatureChangeReason.Undefined);
+		int life = ship.CurrentLifePoints;
 
 		Shoot(ship, EAegisType.Bravery);
-		Assert.Equal((life, points + 25), (ship.CurrentLifePoints, ship.CurrentActionPoints));
+		Assert.Equal((life, 125), (ship.CurrentLifePoints, ship.CurrentActionPoints));
 		Shoot(ship, EAegisType.Faith);
 		Assert.Equal(life - 50, ship.CurrentLifePoints);
 		Assert.Empty(Simulation.Exceptions);
@@ -271,22 +271,34 @@ public class ExtrasTests : IDisposable
 		Assert.Equal(unlocked ? 1 : 0, GameDataManager.Singleton.CurrentData.CaughtMytholiths.Count);
 	}
 
-	// End of episode: without the episode and overlay the buy text shows and the store entry is hidden, Back alone remains.
+	// End of episode: without the episode the buy text shows; without the overlay the store entry goes and Back leads home.
 	[Fact]
-	public void EndEpisode_NotOwnedShowsBuyTextAndHidesTheStore()
+	public void EndEpisode_NotOwnedShowsBuyTextAndOnlyBackRemains()
 	{
-		var buy = new LocalizationInfo { Key = "BUY" };
-		var go = new GameObject("EndEpisode");
-		go.SetActive(false);
-		var screen = go.AddComponent<EndEpisode01Screen>();
-		screen.BuyKey = buy;
-		screen.AlreadyBoughtKey = new LocalizationInfo { Key = "BOUGHT" };
-		screen.Text = new GameObject("Text").AddComponent<LocalizedUIText>();
-		screen.Text.Text = screen.Text.gameObject.AddComponent<Text>();
-		screen.Text.Localization = new LocalizationInfo();
-		go.SetActive(true);
-		Simulation.Step();
+		SceneManager.RegisterScene("Loading", s => { });
+		var buy = new LocalizationInfo { Group = new LocalizationGroup(), Key = "BUY" };
+		var screen = Make<EndEpisode01Screen>("EndEpisode", e =>
+		{
+			e.BuyKey = buy;
+			e.AlreadyBoughtKey = new LocalizationInfo { Group = new LocalizationGroup(), Key = "BOUGHT" };
+			e.Text = e.gameObject.AddComponent<LocalizedUIText>();
+			e.Text.Text = e.gameObject.AddComponent<Text>();
+			e.Text.Localization = new LocalizationInfo { Group = new LocalizationGroup() };
+		});
+		Make<MenuCursor>("MenuCursor");
+		var menu = Make<EndEpisode01Menu>("Menu", m =>
+		{
+			m.Store = Make<MenuElement>("Store", e => e.CursorInfo = new MenuElement.CursorInfoData());
+			m.Back = Make<MenuElement>("Back", e => e.CursorInfo = new MenuElement.CursorInfoData());
+			m.CursorInfo = new MenuElement.CursorInfoData();
+			m.Childs = new MenuContainer.ChildsArray { Rows = 2, Items = new[] { m.Store, m.Back } };
+		});
+		Simulation.Steps(30);
 		Assert.Same(buy, screen.Text.Localization);
+		Assert.False(menu.Store.gameObject.activeSelf);
+		Assert.Empty(Simulation.Exceptions);
+		Press(KeyCode.Return);
+		Assert.Equal("Loading", SceneManager.GetActiveScene().name);
 	}
 	#endregion
 
@@ -312,8 +324,12 @@ public class ExtrasTests : IDisposable
 		var go = new GameObject("SpaceChii");
 		go.SetActive(false);
 		var ship = go.AddComponent<SpaceChii>();
-		var fx = Simulation.CreatePrefab("AbsorbFX", typeof(SkeletonAnimationAutoDisable));
+		var fx = Simulation.CreatePrefab("AbsorbFX", typeof(SkeletonAnimationAutoDisable), typeof(Spine.Unity.SkeletonAnimation));
 		ship.AbsorbFX = fx.GetComponent<SkeletonAnimationAutoDisable>();
+		ship.AbsorbFX.Animation = fx.GetComponent<Spine.Unity.SkeletonAnimation>();
+		ship.BodyHitColliders = ship.WeaponHitColliders = new ActorCollider[0];
+		ship.Behaviour = go.AddComponent<FlyingActorBehaviour>();
+		ship.Behaviour.Actor = ship;
 		ship.AbsorbFXContainer = go.transform;
 		var body = new GameObject("Body").AddComponent<Spine.Unity.SkeletonAnimation>();
 		body.skeletonDataAsset = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
@@ -321,6 +337,8 @@ public class ExtrasTests : IDisposable
 		var animator = go.AddComponent<SpaceChiiAnimator>();
 		animator.Actor = ship;
 		animator.Skeletons = new[] { body };
+		animator.Behaviour = (FlyingActorBehaviour)ship.Behaviour;
+		animator.ReactorTrailRenderer = go.AddComponent<TrailRenderer>();
 		animator.ShootFxPrefab = Simulation.CreatePrefab("ShootFX", typeof(SpaceChiiShootFX)).GetComponent<SpaceChiiShootFX>();
 		ship.Animator = animator;
 		game.Target = go.transform;
@@ -334,15 +352,21 @@ public class ExtrasTests : IDisposable
 		var go = new GameObject("Shot");
 		go.SetActive(false);
 		var shot = go.AddComponent<ShmupProjectile>();
+		shot.NeutralBody = shot.FaithBody = shot.BraveryBody = new GameObject("Body");
 		shot.Aegis = aegis;
-		var hit = ActionPool<FeatureChangeAction>.GetAction();
-		hit.Target = ship;
-		hit.FeatureType = EFeatureType.LifePoints;
-		hit.Operation = EOperationType.Add;
-		hit.BaseModifier = -50;
-		hit.Reason = EFeatureChangeReason.AttackHit;
-		hit.Weapon = shot;
-		hit.Start();
+		Change(ship, EFeatureType.LifePoints, EOperationType.Add, -50, EFeatureChangeReason.AttackHit, shot);
+	}
+
+	static void Change(Actor target, EFeatureType feature, EOperationType operation, float value, EFeatureChangeReason reason, AbstractWeapon weapon = null)
+	{
+		var change = ActionPool<FeatureChangeAction>.GetAction();
+		change.Target = target;
+		change.FeatureType = feature;
+		change.Operation = operation;
+		change.BaseModifier = value;
+		change.Reason = reason;
+		change.Weapon = weapon;
+		change.Start();
 	}
 
 	static void StartTrial(int cap = 300)
@@ -398,9 +422,7 @@ public class ExtrasTests : IDisposable
 	// A mytholith (ID 7) whose unlock condition is KILLS >= count, KILLS being a stat game variable.
 	static void KillsMytholith(int count)
 	{
-		var vars = ScriptableObject.CreateInstance<GameDataVarList>();
-		vars.Items.Add("KILLS", new GameDataVarList.Var { Type = GameDataVarList.Var.EType.Int, IsStat = true });
-		Resources.Register("GameDataVarsList", vars);
+		GameDataVarList.Singleton.Items.Add("KILLS", new GameDataVarList.Var { Type = GameDataVarList.Var.EType.Int, IsStat = true });
 		var mytholith = ScriptableObject.CreateInstance<MytholithData>();
 		mytholith.ID = 7;
 		mytholith.UnlockConditions = new DataConditionGroup { Conditions = new[] { new DataCondition {

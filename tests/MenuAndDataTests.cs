@@ -89,7 +89,7 @@ public class MenuAndDataTests : IDisposable
 	public void SaveSlots_ContinueLoadsTheSavedProgressOfTheChosenSlot()
 	{
 		var saved = Games.CreateGame(1);
-		saved.Time = 3661;
+		saved.Time = 90061;
 		saved.UnlockLevel(1, 2);
 		SaveGames(Games.Save);
 		Restart();
@@ -97,7 +97,7 @@ public class MenuAndDataTests : IDisposable
 		Press(Return);
 		var play = Menu<MainScreenPlayMenu>();
 		Assert.True(play.Slots.HasFocus && Slot(0).IsSelected && Slot(0).NewGame.activeSelf && !Slot(1).NewGame.activeSelf);
-		Assert.Equal("01:01:01", Slot(1).Time.text);
+		Assert.Equal("25:01:01", Slot(1).Time.text);
 		Assert.Equal(3, Slot(1).Life.LifeOrbs.Count(o => o.gameObject.activeSelf));
 
 		Press(DownArrow, Return);
@@ -105,7 +105,7 @@ public class MenuAndDataTests : IDisposable
 		Assert.Equal("Continue", play.Buttons.PlayButtonText.Text.text);
 		Press(Return);
 		Until(() => SceneManager.GetActiveScene().name == "BookMenu", 120);
-		Assert.Equal((1, 3661u), (Games.CurrentDataIndex, Games.CurrentData.Time));
+		Assert.Equal((1, 90061u), (Games.CurrentDataIndex, Games.CurrentData.Time));
 		Assert.True(Games.CurrentData.HasUnlockedLevel(1, 2) && BookMenu.FromSave);
 		NoErrors();
 	}

@@ -133,7 +133,7 @@ public class PlayTests
 			"CharacterBodyHitMask", (LayerMask)LayerMask.GetMask("CharacterBodyHit"));
 		Add<PlayerController>(go, "Target", player, "Behaviour", player.Behaviour);
 		Wire(Add<PlayerAnimator>(go, "Actor", player, "Skeletons", new[] { skeleton }, "BraveryBody", skeleton, "ArdourBody", skeleton,
-			"Behaviour", player.Behaviour, "_fxSpawnObject", Fx<SpawnFX>(go, data), "_fxDeathObject", Fx<DeathFX>(go, data),
+			"Behaviour", player.Behaviour, "Spawns", new[] { new ActorAnimator.SpawnType { ID = "Respawn" } }, "_fxSpawnObject", Fx<SpawnFX>(go, data), "_fxDeathObject", Fx<DeathFX>(go, data),
 			"LifeStealPrefab", LifeSteal()));
 		return player;
 	}
@@ -143,6 +143,24 @@ public class PlayTests
 		Add<Loading>(Obj("Loading"), "Camera", Add<Camera>(Obj("LoadingCamera")), "Localization", Fill(new LocalizationInfo(), 0), "LoadingBar", bar,
 			"LoadingText", Add<UnityEngine.UI.Text>(Obj("Text")));
 		foreach (var go in m_roots) go.SetActive(true);
+		m_roots.Clear();
+	}
+
+	// The book menu scene opened by a pause, without its pages.
+	void BuildBookMenu()
+	{
+		Add<MenuCursor>(Obj("MenuCursor"));
+		var go = Obj("BookMenu");
+		Animator Anim(string name) => Add<Animator>(Obj(name, go.transform));
+		SkeletonGraphic Graphic(string name) => Add<SkeletonGraphic>(Obj(name, go.transform));
+		var back = Add<LocalizedUIText>(Obj("Back", go.transform), "Text", Add<UnityEngine.UI.Text>(Obj("BackText", go.transform)));
+		Add<BookMenu>(go, "Animator", Add<Animator>(go), "Camera", Obj("BookCamera", go.transform), "Background", Obj("Background", go.transform),
+			"Darken", Obj("Darken", go.transform), "MusicPlayer", Obj("MusicPlayer", go.transform), "BookBackground", Graphic("BookBackground"),
+			"PageContent", Graphic("PageContent"), "PageTurn", Graphic("PageTurn"), "PageTurnContent", Graphic("PageTurnContent"),
+			"SwitchPageLeftKeyboard", Anim("LeftKeyboard"), "SwitchPageLeftConsole", Anim("LeftConsole"), "SwitchPageRightKeyboard", Anim("RightKeyboard"),
+			"SwitchPageRightConsole", Anim("RightConsole"), "Back", back, "PopEventEmitter", Add<FMODUnity.StudioEventEmitter>(go),
+			"PageEventEmitter", Add<FMODUnity.StudioEventEmitter>(Obj("PageSound", go.transform)));
+		foreach (var root in m_roots) root.SetActive(true);
 		m_roots.Clear();
 	}
 
@@ -251,7 +269,7 @@ public class PlayTests
 	#endregion
 
 	// Job 6: the level starts at the entry checkpoint; walking through the next checkpoint activates it; after a death
-	// the level reloads and the player respawns with full life.
+	// the level reloads and the player respawns at that checkpoint with full life.
 	[Fact]
 	public void LevelStartCheckpointDeathAndRespawn()
 	{
@@ -270,6 +288,7 @@ public class PlayTests
 		Until(() => m_player != dead && m_player.IsInGame, 900);
 		Assert.True(m_player != dead && m_player.IsInGame, "respawned");
 		Assert.Equal(Scene, SceneManager.GetActiveScene().name);
+		Assert.Equal(-2f, m_player.Position.x, 2);
 		Assert.Equal(m_player.TotalLifePoints, m_player.CurrentLifePoints);
 		Assert.Empty(Simulation.Exceptions);
 	}
@@ -312,34 +331,227 @@ public class PlayTests
 		Assert.False(m_player.IsChangingAegis);
 		Assert.Empty(Simulation.Exceptions);
 	}
-}
-public class PlayDebug : PlayTests
-{
+
+	// Issue check: the level start the camera sends reaches GameManager's Modifier (checkpoint choice), Indicator
+	// (entry point, level started) and Condition (spawn) handlers in that order.
 	[Fact]
-	public void Dbg()
+	public void LevelStartReachesGameManagerHandlersInPriorityOrder()
 	{
-		var t = typeof(PlayTests);
-		t.GetMethod("StartLevel", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(this, new object[] { null });
-		var p = Player.Singleton;
-		var log = new List<string>();
-		foreach (EventDispatcher.EPriority pr in Enum.GetValues(typeof(EventDispatcher.EPriority)))
+		GameManager.ForcedEntryPoint = 1;
+		var seen = new List<string>();
+		PankapuEventHandler probe = args =>
 		{
-			var prio = pr;
-			EventDispatcher.Singleton.addEventHandler(EEventType.AegisChangeStart, prio, a => log.Add(prio + " c=" + a.Event.IsCancelled));
-		}
-		foreach (var et in new[] { EEventType.LifePointsChange, EEventType.DespawnStart, EEventType.DespawnEnd, EEventType.LevelEnd, EEventType.LevelChange, EEventType.LevelStart, EEventType.SpawnStart, EEventType.SpawnEnd })
+			var e = (LevelStartEvent)args.Event;
+			seen.Add(args.Priority + ":" + (e.Checkpoint ? e.Checkpoint.Index : -1) + "," + m_manager.EntryPoint + "," + m_manager.LevelHasStarted + "," + m_player.HasSpawned);
+		};
+		EventDispatcher.Singleton.addEventHandler(EEventType.LevelStart, EventDispatcher.EPriority.Validator, probe);
+		EventDispatcher.Singleton.addEventHandler(EEventType.LevelStart, EventDispatcher.EPriority.Display, probe);
+		try { StartLevel(); }
+		finally
 		{
-			var ett = et;
-			EventDispatcher.Singleton.addEventHandler(et, EventDispatcher.EPriority.Condition, a => log.Add(Time.frameCount + " " + ett + " c=" + a.Event.IsCancelled + " scene=" + SceneManager.GetActiveScene().name));
+			EventDispatcher.Singleton.removeEventHandler(EEventType.LevelStart, EventDispatcher.EPriority.Validator, probe);
+			EventDispatcher.Singleton.removeEventHandler(EEventType.LevelStart, EventDispatcher.EPriority.Display, probe);
 		}
-		var action = ActionPool<FeatureChangeAction>.GetAction();
-		action.Target = p; action.FeatureType = EFeatureType.LifePoints; action.Operation = EOperationType.Add; action.BaseModifier = -25; action.Reason = EFeatureChangeReason.Suicide;
-		action.Start();
-		log.Add("dead=" + p.IsDead + " life=" + p.CurrentLifePoints);
-		for (int k = 0; k < 600; k++) Simulation.Step(1f/60);
-		var np = Player.Singleton;
-		log.Add("same=" + (np == p) + " spawning=" + np.IsSpawning + " ingame=" + np.IsInGame + " fx=" + np.transform.Find("SpawnFX").gameObject.activeSelf + " mc=" + (GameManager.Singleton.MainCharacter == (IMainCharacter)np) + " ex=" + Simulation.Exceptions.Count);
-		log.Add("player=" + (Player.Singleton != null) + " scene=" + SceneManager.GetActiveScene().name + " fade=" + (CameraFade.Singleton ? CameraFade.Singleton.FadeValue : -1));
-		throw new Exception(string.Join("\n", log) + string.Join("\n", Simulation.Exceptions));
+		Assert.Equal(new[] { "Validator:1,1,False,False", "Display:1,1,True,False" }, seen);
+		Assert.True(m_player.HasSpawned);
+		Assert.Equal(-2f, m_player.Position.x, 2);
+	}
+
+	// Issue check: the pause key (interface input) starts a pause that opens the book menu; the menu's closing ends it.
+	[Fact]
+	public void PauseInputStartsPauseThatBookMenuEnds()
+	{
+		SceneManager.RegisterScene("BookMenu", s => BuildBookMenu());
+		StartLevel();
+		Hold(KeyCode.Escape, 1);
+		Steps(2);
+		Assert.Equal(EPauseType.Pause, m_manager.PauseEnabled);
+		Assert.False(m_player.IsPlaying);
+		var menu = UnityEngine.Object.FindObjectOfType<BookMenu>();
+		Assert.NotNull(menu);
+		menu.FadeInFinished();
+		Hold(KeyCode.Escape, 1);
+		Assert.Equal(EPauseType.Pause, m_manager.PauseEnabled);
+		menu.SendMessage("FadeOutFinished");
+		Steps(2);
+		Assert.Equal(EPauseType.None, m_manager.PauseEnabled);
+		Assert.True(m_player.IsPlaying);
+		Steps(2);
+		Assert.False(UnityEngine.Object.FindObjectOfType<BookMenu>());
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// Job 6: the end of a part loads the next part's scene and starts it at the end's entry point.
+	[Fact]
+	public void PartEndLoadsNextPartAtItsEntryPoint()
+	{
+		Resources.Register("SceneData", Asset<SceneData>());
+		SceneManager.RegisterScene("C01_L01_P02", s => BuildLevel(null));
+		StartLevel();
+		var first = m_player;
+		var end = ActionPool<LevelEndAction>.GetAction();
+		end.EndReason = ELevelEndReason.EndReached;
+		end.EndType = ELevelEndType.EndPartLevel;
+		end.NextPart = 2;
+		end.EntryPoint = 1;
+		end.Start();
+		Until(() => m_player != first && m_player.IsInGame, 600);
+		Assert.Equal("C01_L01_P02", SceneManager.GetActiveScene().name);
+		Assert.Equal(2, m_manager.Part);
+		Assert.Equal(-2f, m_player.Position.x, 2);
+		Assert.True(GameDataManager.Singleton.CurrentData.HasVisitedLevel(1, 1, 1));
+	}
+
+	// Job 6: a level unlock is kept in the game data; the level's end records the level as the current one and opens the map.
+	[Fact]
+	public void LevelEndRecordsProgressAndOpensMap()
+	{
+		SceneManager.RegisterScene("BookMenu", s => BuildBookMenu());
+		StartLevel();
+		new LevelUnlockAction { Chapter = 1, Level = 2 }.Start();
+		var end = ActionPool<LevelEndAction>.GetAction();
+		end.EndReason = ELevelEndReason.EndReached;
+		end.Start();
+		Until(() => SceneManager.GetActiveScene().name == "BookMenu", 300);
+		Assert.Equal("BookMenu", SceneManager.GetActiveScene().name);
+		var data = GameDataManager.Singleton.CurrentData;
+		Assert.True(data.HasUnlockedLevel(1, 2));
+		data.GetCurrentLevel(out int chapter, out int level);
+		Assert.Equal((1, 1), (chapter, level));
+	}
+
+	// Which checkpoint the level starts at: the one matching the entry point the previous level's end forced, else the default one.
+	[Theory]
+	[InlineData(-1, -6f)]
+	[InlineData(1, -2f)]
+	[InlineData(7, -6f)]
+	public void LevelStartPicksEntryCheckpointElseDefault(int forcedEntryPoint, float x)
+	{
+		GameManager.ForcedEntryPoint = forcedEntryPoint;
+		StartLevel();
+		Assert.Equal(x, m_player.Position.x, 2);
+		Assert.Equal(x == -6f ? 0 : 1, m_manager.EntryPoint);
+	}
+
+	// Life and action points stay within their bounds: life at most 300, in units of 25; action points at most 200, and
+	// spending more than there are is refused.
+	[Theory]
+	[InlineData(EFeatureType.LifePoints, EOperationType.Add, -100, 200)]
+	[InlineData(EFeatureType.LifePoints, EOperationType.Add, -30, 250)]
+	[InlineData(EFeatureType.LifePoints, EOperationType.Add, 500, 300)]
+	[InlineData(EFeatureType.LifePoints, EOperationType.Set, 1000, 300)]
+	[InlineData(EFeatureType.ActionPoints, EOperationType.Add, -250, 200)]
+	[InlineData(EFeatureType.ActionPoints, EOperationType.Add, 50, 200)]
+	[InlineData(EFeatureType.ActionPoints, EOperationType.AddPercentRelativeToMaxValue, -25, 150)]
+	public void FeatureChangesStayWithinBounds(EFeatureType type, EOperationType op, float value, int expected)
+	{
+		StartLevel();
+		Assert.Equal((300, 200), (m_player.CurrentLifePoints, m_player.CurrentActionPoints));
+		Change(type, op, value, EFeatureChangeReason.Undefined);
+		Assert.Equal(expected, type == EFeatureType.LifePoints ? m_player.CurrentLifePoints : m_player.CurrentActionPoints);
+	}
+
+	// A hit makes the player invulnerable for InvulnerabilityAfterHitDuration: a second hit then takes nothing, one after it does.
+	[Fact]
+	public void HitGivesInvulnerabilityForItsDuration()
+	{
+		StartLevel();
+		Change(EFeatureType.LifePoints, EOperationType.Add, -50);
+		Assert.Equal(250, m_player.CurrentLifePoints);
+		Steps(30);
+		Change(EFeatureType.LifePoints, EOperationType.Add, -50);
+		Assert.Equal(250, m_player.CurrentLifePoints);
+		Steps(40);
+		Change(EFeatureType.LifePoints, EOperationType.Add, -50);
+		Assert.Equal(200, m_player.CurrentLifePoints);
+	}
+
+	// An aegis change is refused for the current aegis or a locked one, accepted for another unlocked one.
+	[Theory]
+	[InlineData(EAegisType.Bravery, true, false)]
+	[InlineData(EAegisType.Ardour, true, true)]
+	[InlineData(EAegisType.Ardour, false, false)]
+	public void AegisChangeValidation(EAegisType target, bool ardourUnlocked, bool accepted)
+	{
+		StartLevel(p => p.GetComponent<Player>().AegisCollection[1].StartUnlocked = ardourUnlocked);
+		Assert.Equal(accepted, m_player.SelectAegis(target));
+		Steps(30);
+		Assert.Equal(accepted ? target : EAegisType.Bravery, m_player.CurrentAegisType);
+	}
+
+	// Pauses of different kinds stack as flags: ending one leaves the other on; the pause key is refused while any is on.
+	[Theory]
+	[InlineData(EPauseType.Dialog, EPauseType.CutScene)]
+	[InlineData(EPauseType.CutScene, EPauseType.Hint)]
+	public void PausesStackByType(EPauseType first, EPauseType second)
+	{
+		StartLevel();
+		var a = new PauseAction { PauseType = first };
+		var b = new PauseAction { PauseType = second };
+		a.Start();
+		b.Start();
+		Assert.Equal(first | second, m_manager.PauseEnabled);
+		Hold(KeyCode.Escape, 1);
+		Assert.Equal(first | second, m_manager.PauseEnabled);
+		a.Stop();
+		Assert.Equal(second, m_manager.PauseEnabled);
+		b.Stop();
+		Assert.Equal(EPauseType.None, m_manager.PauseEnabled);
+		Assert.True(m_player.IsPlaying);
+	}
+
+	// Combos: an attack pressed in the open combo window chains into the next step, up to MaxCombo (3) steps.
+	[Fact]
+	public void AttacksChainIntoCombosUpToMaxCombo()
+	{
+		StartLevel(p =>
+		{
+			var data = p.Find("Body").GetComponent<SkeletonAnimation>().skeletonDataAsset.GetSkeletonData(true);
+			for (int i = 1; i <= 3; i++) data.AddAnimation("OK_attack_0" + i, 0.5f, new[] { new Spine.Event(0.2f, new Spine.EventData("comboStart")) });
+		});
+		var sword = m_player.CurrentAegis.BaseWeapon;
+		var steps = new List<int>();
+		for (int i = 0; i < 4; i++)
+		{
+			Hold(KeyCode.X, 1);
+			steps.Add(sword.CurrentComboIndex);
+			Until(() => sword.ComboAllowed, 60);
+		}
+		Assert.Equal(new[] { 0, 1, 2, 2 }, steps);
+		Until(() => !sword.IsAttacking, 60);
+		Assert.Equal(0, sword.CurrentComboIndex);
+	}
+
+	// Block: the block key held with Bravery blocks, a blocking player does not run, releasing the key ends the block.
+	[Fact]
+	public void BlockHeldKeepsPlayerInPlace()
+	{
+		StartLevel();
+		Input.SetKey(KeyCode.V, true);
+		Steps(5);
+		Assert.True(m_player.IsBlocking);
+		float x = m_player.Position.x;
+		Hold(KeyCode.RightArrow, 20);
+		Assert.Equal(x, m_player.Position.x, 2);
+		Input.SetKey(KeyCode.V, false);
+		Steps(2);
+		Assert.False(m_player.IsBlocking);
+	}
+
+	// External forces: a wind zone pushes the idle player along its direction, unless the current aegis is not affected by wind.
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void WindPushesPlayerWhoseAegisItAffects(bool affected)
+	{
+		StartLevel(p =>
+		{
+			Box(Add<WindAdditiveZone>(Obj("Wind", x: -6, y: 1), "Direction", Vector2.right, "Speed", 4f).gameObject, 6, 4);
+			if (!affected) p.GetComponent<Player>().AegisCollection[0].AffectedByExternalForceZones = AbstractExternalForceZone.EExternalForceZoneType.Treadmill;
+		});
+		float x = m_player.Position.x;
+		Steps(30);
+		Assert.Equal(affected, m_player.Position.x > x + 1);
+		Assert.True(m_player.IsGrounded);
 	}
 }

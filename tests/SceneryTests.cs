@@ -34,40 +34,35 @@ public class SceneryTests
 		return c;
 	}
 
-	static GameObject Obj(string name, Transform parent = null, float x = 0, float y = 0)
+	static GameObject Obj(string name, Transform parent = null, float x = 0, float y = 0, bool active = true)
 	{
 		var go = new GameObject(name);
+		go.SetActive(active);
 		if (parent != null) go.transform.SetParent(parent, false);
 		go.transform.localPosition = new Vector3(x, y, 0);
 		return go;
 	}
 
 	// The data assets the game loads from its resources: quests, their order and the game variables.
-	static QuestData[] Data()
+	static void Data()
 	{
-		var quests = new[] { Quest(1), Quest(2) };
 		var order = ScriptableObject.CreateInstance<MainQuestOrder>();
-		order.Order = quests;
+		order.Order = new QuestData[2];
+		for (int id = 1; id <= 2; id++)
+		{
+			var q = order.Order[id - 1] = ScriptableObject.CreateInstance<QuestData>();
+			q.ID = id;
+			q.Objectives = new[] { new QuestData.Objective(), new QuestData.Objective() };
+			Resources.Register("Quests/Quest" + id, q);
+		}
 		Resources.Register("MainQuestOrder", order);
 		Resources.Register("GameDataVarsList", ScriptableObject.CreateInstance<GameDataVarList>());
-		foreach (var q in quests) Resources.Register("Quests/" + q.name, q);
-		return quests;
-	}
-
-	static QuestData Quest(int id)
-	{
-		var q = ScriptableObject.CreateInstance<QuestData>();
-		q.name = "Quest" + id;
-		q.ID = id;
-		q.Objectives = new[] { new QuestData.Objective(), new QuestData.Objective() };
-		return q;
 	}
 
 	// The speech bubble prefab of in-game dialogs.
 	static InGameDialogDisplay Bubble()
 	{
-		var go = Obj("Bubble");
-		go.SetActive(false);
+		var go = Obj("Bubble", active: false);
 		RectTransform Rect(string name) => Obj(name, go.transform).AddComponent<RectTransform>();
 		var text = Add<UnityEngine.UI.Text>(Obj("Text", go.transform));
 		var tail = Rect("Tail");
@@ -92,8 +87,7 @@ public class SceneryTests
 	{
 		SceneManager.RegisterScene("BookMenu", scene =>
 		{
-			var go = Obj("BookMenu");
-			go.SetActive(false);
+			var go = Obj("BookMenu", active: false);
 			Add<MenuCursor>(Obj("MenuCursor", go.transform));
 			Animator Anim(string name) => Add<Animator>(Obj(name, go.transform));
 			Spine.Unity.SkeletonGraphic Graphic(string name) => Add<Spine.Unity.SkeletonGraphic>(Obj(name, go.transform));
@@ -101,6 +95,7 @@ public class SceneryTests
 			foreach (var (page, tab) in pages)
 			{
 				page.transform.SetParent(go.transform, false);
+				page.Tab = tab;
 				if (!tabs.Exists(t => t.TabIdentifier == tab)) tabs.Add(Add<BookMenuTab>(Obj("Tab" + tab, go.transform), "TabIdentifier", tab, "Animator", Anim("TabAnim")));
 			}
 			Add<BookMenu>(go, "Animator", Add<Animator>(go), "Camera", Obj("BookCamera", go.transform), "Background", Obj("Background", go.transform),
@@ -118,8 +113,7 @@ public class SceneryTests
 	// A mytholith's details page, as the book holds it (inactive until shown).
 	static BookMenuMytholithDetailPage DetailPage(BookMenuPage.EIdentifier id = BookMenuPage.EIdentifier.MytholithsDetails)
 	{
-		var go = Obj("DetailPage");
-		go.SetActive(false);
+		var go = Obj("DetailPage", active: false);
 		return Add<BookMenuMytholithDetailPage>(go, "Identifier", id, "Display", Add<UnityEngine.UI.Image>(Obj("Display", go.transform)),
 			"Name", Add<UnityEngine.UI.Text>(Obj("Name", go.transform)), "Description", Add<UnityEngine.UI.Text>(Obj("Description", go.transform)),
 			"LeftPart", Obj("Left", go.transform), "RightPart", Obj("Right", go.transform));
@@ -128,10 +122,8 @@ public class SceneryTests
 	// The hint panel of the game's interface (its container waits inactive for a hint).
 	static Hint HintPanel()
 	{
-		var go = Obj("HintPanel");
-		go.SetActive(false);
-		var container = Obj("Container", go.transform);
-		container.SetActive(false);
+		var go = Obj("HintPanel", active: false);
+		var container = Obj("Container", go.transform, active: false);
 		var sprites = new Sprite[4];
 		for (int i = 0; i < 4; i++) sprites[i] = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
 		var hint = Add<Hint>(go, "Container", Add<HintContainer>(container), "ContainerAnimator", Add<Animator>(container),
@@ -172,21 +164,18 @@ public class SceneryTests
 	{
 		Data();
 		GameDataManager.Singleton.StartGame(0);
-		var root = Obj("Level");
-		root.SetActive(false);
+		var root = Obj("Level", active: false);
 		Add<GameManager>(Obj("GameManager", root.transform));
 		var canvas = Obj("Canvas", root.transform).AddComponent<RectTransform>();
 		Add<InGameDialogManager>(Obj("InGameDialogManager", root.transform), "Prefabs", new[] { Bubble() }, "Container", canvas, "DialogContainer", canvas);
 		Add<Checkpoint>(Obj("Checkpoint", root.transform), "Default", true);
 		var player = Add<Player>(Obj("Player", root.transform));
-		var gravity = Add<GravityBehaviourSelector>(player.gameObject);
 		var box = Add<BoxCollider2D>(player.gameObject, "size", new Vector2(1, 2), "offset", new Vector2(0, 1));
 		Add<PositionCollider>(player.gameObject, "Target", player, "Collider", box);
-		Add<GravityBehaviourSelector>(player.gameObject, "Behaviours", new AbstractGravityBehaviour[] { Add<GravityBehaviour>(player.gameObject,
+		var gravity = Add<GravityBehaviourSelector>(player.gameObject, "Behaviours", new AbstractGravityBehaviour[] { Add<GravityBehaviour>(player.gameObject,
 			"PositionCollider", box, "PlatformLayers", (LayerMask)LayerMask.GetMask("Obstacle")) });
-		var ground = Add<BoxCollider2D>(Obj("Ground", root.transform, 0, -1), "size", new Vector2(100, 2));
-		ground.gameObject.layer = LayerMask.NameToLayer("Obstacle");
 		Add<Player>(player.gameObject, "Behaviour", Add<GravityActorMovementBehaviour>(player.gameObject, "Actor", player, "GravityBehaviourSelector", gravity));
+		Add<BoxCollider2D>(Obj("Ground", root.transform, 0, -1), "size", new Vector2(100, 2)).gameObject.layer = LayerMask.NameToLayer("Obstacle");
 		var camGo = Obj("MainCamera", root.transform);
 		camGo.tag = "MainCamera";
 		var unity = Add<Camera>(camGo, "orthographicSize", 5f);
@@ -195,6 +184,7 @@ public class SceneryTests
 		Add<MusicPlayer>(Obj("Music", root.transform), "Event", "event:/Music/Level");
 		root.SetActive(true);
 		Simulation.Step();
+		// The player's spawn ends (as the spawn action would tell it), which lets the camera move.
 		EventDispatcher.Singleton.Dispatch(new SpawnEndEvent { Target = player });
 		return (cam, player);
 	}
@@ -219,8 +209,7 @@ public class SceneryTests
 	{
 		var (cam, player) = Level();
 		var quest = QuestData.GetQuestById(2);
-		var go = Obj("Cutscene");
-		go.SetActive(false);
+		var go = Obj("Cutscene", active: false);
 		var cutscene = Add<CinemaDirector.Cutscene>(go, "Duration", 2f);
 		Add<CinemaDirector.SetMusic>(Obj("Music", go.transform), "Firetime", 0.5f, "FmodEvent", "event:/Music/Boss");
 		Add<CinemaDirector.QuestStart>(Obj("Quest", go.transform), "Firetime", 0.8f, "Quest", quest);
@@ -377,8 +366,7 @@ public class SceneryTests
 	public void Camera_zone_limits_clamp_the_view(float playerX, bool forcedIgnoringLimits)
 	{
 		var (cam, player) = Level();
-		var go = Obj("Zone");
-		go.SetActive(false);
+		var go = Obj("Zone", active: false);
 		Add<BoxCollider2D>(go, "size", new Vector2(100, 100), "isTrigger", true);
 		Add<CameraZone>(go, "Camera", cam, "ChangeLeftLimit", true, "LeftLimits", new[] { Obj("Left", go.transform, -15).transform },
 			"ChangeRightLimit", true, "RightLimits", new[] { Obj("Right", go.transform, 15).transform });
@@ -398,8 +386,7 @@ public class SceneryTests
 	public void Zoom_zone_zooms_in_while_inside_and_out_after_leaving()
 	{
 		var (cam, player) = Level();
-		var go = Obj("Zone");
-		go.SetActive(false);
+		var go = Obj("Zone", active: false);
 		Add<BoxCollider2D>(go, "size", new Vector2(10, 10), "isTrigger", true);
 		Add<CameraZone>(go, "Camera", cam, "ChangeZoom", true, "Zoom", 2f, "ZoomSpeed", 1f);
 		go.SetActive(true);
@@ -435,6 +422,58 @@ public class SceneryTests
 		Assert.Equal(GameCamera.ECameraType.Fixed, cam.CameraType);
 		Assert.Equal(new Vector2(4, 5), cam.FixedPosition);
 		Assert.Equal(EPauseType.None, GameManager.Singleton.PauseEnabled);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// Page keys turn the book to the next or previous tab's page, wrapping around at both ends; a key pressed while a
+	// page is turning is ignored.
+	[Theory]
+	[InlineData(KeyCode.S, 1, 1)]
+	[InlineData(KeyCode.A, 1, 2)]
+	[InlineData(KeyCode.S, 3, 0)]
+	public void Page_keys_turn_to_the_next_tab_and_wrap(KeyCode key, int presses, int expectedPage)
+	{
+		Level();
+		Simulation.Steps(40);
+		var mytholith = ScriptableObject.CreateInstance<MytholithData>();
+		var pages = new[] { DetailPage(), DetailPage(BookMenuPage.EIdentifier.Memoliths), DetailPage(BookMenuPage.EIdentifier.Map) };
+		BookScene((pages[0], BookMenuPage.ETabIdentifier.Mytholiths), (pages[1], BookMenuPage.ETabIdentifier.Memoliths), (pages[2], BookMenuPage.ETabIdentifier.Map));
+		BookMenu.DefaultPageParameters["data"] = mytholith;
+		new PauseAction { FirstPage = BookMenuPage.EIdentifier.MytholithsDetails }.Start();
+		Simulation.Steps(3);
+		BookMenu.Singleton.SendMessage("FadeInFinished");
+		for (int i = 0; i < presses; i++)
+		{
+			Press(key);
+			Press(key);
+			Simulation.Steps(80);
+		}
+		for (int i = 0; i < pages.Length; i++) Assert.Equal(i == expectedPage, pages[i].gameObject.activeSelf);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// A cutscene's camera translation moves the view to its target within the item's duration and holds it there; unless
+	// it ignores limits, the destination is first brought inside the camera's limits.
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void Camera_translation_reaches_its_target_within_limits_unless_ignored(bool ignoreLimits)
+	{
+		var (cam, player) = Level();
+		cam.RightLimits = new[] { Obj("RightLimit", null, 15).transform };
+		var go = Obj("Cutscene");
+		var cutscene = Add<CinemaDirector.Cutscene>(go, "Duration", 2f);
+		var group = Add<CinemaDirector.ActorTrackGroup>(Obj("CameraGroup", go.transform), "Actor", cam.transform);
+		Add<CinemaDirector.CameraTranslation>(Obj("Move", group.transform), "Firetime", 0.1f, "Duration", 1f, "IgnoreLimits", ignoreLimits,
+			"TargetPosition", Obj("Target", null, 30, 1).transform);
+		cutscene.Play();
+		Simulation.Steps(40);
+		float x = cam.Position.x;
+		Assert.InRange(x, 0.5f, 14f);
+		Simulation.Steps(80);
+		float halfWidth = cam.Camera.orthographicSize * cam.Camera.aspect;
+		Assert.Equal(ignoreLimits ? 30f : 15f - halfWidth, cam.Position.x, 1);
+		Assert.Equal(1f, cam.Position.y, 1);
 		Assert.Empty(Simulation.Exceptions);
 	}
 }

@@ -59,9 +59,7 @@ public class WorldTests
 	static BoxCollider2D Box(GameObject go, float w, float h, float oy = 0, bool trigger = true)
 	{
 		var box = go.AddComponent<BoxCollider2D>();
-		box.size = new Vector2(w, h);
-		box.offset = new Vector2(0, oy);
-		box.isTrigger = trigger;
+		box.size = new Vector2(w, h); box.offset = new Vector2(0, oy); box.isTrigger = trigger;
 		return box;
 	}
 
@@ -85,68 +83,90 @@ public class WorldTests
 			"WeaponHitColliders", new[] { Add<ActorCollider>(hit, "Actor", actor, "Type", ActorCollider.EType.WeaponHit, "Collider", Box(hit, w, h, h / 2)) });
 	}
 
-	static GravityActorMovementBehaviour Gravity(MovableActor actor)
+	// The data assets a new game reads (main quests in order, game variables), then a new game in slot 0.
+	static void NewGame(params QuestData[] mainQuests)
 	{
-		var go = actor.gameObject;
-		var selector = Add<GravityBehaviourSelector>(go);
-		Set(selector, "Behaviours", new AbstractGravityBehaviour[] { Add<GravityBehaviour>(go, "PositionCollider", actor.PositionCollider.Collider,
-			"PlatformLayers", (LayerMask)LayerMask.GetMask("Obstacle")) });
-		var b = Add<GravityActorMovementBehaviour>(go, "Actor", actor, "GravityBehaviourSelector", selector);
-		actor.Behaviour = b;
-		return b;
-	}
-
-	// A level: game manager, ground whose top is at y = 0, entry checkpoint at x = 0, camera, and the player.
-	void Level(Action build = null, bool player = true)
-	{
-		var quest = ScriptableObject.CreateInstance<QuestData>();
-		Resources.Register("MainQuestOrder", Set(ScriptableObject.CreateInstance<MainQuestOrder>(), "Order", new[] { quest }));
+		Resources.Register("MainQuestOrder", Set(ScriptableObject.CreateInstance<MainQuestOrder>(), "Order", mainQuests.Length > 0 ? mainQuests : new[] { Quest(1) }));
 		var vars = ScriptableObject.CreateInstance<GameDataVarList>();
 		vars.AddItem("UpakiKills");
 		Resources.Register("GameDataVarsList", vars);
 		GameDataManager.Singleton.StartGame(0);
-		SceneManager.RegisterScene("C01_L01_P01", s => { Build(player); build?.Invoke(); s_roots.ForEach(go => go.SetActive(true)); s_roots.Clear(); });
+	}
+
+	static QuestData Quest(int id, params QuestData.Objective[] objectives)
+	{
+		return Set(ScriptableObject.CreateInstance<QuestData>(), "ID", id, "Objectives", objectives);
+	}
+
+	// A level: game manager, ground whose top is at y = 0, entry checkpoint at x = 0, camera, and the player.
+	void Level(Action build = null)
+	{
+		if (!GameDataManager.Singleton.GameStarted) NewGame();
+		SceneManager.RegisterScene("C01_L01_P01", s => { Build(); build?.Invoke(); s_roots.ForEach(go => go.SetActive(true)); s_roots.Clear(); });
 		SceneManager.LoadScene("C01_L01_P01");
 		Steps(2);
 	}
 
-	void Build(bool player)
+	void Build()
 	{
 		Add<GameManager>(Obj("GameManager"));
 		Add<InGameDialogManager>(Obj("InGameDialogManager"));
 		var ground = Add<PolygonCollider2D>(Obj("Ground", layer: "Obstacle"));
 		ground.points = new[] { new Vector2(-40, -2), new Vector2(-40, 0), new Vector2(40, 0), new Vector2(40, -2) };
 		Box(Add<Checkpoint>(Obj("Checkpoint"), "Index", 0, "Default", true, "SpawnType", Checkpoint.ESpawnType.Instant).gameObject, 1, 4, 2);
-		if (player)
-		{
-			var go = Obj("Player");
-			m_player = Body<Player>(go, 1, 2);
-			Gravity(m_player);
-			var data = ScriptableObject.CreateInstance<AegisData>();
-			Set(data, "AegisType", EAegisType.Ardour, "Animyths", new AnimythData[0], "Levels", new[] { Set(ScriptableObject.CreateInstance<AegisLevelData>(), "ActionList", new ActionDataList()) });
-			var aegisGo = Obj("Ardour", go.transform);
-			var aegis = Add<ArdourAegis>(aegisGo, "Data", data, "Owner", m_player, "StartUnlocked", true);
-			Set(m_player, "AegisCollection", new Aegis[] { aegis }, "CharacterBodyHitMask", (LayerMask)LayerMask.GetMask("CharacterBodyHit"));
-		}
+		// The player with one aegis and no weapons, standing on gravity.
+		var go = Obj("Player");
+		m_player = Body<Player>(go, 1, 2);
+		var selector = Add<GravityBehaviourSelector>(go);
+		Set(selector, "Behaviours", new AbstractGravityBehaviour[] { Add<GravityBehaviour>(go, "PositionCollider", m_player.PositionCollider.Collider,
+			"PlatformLayers", (LayerMask)LayerMask.GetMask("Obstacle")) });
+		m_player.Behaviour = Add<GravityActorMovementBehaviour>(go, "Actor", m_player, "GravityBehaviourSelector", selector);
+		var data = Set(ScriptableObject.CreateInstance<AegisData>(), "AegisType", EAegisType.Ardour, "Animyths", new AnimythData[0],
+			"Levels", new[] { Set(ScriptableObject.CreateInstance<AegisLevelData>(), "ActionList", new ActionDataList()) });
+		var aegis = Add<ArdourAegis>(Obj("Ardour", go.transform), "Data", data, "Owner", m_player, "StartUnlocked", true);
+		Set(m_player, "AegisCollection", new Aegis[] { aegis }, "CharacterBodyHitMask", (LayerMask)LayerMask.GetMask("CharacterBodyHit"));
 		var camGo = Obj("MainCamera", x: 0, y: 3);
 		camGo.tag = "MainCamera";
-		camGo.transform.position = new Vector3(0, 3, -10);
 		var cam = Add<Camera>(camGo);
 		cam.orthographicSize = 7;
 		Add<Camera>(Obj("BlackBarCamera", camGo.transform));
-		Add<GameCamera>(camGo, "Camera", cam, "Target", player ? m_player.transform : camGo.transform);
+		Add<GameCamera>(camGo, "Camera", cam, "Target", m_player.transform);
 	}
 
 	// An enemy under its activator, woken when the camera sees it, as a level places it.
-	static ActorActivator Sleeper(Actor actor, AbstractActorMovementBehaviour behaviour, ActorAnimator animator, ActorController controller)
+	static void Sleeper(Actor actor, AbstractActorMovementBehaviour behaviour, ActorAnimator animator, ActorController controller)
 	{
-		var go = actor.transform.parent.gameObject;
 		foreach (var c in new Behaviour[] { actor, behaviour, animator, controller }) c.enabled = false;
-		var activator = Add<ActorActivator>(go, "Actors", new List<Actor> { actor }, "Behaviours", new List<AbstractActorMovementBehaviour> { behaviour },
+		actor.Activator = Add<ActorActivator>(actor.transform.parent.gameObject, "Actors", new List<Actor> { actor }, "Behaviours", new List<AbstractActorMovementBehaviour> { behaviour },
 			"Animators", new List<ActorAnimator> { animator }, "Controllers", new List<ActorController> { controller },
 			"ActivationZone", new Rect(-5, -5, 10, 10), "DeactivationZone", new Rect(-30, -20, 60, 40));
-		actor.Activator = activator;
-		return activator;
+	}
+
+	// A flying patroller over x 3..9, y 1, under its activator, as a level places it.
+	static UpakiPatroller Upaki()
+	{
+		var go = Obj("Upaki", Obj("Activator", x: 6, y: 1).transform);
+		var upaki = Body<UpakiPatroller>(go, 1, 1);
+		Set(upaki, "DeathVar", "UpakiKills", "ActorHitDamages", 25);
+		var fly = Add<FlyingActorBehaviour>(go, "Actor", upaki, "Speed", new Vector2(3, 0));
+		upaki.Behaviour = fly;
+		var ctrl = Add<UpakiPatrollerController>(go, "Target", upaki, "Behaviour", fly, "PatrolZone", new Rect(-3, -1, 6, 2));
+		var body = Skeleton(go, ("OK_run", 0.5f), ("OK_hit", 0.3f), ("OK_death", 0.4f));
+		var anim = Add<UpakiPatrollerAnimator>(go, "Actor", upaki, "Body", body, "Skeletons", new[] { body });
+		Sleeper(upaki, fly, anim, ctrl);
+		return upaki;
+	}
+
+	// A mudjin hidden until its mio splinter is caught, index 2 of the level part.
+	static MudjinLoot Mudjin(float x, KeyObjectData splinter)
+	{
+		var go = Obj("Mudjin", x: x);
+		var body = Obj("Body", go.transform);
+		Add<SkeletonAnimation>(body, "skeletonDataAsset", ScriptableObject.CreateInstance<SkeletonDataAsset>());
+		var mudjin = Add<MudjinLoot>(go, "Collider", Box(go, 1, 1, 0.5f), "MioSplinter", splinter, "Index", 2, "Body", body, "GlowFX", Obj("Glow", go.transform),
+			"LootFX", Add<AnimatorController>(Obj("LootFX", go.transform)), "NearEmitter", Add<FMODUnity.StudioEventEmitter>(go), "LootEmitter", Add<FMODUnity.StudioEventEmitter>(go));
+		mudjin.LootFX.gameObject.SetActive(false);
+		return mudjin;
 	}
 
 	static void Steps(int n) { Simulation.Steps(n, 1f / 60f); }
@@ -157,18 +177,7 @@ public class WorldTests
 	public void Enemy_patrols_hurts_the_player_gets_hit_dizzy_and_dies_counted()
 	{
 		UpakiPatroller upaki = null;
-		Level(() =>
-		{
-			var go = Obj("Upaki", Obj("Activator", x: 6, y: 1).transform);
-			upaki = Body<UpakiPatroller>(go, 1, 1);
-			Set(upaki, "DeathVar", "UpakiKills", "ActorHitDamages", 25);
-			var fly = Add<FlyingActorBehaviour>(go, "Actor", upaki, "Speed", new Vector2(3, 0));
-			upaki.Behaviour = fly;
-			var ctrl = Add<UpakiPatrollerController>(go, "Target", upaki, "Behaviour", fly, "PatrolZone", new Rect(-3, -1, 6, 2));
-			var body = Skeleton(go, ("OK_run", 0.5f), ("OK_hit", 0.3f), ("OK_death", 0.4f));
-			var anim = Add<UpakiPatrollerAnimator>(go, "Actor", upaki, "Body", body, "Skeletons", new[] { body });
-			Sleeper(upaki, fly, anim, ctrl);
-		});
+		Level(() => upaki = Upaki());
 		Steps(60);
 		Assert.True(m_player.IsInGame && upaki.IsInGame);
 		// Patrol: it flies to both edges of its zone (world x 3..9) and turns back inside it.
@@ -236,12 +245,7 @@ public class WorldTests
 		Assert.Equal(3999, boss.LifePointsFeature.Value);
 		Assert.False(boss.IsDizzy);
 		// Its own projectile sent back takes half its life and stuns it; the bar shows the loss shrinking away.
-		var hit = ActionPool<FeatureChangeAction>.GetAction();
-		hit.Target = boss; hit.Source = m_player; hit.Weapon = projectile; hit.FeatureType = EFeatureType.LifePoints; hit.Operation = EOperationType.Add; hit.BaseModifier = -100; hit.Reason = EFeatureChangeReason.AttackHit;
-		hit.Start();
-		var dizziness = ActionPool<DizzinessAction>.GetAction();
-		dizziness.Target = boss; dizziness.Source = m_player; dizziness.Weapon = projectile; dizziness.Reason = EDizzinessReason.AttackHit;
-		dizziness.Start();
+		Hit(m_player, boss, 100, true, projectile);
 		Assert.Equal(1999, boss.LifePointsFeature.Value);
 		Assert.True(boss.IsDizzy);
 		Assert.InRange(material.GetFloat("_Fill"), 0.499f, 0.5f);
@@ -281,17 +285,232 @@ public class WorldTests
 		Assert.Empty(Simulation.Exceptions);
 	}
 
-	// What a hitting weapon does to what it touches (HittingWeapon's hit condition): damage, then dizziness.
-	static void Hit(Actor source, Actor target, int damage, bool dizzy = true)
+	[Fact]
+	public void Picking_the_mio_splinter_reveals_the_mudjin_whose_catch_is_counted_and_gives_action_points()
 	{
-		var hit = ActionPool<FeatureChangeAction>.GetAction();
-		hit.Target = target; hit.Source = source; hit.FeatureType = EFeatureType.LifePoints; hit.Operation = EOperationType.Add;
-		hit.BaseModifier = -damage; hit.Reason = EFeatureChangeReason.AttackHit;
-		hit.Start();
-		if (!dizzy) return;
+		KeyObjectLoot splinter = null; MudjinLoot mudjin = null;
+		var splinterData = ScriptableObject.CreateInstance<KeyObjectData>();
+		splinterData.ID = 7;
+		Level(() =>
+		{
+			var go = Obj("MioSplinter", x: 10);
+			splinter = Add<KeyObjectLoot>(go, "Collider", Box(go, 1, 1, 0.5f), "Data", splinterData, "Body", Obj("Body", go.transform),
+				"LootFX", Add<ParticleSystemController>(Obj("LootFX", go.transform)), "NearEmitter", Add<FMODUnity.StudioEventEmitter>(go), "LootEmitter", Add<FMODUnity.StudioEventEmitter>(go));
+			splinter.LootFX.gameObject.SetActive(false);
+			mudjin = Mudjin(5, splinterData);
+		});
+		Steps(60);
+		var data = GameDataManager.Singleton.CurrentData;
+		Assert.False(mudjin.Body.activeSelf);
+		// The player walks past the hidden mudjin: nothing happens.
+		Walk(7);
+		Assert.Equal(0, data.ChaptersData.GetCaughtMudjinsCount(1));
+		// It picks the splinter: caught in the save data, and the mudjin shows up.
+		Walk(10);
+		Assert.True(GameDataManager.Singleton.HasCaughtKeyObject(splinterData));
+		Assert.False(splinter.Body.activeSelf);
+		Assert.True(mudjin.Body.activeSelf && mudjin.Collider.enabled);
+		// It catches the mudjin: counted for the chapter and level part, and it gains action points.
+		Change(m_player, EFeatureType.ActionPoints, EOperationType.Set, 50);
+		Assert.Equal(50, m_player.CurrentActionPoints);
+		Walk(4);
+		Assert.Equal(1, data.ChaptersData.GetCaughtMudjinsCount(1));
+		Assert.True(GameDataManager.Singleton.HasCaughtMudjin(1, 1, 1, 2));
+		Assert.Equal(150, m_player.CurrentActionPoints);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// The player is carried to x over a few frames (its position collider crosses what lies there).
+	void Walk(float x)
+	{
+		var from = m_player.Position;
+		for (int i = 1; i <= 10; i++) { m_player.Position = Vector3.Lerp(from, new Vector3(x, from.y, 0), i / 10f); Steps(1); }
+		Steps(2);
+	}
+
+	#endregion
+
+	#region Rules
+	[Theory]
+	[InlineData("player", 1)]
+	[InlineData("itself", 0)]
+	[InlineData("nobody", 0)]
+	public void A_kill_is_counted_only_when_the_main_character_dealt_it(string killer, int counted)
+	{
+		UpakiPatroller upaki = null;
+		Level(() => upaki = Upaki());
+		Steps(60);
+		Hit(killer == "player" ? m_player : killer == "itself" ? upaki : null, upaki, 100, false);
+		Steps(40);
+		Assert.False(upaki.HasSpawned);
+		Assert.Equal(counted, GameDataManager.Singleton.CurrentData.GetIntVariable("UpakiKills"));
+	}
+
+	[Fact]
+	public void Dizziness_stacks_until_every_cause_ends_and_is_refused_once_the_enemy_is_dying()
+	{
+		UpakiPatroller upaki = null;
+		Level(() => upaki = Upaki());
+		Steps(60);
+		var a = Dizzy(upaki, EDizzinessReason.AttackHit);
+		var b = Dizzy(upaki, EDizzinessReason.Undefined);
+		Assert.Equal(2, upaki.DizzinnessCount);
+		a.Stop();
+		Assert.True(upaki.IsDizzy);
+		b.Stop();
+		Assert.False(upaki.IsDizzy);
+		Hit(m_player, upaki, 100, false);
+		Dizzy(upaki, EDizzinessReason.AttackHit);
+		Assert.False(upaki.IsDizzy);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	[Theory]
+	[InlineData(1.5f, 2f, 20)]
+	[InlineData(2f, 1.5f, 20)]
+	[InlineData(0.5f, 0f, 10)]
+	[InlineData(3f, 0f, 30)]
+	public void Vulnerabilities_to_an_aegis_raise_its_damage_by_the_strongest_factor_only(float first, float second, int damage)
+	{
+		UpakiPatroller upaki = null;
+		Level(() => upaki = Upaki());
+		Steps(60);
+		foreach (var factor in new[] { first, second }.Where(f => f > 0))
+			new VulnerabilityToBraveryAction { Target = upaki, Source = m_player, DamagesFactor = factor, Duration = 10 }.Start();
+		Change(upaki, EFeatureType.LifePoints, EOperationType.Add, -10, m_player, null, EAegisType.Bravery);
+		Assert.Equal(100 - damage, upaki.LifePointsFeature.Value);
+	}
+
+	[Fact]
+	public void A_mudjin_caught_on_an_earlier_visit_shows_faded_gives_action_points_again_but_is_not_counted_twice()
+	{
+		MudjinLoot mudjin = null;
+		var splinter = ScriptableObject.CreateInstance<KeyObjectData>();
+		NewGame();
+		var data = GameDataManager.Singleton.CurrentData;
+		data.CaughtKeyObjects.Add(splinter.ID);
+		data.ChaptersData.AddCaugthMudjin(1, 1, 1, 2);
+		Level(() => mudjin = Mudjin(5, splinter));
+		Steps(60);
+		Assert.Equal(0.3f, mudjin.Body.GetComponent<SkeletonAnimation>().skeleton.a);
+		Assert.False(mudjin.GlowFX.activeSelf);
+		Change(m_player, EFeatureType.ActionPoints, EOperationType.Set, 0);
+		Walk(6);
+		Assert.Equal(100, m_player.CurrentActionPoints);
+		Assert.Equal(1, data.ChaptersData.GetCaughtMudjinsCount(1));
+		Assert.False(mudjin.LootEmitter.IsPlaying());
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	[Theory]
+	[InlineData(3, 0, 0, 300)]
+	[InlineData(4, 0, 0, 400)]
+	[InlineData(1, 1, 0, 400)]
+	[InlineData(3, 0, 25, 400)]
+	[InlineData(8, 1, 49, 600)]
+	public void Max_life_grows_100_for_every_4_lutanite_fragments_a_lutanite_being_4_and_25_mudjins_1(int fragments, int lutanites, int mudjins, int maxLife)
+	{
+		NewGame();
+		var chapters = GameDataManager.Singleton.CurrentData.ChaptersData;
+		for (int i = 0; i < fragments; i++) chapters.AddLutaniteFragment(1, 1 + i % 3, 1, i);
+		for (int i = 0; i < lutanites; i++) chapters.AddLutanite(2, 1, 1, i);
+		for (int i = 0; i < mudjins; i++) chapters.AddCaugthMudjin(1, 1 + i % 2, 1, i);
+		Assert.Equal(maxLife, GameDataManager.Singleton.CurrentData.MaxLifePoints);
+	}
+
+	[Fact]
+	public void Main_quest_objectives_give_their_rewards_once_and_the_last_one_ends_it_and_starts_the_next()
+	{
+		var key = ScriptableObject.CreateInstance<KeyObjectData>();
+		key.ID = 4;
+		var first = Quest(1, new QuestData.Objective { KeyObjectReward = new[] { key } }, new QuestData.Objective());
+		var next = Quest(2, new QuestData.Objective());
+		var side = Quest(3, new QuestData.Objective());
+		NewGame(first, next);
+		Level();
+		var data = GameDataManager.Singleton.CurrentData;
+		int caught = 0;
+		EventDispatcher.Singleton.addEventHandler(EEventType.KeyObjectCatch, EventDispatcher.EPriority.Condition, a => caught++);
+		new QuestObjectiveCompleteAction(first, 0).Start();
+		new QuestObjectiveCompleteAction(first, 0).Start();
+		new QuestObjectiveCompleteAction(side, 0).Start();
+		Assert.Equal(1, caught);
+		Assert.Contains(4, data.CaughtKeyObjects);
+		Assert.True(data.QuestObjectiveHasBeenCompleted(first, 0));
+		Assert.False(data.QuestObjectiveHasBeenCompleted(side, 0) || data.QuestHasBeenCompleted(first) || data.QuestHasBeenStarted(next));
+		new QuestObjectiveCompleteAction(first, 1).Start();
+		Assert.True(data.QuestHasBeenCompleted(first) && !data.QuestHasBeenStarted(first));
+		Assert.True(data.QuestHasBeenStarted(next));
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	[Fact]
+	public void Caught_items_quest_progress_and_counters_survive_a_save_and_load()
+	{
+		var quest = Quest(1, new QuestData.Objective(), new QuestData.Objective(), new QuestData.Objective());
+		NewGame(quest);
+		var data = GameDataManager.Singleton.CurrentData;
+		data.StartedQuests[1].CompletedObjectives.Add(2);
+		data.CaughtKeyObjects.Add(7);
+		data.ChaptersData.AddCaugthMudjin(1, 2, 1, 5);
+		data.ChaptersData.AddLutaniteFragment(2, 1, 3, 1);
+		data.SetIntVariable("UpakiKills", 3);
+		var stream = new System.IO.MemoryStream();
+		GameDataManager.Singleton.Write(new System.IO.BinaryWriter(stream));
+		stream.Position = 0;
+		GameDataManager.Singleton.Read(new System.IO.BinaryReader(stream));
+		var loaded = GameDataManager.Singleton.GetGameData(0);
+		Assert.NotSame(data, loaded);
+		Assert.True(loaded.QuestObjectiveHasBeenCompleted(quest, 2) && !loaded.QuestObjectiveHasBeenCompleted(quest, 0));
+		Assert.Contains(7, loaded.CaughtKeyObjects);
+		Assert.True(loaded.ChaptersData.HasCaugthMudjin(1, 2, 1, 5) && !loaded.ChaptersData.HasCaugthMudjin(1, 1, 1, 5));
+		Assert.Equal(1, loaded.ChaptersData.GetLutaniteFragmentsCount(2, 1));
+		Assert.Equal(3, loaded.GetIntVariable("UpakiKills"));
+	}
+
+	[Theory]
+	[InlineData(false, 60)]
+	[InlineData(true, 105)]
+	public void A_timed_switch_turns_itself_off_and_only_restarts_its_time_when_it_allows_it(bool allowMultiple, int framesOn)
+	{
+		Switch lever = null;
+		Level(() => lever = Add<Switch>(Obj("Switch"), "EnabledDuration", 1f, "AllowMultipleEnabled", allowMultiple));
+		Steps(5);
+		int changes = 0;
+		EventDispatcher.Singleton.addEventHandler(EEventType.SwitchStatusChange, EventDispatcher.EPriority.Condition, a => changes++);
+		lever.SendStatusChangeAction(false);
+		lever.SendStatusChangeAction(true);
+		Steps(45);
+		lever.SendStatusChangeAction(true);
+		int frames = 45;
+		while (lever.IsEnabled && frames < 200) { Steps(1); frames++; }
+		Assert.InRange(frames, framesOn, framesOn + 2);
+		Assert.Equal(allowMultiple ? 3 : 2, changes);
+	}
+
+	// A feature change as the game's hits, loots and scripts start it.
+	static void Change(IGameElement target, EFeatureType type, EOperationType operation, float value, IGameElement source = null, AbstractWeapon weapon = null, EAegisType aegis = EAegisType.Undefined)
+	{
+		var change = ActionPool<FeatureChangeAction>.GetAction();
+		change.Target = target; change.FeatureType = type; change.Operation = operation; change.BaseModifier = value;
+		change.Source = source; change.Weapon = weapon; change.SourceAegis = aegis;
+		change.Reason = type == EFeatureType.LifePoints ? EFeatureChangeReason.AttackHit : EFeatureChangeReason.Undefined;
+		change.Start();
+	}
+
+	static DizzinessAction Dizzy(Actor target, EDizzinessReason reason, GameElement source = null, AbstractWeapon weapon = null)
+	{
 		var dizziness = ActionPool<DizzinessAction>.GetAction();
-		dizziness.Target = target; dizziness.Source = source; dizziness.Reason = EDizzinessReason.AttackHit;
+		dizziness.Target = target; dizziness.Source = source ?? target; dizziness.Weapon = weapon; dizziness.Reason = reason;
 		dizziness.Start();
+		return dizziness;
+	}
+
+	// What a hitting weapon does to what it touches (HittingWeapon's hit condition): damage, then dizziness.
+	static void Hit(Actor source, Actor target, int damage, bool dizzy = true, AbstractWeapon weapon = null)
+	{
+		Change(target, EFeatureType.LifePoints, EOperationType.Add, -damage, source, weapon);
+		if (dizzy) Dizzy(target, EDizzinessReason.AttackHit, source, weapon);
 	}
 	#endregion
 }
