@@ -201,7 +201,7 @@ namespace Pankapu {
 						UpdateDialogDisplay(m_transitionEndSize);
 					}
 
-					float alpha = t < 0.1f ? (0.1f - t) / t : (t - 0.9f) / (1f - 0.9f);
+					float alpha = t < 0.1f ? (0.1f - t) / 0.1f : (t - 0.9f) / (1f - 0.9f);
 					TextDisplay.color = new Color(
 						TextDisplay.color.r,
 						TextDisplay.color.g,

@@ -1,97 +1,20 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace Pankapu
 {
 	/// <summary>
-	/// Pool of copies of a prefab component. Copies are made inactive; GetObject hands out one that
-	/// is inactive (the caller activates it) and a copy comes back to the pool by being deactivated.
-	/// When every copy is out, a growable pool makes a new one, otherwise the oldest is reused.
+	/// Pool of copies of a prefab component.
 	/// </summary>
-	public class MonoBehaviourPool<T> where T : MonoBehaviour
+	public class MonoBehaviourPool<T> : PrefabPool<T> where T : MonoBehaviour
 	{
-		#region Fields
-
-		private T m_prefab;
-		private bool m_growable;
-		private Transform m_parent;
-		private int m_nextReused;
-
-		#endregion
-
-		#region Properties
-
-		public List<T> Items { get; private set; }
-
-		#endregion
-
-		#region Constructors
-
 		public MonoBehaviourPool(T prefab, int count = 1, bool growable = true, Transform parent = null)
+			: base(prefab, count, growable, parent)
 		{
-			m_prefab = prefab;
-			m_growable = growable;
-			m_parent = parent;
-			Items = new List<T>(Mathf.Max(0, count));
-
-			for (int i = 0; i < count; i++)
-			{
-				createItem();
-			}
 		}
 
-		#endregion
-
-		#region Methods
-
-		public T GetObject()
+		protected override GameObject GetGameObject(T item)
 		{
-			for (int i = 0; i < Items.Count; i++)
-			{
-				T item = Items[i];
-				if (item && !item.gameObject.activeSelf)
-				{
-					return item;
-				}
-			}
-
-			if (m_growable || Items.Count == 0)
-			{
-				return createItem();
-			}
-
-			// Every copy is out and the pool may not grow: the oldest handed out is taken back.
-			T reused = Items[m_nextReused % Items.Count];
-			m_nextReused++;
-			reused.gameObject.SetActive(false);
-			return reused;
+			return item.gameObject;
 		}
-
-		/// <summary>Destroys every copy; the pool is empty afterwards.</summary>
-		public void Destroy()
-		{
-			for (int i = 0; i < Items.Count; i++)
-			{
-				if (Items[i])
-				{
-					Object.Destroy(Items[i].gameObject);
-				}
-			}
-			Items.Clear();
-		}
-
-		private T createItem()
-		{
-			T item = Object.Instantiate(m_prefab);
-			item.gameObject.SetActive(false);
-			if (m_parent)
-			{
-				item.transform.SetParent(m_parent, false);
-			}
-			Items.Add(item);
-			return item;
-		}
-
-		#endregion
 	}
 }

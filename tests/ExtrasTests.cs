@@ -70,9 +70,7 @@ public class ExtrasTests : IDisposable
 		var forest = RuntimeManager.CreatedInstances.Single();
 		Assert.True(music.IsPlaying());
 
-		var action = ActionPool<SetMusicAction>.GetAction();
-		action.FmodEvent = "event:/Music/Boss";
-		action.Start();
+		new SetMusicAction { FmodEvent = "event:/Music/Boss" }.Start();
 
 		Assert.Equal(STOP_MODE.ALLOW_FADEOUT, forest.LastStopMode);
 		Assert.Equal("event:/Music/Boss", RuntimeManager.CreatedInstances.Last().Path);
@@ -160,16 +158,11 @@ public class ExtrasTests : IDisposable
 	public void Debug_SandboxKeyOpensTheTestDialog()
 	{
 		var opened = new List<string>();
-		PankapuEventHandler onOpen = args => opened.Add(((DialogOpenEvent)args.Event).DialogID);
-		EventDispatcher.Singleton.addEventHandler(EEventType.DialogOpen, EventDispatcher.EPriority.Validator, onOpen);
-		try
-		{
-			new GameObject("Sandbox").AddComponent<Sandbox>();
-			Simulation.Step();
-			Press(KeyCode.F1);
-			Assert.Equal(new[] { "DIALOG_01" }, opened);
-		}
-		finally { EventDispatcher.Singleton.removeEventHandler(EEventType.DialogOpen, EventDispatcher.EPriority.Validator, onOpen); }
+		EventDispatcher.Singleton.addEventHandler(EEventType.DialogOpen, EventDispatcher.EPriority.Validator, args => opened.Add(((DialogOpenEvent)args.Event).DialogID));
+		new GameObject("Sandbox").AddComponent<Sandbox>();
+		Simulation.Step();
+		Press(KeyCode.F1);
+		Assert.Equal(new[] { "DIALOG_01" }, opened);
 	}
 	#endregion
 
@@ -185,10 +178,7 @@ public class ExtrasTests : IDisposable
 		new GameObject("SoundFX").AddComponent<SoundFXPlayer>();
 		new GameObject("Music").AddComponent<MusicPlayer>();
 		Simulation.Step();
-		var action = ActionPool<VolumeChangeAction>.GetAction();
-		action.VolumeType = type;
-		action.Value = value;
-		action.Start();
+		new VolumeChangeAction { VolumeType = type, Value = value }.Start();
 		RuntimeManager.GetVCA(vca).getVolume(out float volume, out _);
 		Assert.Equal(expected, volume, 3);
 		RuntimeManager.GetVCA(vca == SoundVca ? MusicVca : SoundVca).getVolume(out float other, out _);
@@ -256,7 +246,37 @@ public class ExtrasTests : IDisposable
 		Assert.Equal("99:00:000", m_trial.TimeDisplay.text);
 	}
 
-	// Achievements: the mytholith unlocks only once every condition holds; a second catch re-sends it but is not stored twice.
+	// Pause: in a time trial it opens the trial's own menu (Resume closes it), else the book menu scene.
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void TimeTrial_PauseOpensTheTrialMenuInsteadOfTheBook(bool trial)
+	{
+		var loads = new List<string>();
+		SceneManager.sceneLoaded += (s, m) => loads.Add(s.name);
+		SceneManager.RegisterScene("BookMenu", s => { });
+		OpenLevel(trial);
+		var manager = InSceneSingleton<GameManager>.Singleton;
+		Make<MenuCursor>("MenuCursor");
+		var menu = Make<TimeTrialPauseMenu>("TimeTrialPause", active: false, set: m =>
+		{
+			m.CursorInfo = new MenuElement.CursorInfoData();
+			var items = new[] { "Resume", "Retry", "Quit" }.Select(n => Make<MenuElement>(n, e => e.CursorInfo = new MenuElement.CursorInfoData())).ToArray();
+			m.Childs = new MenuContainer.ChildsArray { Rows = 3, Items = items };
+		});
+		manager.TimeTrialPause = menu.gameObject;
+		new PauseAction { PauseType = EPauseType.Pause }.Start();
+		Simulation.Steps(30);
+		Assert.Equal(trial, menu.gameObject.activeSelf);
+		Assert.Equal(trial ? new string[0] : new[] { "BookMenu" }, loads.Skip(1));
+		if (!trial) return;
+		Press(KeyCode.Return);
+		Assert.False(menu.gameObject.activeSelf);
+		Assert.Equal(EPauseType.None, manager.PauseEnabled);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// Achievements: the mytholith unlocks only once its condition holds, and is caught once however far the count goes.
 	[Theory]
 	[InlineData(2, false)]
 	[InlineData(3, true)]
@@ -303,41 +323,37 @@ public class ExtrasTests : IDisposable
 	#endregion
 
 	#region Scene parts
+	// The main character where only its presence and points matter (time trial rules); the shmup test spawns the real ship.
 	sealed class Runner : GameElement, IMainCharacter
 	{
-		public EAegisType CurrentAegisType { get { return EAegisType.Bravery; } }
-		public int CurrentLifePoints { get { return 300; } }
-		public int TotalLifePoints { get { return 300; } }
-		public int CurrentActionPoints { get { return 200; } }
-		public int TotalActionPoints { get { return 200; } }
+		public EAegisType CurrentAegisType => EAegisType.Bravery;
+		public int CurrentLifePoints => 300;
+		public int TotalLifePoints => 300;
+		public int CurrentActionPoints => 200;
+		public int TotalActionPoints => 200;
 	}
 
+	// The shmup level's parts: a default checkpoint, the camera that starts the level, and the ship with its animator.
 	SpaceChii BuildShip()
 	{
-		Make<Checkpoint>("Checkpoint", c => { c.Index = 0; c.Default = true; c.SpawnType = Checkpoint.ESpawnType.Instant; });
-		var cam = Make<Camera>("MainCamera", c => c.gameObject.tag = "MainCamera");
-		cam.gameObject.SetActive(false);
+		Make<Checkpoint>("Checkpoint", c => { c.Default = true; c.SpawnType = Checkpoint.ESpawnType.Instant; });
+		var cam = Make<Camera>("MainCamera", c => c.gameObject.tag = "MainCamera", active: false);
 		new GameObject("BlackBarCamera").AddComponent<Camera>().transform.SetParent(cam.transform);
 		var game = cam.gameObject.AddComponent<GameCamera>();
 		game.Camera = cam;
 		game.LeftLimits = game.RightLimits = game.TopLimits = game.BottomLimits = new Transform[0];
-		var go = new GameObject("SpaceChii");
-		go.SetActive(false);
-		var ship = go.AddComponent<SpaceChii>();
+		var ship = Make<SpaceChii>("SpaceChii", active: false);
+		var go = ship.gameObject;
 		var fx = Simulation.CreatePrefab("AbsorbFX", typeof(SkeletonAnimationAutoDisable), typeof(Spine.Unity.SkeletonAnimation));
-		ship.AbsorbFX = fx.GetComponent<SkeletonAnimationAutoDisable>();
-		ship.AbsorbFX.Animation = fx.GetComponent<Spine.Unity.SkeletonAnimation>();
+		(ship.AbsorbFX = fx.GetComponent<SkeletonAnimationAutoDisable>()).Animation = fx.GetComponent<Spine.Unity.SkeletonAnimation>();
 		ship.BodyHitColliders = ship.WeaponHitColliders = new ActorCollider[0];
-		ship.Behaviour = go.AddComponent<FlyingActorBehaviour>();
-		ship.Behaviour.Actor = ship;
+		(ship.Behaviour = go.AddComponent<FlyingActorBehaviour>()).Actor = ship;
 		ship.AbsorbFXContainer = go.transform;
 		var body = new GameObject("Body").AddComponent<Spine.Unity.SkeletonAnimation>();
 		body.skeletonDataAsset = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
 		body.transform.SetParent(go.transform);
 		var animator = go.AddComponent<SpaceChiiAnimator>();
-		animator.Actor = ship;
-		animator.Skeletons = new[] { body };
-		animator.Behaviour = (FlyingActorBehaviour)ship.Behaviour;
+		(animator.Actor, animator.Skeletons, animator.Behaviour) = (ship, new[] { body }, (FlyingActorBehaviour)ship.Behaviour);
 		animator.ReactorTrailRenderer = go.AddComponent<TrailRenderer>();
 		animator.ShootFxPrefab = Simulation.CreatePrefab("ShootFX", typeof(SpaceChiiShootFX)).GetComponent<SpaceChiiShootFX>();
 		ship.Animator = animator;
@@ -359,14 +375,7 @@ public class ExtrasTests : IDisposable
 
 	static void Change(Actor target, EFeatureType feature, EOperationType operation, float value, EFeatureChangeReason reason, AbstractWeapon weapon = null)
 	{
-		var change = ActionPool<FeatureChangeAction>.GetAction();
-		change.Target = target;
-		change.FeatureType = feature;
-		change.Operation = operation;
-		change.BaseModifier = value;
-		change.Reason = reason;
-		change.Weapon = weapon;
-		change.Start();
+		new FeatureChangeAction { Target = target, FeatureType = feature, Operation = operation, BaseModifier = value, Reason = reason, Weapon = weapon }.Start();
 	}
 
 	static void StartTrial(int cap = 300)
@@ -395,28 +404,17 @@ public class ExtrasTests : IDisposable
 			m_trial.TimeDisplay = hud.AddComponent<Text>();
 			m_trial.TargetTime = new GameObject("Target").AddComponent<Text>();
 			m_trial.MedalDisplay = hud.AddComponent<Image>();
-			m_trial.GoldMedal = Medal("Gold");
-			m_trial.SilverMedal = Medal("Silver");
-			m_trial.BronzeMedal = Medal("Bronze");
+			Sprite Medal(string name) { var m = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero); m.name = name; return m; }
+			(m_trial.GoldMedal, m_trial.SilverMedal, m_trial.BronzeMedal) = (Medal("Gold"), Medal("Silver"), Medal("Bronze"));
 			hud.SetActive(true);
 		});
 		SceneManager.LoadScene("C01_L02_P01");
 		Simulation.Step();
 	}
 
-	static Sprite Medal(string name)
-	{
-		var sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
-		sprite.name = name;
-		return sprite;
-	}
-
 	static void EndLevel()
 	{
-		var end = ActionPool<LevelEndAction>.GetAction();
-		end.EndReason = ELevelEndReason.EndReached;
-		end.EndType = ELevelEndType.Normal;
-		end.Start();
+		new LevelEndAction { EndReason = ELevelEndReason.EndReached, EndType = ELevelEndType.Normal }.Start();
 	}
 
 	// A mytholith (ID 7) whose unlock condition is KILLS >= count, KILLS being a stat game variable.
@@ -431,13 +429,13 @@ public class ExtrasTests : IDisposable
 	}
 
 	// A scene object: its fields are set before it wakes, as a scene file's are.
-	static T Make<T>(string name, Action<T> set = null) where T : Component
+	static T Make<T>(string name, Action<T> set = null, bool active = true) where T : Component
 	{
 		var go = new GameObject(name);
 		go.SetActive(false);
 		var c = go.AddComponent<T>();
 		set?.Invoke(c);
-		go.SetActive(true);
+		go.SetActive(active);
 		return c;
 	}
 

@@ -68,8 +68,7 @@ public class PlayTests
 		Add<GameCamera>(camGo, "Camera", cam, "Target", m_player.transform, "LeftLimits", new Transform[0], "RightLimits", new Transform[0],
 			"TopLimits", new Transform[0], "BottomLimits", new Transform[0]);
 		more?.Invoke(m_player.transform);
-		foreach (var go in m_roots) go.SetActive(true);
-		m_roots.Clear();
+		Wake();
 	}
 
 	Player BuildPlayer()
@@ -142,8 +141,7 @@ public class PlayTests
 		var bar = Add<UnityEngine.UI.Image>(Obj("Bar"));
 		Add<Loading>(Obj("Loading"), "Camera", Add<Camera>(Obj("LoadingCamera")), "Localization", Fill(new LocalizationInfo(), 0), "LoadingBar", bar,
 			"LoadingText", Add<UnityEngine.UI.Text>(Obj("Text")));
-		foreach (var go in m_roots) go.SetActive(true);
-		m_roots.Clear();
+		Wake();
 	}
 
 	// The book menu scene opened by a pause, without its pages.
@@ -160,8 +158,7 @@ public class PlayTests
 			"SwitchPageLeftKeyboard", Anim("LeftKeyboard"), "SwitchPageLeftConsole", Anim("LeftConsole"), "SwitchPageRightKeyboard", Anim("RightKeyboard"),
 			"SwitchPageRightConsole", Anim("RightConsole"), "Back", back, "PopEventEmitter", Add<FMODUnity.StudioEventEmitter>(go),
 			"PageEventEmitter", Add<FMODUnity.StudioEventEmitter>(Obj("PageSound", go.transform)));
-		foreach (var root in m_roots) root.SetActive(true);
-		m_roots.Clear();
+		Wake();
 	}
 
 	GameObject Fx<T>(GameObject owner, SkeletonDataAsset data) where T : Component
@@ -187,6 +184,13 @@ public class PlayTests
 		go.transform.localPosition = new Vector3(x, y, 0);
 		if (layer != null) go.layer = LayerMask.NameToLayer(layer);
 		return go;
+	}
+
+	// Roots are built inactive and woken together once the scene is read.
+	void Wake()
+	{
+		foreach (var go in m_roots) go.SetActive(true);
+		m_roots.Clear();
 	}
 
 	static T Add<T>(GameObject go, params object[] fields) where T : Component { return Add(go.GetComponent<T>() ?? go.AddComponent<T>(), fields); }
@@ -553,5 +557,26 @@ public class PlayTests
 		Steps(30);
 		Assert.Equal(affected, m_player.Position.x > x + 1);
 		Assert.True(m_player.IsGrounded);
+	}
+
+	// Dodge (Ardour): the block key dodges backward, moved by the animation's event; another dodge waits for DodgeCooldown (1 s).
+	[Fact]
+	public void ArdourDodgesBackwardThenWaitsForCooldown()
+	{
+		GameDataManager.Singleton.CurrentData.SelectedAegis = EAegisType.Ardour;
+		StartLevel(p => p.Find("Body").GetComponent<SkeletonAnimation>().skeletonDataAsset.GetSkeletonData(true)
+			.AddAnimation(ActorAnimator.DODGE_BACKWARD, 0.4f, new[] { new Spine.Event(0.05f, new Spine.EventData(PlayerAnimator.ARDOUR_DODGE_MOVE_EVENT)) }));
+		Steps(60); // the cooldown also runs from the player's creation
+		m_player.LookingToTheRight = true;
+		float x = m_player.Position.x;
+		Hold(KeyCode.V, 1);
+		Assert.True(m_player.IsDodging);
+		Until(() => !m_player.IsDodging, 60);
+		Assert.True(m_player.Position.x < x - 1, "dodged back: " + m_player.Position.x);
+		Hold(KeyCode.V, 1);
+		Assert.False(m_player.IsDodging);
+		Steps(40);
+		Hold(KeyCode.V, 1);
+		Assert.True(m_player.IsDodging);
 	}
 }

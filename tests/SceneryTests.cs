@@ -354,6 +354,7 @@ public class SceneryTests
 		EventDispatcher.Singleton.Dispatch(new DialogClosedEvent { DialogID = "DIALOG_02" });
 		Simulation.Step();
 		Assert.Equal("After", fsm.ActiveStateName);
+		Assert.True(GameDataManager.Singleton.HasSeenDialog("DIALOG_02"));
 		Assert.Empty(Simulation.Exceptions);
 	}
 
@@ -467,13 +468,47 @@ public class SceneryTests
 		Add<CinemaDirector.CameraTranslation>(Obj("Move", group.transform), "Firetime", 0.1f, "Duration", 1f, "IgnoreLimits", ignoreLimits,
 			"TargetPosition", Obj("Target", null, 30, 1).transform);
 		cutscene.Play();
+		float end = ignoreLimits ? 30f : 15f - cam.Camera.orthographicSize * cam.Camera.aspect;
 		Simulation.Steps(40);
-		float x = cam.Position.x;
-		Assert.InRange(x, 0.5f, 14f);
+		Assert.InRange(cam.Position.x, 1f, end - 1f);
 		Simulation.Steps(80);
-		float halfWidth = cam.Camera.orthographicSize * cam.Camera.aspect;
-		Assert.Equal(ignoreLimits ? 30f : 15f - halfWidth, cam.Position.x, 1);
+		Assert.Equal(end, cam.Position.x, 1);
 		Assert.Equal(1f, cam.Position.y, 1);
 		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// A scripted camera shake moves the view off its place for the shake's duration only.
+	[Fact]
+	public void Camera_shake_lasts_its_duration()
+	{
+		var (cam, player) = Level();
+		Simulation.Steps(30);
+		var fsm = Add<PlayMakerFSM>(Obj("Script"));
+		fsm.Fsm.AddState("Shake", new Pankapu.Playmaker.CameraShake { Camera = cam, Amount = new Vector2(0.5f, 0.5f), Duration = 0.5f });
+		int shaken = 0;
+		for (int i = 0; i < 20; i++, Simulation.Step()) if (cam.Position != cam.PositionWithoutShake) shaken++;
+		Assert.True(shaken > 10);
+		Simulation.Steps(30);
+		Assert.Equal(cam.PositionWithoutShake, cam.Position);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// A shown dialog given a new text fades the old text out, resizes, then fades the new text in (alpha within 0..1).
+	[Fact]
+	public void Dialog_text_change_fades_the_old_text_out_then_the_new_in()
+	{
+		Level();
+		var dialog = Add<InGameDialog>(Obj("Speaker", null, 2, 1), "ActivateWhenVisible", false);
+		Simulation.Steps(40);
+		dialog.SetText(Text("CUTSCENE_HELLO", "Hello!"));
+		Simulation.Steps(40);
+		var bubble = UnityEngine.Object.FindObjectOfType<InGameDialogDisplay>();
+		dialog.SetText(Text("CUTSCENE_BYE", "Goodbye, then!"));
+		var alphas = new List<float>();
+		for (int i = 0; i < 20; i++, Simulation.Step()) alphas.Add(bubble.TextDisplay.color.a);
+		Assert.All(alphas, a => Assert.InRange(a, 0f, 1f));
+		Assert.Contains(0f, alphas);
+		Assert.Equal("Goodbye, then!", bubble.TextDisplay.text);
+		Assert.Equal(1f, bubble.TextDisplay.color.a);
 	}
 }

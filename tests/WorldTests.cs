@@ -169,6 +169,14 @@ public class WorldTests
 		return mudjin;
 	}
 
+	UpakiPatroller UpakiLevel()
+	{
+		UpakiPatroller upaki = null;
+		Level(() => upaki = Upaki());
+		Steps(60);
+		return upaki;
+	}
+
 	static void Steps(int n) { Simulation.Steps(n, 1f / 60f); }
 	#endregion
 
@@ -176,9 +184,7 @@ public class WorldTests
 	[Fact]
 	public void Enemy_patrols_hurts_the_player_gets_hit_dizzy_and_dies_counted()
 	{
-		UpakiPatroller upaki = null;
-		Level(() => upaki = Upaki());
-		Steps(60);
+		var upaki = UpakiLevel();
 		Assert.True(m_player.IsInGame && upaki.IsInGame);
 		// Patrol: it flies to both edges of its zone (world x 3..9) and turns back inside it.
 		float minX = 99, maxX = -99;
@@ -337,9 +343,7 @@ public class WorldTests
 	[InlineData("nobody", 0)]
 	public void A_kill_is_counted_only_when_the_main_character_dealt_it(string killer, int counted)
 	{
-		UpakiPatroller upaki = null;
-		Level(() => upaki = Upaki());
-		Steps(60);
+		var upaki = UpakiLevel();
 		Hit(killer == "player" ? m_player : killer == "itself" ? upaki : null, upaki, 100, false);
 		Steps(40);
 		Assert.False(upaki.HasSpawned);
@@ -347,11 +351,29 @@ public class WorldTests
 	}
 
 	[Fact]
+	public void An_enemy_sleeps_once_the_camera_leaves_its_zone_and_wakes_when_it_comes_back_without_spawning_again()
+	{
+		var upaki = UpakiLevel();
+		int spawns = 0;
+		EventDispatcher.Singleton.addEventHandler(EEventType.SpawnStart, EventDispatcher.EPriority.Condition, a => spawns += (a.Event as SpawnStartEvent).Target == upaki ? 1 : 0);
+		m_player.Position = new Vector3(-38, 0, 0);
+		Steps(120);
+		Assert.False(upaki.enabled || upaki.GetComponent<UpakiPatrollerController>().enabled);
+		var x = upaki.Position.x;
+		Steps(30);
+		Assert.Equal(x, upaki.Position.x);
+		m_player.Position = new Vector3(0, 0, 0);
+		Steps(120);
+		Assert.True(upaki.enabled && upaki.IsInGame);
+		Assert.NotEqual(x, upaki.Position.x);
+		Assert.Equal(0, spawns);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	[Fact]
 	public void Dizziness_stacks_until_every_cause_ends_and_is_refused_once_the_enemy_is_dying()
 	{
-		UpakiPatroller upaki = null;
-		Level(() => upaki = Upaki());
-		Steps(60);
+		var upaki = UpakiLevel();
 		var a = Dizzy(upaki, EDizzinessReason.AttackHit);
 		var b = Dizzy(upaki, EDizzinessReason.Undefined);
 		Assert.Equal(2, upaki.DizzinnessCount);
@@ -372,9 +394,7 @@ public class WorldTests
 	[InlineData(3f, 0f, 30)]
 	public void Vulnerabilities_to_an_aegis_raise_its_damage_by_the_strongest_factor_only(float first, float second, int damage)
 	{
-		UpakiPatroller upaki = null;
-		Level(() => upaki = Upaki());
-		Steps(60);
+		var upaki = UpakiLevel();
 		foreach (var factor in new[] { first, second }.Where(f => f > 0))
 			new VulnerabilityToBraveryAction { Target = upaki, Source = m_player, DamagesFactor = factor, Duration = 10 }.Start();
 		Change(upaki, EFeatureType.LifePoints, EOperationType.Add, -10, m_player, null, EAegisType.Bravery);
@@ -454,6 +474,9 @@ public class WorldTests
 		data.CaughtKeyObjects.Add(7);
 		data.ChaptersData.AddCaugthMudjin(1, 2, 1, 5);
 		data.ChaptersData.AddLutaniteFragment(2, 1, 3, 1);
+		data.ChaptersData.AddLutanite(1, 1, 1, 3);
+		data.ChaptersData.AddNagito(1, 1, 2, 0);
+		data.CompletedQuests.Add(9);
 		data.SetIntVariable("UpakiKills", 3);
 		var stream = new System.IO.MemoryStream();
 		GameDataManager.Singleton.Write(new System.IO.BinaryWriter(stream));
@@ -465,6 +488,9 @@ public class WorldTests
 		Assert.Contains(7, loaded.CaughtKeyObjects);
 		Assert.True(loaded.ChaptersData.HasCaugthMudjin(1, 2, 1, 5) && !loaded.ChaptersData.HasCaugthMudjin(1, 1, 1, 5));
 		Assert.Equal(1, loaded.ChaptersData.GetLutaniteFragmentsCount(2, 1));
+		Assert.True(loaded.ChaptersData.HasCaughtLutanite(1, 1, 1, 3) && loaded.ChaptersData.HasCaughtNagito(1, 1, 2, 0));
+		Assert.Equal(300, loaded.MaxActionPoints);
+		Assert.Contains(9, loaded.CompletedQuests);
 		Assert.Equal(3, loaded.GetIntVariable("UpakiKills"));
 	}
 
@@ -486,6 +512,41 @@ public class WorldTests
 		while (lever.IsEnabled && frames < 200) { Steps(1); frames++; }
 		Assert.InRange(frames, framesOn, framesOn + 2);
 		Assert.Equal(allowMultiple ? 3 : 2, changes);
+	}
+
+	[Fact]
+	public void Lava_hurts_the_player_on_entering_and_again_every_delay_while_it_stays()
+	{
+		Level(() => { var go = Obj("Lava", x: 8); Box(go, 4, 1, 0.5f); Add<LethalZone>(go, "DamagesPerHit", 25, "HitDelay", 1.5f, "CauseDizziness", false); });
+		Steps(60);
+		Walk(8);
+		Assert.Equal(275, m_player.CurrentLifePoints);
+		Steps(70);
+		Assert.Equal(275, m_player.CurrentLifePoints);
+		Steps(25);
+		Assert.Equal(250, m_player.CurrentLifePoints);
+		Walk(0);
+		Steps(120);
+		Assert.Equal(250, m_player.CurrentLifePoints);
+	}
+
+	[Theory]
+	[InlineData(false, true, 90, 0)]
+	[InlineData(true, true, 0, 1)]
+	[InlineData(true, false, 0, 0)]
+	public void A_lethal_zone_for_enemies_hurts_them_or_kills_them_counting_the_kill_for_its_source_actor(bool causeDeath, bool playerSource, int life, int kills)
+	{
+		UpakiPatroller upaki = null;
+		Level(() =>
+		{
+			upaki = Upaki();
+			var go = Obj("Brambles", x: 9, y: 1);
+			Box(go, 2, 4);
+			Add<LethalZone>(go, "Target", EActorType.Enemy, "DamagesPerHit", 10, "CanHitMultipleTimes", false, "CauseDeath", causeDeath, "SourceActor", playerSource ? m_player : null);
+		});
+		Steps(90);
+		Assert.Equal(life, upaki.LifePointsFeature.Value);
+		Assert.Equal(kills, GameDataManager.Singleton.CurrentData.GetIntVariable("UpakiKills"));
 	}
 
 	// A feature change as the game's hits, loots and scripts start it.

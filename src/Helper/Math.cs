@@ -209,18 +209,7 @@ namespace Pankapu.Helper
 
 		public static Vector2 GetClosestPointOnLineV2(Vector2 a, Vector2 b, Vector2 point, bool clampToSegment)
 		{
-			Vector2 ab = b - a;
-			float sqrLength = ab.sqrMagnitude;
-			if (sqrLength == 0f)
-			{
-				return a;
-			}
-			float t = Vector2.Dot(point - a, ab) / sqrLength;
-			if (clampToSegment)
-			{
-				t = Mathf.Clamp01(t);
-			}
-			return a + ab * t;
+			return GetClosestPointOnLine(a, b, point, clampToSegment);
 		}
 
 		/// <summary>

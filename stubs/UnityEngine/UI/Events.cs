@@ -1,26 +1,5 @@
-// Stand-in for the engine (UnityEngine.Events): UI events whose listeners are called in the order added.
-using System.Collections.Generic;
-
+// Stand-in for the engine (UnityEngine.Events): the namespace two game files import; nothing of it is called.
 namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
-	public delegate void UnityAction<T0>(T0 arg0);
-
-	public class UnityEvent
-	{
-		private readonly List<UnityAction> m_calls = new List<UnityAction>();
-		public void AddListener(UnityAction call) { m_calls.Add(call); }
-		public void RemoveListener(UnityAction call) { m_calls.Remove(call); }
-		public void RemoveAllListeners() { m_calls.Clear(); }
-		public void Invoke() { foreach (UnityAction call in m_calls.ToArray()) call(); }
-	}
-
-	public class UnityEvent<T0>
-	{
-		private readonly List<UnityAction<T0>> m_calls = new List<UnityAction<T0>>();
-		public void AddListener(UnityAction<T0> call) { m_calls.Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { m_calls.Remove(call); }
-		public void RemoveAllListeners() { m_calls.Clear(); }
-		public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in m_calls.ToArray()) call(arg0); }
-	}
 }
