@@ -48,16 +48,6 @@ namespace UnityEngine
 			if (wasActive != isActive) gameObject.PropagateActive(isActive);
 		}
 
-		public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.m_parent) if (t == p) return true; return false; }
-		public void DetachChildren() { foreach (var c in m_children.ToArray()) c.SetParent(null, true); }
-		public int GetSiblingIndex() { return m_parent != null ? m_parent.m_children.IndexOf(this) : 0; }
-		public void SetSiblingIndex(int index)
-		{
-			if (m_parent == null) return;
-			var l = m_parent.m_children;
-			l.Remove(this);
-			l.Insert(System.Math.Max(0, System.Math.Min(index, l.Count)), this);
-		}
 
 		public Transform Find(string n)
 		{
@@ -141,16 +131,6 @@ namespace UnityEngine
 			var v = Rot(Inv(m_localRotation), local - m_localPosition);
 			return new Vector3(Div(v.x, m_localScale.x), Div(v.y, m_localScale.y), Div(v.z, m_localScale.z));
 		}
-		public Vector3 TransformDirection(Vector3 d) { return Rot(rotation, d); }
-		public Vector3 InverseTransformDirection(Vector3 d) { return Rot(Inv(rotation), d); }
-
-		public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
-		public void Translate(Vector3 translation, Space relativeTo)
-		{
-			position = position + (relativeTo == Space.Self ? TransformDirection(translation) : translation);
-		}
-		public void Translate(float x, float y, float z, Space relativeTo = Space.Self) { Translate(new Vector3(x, y, z), relativeTo); }
-
 		public void Rotate(Vector3 eulers, Space relativeTo = Space.Self) { Turn(Quaternion.Euler(eulers), relativeTo); }
 		public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo = Space.Self) { Turn(Quaternion.Euler(xAngle, yAngle, zAngle), relativeTo); }
 		public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self) { Turn(Quaternion.AngleAxis(angle, axis), relativeTo); }

@@ -34,16 +34,12 @@ namespace UnityEngine
 		public void SetFloat(string name, float value) { m_values[name] = value; }
 		public float GetFloat(string name) { return Get(name, 0f); }
 		public void SetColor(string name, Color value) { m_values[name] = value; }
-		public Color GetColor(string name) { return Get(name, default(Color)); }
 		public void SetVector(string name, Vector4 value) { m_values[name] = value; }
-		public Vector4 GetVector(string name) { return Get(name, default(Vector4)); }
 		public void SetTexture(string name, Texture value) { m_values[name] = value; }
 		public Texture GetTexture(string name) { return Get<Texture>(name, null); }
 		public void SetMatrix(string name, Matrix4x4 value) { m_values[name] = value; }
-		public Matrix4x4 GetMatrix(string name) { return Get(name, default(Matrix4x4)); }
 		public void SetTextureOffset(string name, Vector2 value) { m_values[name + "_ST.offset"] = value; }
 		public Vector2 GetTextureOffset(string name) { return Get(name + "_ST.offset", Vector2.zero); }
 		public void SetTextureScale(string name, Vector2 value) { m_values[name + "_ST.scale"] = value; }
-		public Vector2 GetTextureScale(string name) { return Get(name + "_ST.scale", Vector2.one); }
 	}
 }
