@@ -340,11 +340,10 @@ namespace Pankapu
                 // GetWallJumpZone returns null when no zone is registered for this direction, so
                 // enabling needs at least one zone already added.
                 WallJumpZone zone = GetWallJumpZone(wallDirection);
-                // The line runs through the zone, perpendicular to gravity: (-g.y, g.x) turns
-                // gravity a quarter turn. Example: gravity (0,-1) gives direction (1,0), a
-                // horizontal line at the zone's height, and only the offset to the closest point
-                // on it is added to the position.
-                Vector3 projectedPosition = Helper.Math.GetClosestPointOnLine(zone.Position, zone.Position + new Vector3(-GravityDirection.y, GravityDirection.x, 0.0f), actorPosition, false) - actorPosition;
+                // The wall line runs through the zone along gravity. Example: gravity (0,-1) gives a
+                // vertical line at the zone's x, and only the offset to the closest point on it is
+                // added to the position.
+                Vector3 projectedPosition = Helper.Math.GetClosestPointOnLine(zone.Position, zone.Position + (Vector3)GravityDirection, actorPosition, false) - actorPosition;
                 Position += projectedPosition;
 
                 // The air-jump counter is reset before EndJump, so the next jump from the wall

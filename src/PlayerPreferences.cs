@@ -40,14 +40,33 @@ namespace Pankapu
 			Direction,
 		}
 
-		/// <summary>Actions of the player's character.</summary>
-		public class GameActions : PlayerActionSet
+		/// <summary>An action set that begins with the four moves (named prefix + "MoveLeft"...), bound to the arrows, and their two-axis Move.</summary>
+		public abstract class MoveActions : PlayerActionSet
 		{
 			public PlayerAction MoveLeft;
 			public PlayerAction MoveRight;
 			public PlayerAction MoveDown;
 			public PlayerAction MoveUp;
 			public PlayerTwoAxisAction Move;
+
+			protected MoveActions(string prefix)
+			{
+				MoveLeft = CreatePlayerAction(prefix + "MoveLeft");
+				MoveRight = CreatePlayerAction(prefix + "MoveRight");
+				MoveDown = CreatePlayerAction(prefix + "MoveDown");
+				MoveUp = CreatePlayerAction(prefix + "MoveUp");
+				Move = CreateTwoAxisPlayerAction(MoveLeft, MoveRight, MoveDown, MoveUp);
+
+				MoveLeft.AddDefaultBinding(Key.LeftArrow);
+				MoveRight.AddDefaultBinding(Key.RightArrow);
+				MoveDown.AddDefaultBinding(Key.DownArrow);
+				MoveUp.AddDefaultBinding(Key.UpArrow);
+			}
+		}
+
+		/// <summary>Actions of the player's character.</summary>
+		public class GameActions : MoveActions
+		{
 			public PlayerAction Jump;
 			public PlayerAction BaseAttack;
 			public PlayerAction SpecialAttack;
@@ -61,12 +80,8 @@ namespace Pankapu
 			public PlayerAction SwitchCircleControl;
 
 			public GameActions()
+				: base(string.Empty)
 			{
-				MoveLeft = CreatePlayerAction("MoveLeft");
-				MoveRight = CreatePlayerAction("MoveRight");
-				MoveDown = CreatePlayerAction("MoveDown");
-				MoveUp = CreatePlayerAction("MoveUp");
-				Move = CreateTwoAxisPlayerAction(MoveLeft, MoveRight, MoveDown, MoveUp);
 				Jump = CreatePlayerAction("Jump");
 				BaseAttack = CreatePlayerAction("BaseAttack");
 				SpecialAttack = CreatePlayerAction("SpecialAttack");
@@ -79,10 +94,6 @@ namespace Pankapu
 				NebulaRight = CreatePlayerAction("NebulaRight");
 				SwitchCircleControl = CreatePlayerAction("SwitchCircleControl");
 
-				MoveLeft.AddDefaultBinding(Key.LeftArrow);
-				MoveRight.AddDefaultBinding(Key.RightArrow);
-				MoveDown.AddDefaultBinding(Key.DownArrow);
-				MoveUp.AddDefaultBinding(Key.UpArrow);
 				Jump.AddDefaultBinding(Key.Space);
 				BaseAttack.AddDefaultBinding(Key.X);
 				SpecialAttack.AddDefaultBinding(Key.C);
@@ -111,13 +122,8 @@ namespace Pankapu
 		}
 
 		/// <summary>Actions of the menus.</summary>
-		public class InterfaceActions : PlayerActionSet
+		public class InterfaceActions : MoveActions
 		{
-			public PlayerAction MoveLeft;
-			public PlayerAction MoveRight;
-			public PlayerAction MoveDown;
-			public PlayerAction MoveUp;
-			public PlayerTwoAxisAction Move;
 			public PlayerAction Validate;
 			public PlayerAction Cancel;
 			public PlayerAction Pause;
@@ -125,22 +131,14 @@ namespace Pankapu
 			public PlayerAction NextPage;
 
 			public InterfaceActions()
+				: base("Interface")
 			{
-				MoveLeft = CreatePlayerAction("InterfaceMoveLeft");
-				MoveRight = CreatePlayerAction("InterfaceMoveRight");
-				MoveDown = CreatePlayerAction("InterfaceMoveDown");
-				MoveUp = CreatePlayerAction("InterfaceMoveUp");
-				Move = CreateTwoAxisPlayerAction(MoveLeft, MoveRight, MoveDown, MoveUp);
 				Validate = CreatePlayerAction("Validate");
 				Cancel = CreatePlayerAction("Cancel");
 				Pause = CreatePlayerAction("Pause");
 				PreviousPage = CreatePlayerAction("PreviousPage");
 				NextPage = CreatePlayerAction("NextPage");
 
-				MoveLeft.AddDefaultBinding(Key.LeftArrow);
-				MoveRight.AddDefaultBinding(Key.RightArrow);
-				MoveDown.AddDefaultBinding(Key.DownArrow);
-				MoveUp.AddDefaultBinding(Key.UpArrow);
 				Validate.AddDefaultBinding(Key.Return);
 				Cancel.AddDefaultBinding(Key.Backspace);
 				Pause.AddDefaultBinding(Key.Escape);

@@ -155,6 +155,45 @@ public class ExtrasTests : IDisposable
 	}
 
 	[Fact]
+	public void Runner_GelathRunsBetweenItsPatrolLimits()
+	{
+		Gelath gelath = null;
+		UnityEngine.Random.InitState(1);
+		OpenLevel(more: () => gelath = Gelath(0));
+		float min = 99, max = -99;
+		for (int i = 0; i < 900; i++) { Simulation.Step(); (min, max) = (Mathf.Min(min, gelath.Position.x), Mathf.Max(max, gelath.Position.x)); }
+		Assert.True(gelath.IsInGame);
+		Assert.InRange(min, -4f, -3f);
+		Assert.InRange(max, 3f, 4f);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	[Fact]
+	public void ItopianBall_ScansAtItsLimitThenTurnsAndItsKillIsCounted()
+	{
+		ItopianBall ball = null;
+		OpenLevel(more: () => ball = Ball(0));
+		InSceneSingleton<GameManager>.Singleton.EnemyTarget = Make<ItopianBall>("TargetAway", active: false);
+		var scan = ball.GetComponent<ItopianBallAnimator>();
+		int frame = 0;
+		while (!scan.IsPlayingScan && frame++ < 600) Simulation.Step();
+		var (x, right) = (ball.Position.x, ball.LookingToTheRight);
+		Assert.InRange(Mathf.Abs(x), 3f, 4f);
+		Simulation.Steps(30);
+		Assert.Equal((x, right), (ball.Position.x, ball.LookingToTheRight));
+		Simulation.Steps(60);
+		Assert.NotEqual(right, ball.LookingToTheRight);
+		Assert.True(Mathf.Abs(ball.Position.x) < Mathf.Abs(x));
+
+		new FeatureChangeAction { Target = ball, FeatureType = EFeatureType.LifePoints, Operation = EOperationType.Add, BaseModifier = -100,
+			Reason = EFeatureChangeReason.AttackHit, Source = m_runner }.Start();
+		Simulation.Steps(120);
+		Assert.False(ball.HasSpawned);
+		Assert.Equal(1, GameDataManager.Singleton.CurrentData.GetIntVariable("BallKills"));
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	[Fact]
 	public void Debug_SandboxKeyOpensTheTestDialog()
 	{
 		var opened = new List<string>();
@@ -320,6 +359,34 @@ public class ExtrasTests : IDisposable
 		Press(KeyCode.Return);
 		Assert.Equal("Loading", SceneManager.GetActiveScene().name);
 	}
+	// A runner turns back past its patrol limit, or with the limits ignored at the ground's edge (x 20), never falling off.
+	[Theory]
+	[InlineData(false, 18f, 19f)]
+	[InlineData(true, 19f, 20f)]
+	public void Runner_TurnsAtItsLimitOrAtTheEdgeWhenLimitsAreIgnored(bool ignoreLimits, float low, float high)
+	{
+		ItopianBall ball = null;
+		OpenLevel(more: () => ball = Ball(15));
+		InSceneSingleton<GameManager>.Singleton.EnemyTarget = Make<ItopianBall>("TargetAway", active: false);
+		ball.GetComponent<ItopianBallController>().IgnorePatrolLimits = ignoreLimits;
+		float max = -99, lowest = 99;
+		for (int i = 0; i < 600; i++) { Simulation.Step(); (max, lowest) = (Mathf.Max(max, ball.Position.x), Mathf.Min(lowest, ball.Position.y)); }
+		Assert.InRange(max, low, high);
+		Assert.True(lowest > -0.1f && ball.Position.x < max);
+	}
+
+	// The frame rate display averages the frames over its quarter-second windows and shows the last one; none shown before the first ends.
+	[Theory]
+	[InlineData(60f, 60, "60 fps")]
+	[InlineData(30f, 60, "30 fps")]
+	[InlineData(30f, 45, "30 fps")]
+	[InlineData(60f, 10, "0 fps")]
+	public void Debug_FpsDisplayShowsTheFrameRate(float rate, int frames, string shown)
+	{
+		new GameObject("FPS").AddComponent<FPSDisplay>();
+		Simulation.Steps(frames, 1f / rate);
+		Assert.Equal(new[] { shown }, GUI.Labels);
+	}
 	#endregion
 
 	#region Scene parts
@@ -376,6 +443,91 @@ public class ExtrasTests : IDisposable
 	static void Change(Actor target, EFeatureType feature, EOperationType operation, float value, EFeatureChangeReason reason, AbstractWeapon weapon = null)
 	{
 		new FeatureChangeAction { Target = target, FeatureType = feature, Operation = operation, BaseModifier = value, Reason = reason, Weapon = weapon }.Start();
+	}
+
+	// Ground whose top is y = 0 (x -20..20), the entry checkpoint, and the camera whose view wakes the actors' activators.
+	void Ground()
+	{
+		Make<Checkpoint>("Checkpoint", c => { c.Default = true; c.SpawnType = Checkpoint.ESpawnType.Instant; });
+		var ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("Obstacle") }.AddComponent<PolygonCollider2D>();
+		ground.points = new[] { new Vector2(-20, -2), new Vector2(-20, 0), new Vector2(20, 0), new Vector2(20, -2) };
+		var cam = Make<Camera>("MainCamera", c => { c.gameObject.tag = "MainCamera"; c.orthographicSize = 7; }, active: false);
+		new GameObject("BlackBarCamera").AddComponent<Camera>().transform.SetParent(cam.transform);
+		var game = cam.gameObject.AddComponent<GameCamera>();
+		InSceneSingleton<GameManager>.Singleton.MainCharacter = m_runner = new GameObject("Pankapu").AddComponent<Runner>();
+		(game.Camera, game.Target) = (cam, m_runner.transform);
+		game.LeftLimits = game.RightLimits = game.TopLimits = game.BottomLimits = new Transform[0];
+		cam.gameObject.SetActive(true);
+	}
+
+	// A ground enemy as its prefab holds it, asleep under its activator at x with patrol limits 3 units either side; `parts` adds its animator and controller.
+	T Walker<T>(float x, Func<T, GravityActorMovementBehaviour, Spine.Unity.SkeletonAnimation, (ActorAnimator, RunnerBasicController<T>)> parts,
+		params (string, float, string[])[] animations) where T : MovableActor
+	{
+		Ground();
+		var activator = new GameObject("Activator");
+		activator.SetActive(false);
+		activator.transform.position = new Vector3(x, 0.5f, 0);
+		var go = new GameObject(typeof(T).Name);
+		go.transform.SetParent(activator.transform, false);
+		var actor = go.AddComponent<T>();
+		var pos = new GameObject("Position") { layer = LayerMask.NameToLayer("Position") }.AddComponent<BoxCollider2D>();
+		pos.transform.SetParent(go.transform, false);
+		(pos.size, pos.offset) = (Vector2.one, new Vector2(0, 0.5f));
+		actor.PositionCollider = pos.gameObject.AddComponent<PositionCollider>();
+		(actor.PositionCollider.Target, actor.PositionCollider.Collider) = (actor, pos);
+		actor.BodyHitColliders = actor.WeaponHitColliders = new ActorCollider[0];
+		var gravity = go.AddComponent<GravityBehaviourSelector>();
+		var ground = go.AddComponent<GravityBehaviour>();
+		(ground.PositionCollider, ground.PlatformLayers) = (pos, LayerMask.GetMask("Obstacle"));
+		gravity.Behaviours = new AbstractGravityBehaviour[] { ground };
+		var move = go.AddComponent<GravityActorMovementBehaviour>();
+		(move.Actor, move.GravityBehaviourSelector, actor.Behaviour) = (actor, gravity, move);
+		var data = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
+		foreach (var (name, length, events) in animations)
+			data.GetSkeletonData(true).AddAnimation(name, length, (events ?? new string[0]).Select((e, i) => new Spine.Event(length * (i + 1) / (events.Length + 1), new Spine.EventData(e))).ToArray());
+		var bodyGo = new GameObject("Body");
+		bodyGo.transform.SetParent(go.transform, false);
+		var body = bodyGo.AddComponent<Spine.Unity.SkeletonAnimation>();
+		body.skeletonDataAsset = data;
+		var (animator, controller) = parts(actor, move, body);
+		(animator.Actor, animator.Skeletons, controller.Target, controller.Behaviour) = (actor, new[] { body }, actor, move);
+		controller.PatrolLeftLimit = new GameObject("Left").transform;
+		controller.PatrolRightLimit = new GameObject("Right").transform;
+		(controller.PatrolLeftLimit.position, controller.PatrolRightLimit.position) = (new Vector3(x - 3, 0, 0), new Vector3(x + 3, 0, 0));
+		var wake = activator.AddComponent<ActorActivator>();
+		(wake.Actors, wake.Behaviours, wake.Animators, wake.Controllers) = (new List<Actor> { actor }, new List<AbstractActorMovementBehaviour> { move }, new List<ActorAnimator> { animator }, new List<ActorController> { controller });
+		(actor.Activator, wake.WarpToGround, wake.ActivationZone, wake.DeactivationZone) = (wake, false, new Rect(-5, -5, 10, 10), new Rect(-30, -20, 60, 40));
+		foreach (var c in new Behaviour[] { actor, move, animator, controller }) c.enabled = false;
+		activator.SetActive(true);
+		return actor;
+	}
+
+	Gelath Gelath(float x)
+	{
+		return Walker<Gelath>(x, (gelath, move, body) =>
+		{
+			var animator = gelath.gameObject.AddComponent<GelathAnimator>();
+			var controller = gelath.gameObject.AddComponent<GelathController>();
+			(animator.Body, animator.Behaviour, animator.Controller, controller.Animator) = (body, move, controller, animator);
+			return (animator, controller);
+		}, ("OK_run", 1.2f, new[] { "startMoving", "endMoving" }), ("OK_jump_00_startup", 0.3f, new[] { "startJumping" }), ("OK_jump_04_recover", 0.3f, null));
+	}
+
+	// The ball counts its kills in BallKills, a game variable.
+	ItopianBall Ball(float x)
+	{
+		GameDataVarList.Singleton.AddItem("BallKills");
+		return Walker<ItopianBall>(x, (ball, move, body) =>
+		{
+			ball.DeathVar = "BallKills";
+			ball.Weapon = ball.gameObject.AddComponent<HittingWeapon>();
+			(ball.Weapon.Owner, ball.Weapon.Combos) = (ball, new HittingWeapon.ComboInfoList { Items = new[] { new HittingWeapon.ComboInfo() } });
+			var animator = ball.gameObject.AddComponent<ItopianBallAnimator>();
+			var controller = ball.gameObject.AddComponent<ItopianBallController>();
+			(animator.Behaviour, controller.Animator, controller.WeaponCollider) = (move, animator, ball.gameObject.AddComponent<BoxCollider2D>());
+			return (animator, controller);
+		}, ("OK_scan", 1f, null), ("OK_death", 0.5f, null), ("OK_death_fade", 0.5f, null));
 	}
 
 	static void StartTrial(int cap = 300)

@@ -55,6 +55,7 @@ public class PlayTests
 			Add<CameraFade>(fade);
 		}
 		Add<InGameDialogManager>(Obj("InGameDialogManager"));
+		Add<CacheManager>(Obj("CacheManager"));
 		var ground = Add<PolygonCollider2D>(Obj("Ground", layer: "Obstacle"));
 		ground.points = new[] { new Vector2(-30, -2), new Vector2(-30, 0), new Vector2(30, 0), new Vector2(30, -2) };
 		for (int i = 0; i < 2; i++)
@@ -91,30 +92,35 @@ public class PlayTests
 		bodyGo.AddComponent<MeshRenderer>();
 		var skeleton = Add<SkeletonAnimation>(bodyGo, "skeletonDataAsset", data);
 		var aegises = new List<Aegis>();
-		foreach (var type in new[] { EAegisType.Bravery, EAegisType.Ardour })
+		foreach (var type in new[] { EAegisType.Bravery, EAegisType.Ardour, EAegisType.Faith })
 		{
 			var ago = Obj(type.ToString(), go.transform, active: false);
-			var aegis = (Aegis)ago.AddComponent(type == EAegisType.Bravery ? typeof(BraveryAegis) : typeof(Aegis));
+			var aegis = (Aegis)ago.AddComponent(type == EAegisType.Bravery ? typeof(BraveryAegis) : type == EAegisType.Faith ? typeof(FaithAegis) : typeof(Aegis));
 			var level = Asset<AegisLevelData>("ActionList", new ActionDataList());
 			Add(aegis, "Data", Asset<AegisData>("AegisType", type, "Damages", 25, "MaxCombo", 3, "MaxAirCombo", 2, "Animyths", new AnimythData[0],
 				"Levels", new[] { level }), "Owner", player, "StartUnlocked", true);
+			AbstractWeapon W(string name, Type kind, bool active = true)
+			{
+				var weapon = Add((AbstractWeapon)Obj(name, ago.transform, active: active).AddComponent(kind), "Owner", player, "Skeleton", skeleton);
+				if (weapon is HittingWeapon hitting)
+				{
+					var combo = new HittingWeapon.ComboInfo { Damages = 25 };
+					if (kind.GetField("Aegis") != null) Set(hitting, "Aegis", aegis);
+					Set(hitting, "Collision", (LayerMask)LayerMask.GetMask("CharacterWeaponHit"),
+						"Combos", new HittingWeapon.ComboInfoList { Items = new[] { combo, combo, combo } });
+				}
+				if (weapon is ThrowingWeapon throwing)
+					Set(throwing, "Combos", new ThrowingWeapon.ComboInfoList { Items = new[] { new ThrowingWeapon.ComboInfo() } });
+				if (weapon is BraveryExplosion)
+					Set(weapon, "ExplosionFX", Add<SkeletonAnimation>(Obj("FX", weapon.transform), "skeletonDataAsset", data),
+						"Explosions", Add<AnimatorController>(Obj("Explosions", weapon.transform, active: false)), "ZoneFX", Add<ParticleSystemController>(Obj("Zone", weapon.transform)));
+				return weapon;
+			}
+			if (type == EAegisType.Faith)
+				foreach (var field in new[] { "BaseWeapon", "BaseAirWeapon", "InyanBaseGroundWeapon", "InyanBaseAirWeapon", "Nebula3BaseGroundWeapon", "Nebula3BaseAirWeapon" })
+					Set(aegis, field, W(field, typeof(FaithBaseWeapon), field.StartsWith("Base")));
 			if (type == EAegisType.Bravery)
 			{
-				AbstractWeapon W(string name, Type kind, bool active = true)
-				{
-					var weapon = Add((AbstractWeapon)Obj(name, ago.transform, active: active).AddComponent(kind), "Owner", player, "Skeleton", skeleton);
-					if (weapon is HittingWeapon hitting)
-					{
-						var combo = new HittingWeapon.ComboInfo { Damages = 25 };
-						if (kind.GetField("Aegis") != null) Set(hitting, "Aegis", aegis);
-						Set(hitting, "Collision", (LayerMask)LayerMask.GetMask("CharacterWeaponHit"),
-							"Combos", new HittingWeapon.ComboInfoList { Items = new[] { combo, combo, combo } });
-					}
-					if (weapon is BraveryExplosion)
-						Set(weapon, "ExplosionFX", Add<SkeletonAnimation>(Obj("FX", weapon.transform), "skeletonDataAsset", data),
-							"Explosions", Add<AnimatorController>(Obj("Explosions", weapon.transform, active: false)), "ZoneFX", Add<ParticleSystemController>(Obj("Zone", weapon.transform)));
-					return weapon;
-				}
 				var sword = W("SwordGround", typeof(BraverySwordGround));
 				var blade = Obj("Blade", sword.transform, 1, 1);
 				Add<WeaponCollider>(blade, "Weapon", sword, "Collider", Box(blade, 2, 1.5f));
@@ -270,6 +276,8 @@ public class PlayTests
 	static void Steps(int n) { Simulation.Steps(n, 1f / 60f); }
 	static void Until(Func<bool> done, int max) { for (int i = 0; i < max && !done(); i++) Simulation.Step(1f / 60f); }
 	static void Hold(KeyCode key, int frames) { Input.SetKey(key, true); Steps(frames); Input.SetKey(key, false); Steps(1); }
+	GameObject Root(string name) { return m_roots.Find(g => g.name == name); }
+	void Lift(float y) { m_player.Position = new Vector3(-6, y, 0); m_player.ClearGround(); }
 	#endregion
 
 	// Job 6: the level starts at the entry checkpoint; walking through the next checkpoint activates it; after a death
@@ -579,4 +587,138 @@ public class PlayTests
 		Hold(KeyCode.V, 1);
 		Assert.True(m_player.IsDodging);
 	}
+
+
+	// Float (Faith): holding jump floats; a float cut short in the air resumes its spent time, one after landing starts afresh.
+	[Theory]
+	[InlineData(EAegisType.Faith, false)]
+	[InlineData(EAegisType.Faith, true)]
+	[InlineData(EAegisType.Bravery, false)]
+	public void FloatWhileJumpHeldResumesUntilLanding(EAegisType aegis, bool land)
+	{
+		GameDataManager.Singleton.CurrentData.SelectedAegis = aegis;
+		StartLevel();
+		Input.SetKey(KeyCode.Space, true);
+		Steps(15);
+		Assert.False(m_player.IsGrounded);
+		Assert.Equal(aegis == EAegisType.Faith, m_player.IsFloating);
+		float spent = m_player.FloatingTime;
+		Input.SetKey(KeyCode.Space, false);
+		Steps(1);
+		Assert.False(m_player.IsFloating);
+		if (land) Until(() => m_player.IsGrounded, 300);
+		Input.SetKey(KeyCode.Space, true);
+		Steps(2);
+		Assert.Equal(aegis == EAegisType.Faith, m_player.IsFloating);
+		if (aegis == EAegisType.Faith) Assert.Equal(!land, m_player.FloatingTime > spent);
+	}
+
+	// Wall jump: a wall zone (wall at x=-5) registers the falling player; enabled on it, the player is moved onto the wall
+	// and may jump again in the air, keeping its air jumps; without it an air jump is refused.
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void WallJumpZoneAllowsJumpFromTheWall(bool onWall)
+	{
+		StartLevel(p => Box(Add<WallJumpZone>(Obj("Wall", x: -5, y: 6)).gameObject, 2, 8));
+		Lift(8);
+		Steps(15);
+		Assert.True(m_player.IsInWallJumpZone(WallJumpZone.EWallDirection.Left));
+		Assert.False(m_player.IsGrounded);
+		float y = m_player.Position.y;
+		if (onWall) m_player.SetWallJumpEnabled(WallJumpZone.EWallDirection.Left, true);
+		Assert.Equal(onWall ? -5f : -6f, m_player.Position.x, 2);
+		Assert.Equal(y, m_player.Position.y, 2);
+		Hold(KeyCode.Space, 1);
+		Assert.Equal(onWall, m_player.IsJumping);
+		Assert.Equal(0, m_player.CurrentAirJumpIndex);
+		Assert.False(m_player.GetWallJumpEnabled());
+		UnityEngine.Object.FindObjectOfType<WallJumpZone>().enabled = false;
+		Assert.False(m_player.IsInWallJumpZone(WallJumpZone.EWallDirection.Left));
+	}
+
+	// Gravity switch: a zone turning gravity up lifts Bravery off the ground only once the magnet key object is caught;
+	// Ardour is never switched. Disabling the zone gives the default gravity back, enabling it again the zone's.
+	[Theory]
+	[InlineData(EAegisType.Bravery, true, true)]
+	[InlineData(EAegisType.Bravery, false, false)]
+	[InlineData(EAegisType.Ardour, true, false)]
+	public void GravitySwitchZoneTurnsGravityOfAffectedAegis(EAegisType aegis, bool magnet, bool switched)
+	{
+		GameDataManager.Singleton.CurrentData.SelectedAegis = aegis;
+		StartLevel(p =>
+		{
+			if (magnet) GameDataManager.Singleton.CatchKeyObject(((BraveryAegis)p.GetComponent<Player>().AegisCollection[0]).MagnetKeyObject);
+			Box(Add<GravitySwitchZone>(Obj("Switch", x: 0, y: 3), "GravityDirection", Vector2.up).gameObject, 2, 10);
+		});
+		Hold(KeyCode.RightArrow, 50);
+		Assert.Equal(switched ? Vector2.up : Vector2.down, m_player.GravityDirection);
+		Assert.Equal(!switched, m_player.IsGrounded);
+		Assert.True(m_player.Position.y > 0.5f == switched, "y " + m_player.Position.y);
+		var zone = UnityEngine.Object.FindObjectOfType<GravitySwitchZone>();
+		zone.enabled = false;
+		Assert.Equal(Vector2.down, m_player.GravityDirection);
+		zone.enabled = true;
+		Assert.Equal(switched ? Vector2.up : Vector2.down, m_player.GravityDirection);
+	}
+
+	// Treadmill: it carries the idle player standing on its own ground along its direction, not one on another ground.
+	[Theory]
+	[InlineData(true, TreadmillZone.EDirection.Right, 1)]
+	[InlineData(true, TreadmillZone.EDirection.Left, -1)]
+	[InlineData(false, TreadmillZone.EDirection.Right, 0)]
+	public void TreadmillCarriesPlayerStandingOnItsGround(bool onItsGround, TreadmillZone.EDirection direction, int sign)
+	{
+		StartLevel(p => Box(Add<TreadmillZone>(Obj("Treadmill", x: -6, y: 1), "Ground", onItsGround ? Root("Ground") : Root("Checkpoint0"),
+			"Direction", direction, "Speed", 4f).gameObject, 8, 4));
+		float x = m_player.Position.x;
+		Steps(30);
+		Assert.Equal(sign != 0, m_player.IsOnTreadmill);
+		Assert.Equal(sign * 2f, m_player.Position.x - x, 0);
+		Assert.True(m_player.IsGrounded);
+	}
+
+	// Quicksand (top at `top`, ground at 0): a player fallen in it jumps lower once more than half a unit deep; one whose
+	// top is below the sand's dies.
+	[Theory]
+	[InlineData(0.3f, 3f, false)]
+	[InlineData(1f, 1.5f, false)]
+	[InlineData(2.5f, 1.5f, true)]
+	public void QuicksandLowersJumpThenKillsWhenSunk(float top, float jumpHeight, bool dies)
+	{
+		StartLevel(p =>
+		{
+			var sand = Obj("Quicksand", x: -6, y: top - 1.5f);
+			Add<Quicksand>(sand, "PositionCollider", Box(sand, 1, 1), "Size", new Vector2(4, 3), "JumpHeightModifier", 0.5f,
+				"ParticlesTransform", Obj("Particles", sand.transform).transform, "Particles", Add<ParticleSystem>(Obj("System", sand.transform)));
+		});
+		var player = m_player;
+		Lift(4);
+		Until(() => player.IsGrounded, 120);
+		Steps(2);
+		Assert.Equal(dies, player.IsDead);
+		if (!dies) Assert.Equal(jumpHeight, ((GravityActorMovementBehaviour)player.Behaviour).AppliedJumpHeight, 2);
+	}
+
+	// Bravery's special key: a short press throws the sword; held past 0.4 s it winds up the explosion, which goes off
+	// once its preparation (0.8 s, counted from the press) is complete; a release before that calls it off.
+	[Theory]
+	[InlineData(10, true, false)]
+	[InlineData(30, false, false)]
+	[InlineData(60, false, true)]
+	public void SpecialKeyThrowsOrChargesExplosion(int frames, bool thrown, bool exploded)
+	{
+		var preparation = new AbstractWeapon.PreparationInfo { Needed = true, Duration = 0.8f };
+		StartLevel(p => p.GetComponent<Player>().AegisCollection[0].ChargedSpecialWeapon.Preparation = preparation);
+		var aegis = m_player.CurrentAegis;
+		Input.SetKey(KeyCode.C, true);
+		Steps(frames);
+		Assert.Equal(!thrown && !exploded, aegis.ChargedSpecialWeapon.IsPreparing);
+		Input.SetKey(KeyCode.C, false);
+		Steps(2);
+		Assert.Equal(thrown, aegis.SpecialWeapon.IsAttacking);
+		Assert.Equal(exploded, aegis.ChargedSpecialWeapon.IsAttacking);
+		Assert.False(aegis.ChargedSpecialWeapon.IsPreparing);
+	}
 }
+

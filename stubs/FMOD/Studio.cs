@@ -66,12 +66,6 @@ namespace FMOD.Studio
 			m_parameters[name] = value;
 			return RESULT.OK;
 		}
-
-		public RESULT getParameterValue(string name, out float value)
-		{
-			m_parameters.TryGetValue(name, out value);
-			return m_valid ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-		}
 	}
 
 	public class VCA

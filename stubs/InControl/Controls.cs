@@ -13,7 +13,6 @@ namespace InControl
 		public bool IsPressed { get { return Mathf.Abs(Value) >= 0.5f; } }
 		public bool LastState { get { return Mathf.Abs(LastValue) >= 0.5f; } }
 		public bool WasPressed { get { return IsPressed && !LastState; } }
-		public bool WasReleased { get { return !IsPressed && LastState; } }
 	}
 
 	public abstract class TwoAxisInputControl
@@ -26,7 +25,6 @@ namespace InControl
 		public float Y { get { return Value.y; } }
 		public bool IsPressed { get { return Value != Vector2.zero; } }
 		public bool WasPressed { get { return IsPressed && LastValue == Vector2.zero; } }
-		public bool WasReleased { get { return !IsPressed && LastValue != Vector2.zero; } }
 	}
 
 	/// <summary>A control of a device; a test sets its state, which holds until set again.</summary>

@@ -53,9 +53,6 @@ namespace InControl
 			};
 		}
 
-		public static event Action<InputDevice> OnDeviceAttached;
-		public static event Action<InputDevice> OnDeviceDetached;
-
 		public static ReadOnlyCollection<InputDevice> Devices { get { return s_devices.AsReadOnly(); } }
 
 		public static InputDevice ActiveDevice
@@ -69,14 +66,12 @@ namespace InControl
 			if (s_devices.Contains(device)) return;
 			s_devices.Add(device);
 			s_activeDevice = device;
-			if (OnDeviceAttached != null) OnDeviceAttached(device);
 		}
 
 		public static void DetachDevice(InputDevice device)
 		{
 			if (!s_devices.Remove(device)) return;
 			if (s_activeDevice == device) s_activeDevice = s_devices.Count > 0 ? s_devices[s_devices.Count - 1] : null;
-			if (OnDeviceDetached != null) OnDeviceDetached(device);
 		}
 
 		/// <summary>Runs once a frame (after the scripts' Update, or at the first query of an action): bindings being listened for are taken.</summary>

@@ -30,11 +30,6 @@ namespace InControl
 
 		public PlayerAction CreatePlayerAction(string name) { return new PlayerAction(name, this); }
 
-		public PlayerOneAxisAction CreateOneAxisPlayerAction(PlayerAction negativeAction, PlayerAction positiveAction)
-		{
-			return new PlayerOneAxisAction(negativeAction, positiveAction);
-		}
-
 		public PlayerTwoAxisAction CreateTwoAxisPlayerAction(PlayerAction negativeXAction, PlayerAction positiveXAction, PlayerAction negativeYAction, PlayerAction positiveYAction)
 		{
 			return new PlayerTwoAxisAction(negativeXAction, positiveXAction, negativeYAction, positiveYAction);

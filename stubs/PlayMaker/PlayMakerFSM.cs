@@ -20,11 +20,6 @@ public class PlayMakerFSM : MonoBehaviour
 
 	public string ActiveStateName { get { return Fsm.ActiveStateName; } }
 
-	public void SendEvent(string eventName)
-	{
-		Fsm.Event(eventName);
-	}
-
 	private void Start()
 	{
 		Fsm.Start();

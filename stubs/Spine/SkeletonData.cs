@@ -79,14 +79,6 @@ namespace Spine
 			foreach (var s in Skins) if (s.Name == name) return s;
 			return AddSkin(name);
 		}
-
-		public EventData FindEvent(string name)
-		{
-			foreach (var e in Events) if (e.Name == name) return e;
-			var data = new EventData(name);
-			Events.Add(data);
-			return data;
-		}
 	}
 
 	public class BoneData

@@ -1,6 +1,5 @@
-// Stand-in for the engine (UnityEngine): the running player (data folders under GAME_STANDIN_DATA or the temp folder, quit, URLs).
+// Stand-in for the engine (UnityEngine): the running player (data folder under GAME_STANDIN_DATA or the temp folder, quit).
 using System;
-using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
@@ -18,35 +17,28 @@ namespace UnityEngine
 		private static string Folder(string path) { Directory.CreateDirectory(path); return path; }
 
 		public static string persistentDataPath { get { return Folder(Path.Combine(Root, "persistent")); } }
-		public static string dataPath { get { return Folder(Path.Combine(Root, "data")); } }
-		public static string streamingAssetsPath { get { return Folder(Path.Combine(Root, "data", "StreamingAssets")); } }
 
 		public static bool isPlaying { get { return true; } }
 		public static bool isEditor { get { return false; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 		public static string version { get; set; } = "1.0";
-		public static int targetFrameRate { get; set; } = -1;
 
-		// What the game asked for: quitting and opened URLs are recorded, not done.
-		public static bool QuitRequested { get; private set; }
-		public static readonly List<string> OpenedURLs = new List<string>();
+		// Quitting is recorded, not done.
+		private static bool s_quitRequested;
 		public static event Action quitting;
 
 		public static void Quit() { Quit(0); }
 		public static void Quit(int exitCode)
 		{
-			if (QuitRequested) return;
-			QuitRequested = true;
+			if (s_quitRequested) return;
+			s_quitRequested = true;
 			PlayerPrefs.Save();
 			quitting?.Invoke();
 		}
-		public static void OpenURL(string url) { OpenedURLs.Add(url); }
 
 		internal static void Reset()
 		{
-			QuitRequested = false;
-			OpenedURLs.Clear();
-			targetFrameRate = -1;
+			s_quitRequested = false;
 		}
 	}
 

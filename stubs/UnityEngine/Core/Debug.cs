@@ -16,12 +16,10 @@ namespace UnityEngine
 
 		public static void Log(object message) { Write("", message, null); }
 		public static void Log(object message, Object context) { Write("", message, context); }
-		public static void LogFormat(string format, params object[] args) { Write("", string.Format(format, args), null); }
 		public static void LogWarning(object message) { Write("Warning", message, null); }
 		public static void LogWarning(object message, Object context) { Write("Warning", message, context); }
 		public static void LogError(object message) { Write("Error", message, null); }
 		public static void LogError(object message, Object context) { Write("Error", message, context); }
-		public static void LogException(Exception exception) { Write("Exception", exception, null); }
 		public static void LogException(Exception exception, Object context) { Write("Exception", exception, context); }
 
 		public static void Assert(bool condition) { if (!condition) Write("Error", "Assertion failed", null); }
@@ -29,7 +27,5 @@ namespace UnityEngine
 
 		public static void DrawLine(Vector3 start, Vector3 end) { }
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
-		public static void DrawRay(Vector3 start, Vector3 dir) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true) { }
 	}
 }

@@ -65,7 +65,7 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
 				return null;
 			}
-			var c = new Coroutine(this, routine, null);
+			var c = new Coroutine(this, routine);
 			Simulation.AddCoroutine(c);
 			return c;
 		}
@@ -74,15 +74,8 @@ namespace UnityEngine
 		{
 			var m = GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
 			if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-			var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 1 ? new[] { value } : null);
-			var c = StartCoroutine(routine);
-			if (c != null) c.m_methodName = methodName;
-			return c;
+			return StartCoroutine((IEnumerator)m.Invoke(this, m.GetParameters().Length == 1 ? new[] { value } : null));
 		}
-		public void StopCoroutine(IEnumerator routine) { if (routine != null) Simulation.StopCoroutines(this, c => c.m_routine == routine); }
-		public void StopCoroutine(Coroutine routine) { if (routine != null) Simulation.StopCoroutines(this, c => c == routine); }
-		public void StopCoroutine(string methodName) { Simulation.StopCoroutines(this, c => c.m_methodName == methodName); }
-		public void StopAllCoroutines() { Simulation.StopCoroutines(this, null); }
 		#endregion
 
 		#region Invoke
@@ -90,10 +83,6 @@ namespace UnityEngine
 		public void InvokeRepeating(string methodName, float time, float repeatRate) { Simulation.AddInvoke(this, methodName, time, repeatRate); }
 		public void CancelInvoke() { Simulation.CancelInvokes(this, null); }
 		public void CancelInvoke(string methodName) { Simulation.CancelInvokes(this, methodName); }
-		public bool IsInvoking() { return Simulation.IsInvoking(this, null); }
-		public bool IsInvoking(string methodName) { return Simulation.IsInvoking(this, methodName); }
 		#endregion
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 }

@@ -35,8 +35,6 @@ namespace UnityEngine
 		public static float GetFloat(string key, float defaultValue = 0f) { var v = Get(key, "float"); return v != null ? float.Parse(v, System.Globalization.CultureInfo.InvariantCulture) : defaultValue; }
 		public static string GetString(string key, string defaultValue = "") { return Get(key, "string") ?? defaultValue; }
 		public static bool HasKey(string key) { return Values.ContainsKey(key); }
-		public static void DeleteKey(string key) { Values.Remove(key); }
-		public static void DeleteAll() { Values.Clear(); }
 
 		public static void Save()
 		{

@@ -1,4 +1,4 @@
-// Stand-in for the engine (UnityEngine): the display (size, resolutions, full screen) and the cursor.
+// Stand-in for the engine (UnityEngine): the display (size and resolutions) and the cursor.
 namespace UnityEngine
 {
 	public static class Screen
@@ -13,16 +13,13 @@ namespace UnityEngine
 
 		public static int width { get; private set; } = 1920;
 		public static int height { get; private set; } = 1080;
-		public static bool fullScreen { get; set; } = true;
 		public static Resolution[] resolutions { get { return (Resolution[])s_resolutions.Clone(); } }
-		public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
 
 		public static void SetResolution(int width, int height, bool fullscreen) { SetResolution(width, height, fullscreen, 0); }
 		public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
 		{
 			Screen.width = width;
 			Screen.height = height;
-			fullScreen = fullscreen;
 		}
 	}
 

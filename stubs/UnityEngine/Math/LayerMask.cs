@@ -12,20 +12,13 @@ namespace UnityEngine
 		public static implicit operator int(LayerMask mask) => mask.m_mask;
 		public static implicit operator LayerMask(int mask) => new LayerMask { m_mask = mask };
 
-		// Built-in layers plus the layers the game's code names; a test may register more.
+		// Built-in layers plus the layers the game's code names.
 		static readonly Dictionary<int, string> s_names = new Dictionary<int, string>
 		{
 			{ 0, "Default" }, { 1, "TransparentFX" }, { 2, "Ignore Raycast" }, { 4, "Water" }, { 5, "UI" },
 			{ 8, "ObjectNegative" }, { 9, "Position" }, { 10, "Obstacle" }, { 11, "Projectile" }, { 12, "CharacterBodyHit" },
 			{ 13, "CharacterWeaponHit" }, { 14, "InGameMenuRTT" }, { 15, "InGameMenuRTTPage" }, { 29, "NegativeBody" }
 		};
-
-		public static void SetLayerName(int layer, string name)
-		{
-			foreach (var kv in s_names)
-				if (kv.Value == name) { s_names.Remove(kv.Key); break; }
-			s_names[layer] = name;
-		}
 
 		public static int NameToLayer(string name)
 		{

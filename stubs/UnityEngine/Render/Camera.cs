@@ -24,8 +24,6 @@ namespace UnityEngine
 			set { m_aspect = value; }
 		}
 
-		public static Camera[] allCameras { get { return Live().ToArray(); } }
-
 		// Enabled cameras of active objects in the scene.
 		internal static List<Camera> Live()
 		{
@@ -69,28 +67,5 @@ namespace UnityEngine
 			float halfHeight = orthographicSize, halfWidth = orthographicSize * aspect;
 			return new Vector3(local.x / (2f * halfWidth) + 0.5f, local.y / (2f * halfHeight) + 0.5f, local.z);
 		}
-
-		public Vector3 ViewportToWorldPoint(Vector3 position)
-		{
-			float halfHeight = orthographicSize, halfWidth = orthographicSize * aspect;
-			Vector3 local = new Vector3((position.x - 0.5f) * 2f * halfWidth, (position.y - 0.5f) * 2f * halfHeight, position.z);
-			return transform.position + transform.rotation * local;
-		}
-
-		public Vector3 WorldToScreenPoint(Vector3 position)
-		{
-			Vector3 v = WorldToViewportPoint(position);
-			return new Vector3(PixelX() + v.x * pixelWidth, PixelY() + v.y * pixelHeight, v.z);
-		}
-
-		public Vector3 ScreenToWorldPoint(Vector3 position)
-		{
-			float w = pixelWidth, h = pixelHeight;
-			Vector3 v = new Vector3(w > 0f ? (position.x - PixelX()) / w : 0f, h > 0f ? (position.y - PixelY()) / h : 0f, position.z);
-			return ViewportToWorldPoint(v);
-		}
-
-		private float PixelX() { return (targetTexture != null ? targetTexture.width : Screen.width) * rect.x; }
-		private float PixelY() { return (targetTexture != null ? targetTexture.height : Screen.height) * rect.y; }
 	}
 }

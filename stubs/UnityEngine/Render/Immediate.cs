@@ -1,4 +1,6 @@
 // Stand-in for the engine (UnityEngine): immediate-mode drawing (GUI, Gizmos, Graphics, GUITexture, TextMesh); values are held, nothing is drawn.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
 	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
@@ -18,7 +20,10 @@ namespace UnityEngine
 
 	public static class GUI
 	{
-		public static void Label(Rect position, string text, GUIStyle style) { }
+		// The texts of the labels asked for during the last frame's OnGUI pass, in order.
+		public static readonly List<string> Labels = new List<string>();
+
+		public static void Label(Rect position, string text, GUIStyle style) { Labels.Add(text); }
 	}
 
 	public static class Gizmos

@@ -119,9 +119,6 @@ namespace UnityEngine
 		public SubEmittersModule subEmitters { get { return new SubEmittersModule { s = m_settings }; } }
 
 		public bool isPlaying { get { return m_playing && !m_paused; } }
-		public bool isPaused { get { return m_paused; } }
-		public bool isStopped { get { return !m_playing && !m_paused && m_particles.Count == 0; } }
-		public int particleCount { get { return m_particles.Count; } }
 
 		public float time { get; set; }
 		public bool IsAlive() { return m_playing || m_particles.Count > 0; }

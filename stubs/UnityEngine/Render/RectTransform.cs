@@ -3,16 +3,14 @@ namespace UnityEngine
 {
 	public sealed class RectTransform : Transform
 	{
-		private Vector2 m_anchorMin = new Vector2(0.5f, 0.5f);
-		private Vector2 m_anchorMax = new Vector2(0.5f, 0.5f);
+		private readonly Vector2 m_anchorMin = new Vector2(0.5f, 0.5f);
+		private readonly Vector2 m_anchorMax = new Vector2(0.5f, 0.5f);
 		private Vector2 m_pivot = new Vector2(0.5f, 0.5f);
 
 		public RectTransform() { }
 
 		public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
 
-		public Vector2 anchorMin { get { return m_anchorMin; } set { Vector2 p = anchoredPosition; m_anchorMin = value; anchoredPosition = p; } }
-		public Vector2 anchorMax { get { return m_anchorMax; } set { Vector2 p = anchoredPosition; m_anchorMax = value; anchoredPosition = p; } }
 		public Vector2 pivot { get { return m_pivot; } set { Vector2 p = anchoredPosition; m_pivot = value; anchoredPosition = p; } }
 
 		// Position of the pivot from the anchors' reference point in the parent's rect.

@@ -106,10 +106,8 @@ namespace UnityEngine
 	public class LineRenderer : Renderer
 	{
 		private Vector3[] m_positions = { Vector3.zero, new Vector3(0f, 0f, 1f) };
-		public int positionCount { get { return m_positions.Length; } set { System.Array.Resize(ref m_positions, Mathf.Max(0, value)); } }
 		public float widthMultiplier { get; set; } = 1f;
 		public void SetPosition(int index, Vector3 position) { m_positions[index] = position; }
-		public Vector3 GetPosition(int index) { return m_positions[index]; }
 	}
 
 	public class TrailRenderer : Renderer

@@ -1,4 +1,4 @@
-// Stand-in for the engine's UI (UnityEngine.UI): graphics holding what the game sets; meshes are filled on request, nothing is drawn.
+// Stand-in for the engine's UI (UnityEngine.UI): graphics holding what the game sets; nothing is drawn.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -23,18 +23,9 @@ namespace UnityEngine.UI
 		public virtual Color color { get { return m_color; } set { m_color = value; SetVerticesDirty(); } }
 		public virtual Material material { get { return m_material ?? s_defaultMaterial; } set { m_material = value; } }
 		public virtual Texture mainTexture { get { return s_WhiteTexture; } }
-		public bool raycastTarget { get; set; } = true;
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
 
 		public virtual void SetVerticesDirty() { }
-
-		// Fills a new vertex helper with this graphic's mesh, as a canvas rebuild would (for the example and tests).
-		public VertexHelper Rebuild()
-		{
-			var vh = new VertexHelper();
-			OnPopulateMesh(vh);
-			return vh;
-		}
 
 		protected virtual void OnPopulateMesh(VertexHelper vh) { vh.Clear(); }
 	}
@@ -49,9 +40,6 @@ namespace UnityEngine.UI
 		private readonly List<Color> m_colors = new List<Color>();
 		private readonly List<Vector2> m_uvs = new List<Vector2>();
 		private readonly List<int> m_indices = new List<int>();
-
-		public int currentVertCount { get { return m_positions.Count; } }
-		public int currentIndexCount { get { return m_indices.Count; } }
 
 		public void Clear() { m_positions.Clear(); m_colors.Clear(); m_uvs.Clear(); m_indices.Clear(); }
 		public void AddVert(Vector3 position, Color color, Vector2 uv0) { m_positions.Add(position); m_colors.Add(color); m_uvs.Add(uv0); }

@@ -1,9 +1,7 @@
-// Stand-in for the engine (UnityEngine.Assertions): assertions that log a failure.
+// Stand-in for the engine (UnityEngine.Assertions): the namespace some game files import; none of them asserts.
 namespace UnityEngine.Assertions
 {
 	public static class Assert
 	{
-		public static void IsTrue(bool condition, string message = null) { if (!condition) Debug.LogError("Assertion failed. " + message); }
-		public static void IsNotNull(object value, string message = null) { if (value == null || value is Object o && o == null) Debug.LogError("Assertion failed. Value was Null. " + message); }
 	}
 }

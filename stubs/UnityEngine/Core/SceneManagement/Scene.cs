@@ -11,9 +11,6 @@ namespace UnityEngine.SceneManagement
 
 		public int handle { get { return m_handle; } }
 		public string name { get { return m_handle == -1 ? "DontDestroyOnLoad" : SceneManager.Info(this)?.Name; } }
-		public int buildIndex { get { return SceneManager.Info(this)?.BuildIndex ?? -1; } }
-		public bool isLoaded { get { return m_handle == -1 || (SceneManager.Info(this)?.Loaded ?? false); } }
-		public bool IsValid() { return m_handle != 0; }
 
 		public GameObject[] GetRootGameObjects()
 		{

@@ -10,7 +10,6 @@ namespace UnityEngine.SceneManagement
 		{
 			public int Handle;
 			public string Name;
-			public int BuildIndex;
 			public bool Loaded;
 		}
 
@@ -23,7 +22,6 @@ namespace UnityEngine.SceneManagement
 			public int Frame;
 		}
 
-		private static readonly List<string> s_buildOrder = new List<string>();
 		private static readonly Dictionary<string, Action<Scene>> s_builders = new Dictionary<string, Action<Scene>>();
 		private static readonly List<SceneInfo> s_scenes = new List<SceneInfo>();
 		private static readonly List<Pending> s_pending = new List<Pending>();
@@ -33,17 +31,9 @@ namespace UnityEngine.SceneManagement
 
 		public static event Action<Scene, LoadSceneMode> sceneLoaded;
 		public static event Action<Scene> sceneUnloaded;
-		public static event Action<Scene, Scene> activeSceneChanged;
 
-		// What the scene of that name creates when it is loaded (its build index is the registration order).
-		public static void RegisterScene(string name, Action<Scene> build)
-		{
-			if (!s_buildOrder.Contains(name)) s_buildOrder.Add(name);
-			s_builders[name] = build;
-		}
-
-		public static int sceneCount { get { return s_scenes.Count; } }
-		public static int sceneCountInBuildSettings { get { return s_buildOrder.Count; } }
+		// What the scene of that name creates when it is loaded.
+		public static void RegisterScene(string name, Action<Scene> build) { s_builders[name] = build; }
 
 		internal static SceneInfo Info(Scene scene) { return s_scenes.Find(s => s.Handle == scene.m_handle); }
 
@@ -58,12 +48,9 @@ namespace UnityEngine.SceneManagement
 		{
 			var info = Info(scene);
 			if (info == null || !info.Loaded) return false;
-			var old = new Scene(s_active != null ? s_active.Handle : 0);
 			s_active = info;
-			if (old != scene) activeSceneChanged?.Invoke(old, scene);
 			return true;
 		}
-		public static Scene GetSceneAt(int index) { return new Scene(s_scenes[index].Handle); }
 		public static Scene GetSceneByName(string name)
 		{
 			var info = s_scenes.Find(s => s.Name == name);
@@ -157,7 +144,7 @@ namespace UnityEngine.SceneManagement
 
 		private static SceneInfo Create(string name)
 		{
-			var info = new SceneInfo { Handle = s_nextHandle++, Name = name, BuildIndex = s_buildOrder.IndexOf(name), Loaded = true };
+			var info = new SceneInfo { Handle = s_nextHandle++, Name = name, Loaded = true };
 			s_scenes.Add(info);
 			return info;
 		}
@@ -165,7 +152,6 @@ namespace UnityEngine.SceneManagement
 
 		internal static void Reset()
 		{
-			s_buildOrder.Clear();
 			s_builders.Clear();
 			s_pending.Clear();
 			s_scenes.Clear();
