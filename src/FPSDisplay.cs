@@ -16,14 +16,14 @@ namespace Pankapu
             ++frameCount;
             dt += Time.deltaTime;
 
-            // Refreshes 4 times a second. Subtracting the interval instead of zeroing it carries
-            // leftover time into the next window.
+            // Refreshes 4 times a second. The window's time restarts at zero with its frame count,
+            // so each average covers only the frames it counts.
             if (dt > 1.0 / updateRate)
             {
                 // Averages over the window. For example, 16 frames in 0.26 s gives about 61.5 fps.
                 fps = frameCount / dt;
                 frameCount = 0;
-                dt -= (1.0 / updateRate);
+                dt = 0;
             }
         }
         

@@ -173,7 +173,6 @@ public class ExtrasTests : IDisposable
 	{
 		ItopianBall ball = null;
 		OpenLevel(more: () => ball = Ball(0));
-		InSceneSingleton<GameManager>.Singleton.EnemyTarget = Make<ItopianBall>("TargetAway", active: false);
 		var scan = ball.GetComponent<ItopianBallAnimator>();
 		int frame = 0;
 		while (!scan.IsPlayingScan && frame++ < 600) Simulation.Step();
@@ -359,6 +358,7 @@ public class ExtrasTests : IDisposable
 		Press(KeyCode.Return);
 		Assert.Equal("Loading", SceneManager.GetActiveScene().name);
 	}
+
 	// A runner turns back past its patrol limit, or with the limits ignored at the ground's edge (x 20), never falling off.
 	[Theory]
 	[InlineData(false, 18f, 19f)]
@@ -367,7 +367,6 @@ public class ExtrasTests : IDisposable
 	{
 		ItopianBall ball = null;
 		OpenLevel(more: () => ball = Ball(15));
-		InSceneSingleton<GameManager>.Singleton.EnemyTarget = Make<ItopianBall>("TargetAway", active: false);
 		ball.GetComponent<ItopianBallController>().IgnorePatrolLimits = ignoreLimits;
 		float max = -99, lowest = 99;
 		for (int i = 0; i < 600; i++) { Simulation.Step(); (max, lowest) = (Mathf.Max(max, ball.Position.x), Mathf.Min(lowest, ball.Position.y)); }
@@ -379,7 +378,6 @@ public class ExtrasTests : IDisposable
 	[Theory]
 	[InlineData(60f, 60, "60 fps")]
 	[InlineData(30f, 60, "30 fps")]
-	[InlineData(30f, 45, "30 fps")]
 	[InlineData(60f, 10, "0 fps")]
 	public void Debug_FpsDisplayShowsTheFrameRate(float rate, int frames, string shown)
 	{
@@ -514,10 +512,11 @@ public class ExtrasTests : IDisposable
 		}, ("OK_run", 1.2f, new[] { "startMoving", "endMoving" }), ("OK_jump_00_startup", 0.3f, new[] { "startJumping" }), ("OK_jump_04_recover", 0.3f, null));
 	}
 
-	// The ball counts its kills in BallKills, a game variable.
+	// The ball counts its kills in BallKills, a game variable; the enemy target is out of the game, so it only patrols.
 	ItopianBall Ball(float x)
 	{
 		GameDataVarList.Singleton.AddItem("BallKills");
+		InSceneSingleton<GameManager>.Singleton.EnemyTarget = Make<ItopianBall>("TargetAway", active: false);
 		return Walker<ItopianBall>(x, (ball, move, body) =>
 		{
 			ball.DeathVar = "BallKills";

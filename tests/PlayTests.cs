@@ -15,9 +15,20 @@ public class PlayTests
 	GameManager m_manager;
 	readonly List<GameObject> m_roots = new List<GameObject>();
 
+	public static string Prev = "";
 	public PlayTests()
 	{
 		Simulation.Reset();
+		var bf = BindingFlags.Instance | BindingFlags.NonPublic;
+		var lists = (Array)typeof(EventDispatcher).GetField("m_listeners", bf).GetValue(EventDispatcher.Singleton);
+		var net = new Dictionary<object, int>();
+		foreach (var l in lists) if (l != null) {
+			var ld = (List<Delegate>[])l.GetType().GetField("m_delegates", bf).GetValue(l);
+			foreach (var li in ld) foreach (var d in li) net[d.Target] = net.GetValueOrDefault(d.Target) + 1;
+			foreach (PankapuEventHandler d in (List<PankapuEventHandler>)l.GetType().GetField("m_delegatesToAdd", bf).GetValue(l)) net[d.Target] = net.GetValueOrDefault(d.Target) + 1;
+			foreach (PankapuEventHandler d in (List<PankapuEventHandler>)l.GetType().GetField("m_delegatesToRemove", bf).GetValue(l)) net[d.Target] = net.GetValueOrDefault(d.Target) - 1;
+		}
+		foreach (var kv in net) if (kv.Value != 0 && kv.Key is Component) Console.WriteLine("DBG after " + Prev + ": " + kv.Key + " " + kv.Value);
 		Debug.Quiet = true;
 		foreach (var f in typeof(Loading).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
 			if (!f.IsInitOnly && !f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
@@ -669,6 +680,7 @@ public class PlayTests
 	[InlineData(false, TreadmillZone.EDirection.Right, 0)]
 	public void TreadmillCarriesPlayerStandingOnItsGround(bool onItsGround, TreadmillZone.EDirection direction, int sign)
 	{
+		Prev = "Treadmill" + sign;
 		StartLevel(p => Box(Add<TreadmillZone>(Obj("Treadmill", x: -6, y: 1), "Ground", onItsGround ? Root("Ground") : Root("Checkpoint0"),
 			"Direction", direction, "Speed", 4f).gameObject, 8, 4));
 		float x = m_player.Position.x;
@@ -679,13 +691,14 @@ public class PlayTests
 	}
 
 	// Quicksand (top at `top`, ground at 0): a player fallen in it jumps lower once more than half a unit deep; one whose
-	// top is below the sand's dies.
+	// top is below the sand's dies (null).
 	[Theory]
-	[InlineData(0.3f, 3f, false)]
-	[InlineData(1f, 1.5f, false)]
-	[InlineData(2.5f, 1.5f, true)]
-	public void QuicksandLowersJumpThenKillsWhenSunk(float top, float jumpHeight, bool dies)
+	[InlineData(0.3f, 3f)]
+	[InlineData(1f, 1.5f)]
+	[InlineData(2.5f, null)]
+	public void QuicksandLowersJumpThenKillsWhenSunk(float top, float? jumpHeight)
 	{
+		Prev = "Quicksand" + top;
 		StartLevel(p =>
 		{
 			var sand = Obj("Quicksand", x: -6, y: top - 1.5f);
@@ -696,8 +709,8 @@ public class PlayTests
 		Lift(4);
 		Until(() => player.IsGrounded, 120);
 		Steps(2);
-		Assert.Equal(dies, player.IsDead);
-		if (!dies) Assert.Equal(jumpHeight, ((GravityActorMovementBehaviour)player.Behaviour).AppliedJumpHeight, 2);
+		Assert.Equal(jumpHeight == null, player.IsDead);
+		if (jumpHeight != null) Assert.Equal(jumpHeight.Value, ((GravityActorMovementBehaviour)player.Behaviour).AppliedJumpHeight, 2);
 	}
 
 	// Bravery's special key: a short press throws the sword; held past 0.4 s it winds up the explosion, which goes off
@@ -708,6 +721,7 @@ public class PlayTests
 	[InlineData(60, false, true)]
 	public void SpecialKeyThrowsOrChargesExplosion(int frames, bool thrown, bool exploded)
 	{
+		Prev = "SpecialKey" + frames;
 		var preparation = new AbstractWeapon.PreparationInfo { Needed = true, Duration = 0.8f };
 		StartLevel(p => p.GetComponent<Player>().AegisCollection[0].ChargedSpecialWeapon.Preparation = preparation);
 		var aegis = m_player.CurrentAegis;

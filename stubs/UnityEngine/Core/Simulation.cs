@@ -61,6 +61,8 @@ namespace UnityEngine
 			RunCoroutines(0);
 			RunStarts();
 			Send("LateUpdate");
+			GUI.Labels.Clear();
+			Send("OnGUI");
 			ProcessDestroys();
 			RunCoroutines(2);
 		}
@@ -80,6 +82,7 @@ namespace UnityEngine
 			s_pendingDestroy.Clear();
 			s_scriptables.Clear();
 			Exceptions.Clear();
+			GUI.Labels.Clear();
 			Time.Reset();
 			Input.Reset();
 			SceneManager.Reset();
