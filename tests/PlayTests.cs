@@ -15,20 +15,9 @@ public class PlayTests
 	GameManager m_manager;
 	readonly List<GameObject> m_roots = new List<GameObject>();
 
-	public static string Prev = "";
 	public PlayTests()
 	{
 		Simulation.Reset();
-		var bf = BindingFlags.Instance | BindingFlags.NonPublic;
-		var lists = (Array)typeof(EventDispatcher).GetField("m_listeners", bf).GetValue(EventDispatcher.Singleton);
-		var net = new Dictionary<object, int>();
-		foreach (var l in lists) if (l != null) {
-			var ld = (List<Delegate>[])l.GetType().GetField("m_delegates", bf).GetValue(l);
-			foreach (var li in ld) foreach (var d in li) net[d.Target] = net.GetValueOrDefault(d.Target) + 1;
-			foreach (PankapuEventHandler d in (List<PankapuEventHandler>)l.GetType().GetField("m_delegatesToAdd", bf).GetValue(l)) net[d.Target] = net.GetValueOrDefault(d.Target) + 1;
-			foreach (PankapuEventHandler d in (List<PankapuEventHandler>)l.GetType().GetField("m_delegatesToRemove", bf).GetValue(l)) net[d.Target] = net.GetValueOrDefault(d.Target) - 1;
-		}
-		foreach (var kv in net) if (kv.Value != 0 && kv.Key is Component) Console.WriteLine("DBG after " + Prev + ": " + kv.Key + " " + kv.Value);
 		Debug.Quiet = true;
 		foreach (var f in typeof(Loading).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
 			if (!f.IsInitOnly && !f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
@@ -122,6 +111,8 @@ public class PlayTests
 				}
 				if (weapon is ThrowingWeapon throwing)
 					Set(throwing, "Combos", new ThrowingWeapon.ComboInfoList { Items = new[] { new ThrowingWeapon.ComboInfo() } });
+				if (weapon is BraverySwordThrow)
+					Set(weapon, "Animator", Add<Animator>(Obj("Animator", weapon.transform)));
 				if (weapon is BraveryExplosion)
 					Set(weapon, "ExplosionFX", Add<SkeletonAnimation>(Obj("FX", weapon.transform), "skeletonDataAsset", data),
 						"Explosions", Add<AnimatorController>(Obj("Explosions", weapon.transform, active: false)), "ZoneFX", Add<ParticleSystemController>(Obj("Zone", weapon.transform)));
@@ -680,7 +671,6 @@ public class PlayTests
 	[InlineData(false, TreadmillZone.EDirection.Right, 0)]
 	public void TreadmillCarriesPlayerStandingOnItsGround(bool onItsGround, TreadmillZone.EDirection direction, int sign)
 	{
-		Prev = "Treadmill" + sign;
 		StartLevel(p => Box(Add<TreadmillZone>(Obj("Treadmill", x: -6, y: 1), "Ground", onItsGround ? Root("Ground") : Root("Checkpoint0"),
 			"Direction", direction, "Speed", 4f).gameObject, 8, 4));
 		float x = m_player.Position.x;
@@ -698,7 +688,6 @@ public class PlayTests
 	[InlineData(2.5f, null)]
 	public void QuicksandLowersJumpThenKillsWhenSunk(float top, float? jumpHeight)
 	{
-		Prev = "Quicksand" + top;
 		StartLevel(p =>
 		{
 			var sand = Obj("Quicksand", x: -6, y: top - 1.5f);
@@ -721,7 +710,6 @@ public class PlayTests
 	[InlineData(60, false, true)]
 	public void SpecialKeyThrowsOrChargesExplosion(int frames, bool thrown, bool exploded)
 	{
-		Prev = "SpecialKey" + frames;
 		var preparation = new AbstractWeapon.PreparationInfo { Needed = true, Duration = 0.8f };
 		StartLevel(p => p.GetComponent<Player>().AegisCollection[0].ChargedSpecialWeapon.Preparation = preparation);
 		var aegis = m_player.CurrentAegis;
