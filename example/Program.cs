@@ -3,11 +3,11 @@
 // and prints what the game's own classes do. Every move, hit, spawn, pause and scene change below is the game's code.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using Pankapu;
 using Spine.Unity;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using static UnityEngine.SceneFile;
 
 static class Program
 {
@@ -182,52 +182,9 @@ static class Program
 		s_roots.Clear();
 	}
 
-	static T Add<T>(GameObject go, params object[] fields) where T : Component { return Set(Fill(go.GetComponent<T>() ?? go.AddComponent<T>(), 0), fields); }
-
-	// A value read from a file is never null where the engine serializes it: strings, arrays, lists and
-	// [Serializable] classes come back empty or with their defaults; only object references may be missing.
-	static T Fill<T>(T target, int depth)
-	{
-		for (var t = target.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject); t = t.BaseType)
-			foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || (!f.IsPublic && !f.IsDefined(typeof(SerializeField))) || f.GetValue(target) != null) continue;
-				var type = f.FieldType;
-				object v = null;
-				if (type == typeof(string)) v = "";
-				else if (type.IsArray) v = Array.CreateInstance(type.GetElementType(), 0);
-				else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(type);
-				else if (depth < 7 && type.IsClass && !type.IsAbstract && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(UnityEngine.Object).IsAssignableFrom(type)
-					&& !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null) v = Fill(Activator.CreateInstance(type), depth + 1);
-				if (v != null) f.SetValue(target, v);
-			}
-		return target;
-	}
-
-	// Serialized fields as the engine fills them from the file: public ones and private [SerializeField] ones.
-	static T Set<T>(T target, params object[] fields)
-	{
-		for (int i = 0; i < fields.Length; i += 2)
-		{
-			FieldInfo f = null;
-			for (var t = target.GetType(); f == null && t != null; t = t.BaseType)
-				f = t.GetField((string)fields[i], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			if (f == null) throw new MissingFieldException(target.GetType().Name, (string)fields[i]);
-			object v = fields[i + 1];
-			if (v is Array a && f.FieldType.IsArray && !f.FieldType.IsInstanceOfType(v))
-			{
-				var typed = Array.CreateInstance(f.FieldType.GetElementType(), a.Length);
-				Array.Copy(a, typed, a.Length);
-				v = typed;
-			}
-			f.SetValue(target, v);
-		}
-		return target;
-	}
-
 	static T Asset<T>(string name, params object[] fields) where T : ScriptableObject
 	{
-		var asset = Fill(ScriptableObject.CreateInstance<T>(), 0);
+		var asset = Fill(ScriptableObject.CreateInstance<T>());
 		asset.name = name;
 		return Set(asset, fields);
 	}
@@ -347,7 +304,7 @@ static class Program
 	{
 		var go = skeleton.gameObject;
 		var aegis = go.AddComponent<BraveryAegis>();
-		var combo = Fill(new HittingWeapon.ComboInfo { Damages = 34 }, 0);
+		var combo = Fill(new HittingWeapon.ComboInfo { Damages = 34 });
 		var sword = Weapon<BraverySwordGround>(go, "SwordGround", owner, skeleton, true, "Aegis", aegis,
 			"Collision", (LayerMask)LayerMask.GetMask("CharacterWeaponHit"), "Combos", new HittingWeapon.ComboInfoList { Items = new[] { combo, combo, combo } });
 		var blade = Obj("Blade", sword.transform, 1, 1);
@@ -403,8 +360,8 @@ static class Program
 			// One attack with the default values, as a combo list holds it.
 			var items = combos.FieldType.GetField("Items");
 			var list = Array.CreateInstance(items.FieldType.GetElementType(), 1);
-			list.SetValue(Fill(Activator.CreateInstance(list.GetType().GetElementType()), 0), 0);
-			Set(weapon, "Combos", Set(Fill(Activator.CreateInstance(combos.FieldType), 0), "Items", list));
+			list.SetValue(Fill(Activator.CreateInstance(list.GetType().GetElementType())), 0);
+			Set(weapon, "Combos", Set(Fill(Activator.CreateInstance(combos.FieldType)), "Items", list));
 		}
 		return Set(weapon, fields);
 	}

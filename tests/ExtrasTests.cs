@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using FMOD.Studio;
 using FMODUnity;
 using Pankapu;
@@ -26,7 +25,7 @@ public class ExtrasTests : IDisposable
 	public ExtrasTests()
 	{
 		Environment.SetEnvironmentVariable("GAME_STANDIN_DATA", m_data);
-		Restart();
+		GameRun.Restart();
 		var order = ScriptableObject.CreateInstance<MainQuestOrder>();
 		order.Order = new[] { ScriptableObject.CreateInstance<QuestData>() };
 		Resources.Register("MainQuestOrder", order);
@@ -36,19 +35,9 @@ public class ExtrasTests : IDisposable
 
 	public void Dispose()
 	{
-		Restart();
+		GameRun.Restart();
 		Environment.SetEnvironmentVariable("GAME_STANDIN_DATA", m_oldData);
 		try { Directory.Delete(m_data, true); } catch (IOException) { }
-	}
-
-	static void Restart()
-	{
-		Simulation.Reset();
-		Debug.Quiet = true;
-		GameManager.TimeTrialEnabled = false;
-		foreach (var type in new[] { typeof(EventDispatcher), typeof(GameDataManager), typeof(Loading), typeof(MytholithData), typeof(PlayerPreferences) })
-			foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic))
-				if (!f.IsInitOnly && !f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
 	}
 
 	#region Jobs

@@ -3,11 +3,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using FMODUnity;
 using Pankapu;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using static UnityEngine.SceneFile;
 using UnityEngine.UI;
 using Xunit;
 using static UnityEngine.KeyCode;
@@ -457,13 +457,7 @@ public class MenuAndDataTests : IDisposable
 	// A new run of the game: the engine forgets all but the files on disk; the game's static state starts again.
 	void Restart()
 	{
-		Simulation.Reset();
-		Debug.Quiet = true;
-		Clear(typeof(PlayerPreferences));
-		Clear(typeof(Loading));
-		Clear(typeof(QuestData));
-		GameManager.TimeTrialEnabled = LevelSelectionMenu.Enabled = KaiScreen.Enabled = false;
-		typeof(LocalizationManager).GetField("s_singleton", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		GameRun.Restart();
 		m_roots.Clear();
 		m_loaded.Clear();
 
@@ -489,12 +483,6 @@ public class MenuAndDataTests : IDisposable
 		});
 		SceneManager.RegisterScene("MainScreen", s => BuildMainScreen());
 		foreach (var name in new[] { "Credits", "C01_Intro", "BookMenu" }) SceneManager.RegisterScene(name, s => { });
-	}
-
-	static void Clear(Type type)
-	{
-		foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic))
-			if (!f.IsInitOnly && !f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
 	}
 
 	// What the editor's import makes of the sheet: one GameLocalizationData per language, in Resources under "<language>/<group>".
@@ -526,7 +514,7 @@ public class MenuAndDataTests : IDisposable
 		Loader();
 		var root = Obj("MainScreen");
 		var background = Add<Animator>(Obj("Background", root.transform));
-		Add<Clips>(background.gameObject);
+		Add<MenuAnimatorClips>(background.gameObject);
 
 		var main = Menu<MainScreenMainMenu>(root, Id.Main, "PlayButton", "OptionsButton", "CreditsButton", "QuitButton");
 
@@ -568,7 +556,7 @@ public class MenuAndDataTests : IDisposable
 		var go = Obj(typeof(T).Name, root.transform);
 		var menu = Add<T>(go, "ID", id, "AutoFocus", false, "Childs", Grid(buttons.Select(b => Item<MainScreenMainMenuButton>(go, b)).ToArray()));
 		var animator = Add<Animator>(go);
-		Add<Clips>(go);
+		Add<MenuAnimatorClips>(go);
 		if (typeof(T).GetField("Animator") != null) Set(menu, "Animator", animator);
 		return menu;
 	}
@@ -609,69 +597,5 @@ public class MenuAndDataTests : IDisposable
 	}
 
 	void Wake() { m_roots.ForEach(go => go.SetActive(true)); m_roots.Clear(); }
-
-	static T Add<T>(GameObject go, params object[] fields) where T : Component { return Set(Fill(go.AddComponent<T>()), fields); }
-
-	// As the engine reads a file: strings, arrays, lists and serializable classes are never null.
-	static T Fill<T>(T target)
-	{
-		for (var t = target.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-			foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				if (f.IsInitOnly || (!f.IsPublic && !f.IsDefined(typeof(SerializeField))) || f.GetValue(target) != null) continue;
-				var type = f.FieldType;
-				if (type == typeof(string)) f.SetValue(target, "");
-				else if (type.IsArray) f.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
-				else if (type.IsClass && type.IsSerializable && !typeof(UnityEngine.Object).IsAssignableFrom(type) && !typeof(Delegate).IsAssignableFrom(type)
-					&& type.GetConstructor(Type.EmptyTypes) != null) f.SetValue(target, Fill(Activator.CreateInstance(type)));
-			}
-		return target;
-	}
-
-	static T Set<T>(T target, params object[] fields)
-	{
-		for (int i = 0; i < fields.Length; i += 2)
-		{
-			FieldInfo f = null;
-			for (var t = target.GetType(); f == null && t != null; t = t.BaseType)
-				f = t.GetField((string)fields[i], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			f.SetValue(target, fields[i + 1]);
-		}
-		return target;
-	}
 	#endregion
-}
-
-// The engine's animator playing a menu's clips: the fade-in clip when enabled, the fade-out clip once "in" goes off and
-// the background's transition when "sub" changes; each clip sends its end message as its animation event does.
-sealed class Clips : MonoBehaviour
-{
-	float m_fadeIn = -1, m_fadeOut = -1, m_transition = -1;
-	bool m_in, m_sub;
-
-	void OnEnable()
-	{
-		GetComponent<Animator>().SetBool("in", m_in = true);
-		m_fadeIn = 0.25f;
-		m_fadeOut = -1;
-	}
-
-	void Update()
-	{
-		var animator = GetComponent<Animator>();
-		if (m_in && !animator.GetBool("in")) m_fadeOut = 0.25f;
-		if (m_sub != animator.GetBool("sub")) m_transition = 0.25f;
-		m_in = animator.GetBool("in");
-		m_sub = animator.GetBool("sub");
-		End(ref m_fadeIn, "fadeInFinished");
-		End(ref m_transition, "transitionFinished");
-		End(ref m_fadeOut, "fadeOutFinished");
-	}
-
-	void End(ref float timer, string message)
-	{
-		if (timer < 0 || (timer -= Time.deltaTime) >= 0) return;
-		timer = -1;
-		SendMessage(message, SendMessageOptions.DontRequireReceiver);
-	}
 }

@@ -6,6 +6,7 @@ using Pankapu;
 using Spine.Unity;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using static UnityEngine.SceneFile;
 using Xunit;
 
 public class PlayTests
@@ -17,13 +18,7 @@ public class PlayTests
 
 	public PlayTests()
 	{
-		Simulation.Reset();
-		Debug.Quiet = true;
-		foreach (var f in typeof(Loading).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
-			if (!f.IsInitOnly && !f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
-		ActionManager.Singleton.ClearActions();
-		GameManager.TimeTrialEnabled = false;
-		GameManager.ForcedEntryPoint = -1;
+		GameRun.Restart();
 		var quest = ScriptableObject.CreateInstance<QuestData>();
 		Resources.Register("MainQuestOrder", Asset<MainQuestOrder>("Order", new[] { quest }));
 		Resources.Register("GameDataVarsList", Asset<GameDataVarList>());
@@ -87,7 +82,7 @@ public class PlayTests
 		Set(selector, "Behaviours", new AbstractGravityBehaviour[] { Add<GravityBehaviour>(go, "PositionCollider", player.PositionCollider.Collider,
 			"PlatformLayers", (LayerMask)LayerMask.GetMask("Obstacle")), null });
 		Set(player, "Behaviour", Add<GravityActorMovementBehaviour>(go, "Actor", player, "GravityBehaviourSelector", selector));
-		var data = Fill(ScriptableObject.CreateInstance<SkeletonDataAsset>(), 0);
+		var data = Fill(ScriptableObject.CreateInstance<SkeletonDataAsset>());
 		var bodyGo = Obj("Body", go.transform);
 		bodyGo.AddComponent<MeshRenderer>();
 		var skeleton = Add<SkeletonAnimation>(bodyGo, "skeletonDataAsset", data);
@@ -97,11 +92,11 @@ public class PlayTests
 			var ago = Obj(type.ToString(), go.transform, active: false);
 			var aegis = (Aegis)ago.AddComponent(type == EAegisType.Bravery ? typeof(BraveryAegis) : type == EAegisType.Faith ? typeof(FaithAegis) : typeof(Aegis));
 			var level = Asset<AegisLevelData>("ActionList", new ActionDataList());
-			Add(aegis, "Data", Asset<AegisData>("AegisType", type, "Damages", 25, "MaxCombo", 3, "MaxAirCombo", 2, "Animyths", new AnimythData[0],
+			Set(Fill(aegis), "Data", Asset<AegisData>("AegisType", type, "Damages", 25, "MaxCombo", 3, "MaxAirCombo", 2, "Animyths", new AnimythData[0],
 				"Levels", new[] { level }), "Owner", player, "StartUnlocked", true);
 			AbstractWeapon W(string name, Type kind, bool active = true)
 			{
-				var weapon = Add((AbstractWeapon)Obj(name, ago.transform, active: active).AddComponent(kind), "Owner", player, "Skeleton", skeleton);
+				var weapon = Set(Fill((AbstractWeapon)Obj(name, ago.transform, active: active).AddComponent(kind)), "Owner", player, "Skeleton", skeleton);
 				if (weapon is HittingWeapon hitting)
 				{
 					var combo = new HittingWeapon.ComboInfo { Damages = 25 };
@@ -147,7 +142,7 @@ public class PlayTests
 	void BuildLoading()
 	{
 		var bar = Add<UnityEngine.UI.Image>(Obj("Bar"));
-		Add<Loading>(Obj("Loading"), "Camera", Add<Camera>(Obj("LoadingCamera")), "Localization", Fill(new LocalizationInfo(), 0), "LoadingBar", bar,
+		Add<Loading>(Obj("Loading"), "Camera", Add<Camera>(Obj("LoadingCamera")), "Localization", Fill(new LocalizationInfo()), "LoadingBar", bar,
 			"LoadingText", Add<UnityEngine.UI.Text>(Obj("Text")));
 		Wake();
 	}
@@ -201,28 +196,7 @@ public class PlayTests
 		m_roots.Clear();
 	}
 
-	static T Add<T>(GameObject go, params object[] fields) where T : Component { return Add(go.GetComponent<T>() ?? go.AddComponent<T>(), fields); }
-	static T Add<T>(T c, params object[] fields) { return Set(Fill(c, 0), fields); }
-	static T Asset<T>(params object[] fields) where T : ScriptableObject { return Add(ScriptableObject.CreateInstance<T>(), fields); }
-
-	// Values read from a scene file are never null: strings, arrays, lists and serializable classes come back empty.
-	static T Fill<T>(T target, int depth)
-	{
-		for (var t = target.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject); t = t.BaseType)
-			foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && !f.IsDefined(typeof(SerializeField))) || f.GetValue(target) != null) continue;
-				var type = f.FieldType;
-				object v = null;
-				if (type == typeof(string)) v = "";
-				else if (type.IsArray) v = Array.CreateInstance(type.GetElementType(), 0);
-				else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(type);
-				else if (depth < 7 && type.IsClass && !type.IsAbstract && (type.Attributes & TypeAttributes.Serializable) != 0 && !typeof(UnityEngine.Object).IsAssignableFrom(type)
-					&& type.GetConstructor(Type.EmptyTypes) != null) v = Fill(Activator.CreateInstance(type), depth + 1);
-				if (v != null) f.SetValue(target, v);
-			}
-		return target;
-	}
+	static T Asset<T>(params object[] fields) where T : ScriptableObject { return Set(Fill(ScriptableObject.CreateInstance<T>()), fields); }
 
 	// The scene's effect objects a component points to and the test does not look at: empty inactive children.
 	T Wire<T>(T c) where T : Component
@@ -234,25 +208,6 @@ public class PlayTests
 				f.SetValue(c, f.FieldType == typeof(GameObject) ? go : f.FieldType == typeof(Transform) ? go.transform : go.AddComponent(f.FieldType));
 			}
 		return c;
-	}
-
-	static T Set<T>(T target, params object[] fields)
-	{
-		for (int i = 0; i < fields.Length; i += 2)
-		{
-			FieldInfo f = null;
-			for (var t = target.GetType(); f == null && t != null; t = t.BaseType)
-				f = t.GetField((string)fields[i], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			object v = fields[i + 1];
-			if (v is Array a && f.FieldType.IsArray && !f.FieldType.IsInstanceOfType(v))
-			{
-				var typed = Array.CreateInstance(f.FieldType.GetElementType(), a.Length);
-				Array.Copy(a, typed, a.Length);
-				v = typed;
-			}
-			f.SetValue(target, v);
-		}
-		return target;
 	}
 
 	static BoxCollider2D Box(GameObject go, float w, float h, float oy = 0, bool trigger = true)

@@ -4,35 +4,12 @@ using System.Reflection;
 using Pankapu;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using static UnityEngine.SceneFile;
 using Xunit;
 
 public class SceneryTests
 {
-	// The game manager goes first: its OnDestroy unhooks the game data manager, which must still be alive then.
-	public SceneryTests()
-	{
-		if (GameManager.Singleton) UnityEngine.Object.DestroyImmediate(GameManager.Singleton.gameObject);
-		Simulation.Reset();
-		Debug.Quiet = true;
-	}
-
-	// A component as a scene file holds it: arrays empty unless given, then the given serialized fields.
-	static T Add<T>(GameObject go, params object[] fields) where T : Component
-	{
-		var c = go.GetComponent<T>() ?? go.AddComponent<T>();
-		for (var t = c.GetType(); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
-			foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
-				if (f.FieldType.IsArray && f.GetValue(c) == null) f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
-		for (int i = 0; i < fields.Length; i += 2)
-		{
-			FieldInfo f = null;
-			for (var t = c.GetType(); f == null && t != null; t = t.BaseType)
-				f = t.GetField((string)fields[i], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			if (f != null) f.SetValue(c, fields[i + 1]);
-			else c.GetType().GetProperty((string)fields[i]).SetValue(c, fields[i + 1]);
-		}
-		return c;
-	}
+	public SceneryTests() { GameRun.Restart(); }
 
 	static GameObject Obj(string name, Transform parent = null, float x = 0, float y = 0, bool active = true)
 	{

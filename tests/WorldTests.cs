@@ -2,18 +2,18 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Pankapu;
 using Spine.Unity;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using static UnityEngine.SceneFile;
 using Xunit;
 
 public class WorldTests
 {
 	Player m_player;
 
-	public WorldTests() { Simulation.Reset(); Debug.Quiet = true; }
+	public WorldTests() { GameRun.Restart(); }
 
 	#region Scene building (what a scene file holds)
 	static readonly List<GameObject> s_roots = new List<GameObject>();
@@ -27,33 +27,6 @@ public class WorldTests
 		go.transform.localPosition = new Vector3(x, y, 0);
 		if (layer != null) go.layer = LayerMask.NameToLayer(layer);
 		return go;
-	}
-
-	// Adds a component with its serialized fields as the file holds them: strings/arrays/lists empty, then the given ones.
-	static T Add<T>(GameObject go, params object[] fields) where T : Component
-	{
-		var c = go.GetComponent<T>() ?? go.AddComponent<T>();
-		for (var t = c.GetType(); t != typeof(MonoBehaviour) && t != typeof(Component) && t != null; t = t.BaseType)
-			foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-				if (!f.IsInitOnly && f.GetValue(c) == null && (f.IsPublic || f.IsDefined(typeof(SerializeField))))
-				{
-					if (f.FieldType == typeof(string)) f.SetValue(c, "");
-					else if (f.FieldType.IsArray) f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
-					else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, System.Activator.CreateInstance(f.FieldType));
-				}
-		return Set(c, fields);
-	}
-
-	static T Set<T>(T target, params object[] fields)
-	{
-		for (int i = 0; i < fields.Length; i += 2)
-		{
-			FieldInfo f = null;
-			for (var t = target.GetType(); f == null && t != null; t = t.BaseType)
-				f = t.GetField((string)fields[i], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			f.SetValue(target, fields[i + 1]);
-		}
-		return target;
 	}
 
 	static BoxCollider2D Box(GameObject go, float w, float h, float oy = 0, bool trigger = true)
