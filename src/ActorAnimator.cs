@@ -651,12 +651,12 @@ namespace Pankapu
 		}
 		#endregion
 
-		public void PlayAnimation(string animationName, bool loop = false, float startAt = 0f, float delay = 0f)
+		public void PlayAnimation(string animationName, bool Loop = false, float startAt = 0f, float delay = 0f)
 		{
 			// A single shared AnimationInfo is reused for every call, so it must not be stored by
 			// callers.
 			m_animationInfo.Name = animationName;
-			m_animationInfo.Loop = loop;
+			m_animationInfo.Loop = Loop;
 			m_animationInfo.StartAt = startAt;
 			m_animationInfo.Delay = delay;
 			PlayAnimations(m_animationInfo);

@@ -74,7 +74,7 @@ namespace Pankapu
 			}
 		}
 
-		public Actor Spawn(UnityEngine.Vector3 position, bool LookingToTheRight, bool instantSpawn, string spawnID = "", bool warpToGround = true, bool autoActivation = true)
+		public Actor Spawn(UnityEngine.Vector3 position, bool LookingToTheRight, bool instantSpawn, string spawnID, bool warpToGround = true, bool autoActivation = true)
 		{
 			var actor = m_pool.GetObject();
 			// Activator settings are applied before SetActive, since enabling the object is what

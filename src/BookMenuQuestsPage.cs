@@ -87,6 +87,7 @@ namespace Pankapu
                 }
                 else
                 {
+                    m_cancelButtonDisabled = false;
                     Container.HasFocus = true;
                     // Several free objectives and key objects: focus stays on the container and
                     // cancel returns within it.
@@ -97,10 +98,10 @@ namespace Pankapu
             else
             {
                 m_cancelButtonClosesMenu = false;
+                m_cancelButtonDisabled = true;
                 Container.HasFocus = true;
 
-                // Key objects but no quest: child 1 gets focus, yet m_cancelButtonDisabled stays
-                // as it was.
+                // Key objects but no quest: child 1 gets focus.
                 Container.SelectedChild = Container.Childs[1];
                 Container.SelectedChild.DisableCancelButtonCount++;
                 Container.FocusChild(Container.SelectedChild);

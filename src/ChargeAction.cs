@@ -261,7 +261,7 @@ namespace Pankapu
 				// and Target gets 0.25 s of hit invulnerability.
 				if (!evt.Target.IsDead)
 				{
-					evt.Target.StartThrow(this.Target.LookingToTheRight ? 15f : -15f);
+					evt.Target.StartThrow(this.Target.LookingToTheRight ? 15f : -15f, 0f, true);
 					ActorHitInvulnerabilityAction invulnerabilityAction = ActionPool<ActorHitInvulnerabilityAction>.GetAction();
 					invulnerabilityAction.Target = this.Target;
 					invulnerabilityAction.Duration = 0.25f;

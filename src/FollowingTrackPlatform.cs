@@ -137,6 +137,7 @@ namespace Pankapu
 					this.IsActive = false;
 					// Goes back to the start and stays inactive until a rider wakes it again.
 					Follower.SetAtInitialPosition();
+					Position = Follower.ComputePosition(0f) + this.PositionOffset;
 					Renderer.enabled = true;
 					m_resetTimerEnabled = false;
 				}

@@ -137,14 +137,14 @@ public class Gelato : MovableActor
 			{
 				// Both clones appear one unit above. The throw sign follows facing: facing right
 				// gives 5 and -7, facing left -5 and 7, at 90° and 65° converted to radians.
-				Gelath clone = ActorManager<GelathManager>.Singleton.Spawn(Position + Vector3.up, LookingToTheRight, true) as Gelath;
+				Gelath clone = ActorManager<GelathManager>.Singleton.Spawn(Position + Vector3.up, LookingToTheRight, true, string.Empty) as Gelath;
 				clone.Activator.ActorsActivated = true;
 				clone.StartThrow(LookingToTheRight ? 5f : -5f, Mathf.Deg2Rad * 90f, true, 0f);
 				// Only applied when a killing weapon is known.
 				startInvulnerability(clone);
 				
 				
-				clone = ActorManager<GelathManager>.Singleton.Spawn(Position + Vector3.up, LookingToTheRight, true) as Gelath;
+				clone = ActorManager<GelathManager>.Singleton.Spawn(Position + Vector3.up, LookingToTheRight, true, string.Empty) as Gelath;
 				clone.Activator.ActorsActivated = true;
 				clone.StartThrow(LookingToTheRight ? -7f : 7f, Mathf.Deg2Rad * (90f - 25f), true, 0f);		
 				startInvulnerability(clone);

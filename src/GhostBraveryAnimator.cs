@@ -1,7 +1,6 @@
 using Spine;
 using UnityEngine;
 
-using static Pankapu.Helper.Math;
 
 namespace Pankapu
 {

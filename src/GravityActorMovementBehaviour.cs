@@ -292,8 +292,7 @@ namespace Pankapu
 			}
 			else
 			{
-				gravity.UpdateVelocityWithGravity(ref velocity, deltaTime);
-
+				// Gravity is already in the velocity: the gravity behaviour's Move integrated it.
 				// Releasing the jump key while rising cuts the jump short, once.
 				if (Actor.IsJumping && !HoldJump && !m_forceHoldJump && !m_jumpCut && velocity.y > 0f)
 				{

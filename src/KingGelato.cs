@@ -92,8 +92,8 @@ namespace Pankapu
       base.OnEnable();
       EventDispatcher.Singleton.addEventHandler(EEventType.LifePointsChange, EventDispatcher.EPriority.Validator, new PankapuEventHandler(onLifePointsChangeEventHandler));
       EventDispatcher.Singleton.addEventHandler(EEventType.WeaponHit, EventDispatcher.EPriority.Modifier, new PankapuEventHandler(onWeaponHitEventHandler));
-      // Registered twice: the Condition pass blocks hits and sets the hit position, and the
-      // Modifier pass reacts to hits left unblocked.
+      // Registered twice: the Modifier pass blocks hits and sets the hit position, and the
+      // Condition pass reacts to hits left unblocked.
       EventDispatcher.Singleton.addEventHandler(EEventType.WeaponHit, EventDispatcher.EPriority.Condition, new PankapuEventHandler(onWeaponHitEventHandler));
     }
 
@@ -177,7 +177,7 @@ namespace Pankapu
     private void onWeaponHitEventHandler(PankapuEventArgs args)
     {
       WeaponHitEvent weaponHitEvent = args.Event as WeaponHitEvent;
-      if (args.Priority == EventDispatcher.EPriority.Condition)
+      if (args.Priority == EventDispatcher.EPriority.Modifier)
       {
         if (weaponHitEvent.Target == this)
         {

@@ -1410,7 +1410,7 @@ namespace Pankapu
         /// <param name="angleInRadians">The angle of the force applied to throw the Actor.</param>
         /// <param name="stopWhenGrounded">Indicates whether or not the throw should stop automatically when the Actor touches the ground.</param>
         /// <param name="duration">The maximum duration of the throw in seconds.</param>
-        public void StartThrow(float power, float angleInRadians = 0f, bool stopWhenGrounded = true, float duration = 0.0f)
+        public void StartThrow(float power, float angleInRadians, bool stopWhenGrounded, float duration = 0.0f)
         {
             // A running throw is stopped first so the new power, angle and duration are not taken
             // in mid-throw.

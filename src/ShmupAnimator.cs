@@ -127,7 +127,7 @@ namespace Pankapu
                 // the despawn instead.
                 ++BlockingAnimationCount;
                 
-                PlayAnimation(DEATH, loop: false); 
+                PlayAnimation(DEATH, Loop: false); 
                 // Track 1 is cleared so the wings stop flapping during the death animation.
                 Skeleton.state.ClearTrack(1);
             }
@@ -147,7 +147,7 @@ namespace Pankapu
                 {
                     ++BlockingAnimationCount;
 
-                    PlayAnimation(ATTACK_ANIMATION, loop: false); 
+                    PlayAnimation(ATTACK_ANIMATION, Loop: false); 
                 }
                 else
                 {
@@ -184,7 +184,7 @@ namespace Pankapu
 
         protected override void PlayAppropriateAnimationImpl()
         {
-            PlayAnimation(STATIC, loop: false);
+            PlayAnimation(STATIC, Loop: false);
         }
 
         protected override void onAnimationEndEventHandler(Spine.TrackEntry trackEntry)

@@ -144,11 +144,11 @@ namespace Pankapu
         {            
             if (ActorIsMoving)
             {
-                PlayAnimation(RUN, loop: false);
+                PlayAnimation(RUN, Loop: false);
             }
             else
             {
-                PlayAnimation(IdleAnimation, loop: false);
+                PlayAnimation(IdleAnimation, Loop: false);
             }
         }
 
@@ -205,7 +205,7 @@ namespace Pankapu
             {
                 ++BlockingAnimationCount;
 
-                PlayAnimation(DEATH, loop: false);
+                PlayAnimation(DEATH, Loop: false);
 
                 BackgroundSmoke.SetActive(false);
                 SpheresTransform.gameObject.SetActive(false);

@@ -32,6 +32,12 @@ namespace Pankapu
 
 		#region Methods
 
+		// A follower placed in a scene starts where it is told to; a generator places it again on reuse.
+		private void Awake()
+		{
+			SetAtInitialPosition();
+		}
+
 		/// <summary>Places the follower at its start, then moves it on by timeElapsed seconds.</summary>
 		public void Initialize(float timeElapsed)
 		{

@@ -39,14 +39,14 @@ namespace Pankapu
                 // finishes the despawn instead.
                 ++BlockingAnimationCount;
 
-                PlayAnimation(DEATH, loop: false);
+                PlayAnimation(DEATH, Loop: false);
             }
         }
 
         protected override void PlayAppropriateAnimationImpl()
         {
             // The patroller always runs; it has no idle state.
-            PlayAnimation(RUN, loop: false);
+            PlayAnimation(RUN, Loop: false);
         }
         
         protected override void onAnimationEndEventHandler(Spine.TrackEntry trackEntry)

@@ -13,7 +13,8 @@ static class GameRun
 		if (GameManager.Singleton) UnityEngine.Object.DestroyImmediate(GameManager.Singleton.gameObject);
 		Simulation.Reset();
 		Debug.Quiet = true;
-		foreach (var type in new[] { typeof(EventDispatcher), typeof(GameDataManager), typeof(Loading), typeof(MytholithData), typeof(PlayerPreferences), typeof(QuestData) })
+		foreach (var type in new[] { typeof(EventDispatcher), typeof(GameDataManager), typeof(Loading), typeof(MytholithData), typeof(PlayerPreferences), typeof(QuestData),
+			typeof(NebulaData), typeof(MemolithData), typeof(MemolithArcData), typeof(MytholithOrderData), typeof(ChapterData), typeof(AnimythData), typeof(KeyObjectData) })
 			foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic))
 				if (!f.IsInitOnly && !f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
 		typeof(LocalizationManager).GetField("s_singleton", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);

@@ -137,7 +137,7 @@ public class SceneryTests
 	}
 
 	// The level scene: game manager, dialog manager, a player and the main camera following it.
-	static (GameCamera cam, Player player) Level()
+	internal static (GameCamera cam, Player player) Level()
 	{
 		Data();
 		GameDataManager.Singleton.StartGame(0);

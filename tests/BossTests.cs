@@ -1,0 +1,293 @@
+// Bosses: life thresholds and phases, projectile and hit rules, the boss life bar.
+using System.Linq;
+using Pankapu;
+using UnityEngine;
+using static UnityEngine.SceneFile;
+using Xunit;
+
+public class BossTests
+{
+	public BossTests() { GameRun.Restart(); }
+
+	#region Scene building
+	// A scene object asleep until the scene is read, with the fields a scene file gives it.
+	static T Make<T>(string name, params object[] fields) where T : Component
+	{
+		var go = new GameObject(name);
+		go.SetActive(false);
+		return Add<T>(go, fields);
+	}
+
+	// An actor as its prefab holds it: a solid position collider and a body hit trigger.
+	static T Boss<T>(params object[] fields) where T : Actor
+	{
+		var actor = Make<T>(typeof(T).Name);
+		var pos = new GameObject("Position") { layer = LayerMask.NameToLayer("Position") };
+		pos.transform.SetParent(actor.transform, false);
+		var box = pos.AddComponent<BoxCollider2D>();
+		box.size = new Vector2(2, 2);
+		actor.PositionCollider = Add<PositionCollider>(pos, "Target", actor, "Collider", box);
+		var hit = new GameObject("WeaponHit") { layer = LayerMask.NameToLayer("CharacterWeaponHit"), tag = ActorCollider.ActorColliderTag };
+		hit.transform.SetParent(actor.transform, false);
+		var hitBox = hit.AddComponent<BoxCollider2D>();
+		(hitBox.size, hitBox.isTrigger) = (new Vector2(2, 2), true);
+		actor.BodyHitColliders = new ActorCollider[0];
+		actor.WeaponHitColliders = new[] { Add<ActorCollider>(hit, "Actor", actor, "Type", ActorCollider.EType.WeaponHit, "Collider", hitBox) };
+		if (actor is MovableActor movable) movable.Behaviour = Add<FlyingActorBehaviour>(actor.gameObject, "Actor", actor);
+		return Set(actor, fields);
+	}
+
+	static void Scene(params Component[] parts)
+	{
+		Make<GameManager>("GameManager").gameObject.SetActive(true);
+		Make<InGameDialogManager>("InGameDialogManager", "Prefabs", new InGameDialogDisplay[0]).gameObject.SetActive(true);
+		foreach (var c in parts) c.gameObject.SetActive(true);
+	}
+
+	static void Spawn(Actor actor)
+	{
+		var spawn = ActionPool<SpawnAction>.GetAction();
+		spawn.Target = actor; spawn.InstantSpawn = true; spawn.Position = actor.Position;
+		spawn.Start();
+	}
+
+	static BossLifeBar Bar(Actor boss, params Actor[] more)
+	{
+		var image = Make<UnityEngine.UI.RawImage>("BossLifeBar");
+		image.material = new Material((Shader)null);
+		return Add<BossLifeBar>(image.gameObject, "Boss", boss, "AdditionalActors", more, "Bar", image, "ReduceSpeed", 0.5f);
+	}
+
+	static void Change(IGameElement target, EOperationType operation, float value, EFeatureChangeReason reason = EFeatureChangeReason.AttackHit, IGameElement source = null)
+	{
+		var change = ActionPool<FeatureChangeAction>.GetAction();
+		change.Target = target; change.FeatureType = EFeatureType.LifePoints; change.Operation = operation; change.BaseModifier = value;
+		change.Source = source; change.Reason = reason;
+		change.Start();
+	}
+
+	static void Steps(int n) { Simulation.Steps(n, 1f / 60f); }
+	static float Fill(BossLifeBar bar) { return bar.Bar.material.GetFloat("_Fill"); }
+	static float Chunk(BossLifeBar bar) { return bar.Bar.material.GetFloat("_Reduction"); }
+	#endregion
+
+	[Theory]
+	[InlineData(new[] { -100 }, 0.75f, 0.25f)]
+	[InlineData(new[] { -100, -100 }, 0.5f, 0.5f)]
+	[InlineData(new[] { -200, 100 }, 0.75f, 0.5f)]
+	[InlineData(new[] { -300, -200 }, 0f, 1f)]
+	public void Life_bar_shows_the_life_left_and_the_lost_chunk_which_shrinks_away(int[] changes, float fill, float chunk)
+	{
+		var boss = Boss<ZoldaBilly>();
+		var bar = Bar(boss);
+		Scene(boss, bar);
+		Steps(1);
+		Spawn(boss);
+		Assert.Equal(1f, Fill(bar));
+		foreach (var c in changes) Change(boss, EOperationType.Add, c);
+		Assert.Equal(fill, Fill(bar), 3);
+		Assert.Equal(chunk, Chunk(bar), 2);
+		Steps(30);
+		Assert.InRange(Chunk(bar), chunk - 0.26f, chunk - 0.24f);
+		Steps(120);
+		Assert.Equal(0f, Chunk(bar));
+		Assert.Equal(fill, Fill(bar), 3);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// Iketomi's two hands as its scene holds them: one life pool for both, the bar showing the boss and its hands.
+	static (IketomiBoss, IketomiHand[], BossLifeBar) Iketomi()
+	{
+		var orb = Simulation.CreatePrefab("LifeOrb", typeof(GravityBehaviourSelector), typeof(CircleGravityBehaviour), typeof(GravityGameElement));
+		Set(orb.GetComponent<GravityBehaviourSelector>(), "DefaultBehaviour", AbstractGravityBehaviour.EGravityBehaviourType.Circle, "Behaviours", new AbstractGravityBehaviour[] { orb.GetComponent<CircleGravityBehaviour>() });
+		orb.GetComponent<GravityGameElement>().GravityBehaviourSelector = orb.GetComponent<GravityBehaviourSelector>();
+		orb.SetActive(false);
+		var hands = new[] { Boss<IketomiHand>(), Boss<IketomiHand>() };
+		var states = Make<IketomiBossStateController>("States");
+		states.enabled = false;
+		var planet = Make<CircleCollider2D>("Planet", "radius", 30f);
+		var boss = Boss<IketomiBoss>("Hands", hands, "StateController", states, "LifeOrbPrefab", orb.GetComponent<GravityGameElement>(), "LifePoints", new[] { 1000, 1500 },
+			"PlanetCollider", planet, "PlanetTransform", planet.transform);
+		foreach (var hand in hands) hand.IketomiBoss = boss;
+		var bar = Bar(boss, hands);
+		Scene(planet, boss, hands[0], hands[1], states, bar);
+		Steps(1);
+		Spawn(boss); Spawn(hands[0]); Spawn(hands[1]);
+		return (boss, hands, bar);
+	}
+
+	[Theory]
+	[InlineData(0)]
+	[InlineData(1)]
+	public void Iketomi_hands_share_one_life_and_a_killing_blow_on_either_drops_an_orb_and_takes_both_down(int struck)
+	{
+		var (boss, hands, bar) = Iketomi();
+		Change(hands[1 - struck], EOperationType.Add, -400);
+		Assert.Equal(600, boss.LifePointsFeature.Value);
+		Assert.Equal(0.6f, Fill(bar), 3);
+		Assert.Equal(0.4f, Chunk(bar), 3);
+		Assert.Null(Object.FindObjectOfType<GravityGameElement>());
+		hands[struck].Position = new Vector3(7, 2, 0);
+		Change(hands[struck], EOperationType.Add, -700);
+		Assert.True(hands[0].IsDead && hands[1].IsDead && boss.IsDead);
+		Assert.Equal(new Vector3(7, 2, 0), Object.FindObjectOfType<GravityGameElement>().transform.position);
+		Assert.Equal(0f, Fill(bar));
+		Assert.Equal(1f, Chunk(bar), 3);
+		Assert.True(Simulation.Exceptions.Count == 0, string.Join("\n", Simulation.Exceptions));
+		hands[struck].StartDeathDespawn();
+		Assert.True(hands[1 - struck].IsDespawning);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// King Gelato as its level holds it: phases of 100, 50 and 30 life, running zones laid ahead of it.
+	static KingGelato Gelato()
+	{
+		var zones = Enumerable.Range(0, 3).Select(i =>
+		{
+			var zone = Simulation.CreatePrefab("Zone" + i, typeof(KingGelatoRunnerZone));
+			var orb = new GameObject("LifeOrb");
+			orb.transform.SetParent(zone.transform, false);
+			return Set(zone.GetComponent<KingGelatoRunnerZone>(), "Parallaxes", new Parallax[0], "MudjinCrystals", new BraveryCrystal[0],
+				"StuckOnWallBehaviour", new StuckOnWallActorMovementBehaviour[0], "LifeOrb", orb);
+		}).ToArray();
+		var mudjin = Simulation.CreatePrefab("Mudjin", typeof(KingGelatoMudjin));
+		mudjin.SetActive(false);
+		var boss = Boss<KingGelato>("PhaseLifePoints", new[] { 100, 50, 30 });
+		boss.Controller = Add<KingGelatoController>(boss.gameObject, "Target", boss, "Phase1Zones", zones, "Phase2Zones", zones, "FirstZonePosition", boss.transform,
+			"MudjinPrefab", mudjin.GetComponent<KingGelatoMudjin>());
+		Scene(boss);
+		Steps(1);
+		Spawn(boss);
+		return boss;
+	}
+
+	// Each phase's floor is the life of the phases after it: reaching it starts the next phase; lethal zones only hurt in the first.
+	[Theory]
+	[InlineData(new[] { -50 }, false, 0, 130)]
+	[InlineData(new[] { -120 }, false, 1, 80)]
+	[InlineData(new[] { -120, -100 }, false, 2, 30)]
+	[InlineData(new[] { -20 }, true, 0, 160)]
+	[InlineData(new[] { -120, -20 }, true, 1, 80)]
+	[InlineData(new[] { -120, -100, -20 }, true, 2, 30)]
+	public void King_gelato_phases_end_at_their_life_floors(int[] hits, bool lastFromLethalZone, int phase, int life)
+	{
+		var boss = Gelato();
+		for (int i = 0; i < hits.Length; i++)
+			Change(boss, EOperationType.Add, hits[i], lastFromLethalZone && i == hits.Length - 1 ? EFeatureChangeReason.LethalZone : EFeatureChangeReason.AttackHit);
+		Assert.Equal(phase, boss.Controller.CurrentPhase);
+		Assert.Equal(life, boss.LifePointsFeature.Value);
+		Assert.False(boss.IsDead);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// From its second phase on, a sword hit is blocked (outside a mudjin stun): it costs no life.
+	[Theory]
+	[InlineData(new[] { -120 }, 1, 80)]
+	[InlineData(new[] { -120, -100 }, 2, 30)]
+	public void King_gelato_blocks_sword_hits_once_past_its_first_phase(int[] hits, int phase, int life)
+	{
+		var boss = Gelato();
+		var player = new GameObject("Pankapu");
+		player.SetActive(false);
+		var sword = Make<HittingWeapon>("Sword", "Owner", player.AddComponent<Player>(), "Combos",
+			new HittingWeapon.ComboInfoList { Items = new[] { new HittingWeapon.ComboInfo { Damages = 10 } } });
+		sword.gameObject.SetActive(true);
+		sword.Activate();
+		foreach (var h in hits) Change(boss, EOperationType.Add, h);
+		Assert.Equal(phase, boss.Controller.CurrentPhase);
+		sword.Hit(EWeaponHitType.Actor, boss, boss.MainWeaponHitCollider.CurrentCollider, null, boss.MainWeaponHitCollider, null);
+		Assert.Equal(life, boss.LifePointsFeature.Value);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// A new game in slot 0 whose variables list holds the heart counter and the path flag.
+	static GameDataManager.GameData NewGame()
+	{
+		Resources.Register("MainQuestOrder", Set(ScriptableObject.CreateInstance<MainQuestOrder>(), "Order", new[] { ScriptableObject.CreateInstance<QuestData>() }));
+		var vars = ScriptableObject.CreateInstance<GameDataVarList>();
+		vars.Items["Hearts"] = new GameDataVarList.Var { Type = GameDataVarList.Var.EType.Int };
+		vars.Items["PathOpen"] = new GameDataVarList.Var { Type = GameDataVarList.Var.EType.Bool };
+		Resources.Register("GameDataVarsList", vars);
+		GameDataManager.Singleton.StartGame(0);
+		return GameDataManager.Singleton.CurrentData;
+	}
+
+	// Each bramble heart's death holds the game in a cut-scene pause until its despawn ends, then counts itself; a boss nearby is not touched.
+	[Theory]
+	[InlineData(1)]
+	[InlineData(2)]
+	public void Bramble_heart_death_pauses_as_a_cut_scene_then_counts_itself(int count)
+	{
+		var data = NewGame();
+		var hearts = Enumerable.Range(0, count).Select(i => Boss<BrambleHeart>("LifePoints", 50, "IncrementVariable", true, "VariableToIncrement", "Hearts",
+			"SetVariable", true, "VariableToSet", "PathOpen")).ToArray();
+		var tyracine = Boss<TyracineActor>("BlockingCollider", new GameObject("Wall"));
+		Scene(hearts.Append<Component>(tyracine).ToArray());
+		Steps(1);
+		foreach (var heart in hearts)
+		{
+			Spawn(heart);
+			Change(heart, EOperationType.Add, -60);
+			Assert.True(heart.IsDead);
+			heart.StartDeathDespawn();
+			Assert.True(heart.TargetedByCutScene);
+			Assert.Equal(EPauseType.CutScene, GameManager.Singleton.PauseEnabled);
+			Steps(5);
+			heart.EndDespawn();
+			Assert.False(heart.TargetedByCutScene);
+			Assert.Equal(EPauseType.None, GameManager.Singleton.PauseEnabled);
+		}
+		Assert.Equal(count, data.GetIntVariable("Hearts"));
+		Assert.True(data.GetBoolVariable("PathOpen"));
+		Assert.True(tyracine.BlockingCollider.activeSelf && tyracine.IsInGame && !tyracine.TargetedByCutScene);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// Tyracine's end: life gone from the start of its despawn, the cut-scene pause held, the way it blocks opened only once it is over.
+	[Fact]
+	public void Tyracine_opens_the_way_it_blocks_only_when_its_despawn_ends()
+	{
+		var tyracine = Boss<TyracineActor>("BlockingCollider", new GameObject("Wall"));
+		var bar = Bar(tyracine);
+		Scene(bar, tyracine);
+		Steps(1);
+		Assert.True(tyracine.IsInGame);
+		Change(tyracine, EOperationType.Add, -200);
+		Assert.Equal(700, tyracine.LifePointsFeature.Value);
+		Assert.Equal(7f / 9f, Fill(bar), 3);
+		tyracine.StartDespawn("Death");
+		Assert.Equal(EPauseType.CutScene, GameManager.Singleton.PauseEnabled);
+		Change(tyracine, EOperationType.Add, -200);
+		Assert.Equal(700, tyracine.LifePointsFeature.Value);
+		Assert.True(tyracine.BlockingCollider.activeSelf);
+		tyracine.EndDespawn();
+		Assert.False(tyracine.BlockingCollider.activeSelf);
+		Assert.Equal(EPauseType.None, GameManager.Singleton.PauseEnabled);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// Gangreyn's own projectile only hurts it once sent back past its SendBackCount (2); then it takes half its life.
+	[Theory]
+	[InlineData(0, 4000)]
+	[InlineData(1, 4000)]
+	[InlineData(2, 2000)]
+	[InlineData(3, 2000)]
+	public void Gangreyn_is_hurt_by_its_projectile_only_once_sent_back_enough(int sendBacks, int life)
+	{
+		var boss = Boss<GangreynBoss>();
+		var player = new GameObject("Pankapu");
+		player.SetActive(false);
+		var fx = Simulation.CreatePrefab("FX");
+		fx.SetActive(false);
+		var projectile = Make<GangreynBossProjectile>("Projectile", "Owner", player.AddComponent<Player>(), "ExplosionFX", fx, "SendBackFX", fx,
+			"Combos", new HittingWeapon.ComboInfoList { Items = new[] { new HittingWeapon.ComboInfo { Damages = 10 } } });
+		Scene(boss, projectile);
+		Steps(1);
+		Spawn(boss);
+		projectile.Activate();
+		projectile.SendBackCount = sendBacks;
+		projectile.Hit(EWeaponHitType.Actor, boss, boss.MainWeaponHitCollider.CurrentCollider, null, boss.MainWeaponHitCollider, null);
+		Assert.Equal(life, boss.LifePointsFeature.Value);
+		Assert.Empty(Simulation.Exceptions);
+	}
+}
