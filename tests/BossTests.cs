@@ -18,7 +18,7 @@ public class BossTests
 		return Add<T>(go, fields);
 	}
 
-	// An actor as its prefab holds it: a solid position collider and a body hit trigger.
+	// An actor as its prefab holds it: a solid position collider and the trigger weapons hit.
 	static T Boss<T>(params object[] fields) where T : Actor
 	{
 		var actor = Make<T>(typeof(T).Name);
@@ -58,12 +58,28 @@ public class BossTests
 		return Add<BossLifeBar>(image.gameObject, "Boss", boss, "AdditionalActors", more, "Bar", image, "ReduceSpeed", 0.5f);
 	}
 
-	static void Change(IGameElement target, EOperationType operation, float value, EFeatureChangeReason reason = EFeatureChangeReason.AttackHit, IGameElement source = null)
+	static void Change(IGameElement target, EOperationType operation, float value, EFeatureChangeReason reason = EFeatureChangeReason.AttackHit)
 	{
 		var change = ActionPool<FeatureChangeAction>.GetAction();
 		change.Target = target; change.FeatureType = EFeatureType.LifePoints; change.Operation = operation; change.BaseModifier = value;
-		change.Source = source; change.Reason = reason;
+		change.Reason = reason;
 		change.Start();
+	}
+
+	// A player's weapon dealing 10 damage, drawn and hitting (the player itself asleep: only its side counts).
+	static T Weapon<T>(params object[] fields) where T : HittingWeapon
+	{
+		var player = new GameObject("Pankapu");
+		player.SetActive(false);
+		var weapon = Make<T>(typeof(T).Name, "Owner", player.AddComponent<Player>(), "Combos", new HittingWeapon.ComboInfoList { Items = new[] { new HittingWeapon.ComboInfo { Damages = 10 } } });
+		Set(weapon, fields).gameObject.SetActive(true);
+		weapon.Activate();
+		return weapon;
+	}
+
+	static void Strike(HittingWeapon weapon, Actor target)
+	{
+		weapon.Hit(EWeaponHitType.Actor, target, target.MainWeaponHitCollider.CurrentCollider, null, target.MainWeaponHitCollider, null);
 	}
 
 	static void Steps(int n) { Simulation.Steps(n, 1f / 60f); }
@@ -71,6 +87,7 @@ public class BossTests
 	static float Chunk(BossLifeBar bar) { return bar.Bar.material.GetFloat("_Reduction"); }
 	#endregion
 
+	// Losses pile into one chunk shrinking at ReduceSpeed (0.5/s); heals only refill; life below zero stays out of the chunk.
 	[Theory]
 	[InlineData(new[] { -100 }, 0.75f, 0.25f)]
 	[InlineData(new[] { -100, -100 }, 0.5f, 0.5f)]
@@ -187,15 +204,10 @@ public class BossTests
 	public void King_gelato_blocks_sword_hits_once_past_its_first_phase(int[] hits, int phase, int life)
 	{
 		var boss = Gelato();
-		var player = new GameObject("Pankapu");
-		player.SetActive(false);
-		var sword = Make<HittingWeapon>("Sword", "Owner", player.AddComponent<Player>(), "Combos",
-			new HittingWeapon.ComboInfoList { Items = new[] { new HittingWeapon.ComboInfo { Damages = 10 } } });
-		sword.gameObject.SetActive(true);
-		sword.Activate();
+		var sword = Weapon<HittingWeapon>();
 		foreach (var h in hits) Change(boss, EOperationType.Add, h);
 		Assert.Equal(phase, boss.Controller.CurrentPhase);
-		sword.Hit(EWeaponHitType.Actor, boss, boss.MainWeaponHitCollider.CurrentCollider, null, boss.MainWeaponHitCollider, null);
+		Strike(sword, boss);
 		Assert.Equal(life, boss.LifePointsFeature.Value);
 		Assert.Empty(Simulation.Exceptions);
 	}
@@ -275,18 +287,14 @@ public class BossTests
 	public void Gangreyn_is_hurt_by_its_projectile_only_once_sent_back_enough(int sendBacks, int life)
 	{
 		var boss = Boss<GangreynBoss>();
-		var player = new GameObject("Pankapu");
-		player.SetActive(false);
-		var fx = Simulation.CreatePrefab("FX");
-		fx.SetActive(false);
-		var projectile = Make<GangreynBossProjectile>("Projectile", "Owner", player.AddComponent<Player>(), "ExplosionFX", fx, "SendBackFX", fx,
-			"Combos", new HittingWeapon.ComboInfoList { Items = new[] { new HittingWeapon.ComboInfo { Damages = 10 } } });
-		Scene(boss, projectile);
+		Scene(boss);
 		Steps(1);
 		Spawn(boss);
-		projectile.Activate();
+		var fx = Simulation.CreatePrefab("FX");
+		fx.SetActive(false);
+		var projectile = Weapon<GangreynBossProjectile>("ExplosionFX", fx, "SendBackFX", fx);
 		projectile.SendBackCount = sendBacks;
-		projectile.Hit(EWeaponHitType.Actor, boss, boss.MainWeaponHitCollider.CurrentCollider, null, boss.MainWeaponHitCollider, null);
+		Strike(projectile, boss);
 		Assert.Equal(life, boss.LifePointsFeature.Value);
 		Assert.Empty(Simulation.Exceptions);
 	}
