@@ -57,15 +57,15 @@ namespace Pankapu
 		protected override void OnEnable()
 		{
 			base.OnEnable();
-			// Indicator priority runs after the damage is applied, so IsDead already reflects the
-			// new value.
-			EventDispatcher.Singleton.addEventHandler(EEventType.LifePointsChange, EventDispatcher.EPriority.Indicator, OnLifePointsChangeEventHandler);
+			// Display priority runs after the damage is applied (the life feature applies it at
+			// Indicator), so IsDead already reflects the new value.
+			EventDispatcher.Singleton.addEventHandler(EEventType.LifePointsChange, EventDispatcher.EPriority.Display, OnLifePointsChangeEventHandler);
 		}
 
 		protected override void OnDisable()
 		{
 			base.OnDisable();
-			EventDispatcher.Singleton.removeEventHandler(EEventType.LifePointsChange, EventDispatcher.EPriority.Indicator, OnLifePointsChangeEventHandler);
+			EventDispatcher.Singleton.removeEventHandler(EEventType.LifePointsChange, EventDispatcher.EPriority.Display, OnLifePointsChangeEventHandler);
 		}
 
 		private void OnLifePointsChangeEventHandler(PankapuEventArgs args)

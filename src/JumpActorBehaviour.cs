@@ -7,7 +7,7 @@ namespace Pankapu
 	/// Movement of an actor that only jumps along parabolas (fish out of lava, frogs). A jump start
 	/// of its actor gives the top of the parabola (relative to the start) and the height of the
 	/// landing point (relative to the start); under Gravity the actor rises to that top, raising
-	/// TopReached there, then falls to the landing height, raising EndReached, and stops.
+	/// TopReached there, then falls to the landing height, ends the jump, raises EndReached and stops.
 	/// </summary>
 	public class JumpActorBehaviour : AbstractActorMovementBehaviour
 	{
@@ -102,6 +102,7 @@ namespace Pankapu
 				Actor.Position = position;
 				LocalVelocity = Vector2.zero;
 				m_jumping = false;
+				Actor.EndJump();
 				if (EndReached != null)
 				{
 					EndReached(this, m_eventArgs);

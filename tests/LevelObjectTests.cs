@@ -1,4 +1,4 @@
-// Level objects (job 11): platforms, switches, teleporters, generators and sequencers in a small level scene.
+// Level objects (job 11): platforms, switches, doors, teleporters, lethal zones, generators and sequencers in a small level scene.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -182,13 +182,13 @@ public class LevelObjectTests
 	}
 
 	// A platform on a 4-unit line track (x 10..14, y 1), at 2 units a second; woken by riders of riderAegis if given.
-	FollowingTrackPlatform TrackPlatform(bool reverse, EAegisType? riderAegis = null)
+	T TrackPlatform<T>(bool reverse, EAegisType? riderAegis = null) where T : FollowingTrackPlatform
 	{
 		var track = Add<Track>(Obj("Track", x: 10, y: 1), "Points", new List<Track.Point> { new Track.Point(), new Track.Point { Position = new Vector2(4, 0) } },
 			"Edges", new List<Track.Edge> { new Track.Edge { Point1 = 0, Point2 = 1 } });
 		var go = Slab("Platform", 10, 1, 2).gameObject;
 		var follower = Add<TrackFollower>(go, "Track", track, "Speed", 2f, "ReverseDirectionAtEnd", reverse);
-		return Add<FollowingTrackPlatform>(go, "Follower", follower, "IsActive", riderAegis == null, "GroundActiveTrigger", riderAegis != null,
+		return Add<T>(go, "Follower", follower, "IsActive", riderAegis == null, "GroundActiveTrigger", riderAegis != null,
 			"GroundActiveAegis", riderAegis ?? EAegisType.Undefined, "ResetTimer", 1f, "Renderer", Add<SpriteRenderer>(go));
 	}
 
@@ -198,7 +198,7 @@ public class LevelObjectTests
 	public void A_track_platform_follows_its_track_from_the_scene_start_and_at_its_end_turns_back_or_stops(bool reverse, float x, int ends)
 	{
 		FollowingTrackPlatform platform = null;
-		Level(() => platform = TrackPlatform(reverse));
+		Level(() => platform = TrackPlatform<FollowingTrackPlatform>(reverse));
 		int reached = 0;
 		platform.Follower.EndReached += (s, e) => reached++;
 		Steps(180 - 62);
@@ -213,7 +213,7 @@ public class LevelObjectTests
 	public void A_ridden_track_platform_starts_under_a_rider_of_its_aegis_carries_it_and_goes_back_to_its_start_once_left_alone(EAegisType aegis)
 	{
 		FollowingTrackPlatform platform = null;
-		Level(() => platform = TrackPlatform(false, aegis));
+		Level(() => platform = TrackPlatform<FollowingTrackPlatform>(false, aegis));
 		Drop(10, 3);
 		Steps(30);
 		Assert.Equal(platform.gameObject, m_player.Ground);
@@ -229,9 +229,65 @@ public class LevelObjectTests
 		Assert.Equal(10f, platform.Position.x, 2);
 		NoErrors();
 	}
+
+	// A bravery platform (tagged as the game tags it) breaks under an actor that breaks platforms: landing on it, or
+	// standing on it when the power comes; it comes back after RespawnTime unless something stands in its place.
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void A_bravery_platform_breaks_under_a_platform_breaker_and_comes_back_when_its_place_is_free(bool breakerLands)
+	{
+		BraveryBreakingPlatform platform = null;
+		Level(() =>
+		{
+			var box = Slab("BraveryPlatform", 10, 2);
+			box.gameObject.tag = "InstantBreakingPlatform";
+			var body = Obj("Body", box.transform);
+			platform = Add<BraveryBreakingPlatform>(box.gameObject, "Bodies", new[] { body }, "m_body", body, "GroundCollider", box, "RespawnTime", 2f,
+				"RespawnCheck", (LayerMask)LayerMask.GetMask("Position"), "DestroyFX", Obj("DestroyFX", box.transform), "RespawnFX", Obj("RespawnFX", box.transform),
+				"DestroyEmitter", box.gameObject.AddComponent<FMODUnity.StudioEventEmitter>());
+		});
+		m_player.InstantBreakPlatform = breakerLands;
+		Drop(10, 5);
+		Assert.Equal(breakerLands ? 0f : 2f, m_player.Position.y, 2);
+		m_player.InstantBreakPlatform = true;
+		Steps(1);
+		Assert.False(platform.GroundCollider.enabled || platform.Body.activeSelf);
+		Drop(10, 0);
+		Steps(150);
+		Assert.False(platform.GroundCollider.enabled);
+		Drop(20, 0);
+		Steps(40);
+		Assert.True(platform.GroundCollider.enabled && platform.Body.activeSelf);
+		NoErrors();
+	}
+
+	// A moving track platform breaks 1 s after a landing and comes back 1 s later, where it broke or at its start.
+	[Theory]
+	[InlineData(false, false)]
+	[InlineData(true, true)]
+	public void A_breaking_track_platform_breaks_a_while_after_a_landing_and_respawns_in_its_first_state(bool deactivate, bool atStart)
+	{
+		FollowingTrackBreakingPlatform platform = null;
+		Level(() => platform = Set(TrackPlatform<FollowingTrackBreakingPlatform>(true), "BreakTimer", 1f, "RespawnTimer", 1f,
+			"DeactivateOnBreak", deactivate, "RespawnAtStartPosition", atStart));
+		platform.Collider = platform.GetComponent<BoxCollider2D>(); // (the scene's reference to the platform's own box)
+		Drop(platform.Position.x, 3);
+		Steps(55);
+		Assert.Equal(platform.gameObject, m_player.Ground);
+		Steps(6);
+		Assert.False(platform.Collider.enabled);
+		Assert.Equal(!deactivate, platform.IsActive);
+		Steps(60);
+		Assert.Equal(0f, m_player.Position.y, 2);
+		Assert.True(platform.Collider.enabled && platform.IsActive);
+		Steps(1);
+		Assert.True(atStart == Mathf.Abs(platform.Position.x - 10.033f) < 0.01f, platform.Position.x.ToString());
+		NoErrors();
+	}
 	#endregion
 
-	#region Switches, sequencers and generators
+	#region Switches, doors, sequencers, generators and lethal zones
 	[Theory]
 	[InlineData(false, false)]
 	[InlineData(true, true)]
@@ -334,6 +390,187 @@ public class LevelObjectTests
 		foreach (var leaf in leaves) leaf.Disable();
 		Steps(1);
 		Assert.False(generator.gameObject.activeSelf);
+		NoErrors();
+	}
+
+	// A switch turned on by the game's action goes off after its duration (1 s); turning it on again at 0.5 s restarts
+	// that only if multiple turn-ons are allowed. Its arrow display follows it.
+	[Theory]
+	[InlineData(false, false)]
+	[InlineData(true, true)]
+	public void A_switch_goes_off_after_its_duration_which_a_second_turn_on_restarts_only_if_allowed(bool allowMultiple, bool onAt1_2s)
+	{
+		Switch lever = null;
+		GameObject on = null, off = null;
+		Level(() =>
+		{
+			lever = Add<Switch>(Obj("Switch"), "EnabledDuration", 1f, "AllowMultipleEnabled", allowMultiple);
+			(on, off) = (Obj("On", lever.transform), Obj("Off", lever.transform));
+			Add<ArrowSwitchDisplay>(lever.gameObject, "Target", lever, "BodyOn", on, "BodyOff", off);
+		});
+		Assert.True(!on.activeSelf && off.activeSelf);
+		lever.SendStatusChangeAction(true);
+		Assert.True(lever.IsEnabled && on.activeSelf && !off.activeSelf);
+		Steps(30);
+		lever.SendStatusChangeAction(true);
+		Steps(42);
+		Assert.Equal(onAt1_2s, lever.IsEnabled);
+		Steps(30);
+		Assert.True(!lever.IsEnabled && !on.activeSelf && off.activeSelf);
+		NoErrors();
+	}
+
+	// A script waits on switch B alone, or on A and B together; a refused change (B off again) tells nothing.
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void Switch_conditions_send_their_event_once_their_switch_or_all_their_switches_have_changed(bool group)
+	{
+		Switch a = null, b = null;
+		PlayMakerFSM script = null;
+		Level(() =>
+		{
+			(a, b) = (Add<Switch>(Obj("A")), Add<Switch>(Obj("B")));
+			var (opened, closed) = (HutongGames.PlayMaker.FsmEvent.GetFsmEvent("On"), HutongGames.PlayMaker.FsmEvent.GetFsmEvent("Off"));
+			script = Add<PlayMakerFSM>(Obj("Script"));
+			script.Fsm.AddState("Wait", group ? new Pankapu.Playmaker.SwitchesStatusChangedCondition { Targets = new[] { a, b }, EnabledEvent = opened, DisabledEvent = closed }
+				: new Pankapu.Playmaker.SwitchStatusChangedCondition { Target = b, EnabledEvent = opened, DisabledEvent = closed }).AddTransition("On", "Open").AddTransition("Off", "Closed");
+			script.Fsm.AddState("Open");
+			script.Fsm.AddState("Closed");
+		});
+		b.SendStatusChangeAction(false);
+		a.SendStatusChangeAction(true);
+		Steps(1);
+		Assert.Equal("Wait", script.ActiveStateName);
+		b.SendStatusChangeAction(true);
+		Steps(1);
+		Assert.Equal("Open", script.ActiveStateName);
+		NoErrors();
+	}
+
+	// A switch hit by an activated weapon whose ID it lists turns on.
+	[Theory]
+	[InlineData(EWeaponID.ArdourBowGround, true, true)]
+	[InlineData(EWeaponID.ArdourBowAir, true, false)]
+	[InlineData(EWeaponID.ArdourBowGround, false, false)]
+	public void A_switch_hit_by_a_listed_and_active_weapon_turns_on(EWeaponID weaponID, bool activated, bool on)
+	{
+		Switch lever = null;
+		HittingWeapon weapon = null;
+		Level(() =>
+		{
+			lever = Add<Switch>(Obj("Switch"));
+			Add<SwitchActivableByWeapon>(Box(Obj("Target", x: 10, y: 2), 1, 1).gameObject, "Target", lever, "Weapons", new[] { EWeaponID.ArdourBowGround });
+			var go = Obj("Weapon", x: 10, y: 2);
+			weapon = Add<HittingWeapon>(go, "Owner", m_player, "WeaponID", weaponID, "Combos", new HittingWeapon.ComboInfoList { Items = new[] { new HittingWeapon.ComboInfo() } });
+			Add<WeaponCollider>(Box(go, 1, 1).gameObject, "Weapon", weapon, "HitType", WeaponCollider.EHitType.HitObstacle);
+		});
+		Assert.False(lever.IsEnabled);
+		if (activated) weapon.Activate();
+		Steps(2);
+		Assert.Equal(on, lever.IsEnabled);
+		NoErrors();
+	}
+
+	// Door A (x 10) leads to door B (x -20); up in front of a locked door does nothing until it is unlocked. The Itopia
+	// door over A hides its bars at the start if A is open, and its animator plays on each lock change. Door A and the
+	// tint go on during cutscenes (as scenes set them).
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void A_door_takes_the_player_pressing_up_to_its_target_door_once_unlocked(bool locked)
+	{
+		Door door = null, target = null;
+		GameObject bars = null;
+		Animator animator = null;
+		Level(() =>
+		{
+			var tint = Obj("Tint");
+			Add<TintManager>(tint, "Camera", Add<Camera>(tint), "AffectedByPause", EPauseType.Pause);
+			target = Add<Door>(Box(Obj("DoorB", x: -20), 1, 2, 1).gameObject, "Checkpoint", Box(Add<Checkpoint>(Obj("CheckpointB", x: -20), "Index", 1).gameObject, 1, 4, 2).GetComponent<Checkpoint>());
+			door = Add<Door>(Box(Obj("DoorA", x: 10), 1, 2, 1).gameObject, "TargetDoor", target, "StartLocked", locked, "AffectedByPause", EPauseType.Pause);
+			(bars, animator) = (Obj("Bars", door.transform), Add<Animator>(Obj("Gate", door.transform), "enabled", false));
+			Add<ItopiaDoor>(door.gameObject, "Door", door, "DisabledWhenOpened", new[] { bars }, "Animator", animator);
+		});
+		// Nothing in the game walks a gravity actor to a cutscene's start position: the test ends those walks, the player being there.
+		int Enter()
+		{
+			Steps(2);
+			var walks = ActionManager.Singleton.ThrowedActions.OfType<ActorMoveToTargetPositionAction>().ToList();
+			walks.ForEach(walk => walk.Stop());
+			Steps(90);
+			return walks.Count;
+		}
+		Assert.Equal(locked, bars.activeSelf);
+		Drop(10, 0);
+		Input.SetKey(KeyCode.UpArrow, true);
+		Assert.Equal(locked ? 0 : 1, Enter());
+		Assert.Equal(locked ? 10f : -20f, m_player.Position.x);
+		door.IsLocked = false;
+		Assert.Equal(locked, animator.enabled);
+		if (locked) Enter();
+		Input.SetKey(KeyCode.UpArrow, false);
+		Assert.Equal(-20f, m_player.Position.x);
+		Assert.Equal((target.Checkpoint, EPauseType.None), (GameManager.Singleton.LastCheckPoint, GameManager.Singleton.PauseEnabled));
+		NoErrors();
+	}
+
+	// A's delay is 0, B's 0.5 s; once both were shown and are off again, the sequencer ends and switches itself off.
+	[Fact]
+	public void A_game_object_sequencer_shows_its_targets_after_their_delays_and_ends_once_all_are_off_again()
+	{
+		GameObjectSequencer sequencer = null;
+		GameObject a = null, b = null;
+		Level(() =>
+		{
+			var room = Obj("Room");
+			(a, b) = (Obj("A", room.transform), Obj("B", room.transform));
+			sequencer = Add<GameObjectSequencer>(Obj("Sequencer", room.transform), "Items", new List<GameObjectSequencer.Item> {
+				new GameObjectSequencer.Item { Target = a }, new GameObjectSequencer.Item { Target = b, Delay = 0.5f } });
+			foreach (var go in new[] { a, b, sequencer.gameObject }) go.SetActive(false);
+		});
+		int last = 0, ends = 0;
+		sequencer.LastItemActivated += (s, e) => last += b.activeSelf ? 10 : 1;
+		sequencer.End += (s, e) => ends++;
+		sequencer.gameObject.SetActive(true);
+		Assert.True(a.activeSelf && !b.activeSelf);
+		Steps(29);
+		Assert.True(!b.activeSelf && last == 0);
+		Steps(2);
+		Assert.True(b.activeSelf && last == 1);
+		a.SetActive(false);
+		Steps(2);
+		Assert.True(sequencer.gameObject.activeSelf && ends == 0);
+		b.SetActive(false);
+		Steps(1);
+		Assert.True(!sequencer.gameObject.activeSelf && ends == 1);
+		NoErrors();
+	}
+
+	// A lethal zone (away from the player) is switched on 1 s after a watched actor comes near, and again once the
+	// activator is armed again (after ReactivationDuration, if any) with the actor still near.
+	[Theory]
+	[InlineData(true, 0f, false)]
+	[InlineData(true, 0.5f, true)]
+	[InlineData(false, 0.5f, false)]
+	public void A_proximity_activator_switches_its_lethal_zone_on_a_while_after_a_watched_actor_comes_near(bool includePlayer, float rearm, bool onAgain)
+	{
+		LethalZone zone = null;
+		Level(() =>
+		{
+			zone = Add<LethalZone>(Box(Obj("Lava", x: -30), 4, 1, 0.5f).gameObject);
+			zone.enabled = false;
+			Add<LethalZoneProximityActivator>(Box(Obj("Activator", x: 10), 4, 4, 2).gameObject, "Actors", new Actor[0], "IncludePankapu", includePlayer,
+				"LethalZone", zone, "Delay", 1f, "ReactivationDuration", rearm);
+		});
+		Drop(10, 0);
+		Steps(55);
+		Assert.False(zone.enabled);
+		Steps(10);
+		Assert.Equal(includePlayer, zone.enabled);
+		zone.enabled = false;
+		Steps(100);
+		Assert.Equal(onAgain, zone.enabled);
 		NoErrors();
 	}
 	#endregion

@@ -11,7 +11,7 @@ using Xunit;
 
 public class WorldTests
 {
-	Player m_player;
+	internal Player m_player;
 
 	public WorldTests() { GameRun.Restart(); }
 
@@ -19,7 +19,7 @@ public class WorldTests
 	static readonly List<GameObject> s_roots = new List<GameObject>();
 
 	// Roots are built asleep and woken together once the scene is read, as the engine does.
-	static GameObject Obj(string name, Transform parent = null, float x = 0, float y = 0, string layer = null)
+	internal static GameObject Obj(string name, Transform parent = null, float x = 0, float y = 0, string layer = null)
 	{
 		var go = new GameObject(name);
 		if (parent != null) go.transform.SetParent(parent, false);
@@ -29,14 +29,14 @@ public class WorldTests
 		return go;
 	}
 
-	static BoxCollider2D Box(GameObject go, float w, float h, float oy = 0, bool trigger = true)
+	internal static BoxCollider2D Box(GameObject go, float w, float h, float oy = 0, bool trigger = true)
 	{
 		var box = go.AddComponent<BoxCollider2D>();
 		box.size = new Vector2(w, h); box.offset = new Vector2(0, oy); box.isTrigger = trigger;
 		return box;
 	}
 
-	static SkeletonAnimation Skeleton(GameObject owner, params (string, float)[] animations)
+	internal static SkeletonAnimation Skeleton(GameObject owner, params (string, float)[] animations)
 	{
 		var data = ScriptableObject.CreateInstance<SkeletonDataAsset>();
 		foreach (var (name, length) in animations) data.GetSkeletonData(true).AddAnimation(name, length, new Spine.Event[0]);
@@ -44,7 +44,7 @@ public class WorldTests
 	}
 
 	// An actor's colliders as its prefab holds them: position (solid), body hit and weapon hit (triggers).
-	static T Body<T>(GameObject go, float w, float h) where T : Actor
+	internal static T Body<T>(GameObject go, float w, float h) where T : Actor
 	{
 		var actor = go.AddComponent<T>();
 		var pos = Obj("Position", go.transform, layer: "Position");
@@ -57,7 +57,7 @@ public class WorldTests
 	}
 
 	// The data assets a new game reads (main quests in order, game variables), then a new game in slot 0.
-	static void NewGame(params QuestData[] mainQuests)
+	internal static void NewGame(params QuestData[] mainQuests)
 	{
 		Resources.Register("MainQuestOrder", Set(ScriptableObject.CreateInstance<MainQuestOrder>(), "Order", mainQuests.Length > 0 ? mainQuests : new[] { Quest(1) }));
 		var vars = ScriptableObject.CreateInstance<GameDataVarList>();
@@ -66,13 +66,13 @@ public class WorldTests
 		GameDataManager.Singleton.StartGame(0);
 	}
 
-	static QuestData Quest(int id, params QuestData.Objective[] objectives)
+	internal static QuestData Quest(int id, params QuestData.Objective[] objectives)
 	{
 		return Set(ScriptableObject.CreateInstance<QuestData>(), "ID", id, "Objectives", objectives);
 	}
 
 	// A level: game manager, ground whose top is at y = 0, entry checkpoint at x = 0, camera, and the player.
-	void Level(Action build = null)
+	internal void Level(Action build = null)
 	{
 		if (!GameDataManager.Singleton.GameStarted) NewGame();
 		SceneManager.RegisterScene("C01_L01_P01", s => { Build(); build?.Invoke(); s_roots.ForEach(go => go.SetActive(true)); s_roots.Clear(); });
@@ -107,7 +107,7 @@ public class WorldTests
 	}
 
 	// An enemy under its activator, woken when the camera sees it, as a level places it.
-	static void Sleeper(Actor actor, AbstractActorMovementBehaviour behaviour, ActorAnimator animator, ActorController controller)
+	internal static void Sleeper(Actor actor, AbstractActorMovementBehaviour behaviour, ActorAnimator animator, ActorController controller)
 	{
 		foreach (var c in new Behaviour[] { actor, behaviour, animator, controller }) c.enabled = false;
 		actor.Activator = Add<ActorActivator>(actor.transform.parent.gameObject, "Actors", new List<Actor> { actor }, "Behaviours", new List<AbstractActorMovementBehaviour> { behaviour },
@@ -150,7 +150,7 @@ public class WorldTests
 		return upaki;
 	}
 
-	static void Steps(int n) { Simulation.Steps(n, 1f / 60f); }
+	internal static void Steps(int n) { Simulation.Steps(n, 1f / 60f); }
 	#endregion
 
 	#region Jobs
@@ -300,7 +300,7 @@ public class WorldTests
 	}
 
 	// The player is carried to x over a few frames (its position collider crosses what lies there).
-	void Walk(float x)
+	internal void Walk(float x)
 	{
 		var from = m_player.Position;
 		for (int i = 1; i <= 10; i++) { m_player.Position = Vector3.Lerp(from, new Vector3(x, from.y, 0), i / 10f); Steps(1); }
@@ -523,7 +523,7 @@ public class WorldTests
 	}
 
 	// A feature change as the game's hits, loots and scripts start it.
-	static void Change(IGameElement target, EFeatureType type, EOperationType operation, float value, IGameElement source = null, AbstractWeapon weapon = null, EAegisType aegis = EAegisType.Undefined)
+	internal static void Change(IGameElement target, EFeatureType type, EOperationType operation, float value, IGameElement source = null, AbstractWeapon weapon = null, EAegisType aegis = EAegisType.Undefined)
 	{
 		var change = ActionPool<FeatureChangeAction>.GetAction();
 		change.Target = target; change.FeatureType = type; change.Operation = operation; change.BaseModifier = value;
@@ -541,7 +541,7 @@ public class WorldTests
 	}
 
 	// What a hitting weapon does to what it touches (HittingWeapon's hit condition): damage, then dizziness.
-	static void Hit(Actor source, Actor target, int damage, bool dizzy = true, AbstractWeapon weapon = null)
+	internal static void Hit(Actor source, Actor target, int damage, bool dizzy = true, AbstractWeapon weapon = null)
 	{
 		Change(target, EFeatureType.LifePoints, EOperationType.Add, -damage, source, weapon);
 		if (dizzy) Dizzy(target, EDizzinessReason.AttackHit, source, weapon);

@@ -402,15 +402,16 @@ namespace Pankapu.Helper
 
 		/// <summary>
 		/// World rect of a rect given in transform's local space: its corners go through the
-		/// transform (so a mirrored transform mirrors the rect), or, with ignoreScale, the rect is
-		/// only moved by the transform's position.
+		/// transform (so a mirrored transform mirrors the rect), or, with ignoreScale, the rect
+		/// keeps its size, is moved by the transform's position and mirrored with its facing.
 		/// </summary>
 		public static Rect ConvertFromLocalToWorldSpace(this Transform transform, Rect localRect, bool ignoreScale = false)
 		{
 			if (ignoreScale)
 			{
 				Vector3 position = transform.position;
-				return new Rect(localRect.x + position.x, localRect.y + position.y, localRect.width, localRect.height);
+				float x = transform.lossyScale.x < 0 ? -localRect.xMax : localRect.x;
+				return new Rect(x + position.x, localRect.y + position.y, localRect.width, localRect.height);
 			}
 
 			Vector3 corner1 = transform.TransformPoint(new Vector3(localRect.xMin, localRect.yMin, 0f));
