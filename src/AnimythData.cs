@@ -74,7 +74,7 @@ namespace Pankapu
 						data.Add(animyth);
 				}
 
-				data.Sort();
+				data.Sort((a, b) => a.ID.CompareTo(b.ID));
 				return data.ToArray();
 			}
 		}

@@ -53,6 +53,7 @@ namespace Pankapu
 		private float m_horizontalDone;
 		private bool m_horizontalStopOnCollision;
 		private Helper.Math.EEasingType m_horizontalEasing;
+		private AbstractAction m_moveToTargetPositionAction;
 
 		private float m_verticalTimer;
 		private float m_verticalDuration;
@@ -150,6 +151,7 @@ namespace Pankapu
 			EventDispatcher.Singleton.addEventHandler(EEventType.JumpStart, EventDispatcher.EPriority.Indicator, onJumpStartEventHandler);
 			EventDispatcher.Singleton.addEventHandler(EEventType.JumpHeightChangeStart, EventDispatcher.EPriority.Indicator, onJumpHeightChangeStartEventHandler);
 			EventDispatcher.Singleton.addEventHandler(EEventType.JumpHeightChangeEnd, EventDispatcher.EPriority.Indicator, onJumpHeightChangeEndEventHandler);
+			EventDispatcher.Singleton.addEventHandler(EEventType.ActorMoveToTargetPosition, EventDispatcher.EPriority.Indicator, onActorMoveToTargetPositionEventHandler);
 		}
 
 		private void OnDisable()
@@ -157,6 +159,7 @@ namespace Pankapu
 			EventDispatcher.Singleton.removeEventHandler(EEventType.JumpStart, EventDispatcher.EPriority.Indicator, onJumpStartEventHandler);
 			EventDispatcher.Singleton.removeEventHandler(EEventType.JumpHeightChangeStart, EventDispatcher.EPriority.Indicator, onJumpHeightChangeStartEventHandler);
 			EventDispatcher.Singleton.removeEventHandler(EEventType.JumpHeightChangeEnd, EventDispatcher.EPriority.Indicator, onJumpHeightChangeEndEventHandler);
+			EventDispatcher.Singleton.removeEventHandler(EEventType.ActorMoveToTargetPosition, EventDispatcher.EPriority.Indicator, onActorMoveToTargetPositionEventHandler);
 			WillApplyJump = false;
 			m_jumpHeightModifiers.Clear();
 		}
@@ -215,6 +218,11 @@ namespace Pankapu
 				if (OverrideHorizontalMovementEnd != null)
 				{
 					OverrideHorizontalMovementEnd(this, m_eventArgs);
+				}
+				if (m_moveToTargetPositionAction != null)
+				{
+					m_moveToTargetPositionAction.Stop();
+					m_moveToTargetPositionAction = null;
 				}
 			}
 		}
@@ -353,6 +361,27 @@ namespace Pankapu
 				m_pendingJumpHeight = e.OverrideJumpHeight ? e.JumpHeight : AppliedJumpHeight;
 				m_forceHoldJump = e.ForceHoldJump;
 				WillApplyJump = true;
+			}
+		}
+
+		/// <summary>
+		/// Walks the actor along the ground (x only, gravity keeps acting) to the destination, facing it,
+		/// over the event's duration or distance / Speed; the action stops when the walk ends.
+		/// </summary>
+		private void onActorMoveToTargetPositionEventHandler(PankapuEventArgs args)
+		{
+			ActorMoveToTargetPositionEvent e = args.Event as ActorMoveToTargetPositionEvent;
+			if (e.Actor == Actor)
+			{
+				float offset = toLocal(e.Destination - Actor.Position).x;
+				if ((offset < 0f && Actor.LookingToTheRight) || (offset > 0f && !Actor.LookingToTheRight))
+				{
+					Actor.LookingToTheRight = !Actor.LookingToTheRight;
+				}
+				StartOverrideHorizontalMovement(offset, e.DurationSetted ? e.Duration : Mathf.Abs(offset) / Speed, false, e.Easing);
+				// Kept after the start, which stops any previous action; the timer resumes a move already under way.
+				m_moveToTargetPositionAction = e.Action;
+				m_horizontalTimer = e.TimeEplapsed;
 			}
 		}
 

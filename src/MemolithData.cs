@@ -92,9 +92,7 @@ namespace Pankapu
                 if (item.Chapter == filterByChapter)
                     result.Add(item);
             }
-            // List.Sort needs a comparer on this type; without one it throws when two or more
-            // items are sorted.
-            result.Sort();
+            result.Sort((a, b) => a.ID.CompareTo(b.ID));
 
             return result.ToArray();
         }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Pankapu;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -492,25 +493,23 @@ public class LevelObjectTests
 			(bars, animator) = (Obj("Bars", door.transform), Add<Animator>(Obj("Gate", door.transform), "enabled", false));
 			Add<ItopiaDoor>(door.gameObject, "Door", door, "DisabledWhenOpened", new[] { bars }, "Animator", animator);
 		});
-		// Nothing in the game walks a gravity actor to a cutscene's start position: the test ends those walks, the player being there.
-		int Enter()
-		{
-			Steps(2);
-			var walks = ActionManager.Singleton.ThrowedActions.OfType<ActorMoveToTargetPositionAction>().ToList();
-			walks.ForEach(walk => walk.Stop());
-			Steps(90);
-			return walks.Count;
-		}
+		// The door's cutscene first walks the player to the door (turning it to face the door) and starts once it is there.
+		var cutScene = (CutSceneAction)typeof(Door).GetField("m_cutScene", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(door);
+		var starts = new List<(float x, bool right)>();
+		cutScene.CutSceneStart += (s, e) => starts.Add((m_player.Position.x, m_player.LookingToTheRight));
 		Assert.Equal(locked, bars.activeSelf);
-		Drop(10, 0);
+		Drop(10.75f, 0);
+		Assert.True(m_player.LookingToTheRight);
 		Input.SetKey(KeyCode.UpArrow, true);
-		Assert.Equal(locked ? 0 : 1, Enter());
-		Assert.Equal(locked ? 10f : -20f, m_player.Position.x);
+		Steps(120);
+		Assert.Equal(locked ? 0 : 1, starts.Count);
+		Assert.Equal(locked ? 10.75f : -20f, m_player.Position.x);
 		door.IsLocked = false;
 		Assert.Equal(locked, animator.enabled);
-		if (locked) Enter();
+		if (locked) Steps(120);
 		Input.SetKey(KeyCode.UpArrow, false);
 		Assert.Equal(-20f, m_player.Position.x);
+		Assert.Equal((10f, false), (MathF.Round(starts.Single().x, 3), starts.Single().right));
 		Assert.Equal((target.Checkpoint, EPauseType.None), (GameManager.Singleton.LastCheckPoint, GameManager.Singleton.PauseEnabled));
 		NoErrors();
 	}

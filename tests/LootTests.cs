@@ -281,6 +281,20 @@ public class LootTests
 		Raise("UpakiKills", kills);
 		Assert.Equal(caught, Data.CaughtMytholiths.Contains(7));
 	}
+
+	// A chapter's memoliths and animyths come back in ID order, whatever order the assets load in.
+	[Fact]
+	public void A_chapters_memoliths_and_animyths_come_in_id_order()
+	{
+		foreach (var id in new[] { 9, 2, 5 })
+		{
+			Resources.Register("Memoliths/M" + id, Set(ScriptableObject.CreateInstance<MemolithData>(), "ID", id, "Chapter", 2));
+			Animyth(id, chapter: 2);
+		}
+		Animyth(1, chapter: 3);
+		Assert.Equal(new[] { 2, 5, 9 }, MemolithData.GetAll(2).Select(m => m.ID));
+		Assert.Equal(new[] { 2, 5, 9 }, AnimythData.GetAll(2).Select(a => a.ID));
+	}
 	#endregion
 
 	#region Quests from cutscenes
