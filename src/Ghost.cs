@@ -95,8 +95,8 @@ namespace Pankapu
 			// Tangible when frozen, or when the target faces toward the ghost: target facing right
 			// and standing to its left, or facing left and standing to its right.
 			IsTangible = IsFreezing ||
-						(InSceneSingleton<GameManager>.Singleton.EnemyTarget.LookingToTheRight && InSceneSingleton<GameManager>.Singleton.EnemyTarget.Position.x > Position.x) ||
-						(!InSceneSingleton<GameManager>.Singleton.EnemyTarget.LookingToTheRight && InSceneSingleton<GameManager>.Singleton.EnemyTarget.Position.x < Position.x);
+						(InSceneSingleton<GameManager>.Singleton.EnemyTarget.LookingToTheRight && InSceneSingleton<GameManager>.Singleton.EnemyTarget.Position.x < Position.x) ||
+						(!InSceneSingleton<GameManager>.Singleton.EnemyTarget.LookingToTheRight && InSceneSingleton<GameManager>.Singleton.EnemyTarget.Position.x > Position.x);
 		}
 
 		protected override void Initialize()

@@ -32,7 +32,8 @@ namespace Pankapu
 		{
 			base.onSpawnStartEventHandler(args);
 			
-			VoiceEmitter.Play();
+			if ((args.Event as SpawnStartEvent).Target == Actor)
+				VoiceEmitter.Play();
 		}
 
 		protected override void onDespawnStartEventHandler(PankapuEventArgs args)

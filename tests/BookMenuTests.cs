@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Pankapu;
+using Pankapu.Helper;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using static UnityEngine.SceneFile;
 using Xunit;
+using Dir = Pankapu.BookMenuMapPageMapChapter.Link.EDirection;
 
 // The book menu's pages (inventory, map validation, quests, memoliths, mytholiths), the camera's forced modes and fades.
 public class BookMenuTests
@@ -17,6 +19,7 @@ public class BookMenuTests
 		Resources.Register("GameDataVarsList", ScriptableObject.CreateInstance<GameDataVarList>());
 		Asset<MainQuestOrder>("MainQuestOrder", "Order", new[] { Asset<QuestData>("Quests/Quest1", "ID", 1, "Objectives", new[] { new QuestData.Objective() }) });
 		GameDataManager.Singleton.StartGame(0);
+		BookMenu.FromSave = false;
 		Add<MenuCursor>(Obj("MenuCursor"));
 	}
 
@@ -31,6 +34,19 @@ public class BookMenuTests
 
 	static Sprite NewSprite() { return Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero); }
 	static Image Img(GameObject parent, string name = "Image") { return Add<Image>(Obj(name, parent.transform)); }
+
+	// The parts a scene gives a UI script: each empty sprite field its own sprite, each empty object (hidden) or plain UI
+	// piece its own child.
+	static readonly Type[] UiParts = { typeof(Text), typeof(Image), typeof(LocalizedUIText), typeof(FMODUnity.StudioEventEmitter) };
+	static T Parts<T>(T c) where T : Component
+	{
+		foreach (var f in c.GetType().GetFields())
+			if (f.GetValue(c) != null) continue;
+			else if (f.FieldType == typeof(Sprite)) f.SetValue(c, NewSprite());
+			else if (f.FieldType == typeof(GameObject)) f.SetValue(c, Obj(f.Name, c.transform, false));
+			else if (Array.IndexOf(UiParts, f.FieldType) >= 0) f.SetValue(c, Fill(Obj(f.Name, c.transform).AddComponent(f.FieldType)));
+		return c;
+	}
 
 	// A grid list as the book's pages hold it: `count` tiles in `cols` columns (each with its background and content
 	// images), under the page's object.
@@ -244,12 +260,9 @@ public class BookMenuTests
 		Steamworks.SteamApps.SetOwnedForTest(new Steamworks.AppId_t(522750), owned);
 		Asset<ChapterData>("Chapters/Chapter", "Chapter", chapter, "Levels", new[] { new ChapterData.LevelData(), new ChapterData.LevelData(), new ChapterData.LevelData() });
 		SceneManager.RegisterScene("Loading", s => { });
-		var go = Obj("Validation", active: false);
-		MenuElement Button(string name) => Add<MenuElement>(Obj(name, go.transform));
-		var buttons = new[] { Button("Play"), Button("Buy"), Button("TimeTrial") };
-		var validation = Add<BookMenuMapPageMapValidation>(go, "Chapter", chapter, "Level", 2, "Part", 1, "Childs", new MenuContainer.ChildsArray { Rows = 3, Items = buttons }, "LevelDisplay", Add<Text>(Obj("Level", go.transform)),
-			"ButtonsGroup", Obj("Buttons", go.transform).AddComponent<RectTransform>(), "PlayButton", buttons[0].gameObject, "BuyButton", buttons[1].gameObject,
-			"ValidationEmitter", Add<FMODUnity.StudioEventEmitter>(go), "CancelEmitter", Add<FMODUnity.StudioEventEmitter>(Obj("Cancel", go.transform)));
+		var validation = Set(LaunchDialog(null), "Chapter", chapter, "Level", 2, "Part", 1);
+		var buttons = validation.Childs.Items;
+		var go = validation.gameObject;
 		go.SetActive(true);
 		Assert.Equal(loaded != null, buttons[0].gameObject.activeSelf);
 		Assert.Equal(loaded == null, buttons[1].gameObject.activeSelf);
@@ -260,6 +273,16 @@ public class BookMenuTests
 		Assert.Equal(loaded, LevelToLoad());
 		if (loaded == null) Assert.True(go.activeSelf);
 		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// The map's launch dialog (hidden): Play, Buy and TimeTrial buttons.
+	static BookMenuMapPageMapValidation LaunchDialog(Transform parent)
+	{
+		var go = Obj("Validation", parent, false);
+		MenuElement Button(string name) => Add<MenuElement>(Obj(name, go.transform));
+		var buttons = new[] { Button("Play"), Button("Buy"), Button("TimeTrial") };
+		return Parts(Add<BookMenuMapPageMapValidation>(go, "Childs", new MenuContainer.ChildsArray { Rows = 3, Items = buttons }, "ButtonsGroup", Obj("Buttons", go.transform).AddComponent<RectTransform>(),
+			"PlayButton", buttons[0].gameObject, "BuyButton", buttons[1].gameObject));
 	}
 
 	// The view the camera takes: a forced mode (the forced-mode action) beats the zones' modes, of which the last added
@@ -325,6 +348,225 @@ public class BookMenuTests
 		Add<Opertoon.Panoply.PanoplyController>(Obj("Comic"));
 		Simulation.Step();
 		Assert.Equal(0f, fade.FadeValue);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// The map page: chapters 1 and 2, each of nodes ('L' level n, 'W' waypoint, 'C' the way to chapter n) at their
+	// places, joined by straight links (node a, node b, the direction leaving a, the one leaving b).
+	static BookMenuMapPage MapPage()
+	{
+		var go = Obj("MapPage", active: false);
+		var map = Parts(Add<BookMenuMapPageMap>(Obj("Map", go.transform), "ChapterTransition", Add<BookMenuMapChapterTransition>(Obj("Transition", go.transform, false))));
+		map.Chapters = new[] {
+			MapChapter(map, 1, new[] { ('L', 0, 0f, 0f), ('W', 0, 40f, 0f), ('L', 1, 80f, 0f), ('L', 2, -30f, -30f), ('L', 3, 0f, 40f), ('C', 2, -40f, 0f) },
+				(0, 1, Dir.Right, Dir.Left), (1, 2, Dir.Right, Dir.Left), (0, 3, Dir.BottomLeft, Dir.TopRight), (0, 4, Dir.Top, Dir.Bottom), (0, 5, Dir.Left, Dir.Right)),
+			MapChapter(map, 2, new[] { ('C', 1, -40f, 0f), ('L', 0, 0f, 0f) }, (0, 1, Dir.Right, Dir.Left)) };
+		return Add<BookMenuMapPage>(go, "Map", map);
+	}
+
+	static BookMenuMapPageMapChapter MapChapter(BookMenuMapPageMap map, int number, (char kind, int n, float x, float y)[] nodes, params (int a, int b, Dir da, Dir db)[] links)
+	{
+		Asset<ChapterData>("Chapters/C" + number, "Chapter", number, "Levels", Array.ConvertAll(new int[4], i => new ChapterData.LevelData()));
+		var go = Obj("Chapter" + number, map.transform, false);
+		var background = Add<RawImage>(Obj("Background", go.transform));
+		background.texture = new Texture2D(100, 100);
+		var content = Obj("Content", go.transform).AddComponent<RectTransform>();
+		var cursor = Obj("Cursor", Obj("Cursors", go.transform).AddComponent<RectTransform>()).AddComponent<RectTransform>();
+		var chapter = Parts(Add<BookMenuMapPageMapChapter>(go, "Map", map, "Background", background, "Content", content, "CursorContainer", cursor.parent,
+			"Cursor", Add<BookMenuMapPageMapCursor>(cursor.gameObject, "Map", map, "Transform", cursor), "Validation", LaunchDialog(go.transform), "LevelInfo", LevelInfo(go.transform)));
+		chapter.Zoom = 2;
+		foreach (var (kind, n, x, y) in nodes)
+		{
+			var node = Obj(kind + n.ToString(), content).AddComponent<RectTransform>();
+			node.anchoredPosition = new Vector2(x, y);
+			chapter.Nodes.Add(Add<BookMenuMapPageMapNode>(node.gameObject, "Chapter", kind == 'C' ? n : number, "Level", kind == 'L' ? n : -1, "LinkedToLevel", kind == 'L',
+				"TransitionToChapter", kind == 'C', "Renderer", Img(node.gameObject), "Glow", Img(node.gameObject), "MainQuest", Obj("Quest", node, false), "SecondaryQuest", Img(node.gameObject).gameObject));
+		}
+		foreach (var (a, b, da, db) in links)
+		{
+			var line = Add<BookMenuMapPageMapLevelLink>(Obj("Link", content));
+			line.StartPoint = chapter.Nodes[a].transform.localPosition;
+			line.EndPoint = chapter.Nodes[b].transform.localPosition;
+			line.ControlPoint = (line.StartPoint + line.EndPoint) / 2;
+			chapter.Links.Add(new BookMenuMapPageMapChapter.Link(chapter.Nodes[a], chapter.Nodes[b], da, db) { LinkRenderer = line });
+		}
+		return chapter;
+	}
+
+	static BookMenuMapLevelInfo LevelInfo(Transform parent)
+	{
+		var go = Obj("LevelInfo", parent, false);
+		return Parts(Add<BookMenuMapLevelInfo>(go, "MioSplinter", Asset<KeyObjectData>("KeyObjects/Mio", "ID", 7), "Objects", Array.ConvertAll(new int[5], i => Img(go, "Object"))));
+	}
+
+	static void Unlock(int chapter, int level, bool newly = false) { Data.UnlockLevel(chapter, level); if (!newly) Data.ClearNewlyUnlocked(chapter, level); }
+
+	// Opening the map draws a link once two levels across its ends are unlocked (a waypoint stands for the levels
+	// beyond it): one to a newly unlocked level is drawn in by an animation (at once when the book is opened from a
+	// save), and the level is no longer new; a link to a locked level stays undrawn and the waypoint unreachable.
+	[Theory]
+	[InlineData(false, false, false, 0f)]
+	[InlineData(true, false, false, 1f)]
+	[InlineData(true, true, false, 0f)]
+	[InlineData(true, true, true, 1f)]
+	public void Map_draws_the_links_to_unlocked_levels(bool unlocked, bool newly, bool fromSave, float drawnAtOpen)
+	{
+		BookMenu.FromSave = fromSave;
+		Unlock(1, 0);
+		if (unlocked) Unlock(1, 1, newly);
+		var page = MapPage();
+		var chapter = page.Map.Chapters[0];
+		var lines = chapter.Links.GetRange(0, 2).ConvertAll(l => l.LinkRenderer);
+		page.gameObject.SetActive(true);
+		page.InitializeData();
+		Assert.All(lines, l => Assert.Equal(drawnAtOpen, l.LineProgress));
+		Assert.Equal(unlocked, chapter.Nodes[1].Reachable);
+		Assert.False(Data.IsNewlyUnlocked(1, 1));
+		page.Initialize();
+		Simulation.Steps(90, 1f / 30f);
+		Assert.All(lines, l => Assert.Equal(unlocked ? 1f : 0f, l.LineProgress));
+		Assert.Equal(unlocked ? Color.white : new Color(.84f, .76f, .56f, 1), chapter.Nodes[1].Renderer.color);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// The map's cursor walks along the link the stick points to (a diagonal when there is no straight one) to a
+	// reachable node and shows that level's info (none on a waypoint); a locked level can't be reached; the way to
+	// another chapter switches to it, next to its way back. Validate on a level opens the level's launch dialog.
+	[Theory]
+	[InlineData(KeyCode.RightArrow, 1, "W0", 40, 0, -1)]
+	[InlineData(KeyCode.DownArrow, 1, "L2", -30, -30, 2)]
+	[InlineData(KeyCode.UpArrow, 1, "L0", 0, 0, 0)]
+	[InlineData(KeyCode.LeftArrow, 2, "L0", 0, 0, 0)]
+	public void Map_cursor_follows_reachable_links(KeyCode key, int chapterShown, string node, float x, float y, int level)
+	{
+		Unlock(1, 0); Unlock(1, 1); Unlock(1, 2); Unlock(2, 0);
+		var page = MapPage();
+		page.gameObject.SetActive(true);
+		page.InitializeData();
+		page.Initialize();
+		Simulation.Steps(2);
+		Input.SetKey(key, true);
+		Simulation.Step();
+		Input.SetKey(key, false);
+		Simulation.Steps(90, 1f / 30f);
+		var transition = page.Map.ChapterTransition.gameObject;
+		if (transition.activeSelf)
+		{
+			// The transition's clip switches the chapter halfway and hides itself at its end.
+			transition.SendMessage("ThrowSwitch");
+			transition.SendMessage("Disable");
+			Simulation.Steps(90, 1f / 30f);
+		}
+		var chapter = page.Map.CurrentChapter;
+		Assert.Same(page.Map.Chapters[chapterShown - 1], chapter);
+		Assert.Equal(node, chapter.CurrentNode.name);
+		Assert.Equal(new Vector2(x, y), chapter.Cursor.Transform.anchoredPosition);
+		Assert.Equal(level >= 0, chapter.LevelInfo.gameObject.activeSelf);
+		if (level >= 0) Assert.Equal(LevelHelper.GetNameKey(chapterShown, level), chapter.LevelInfo.LevelName.Localization.Key);
+		Input.SetKey(KeyCode.Return, true);
+		Simulation.Step();
+		Assert.Equal(level >= 0, chapter.Validation.gameObject.activeSelf);
+		Assert.Equal(level < 0, page.CancelButtonClosesMenu);
+		if (level >= 0) Assert.Equal((chapterShown, level), (chapter.Validation.Chapter, chapter.Validation.Level));
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// The map opens on the game's current level; opened from a save, on the level of the main quest's first open
+	// objective if that level is unlocked. A level without a node falls back to the chapter's last level.
+	[Theory]
+	[InlineData(false, 2, true, 1, "L1")]
+	[InlineData(true, 2, true, 1, "L2")]
+	[InlineData(true, 2, false, 1, "L1")]
+	[InlineData(false, 2, false, 7, "L3")]
+	public void Map_opens_on_the_current_or_quest_level(bool fromSave, int objectiveLevel, bool objectiveUnlocked, int current, string node)
+	{
+		BookMenu.FromSave = fromSave;
+		QuestData.GetQuestById(1).Objectives = new[] { new QuestData.Objective { LinkedToLevel = true, Chapter = 1, Level = objectiveLevel } };
+		if (objectiveUnlocked) Unlock(1, objectiveLevel);
+		Data.SetCurrentLevel(1, current);
+		var page = MapPage();
+		page.gameObject.SetActive(true);
+		page.InitializeData();
+		var chapter = page.Map.CurrentChapter;
+		Assert.Same(page.Map.Chapters[0], chapter);
+		Assert.Equal(node, chapter.CurrentNode.name);
+		Assert.Equal((Vector2)chapter.CurrentNode.transform.localPosition, chapter.Cursor.Transform.anchoredPosition);
+		Assert.Equal(LevelHelper.GetNameKey(1, chapter.CurrentNode.Level), chapter.LevelInfo.LevelName.Localization.Key);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// A level's info: the medal of its best time trial time (gold, silver, bronze limits in seconds, else lead; no time:
+	// a black medal and dashes), each collectible of the level as an icon lit once caught, the other slots hidden, and
+	// the mudjins (shown once the splinter is caught) in gold once all of the level's are caught.
+	[Theory]
+	[InlineData(0, null, 1)]
+	[InlineData(40000, "TimeTrialGoldMedal", 2)]
+	[InlineData(40001, "TimeTrialSilverMedal", 1)]
+	[InlineData(60000, "TimeTrialBronzeMedal", 2)]
+	[InlineData(60001, "TimeTrialLeadMedal", 1)]
+	public void Level_info_shows_the_medal_and_the_caught_collectibles(int best, string medal, int mudjins)
+	{
+		var level = new ChapterData.LevelData { Mudjins = 2, LutaniteFragments = 2, BraveryForges = 1, HasTimeTrial = true, TimeTrialInfo = { Gold = 40, Silver = 50, Bronze = 60 } };
+		Asset<ChapterData>("Chapters/C1", "Chapter", 1, "Levels", new[] { new ChapterData.LevelData(), level });
+		Data.CaughtAnimyths.Add(Asset<AnimythData>("Animyths/A1", "ID", 1, "Type", EAnimythType.Forge, "Aegis", EAegisType.Bravery, "Chapter", 1, "Level", 1).ID);
+		Data.ChaptersData.AddLutaniteFragment(1, 1, 1, 0);
+		for (int i = 0; i < mudjins; i++) Data.ChaptersData.AddCaugthMudjin(1, 1, 1, i);
+		Data.UnlockLevel(3, 1);
+		if (best > 0) Data.ChaptersData.GetChapterData(1).GetLevelData(1).TimeTrialTimes.Add(best);
+		var info = LevelInfo(null);
+		Data.CaughtKeyObjects.Add(info.MioSplinter.ID);
+		info.gameObject.SetActive(true);
+		info.SetLevel(1, 1);
+		Assert.True(info.MudjinsContainer.activeSelf && info.TimeTrialContainer.activeSelf);
+		Assert.Equal("0" + mudjins + "/02", info.MudjinInLevel.text);
+		Assert.Equal(mudjins == 2, info.MudjinGold.activeSelf);
+		Assert.Equal(mudjins < 2, info.MudjinNormal.activeSelf);
+		Assert.Equal(medal == null ? Color.black : Color.white, info.TimeTrialMedal.color);
+		if (medal != null) Assert.Same(typeof(BookMenuMapLevelInfo).GetField(medal).GetValue(info), info.TimeTrialMedal.sprite);
+		Assert.Equal(medal == null, info.TimeTrialBestTime.text == "---");
+		var icons = new[] { info.LutaniteImage, info.LutaniteImage, info.BraveryForgeImage };
+		for (int i = 0; i < info.Objects.Length; i++)
+		{
+			Assert.Equal(i < 3, info.Objects[i].gameObject.activeSelf);
+			if (i < 3) Assert.Equal((icons[i], i == 1 ? new Color(0.3f, 0.3f, 0.3f, 1) : Color.white), (info.Objects[i].sprite, info.Objects[i].color));
+		}
+	}
+
+	// The inventory's aegis list: Ardour and Faith stay dim and are skipped until their unlocking animyth is caught;
+	// the chosen aegis is lit and shows its forge icon and its caught forges over all of its forges.
+	[Theory]
+	[InlineData(new int[0], EAegisType.Bravery, "00/01")]
+	[InlineData(new[] { 1, 3, 4 }, EAegisType.Ardour, "01/02")]
+	[InlineData(new[] { 2, 6 }, EAegisType.Faith, "01/01")]
+	public void Inventory_offers_the_unlocked_aegises_with_their_forge_count(int[] caught, EAegisType shown, string forges)
+	{
+		var sounds = Simulation.CreatePrefab("InterfaceSoundManager", typeof(InterfaceSoundManager));
+		Resources.Register("InterfaceSoundManager", Set(sounds.GetComponent<InterfaceSoundManager>(), "NavigationEmitter", sounds.AddComponent<FMODUnity.StudioEventEmitter>()));
+		AnimythData Animyth(int id, EAnimythType type = EAnimythType.Animyth, EAegisType aegis = EAegisType.Bravery) => Asset<AnimythData>("Animyths/A" + id, "ID", id, "Type", type, "Aegis", aegis);
+		foreach (var (id, aegis) in new[] { (3, EAegisType.Bravery), (4, EAegisType.Ardour), (5, EAegisType.Ardour), (6, EAegisType.Faith) }) Animyth(id, EAnimythType.Forge, aegis);
+		foreach (var id in caught) Data.CaughtAnimyths.Add(id);
+		var go = Obj("InventoryPage", active: false);
+		MenuElement Aegis(EAegisType a) => Add<MenuBookInventoryPageAegis>(Obj(a.ToString(), go.transform), "Aegis", a, "Image", Img(go));
+		var aegises = Add<MenuContainer>(Obj("Aegises", go.transform), "Childs", new MenuContainer.ChildsArray { Cols = 3, Rows = 1, Items = new[] { Aegis(EAegisType.Bravery), Aegis(EAegisType.Ardour), Aegis(EAegisType.Faith) } });
+		var page = Parts(Add<BookMenuInventoryPage>(go, "AegisList", aegises, "NebulaList", Grid<BookMenuInventoryPageWeaponList, BookMenuInventoryPageWeaponListItem>(go.transform, 4, 4),
+			"UnlockArdour", Animyth(1), "UnlockFaith", Animyth(2), "SwordThrowAnimyth", Animyth(7), "RodeoAttackAnimyth", Animyth(8), "ExplosionAnimyth", Animyth(9)));
+		go.SetActive(true);
+		page.InitializeData();
+		page.Initialize();
+		Simulation.Step();
+		Input.SetKey(KeyCode.RightArrow, true);
+		Simulation.Step();
+		var selected = (MenuBookInventoryPageAegis)aegises.SelectedChild;
+		Assert.Equal(shown, selected.Aegis);
+		Assert.Equal(shown, page.NebulaList.Aegis);
+		Assert.Equal(forges, page.ForgesCount.text);
+		Assert.Same(shown == EAegisType.Bravery ? page.ForgeIconBravery : shown == EAegisType.Ardour ? page.ForgeIconArdour : page.ForgeIconFaith, page.ForgesIconDisplay.sprite);
+		foreach (MenuBookInventoryPageAegis entry in aegises.Childs.Items)
+		{
+			bool unlocked = entry.Aegis == EAegisType.Bravery || Array.IndexOf(caught, entry.Aegis == EAegisType.Ardour ? 1 : 2) >= 0;
+			Assert.Equal(unlocked, entry.enabled && entry.Image.enabled);
+			Assert.Equal(entry == selected ? entry.SelectedColor : entry.UnselectedColor, entry.Image.color);
+		}
 		Assert.Empty(Simulation.Exceptions);
 	}
 }

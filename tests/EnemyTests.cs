@@ -251,4 +251,240 @@ public class EnemyTests
 		Assert.Equal(start.y, frog.Position.y, 2);
 		Assert.Empty(Simulation.Exceptions);
 	}
+	// A player's weapon of the given kind, as its holder wakes it.
+	HittingWeapon Sword(EWeaponID id)
+	{
+		var holder = new GameObject("Sword");
+		holder.SetActive(false);
+		var weapon = Add<HittingWeapon>(holder, "Owner", Player, "WeaponID", id,
+			"Combos", new HittingWeapon.ComboInfoList { Items = new[] { new HittingWeapon.ComboInfo { Damages = 10 } } });
+		holder.SetActive(true);
+		weapon.Activate();
+		return weapon;
+	}
+
+	// The weapon striking the target, as its weapon collider (if any) reports the touch.
+	static void Strike(HittingWeapon weapon, Actor target, WeaponCollider collider = null)
+	{
+		weapon.Hit(EWeaponHitType.Actor, target, target.MainWeaponHitCollider.CurrentCollider, collider, target.MainWeaponHitCollider, null);
+	}
+
+	// A shield zoldate blocks a hit whose owner stands in front of it, unless the weapon is a rodeo or a proximity mine.
+	[Theory]
+	[InlineData(false, EWeaponID.ArdourBowGround, 100)]
+	[InlineData(true, EWeaponID.ArdourBowGround, 90)]
+	[InlineData(false, EWeaponID.BraveryRodeo, 90)]
+	[InlineData(false, EWeaponID.ArdourProximityMine, 90)]
+	public void A_shield_zoldate_blocks_hits_from_the_front_but_a_rodeo_or_a_mine(bool facesAway, EWeaponID id, int life)
+	{
+		ZoldateShield shield = null;
+		m_world.Level(() =>
+		{
+			var go = Obj("ZoldateShield", x: 4);
+			shield = Body<ZoldateShield>(go, 1, 2);
+			Walker(shield);
+			Set(shield, "DeathVar", "UpakiKills");
+		});
+		Spawn(shield);
+		Steps(2);
+		shield.SetOrientation(facesAway);
+		Strike(Sword(id), shield);
+		Assert.Equal(life, shield.LifePointsFeature.Value);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// A kardigan's shell blocks every weapon whose collider misses its head, except the faith ground projectile.
+	[Theory]
+	[InlineData(2.5f, EWeaponID.ArdourBowGround, 90)]
+	[InlineData(0.5f, EWeaponID.ArdourBowGround, 100)]
+	[InlineData(0.5f, EWeaponID.FaithSpecialGroundWeaponProjectile, 90)]
+	public void A_kardigan_takes_hits_on_its_head_only(float y, EWeaponID id, int life)
+	{
+		Kardigan kardigan = null;
+		m_world.Level(() =>
+		{
+			var go = Obj("Kardigan", x: 4);
+			kardigan = Body<Kardigan>(go, 2, 2);
+			Set(kardigan, "DeathVar", "UpakiKills", "HeadWeaponHit", Box(Obj("Head", go.transform, y: 2.5f, layer: "CharacterWeaponHit"), 1, 0.5f));
+		});
+		Spawn(kardigan);
+		Steps(2);
+		var weapon = Sword(id);
+		var blade = new GameObject("Blade");
+		blade.transform.position = new Vector3(4, y);
+		Strike(weapon, kardigan, Add<WeaponCollider>(blade, "Weapon", weapon, "Collider", Box(blade, 0.5f, 0.5f)));
+		Assert.Equal(life, kardigan.LifePointsFeature.Value);
+		Assert.Empty(Simulation.Exceptions);
+	}
+	// An immobile gelaflor turns to the player only when told to, and throws only where its arc (ThrowHeight high) can reach the player's centre.
+	[Theory]
+	[InlineData(true, 2f, 1)]
+	[InlineData(false, 2f, 0)]
+	[InlineData(true, 0.5f, 0)]
+	public void An_immobile_gelaflor_throws_at_a_player_in_range_only_if_it_turns_and_its_arc_reaches(bool turn, float height, int throws)
+	{
+		Gelaflor gelaflor = null;
+		m_world.Level(() =>
+		{
+			Add<CacheManager>(Obj("CacheManager"));
+			var go = Obj("Gelaflor", x: 3);
+			gelaflor = Body<Gelaflor>(go, 1, 2);
+			var walk = Walker(gelaflor);
+			var weapon = Set(Spitter<GelaflorThrowingWeapon, GelaflorProjectile>(go, gelaflor), "ThrowHeight", height, "AttackStartFX", Obj("FX", go.transform));
+			Set(gelaflor, "Weapon", weapon, "LethalZone", Add<LethalZone>(go), "DeathVar", "UpakiKills");
+			var body = Skeleton(go);
+			var anim = Add<GelaflorAnimator>(go, "Actor", gelaflor, "Behaviour", walk, "Body", body, "Skeletons", new[] { body },
+				"SpheresTransform", Obj("Spheres", go.transform).transform, "Spheres", new GelaflorAnimator.SphereInfo[0]);
+			Set(anim, "Controller", Add<GelaflorController>(go, "Target", gelaflor, "Behaviour", walk, "Animator", anim, "Immobile", true, "ImmobileTurnToTarget", turn));
+		});
+		Spawn(gelaflor);
+		var attacks = Attacks(gelaflor.Weapon);
+		Steps(100);
+		Assert.Equal(throws, attacks());
+		Assert.Empty(Simulation.Exceptions);
+	}
+	// A magmato nearer than 3 to the player charges and, 2 s later, kills itself in its explosion.
+	[Theory]
+	[InlineData(2.5f, 100, false)]
+	[InlineData(2.5f, 150, true)]
+	[InlineData(4f, 150, false)]
+	public void A_magmato_explodes_two_seconds_after_the_player_comes_near(float x, int frames, bool exploded)
+	{
+		Magmato magmato = null; MagmatoController controller = null;
+		m_world.Level(() =>
+		{
+			var tint = Obj("Tint");
+			Add<TintManager>(tint, "Camera", Add<Camera>(tint));
+			var go = Obj("Magmato", x: x);
+			magmato = Body<Magmato>(go, 1, 1);
+			var walk = Walker(magmato);
+			var blast = Obj("Explosion", go.transform);
+			Box(blast, 3, 3);
+			blast.SetActive(false);
+			Set(magmato, "DeathVar", "UpakiKills");
+			var body = Skeleton(go);
+			var anim = Add<MagmatoAnimator>(go, "Actor", magmato, "Behaviour", walk, "Body", body, "Skeletons", new[] { body },
+				"ExplosionZone", Add<AnimatorController>(Obj("ExplosionFX", go.transform)), "SpitFX", Add<AnimatorController>(Obj("SpitFX", go.transform)));
+			Set(anim, "Controller", controller = Add<MagmatoController>(go, "Target", magmato, "Behaviour", walk, "Animator", anim,
+				"Explosion", Add<LethalZone>(blast), "Immobile", true, "InvokeEnabled", false));
+		});
+		Spawn(magmato);
+		Steps(frames);
+		Assert.Equal(exploded, magmato.IsDead);
+		Assert.Equal(exploded, controller.Explosion.gameObject.activeSelf);
+		Assert.Equal(x < 3, controller.IsChargingExplosion || exploded);
+		Assert.Empty(Simulation.Exceptions);
+	}
+	// A steamloat takes damage from faith only, or from the bravery explosion.
+	[Theory]
+	[InlineData(EAegisType.Ardour, EWeaponID.ArdourBowGround, 100)]
+	[InlineData(EAegisType.Faith, EWeaponID.ArdourBowGround, 90)]
+	[InlineData(EAegisType.Bravery, EWeaponID.BraveryExplosion, 90)]
+	public void A_steamloat_is_hurt_only_by_faith_or_the_bravery_explosion(EAegisType aegis, EWeaponID id, int life)
+	{
+		Steamloat steamloat = null;
+		m_world.Level(() =>
+		{
+			steamloat = Body<Steamloat>(Obj("Steamloat", x: 6, y: 3), 1, 1);
+			Set(steamloat, "DeathVar", "UpakiKills", "Behaviour", Add<FlyingActorBehaviour>(steamloat.gameObject, "Actor", steamloat));
+		});
+		Spawn(steamloat);
+		var holder = new GameObject("Weapon");
+		holder.SetActive(false);
+		Change(steamloat, EFeatureType.LifePoints, EOperationType.Add, -10, Player, Add<HittingWeapon>(holder, "Owner", Player, "WeaponID", id), aegis);
+		Assert.Equal(life, steamloat.LifePointsFeature.Value);
+		Assert.Empty(Simulation.Exceptions);
+	}
+	// A booted zoldate kicks a player within reach; else it stomps, a second after waking, only while the camera sees it.
+	[Theory]
+	[InlineData(1.5f, 1, 0)]
+	[InlineData(6f, 0, 1)]
+	[InlineData(25f, 0, 0)]
+	public void A_booted_zoldate_kicks_a_near_player_else_stomps_while_on_screen(float x, int kicks, int stomps)
+	{
+		ZoldateBoots boots = null;
+		m_world.Level(() =>
+		{
+			var go = Obj("ZoldateBoots", x: x);
+			boots = Body<ZoldateBoots>(go, 1, 2);
+			var walk = Walker(boots);
+			var seen = Obj("Sprite", go.transform, y: 1);
+			Add<SpriteRenderer>(seen);
+			var visibility = Add<RendererVisibility>(seen);
+			var stomp = Add<ZoldateBootsStunningWeapon>(Obj("Stomp", go.transform), "Owner", boots, "BodyRenderer", visibility, "GroundSoundEmitter", Add<FMODUnity.StudioEventEmitter>(go),
+				"Combos", new StunningWeapon.ComboInfoList { Items = new[] { new StunningWeapon.ComboInfo() } });
+			Set(boots, "MeleeWeapon", Weapon<HittingWeapon>(go, boots), "StunningWeapon", stomp, "DeathVar", "UpakiKills");
+			var body = Skeleton(go);
+			var anim = Add<ZoldateBootsAnimator>(go, "Actor", boots, "Behaviour", walk, "Skeletons", new[] { body, Skeleton(go) });
+			Add<ZoldateBootsController>(go, "Target", boots, "Behaviour", walk, "Animator", anim, "BodyRenderer", visibility, "MeleeWeaponRange", new Rect(0, 0, 2, 2));
+		});
+		Spawn(boots);
+		var melee = Attacks(boots.MeleeWeapon); var stomp = Attacks(boots.StunningWeapon);
+		Steps(110);
+		Assert.Equal(kicks, melee());
+		Assert.Equal(stomps, stomp());
+		Assert.Empty(Simulation.Exceptions);
+	}
+	// A shym fires a second after it surfaces if the camera has seen it, else it burrows again.
+	[Theory]
+	[InlineData(6f, 1, false)]
+	[InlineData(25f, 0, true)]
+	public void A_shym_fires_after_surfacing_only_once_seen_else_burrows(float x, int shots, bool burrows)
+	{
+		Shym shym = null;
+		m_world.Level(() =>
+		{
+			Add<CacheManager>(Obj("CacheManager"));
+			var go = Obj("Shym", x: x);
+			shym = Body<Shym>(go, 1, 1);
+			var sprite = Obj("Sprite", go.transform, y: 0.5f);
+			Add<SpriteRenderer>(sprite);
+			Set(shym, "Weapon", Set(Spitter<ShymWeapon, ShymProjectile>(go, shym), "EndAttackWhenAllProjectilesAreThrowed", false), "DeathVar", "UpakiKills");
+			var body = Skeleton(go);
+			body.skeletonDataAsset.GetSkeletonData(true).AddBone("ROTATE");
+			Add<ShymAnimator>(go, "Actor", shym, "Skeletons", new[] { body });
+			Add<ShymController>(go, "Target", shym, "BodyVisibility", Add<RendererVisibility>(sprite));
+		});
+		Spawn(shym);
+		var attacks = Attacks(shym.Weapon);
+		Steps(90);
+		Assert.Equal(shots, attacks());
+		Assert.Equal(burrows, shym.IsDespawning);
+		Assert.Empty(Simulation.Exceptions);
+	}
+	// A lava fish leaps from the lava every interval, fires at the top of its leap only when on screen, and sinks back where it rose.
+	[Theory]
+	[InlineData(6f, 1)]
+	[InlineData(25f, 0)]
+	public void A_lava_fish_leaps_and_fires_at_its_top_only_when_on_screen(float x, int shots)
+	{
+		LavaFish fish = null; AnimatorController splash = null;
+		m_world.Level(() =>
+		{
+			Add<CacheManager>(Obj("CacheManager"));
+			var go = Obj("LavaFish", x: x);
+			fish = Body<LavaFish>(go, 1, 1);
+			var jump = Add<JumpActorBehaviour>(go, "Actor", fish);
+			var sprite = Obj("Sprite", go.transform, y: 0.5f);
+			Add<SpriteRenderer>(sprite);
+			Set(fish, "Behaviour", jump, "AllowJumpIfNotGrounded", true, "DeathVar", "UpakiKills", "Weapon", Spitter<LavaFishThrowingWeapon, LavaFishProjectile>(go, fish));
+			var body = Skeleton(go);
+			Add<LavaFishAnimator>(go, "Actor", fish, "Behaviour", jump, "Skeletons", new[] { body }, "SplashFX", splash = Add<AnimatorController>(Obj("Splash", go.transform)), "ProjectileThrowFX", Obj("ThrowFX", go.transform),
+				"Despawns", new[] { new ActorAnimator.DespawnType(LavaFish.LAVA_DESPAWN_ID) });
+			Add<LavaFishController>(go, "Target", fish, "Behaviour", jump, "SpawnInterval", 0.5f, "BodyVisibility", Add<RendererVisibility>(sprite));
+		});
+		var attacks = Attacks(fish.Weapon);
+		Spawn(fish);
+		float top = float.MinValue;
+		for (int i = 0; i < 90; i++) { Steps(1); top = Mathf.Max(top, fish.Position.y); }
+		Assert.Equal(3, top, 1);
+		Assert.Equal(shots, attacks());
+		for (int i = 0; i < 120 && !fish.IsDespawning; i++) Steps(1);
+		Assert.True(fish.IsDespawning);
+		Assert.Equal(0, fish.Position.y, 1);
+		splash.Disable(); // the splash clip ends
+		Steps(75); // it leaps again after its interval out of the lava
+		Assert.Equal(2 * shots, attacks());
+		Assert.Empty(Simulation.Exceptions);
+	}
 }

@@ -378,7 +378,7 @@ public class ExtrasTests : IDisposable
 
 	#region Scene parts
 	// The main character where only its presence and points matter (time trial rules); the shmup test spawns the real ship.
-	sealed class Runner : GameElement, IMainCharacter
+	internal sealed class Runner : GameElement, IMainCharacter
 	{
 		public EAegisType CurrentAegisType => EAegisType.Bravery;
 		public int CurrentLifePoints => 300;
@@ -518,13 +518,13 @@ public class ExtrasTests : IDisposable
 		}, ("OK_scan", 1f, null), ("OK_death", 0.5f, null), ("OK_death_fade", 0.5f, null));
 	}
 
-	static void StartTrial(int cap = 300)
+	internal static void StartTrial(int cap = 300)
 	{
 		GameManager.TimeTrialEnabled = true;
 		GameManager.TimeTrialInfo = new ChapterData.LevelData.TimeTrialData { Gold = 30, Silver = 40, Bronze = 50, LifePoints = cap };
 	}
 
-	static LevelData Times() { return GameDataManager.Singleton.CurrentData.ChaptersData.GetChapterData(1, true).GetLevelData(2, true); }
+	internal static LevelData Times() { return GameDataManager.Singleton.CurrentData.ChaptersData.GetChapterData(1, true).GetLevelData(2, true); }
 
 	// The scene of level 1-2 as its file would hold it: the game manager, the clock and, in a trial, the trial HUD.
 	void OpenLevel(bool trial = false, Action more = null)
@@ -552,7 +552,7 @@ public class ExtrasTests : IDisposable
 		Simulation.Step();
 	}
 
-	static void EndLevel()
+	internal static void EndLevel()
 	{
 		new LevelEndAction { EndReason = ELevelEndReason.EndReached, EndType = ELevelEndType.Normal }.Start();
 	}
@@ -569,7 +569,7 @@ public class ExtrasTests : IDisposable
 	}
 
 	// A scene object: its fields are set before it wakes, as a scene file's are.
-	static T Make<T>(string name, Action<T> set = null, bool active = true) where T : Component
+	internal static T Make<T>(string name, Action<T> set = null, bool active = true) where T : Component
 	{
 		var go = new GameObject(name);
 		go.SetActive(false);

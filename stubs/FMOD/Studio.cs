@@ -66,6 +66,13 @@ namespace FMOD.Studio
 			m_parameters[name] = value;
 			return RESULT.OK;
 		}
+
+		public RESULT getParameterValue(string name, out float value, out float finalvalue)
+		{
+			m_parameters.TryGetValue(name, out value);
+			finalvalue = value;
+			return m_valid ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
+		}
 	}
 
 	public class VCA
