@@ -388,7 +388,7 @@ namespace Pankapu
 					m_tintTimer += Time.deltaTime;
 					m_tintKeepEnabledTimer += Time.deltaTime;
 
-					var ratio = Math.Ease(m_tintEasingType, m_tintTimer, 0f, 1f, m_tintDuration);
+					var ratio = Math.Ease(m_tintEasingType, m_tintTimer, 0f, 1f, m_tintDuration, true);
 
 					Color newTint = m_tintStartValue;
 					newTint.r += ((m_tintEndValue.r - m_tintStartValue.r) * ratio);

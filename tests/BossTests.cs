@@ -1,4 +1,5 @@
 // Bosses: life thresholds and phases, projectile and hit rules, the boss life bar.
+using System.Collections.Generic;
 using System.Linq;
 using Pankapu;
 using UnityEngine;
@@ -82,6 +83,15 @@ public class BossTests
 		weapon.Hit(EWeaponHitType.Actor, target, target.MainWeaponHitCollider.CurrentCollider, null, target.MainWeaponHitCollider, null);
 	}
 
+	// The main camera, the camera shakes' target.
+	static GameCamera MainCamera(Transform target)
+	{
+		var cam = Make<Camera>("MainCamera", "orthographicSize", 7f);
+		cam.tag = "MainCamera";
+		new GameObject("BlackBarCamera").AddComponent<Camera>().transform.SetParent(cam.transform);
+		return Add<GameCamera>(cam.gameObject, "Camera", cam, "Target", target ?? cam.transform);
+	}
+
 	static void Steps(int n) { Simulation.Steps(n, 1f / 60f); }
 	static float Fill(BossLifeBar bar) { return bar.Bar.material.GetFloat("_Fill"); }
 	static float Chunk(BossLifeBar bar) { return bar.Bar.material.GetFloat("_Reduction"); }
@@ -113,7 +123,7 @@ public class BossTests
 	}
 
 	// Iketomi's two hands as its scene holds them: one life pool for both, the bar showing the boss and its hands.
-	static (IketomiBoss, IketomiHand[], BossLifeBar) Iketomi()
+	static (IketomiBoss, IketomiHand[], BossLifeBar) Iketomi(System.Action<IketomiBoss, IketomiHand[]> more = null)
 	{
 		var orb = Simulation.CreatePrefab("LifeOrb", typeof(GravityBehaviourSelector), typeof(CircleGravityBehaviour), typeof(GravityGameElement));
 		Set(orb.GetComponent<GravityBehaviourSelector>(), "DefaultBehaviour", AbstractGravityBehaviour.EGravityBehaviourType.Circle, "Behaviours", new AbstractGravityBehaviour[] { orb.GetComponent<CircleGravityBehaviour>() });
@@ -126,6 +136,7 @@ public class BossTests
 		var boss = Boss<IketomiBoss>("Hands", hands, "StateController", states, "LifeOrbPrefab", orb.GetComponent<GravityGameElement>(), "LifePoints", new[] { 1000, 1500 },
 			"PlanetCollider", planet, "PlanetTransform", planet.transform);
 		foreach (var hand in hands) hand.IketomiBoss = boss;
+		more?.Invoke(boss, hands);
 		var bar = Bar(boss, hands);
 		Scene(planet, boss, hands[0], hands[1], states, bar);
 		Steps(1);
@@ -154,6 +165,45 @@ public class BossTests
 		hands[struck].StartDeathDespawn();
 		Assert.True(hands[1 - struck].IsDespawning);
 		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// Once both hands have despawned the boss clears the phase (auto shoot, faith projectiles), rises to its next step and, RespawnDuration (3 s)
+	// later, brings both hands back on the planet at x 35 and -35 with the next phase's life.
+	[Fact]
+	public void Iketomi_starts_its_next_phase_once_its_hands_have_despawned()
+	{
+		var fsms = new[] { Make<PlayMakerFSM>("Easy"), Make<PlayMakerFSM>("Hard") };
+		IketomiBossProjectileThrower thrower = null;
+		var (boss, hands, bar) = Iketomi((b, h) =>
+		{
+			var body = WorldTests.Skeleton(b.gameObject);
+			foreach (var slot in new[] { "Hand1", "Hand2" }) body.skeletonDataAsset.GetSkeletonData(true).AddSlot(slot);
+			Add<IketomiBossAnimator>(b.gameObject, "Actor", b, "Skeletons", new[] { body }, "TransitionEmitter", Add<FMODUnity.StudioEventEmitter>(new GameObject("Transition")),
+				"ProjectileBackground", Simulation.CreatePrefab("Background", typeof(IketomiBossProjectileBackground)).GetComponent<IketomiBossProjectileBackground>(),
+				"Steps", new[] { new IketomiBossAnimator.Step { Position = new Vector3(0, 10, 0), Duration = 1f } },
+				"Hands", new[] { new IketomiBossAnimator.HandNames { Hand1Slot = "Hand1", Hand2Slot = "Hand2", Hand1NewAttachment = "Gone", Hand2NewAttachment = "Gone" } });
+			b.ProjectileThrower = thrower = Make<IketomiBossProjectileThrower>("Thrower");
+			foreach (var hand in h) Add<CircleGravityBehaviour>(hand.gameObject);
+			var lists = new[] { Add<IketomiBossActionList>(new GameObject("Actions"), "Actions", new IketomiBossActionList.Action[0]) };
+			Set(b.StateController, "Iketomi", b, "FaithPartProjectilesEasy", fsms[0], "FaithPartProjectilesHard", fsms[1],
+				"Hand1", Make<IketomiHandController>("Hand1", "Target", h[0]), "Hand2", Make<IketomiHandController>("Hand2", "Target", h[1]),
+				"States", new[] { 0, 1 }.Select(i => Add<IketomiBossState>(new GameObject("State" + i), "ActionLists", lists)).ToArray());
+		});
+		thrower.StartAutoShoot(0, 3, 1f);
+		Change(hands[0], EOperationType.Add, -1000);
+		hands[0].StartDeathDespawn();
+		foreach (var hand in hands) hand.EndDespawn();
+		Assert.Equal(1, boss.StateController.CurrentState);
+		Assert.False(thrower.AutoShootEnabled || fsms[0].enabled || fsms[1].enabled);
+		Steps(90);
+		Assert.Equal(new Vector3(0, 10, 0), boss.Position);
+		Assert.False(hands[0].IsInGame || hands[1].IsInGame);
+		Steps(100);
+		Assert.True(hands[0].IsInGame && hands[1].IsInGame && boss.StateController.enabled);
+		Assert.Equal((35f, -35f), (hands[0].Position.x, hands[1].Position.x));
+		Assert.Equal(1500, boss.LifePointsFeature.Value);
+		Assert.Equal(1f, Fill(bar));
+		Assert.True(Simulation.Exceptions.Count == 0, string.Join("\n", Simulation.Exceptions));
 	}
 
 	// King Gelato as its level holds it: phases of 100, 50 and 30 life, running zones laid ahead of it.
@@ -209,6 +259,68 @@ public class BossTests
 		Assert.Equal(phase, boss.Controller.CurrentPhase);
 		Strike(sword, boss);
 		Assert.Equal(life, boss.LifePointsFeature.Value);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// The gelaths' pool as King Gelato's level holds it: a gelath prefab under its own activator, with its gravity, animator and controller.
+	static void Gelaths()
+	{
+		var go = Simulation.CreatePrefab("Gelath");
+		var gelath = WorldTests.Body<Gelath>(go, 1, 1);
+		var walk = EnemyTests.Walker(gelath);
+		var body = WorldTests.Skeleton(go);
+		var controller = Add<GelathController>(go, "Target", gelath, "Behaviour", walk);
+		var animator = Add<GelathAnimator>(go, "Actor", gelath, "Skeletons", new[] { body }, "Body", body, "Behaviour", walk, "Controller", controller);
+		controller.Animator = animator;
+		foreach (var c in new Behaviour[] { gelath, walk, animator, controller }) c.enabled = false;
+		gelath.Activator = Add<ActorActivator>(go, "Actors", new List<Actor> { gelath }, "Behaviours", new List<AbstractActorMovementBehaviour> { walk },
+			"Animators", new List<ActorAnimator> { animator }, "Controllers", new List<ActorController> { controller });
+		Make<CacheManager>("CacheManager").gameObject.SetActive(true);
+		Make<GelathManager>("GelathManager", "Actor", gelath).gameObject.SetActive(true);
+	}
+
+	// An unblocked sword hit (first phase) throws out five harmless gelaths from the body's right edge at the hit's height; a blocked one none.
+	[Theory]
+	[InlineData(0, 5)]
+	[InlineData(-120, 0)]
+	public void King_gelato_throws_out_five_gelaths_when_a_hit_gets_through(int loss, int gelaths)
+	{
+		Gelaths();
+		var boss = Gelato();
+		Change(boss, EOperationType.Add, loss);
+		var sword = Weapon<HittingWeapon>();
+		sword.transform.position = new Vector3(-3, 0.5f, 0);
+		Strike(sword, boss);
+		var thrown = Object.FindObjectsOfType<Gelath>();
+		Assert.Equal(gelaths, thrown.Length);
+		Assert.All(thrown, g => Assert.True(g.KillWhenGrounded && g.ActorHitDamages == 0 && g.Position == new Vector3(1, 0.5f, 0)));
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// The fox's flame thrower: a flame at once, one more each 0.25 s tick (8 in its 2 s attack) until the attack ends, every second one 2 ahead and upside down.
+	[Theory]
+	[InlineData(1f, 10, 1)]
+	[InlineData(1f, 20, 2)]
+	[InlineData(-1f, 20, 2)]
+	[InlineData(1f, 180, 9)]
+	public void Fox_flame_thrower_lays_alternating_flames_each_tick_until_its_attack_ends(float facing, int frames, int flames)
+	{
+		var cam = MainCamera(null);
+		Scene(cam);
+		Steps(1);
+		cam.CancelInvoke(); // no level to start: only its shake is wanted
+		var display = Simulation.CreatePrefab("Flame");
+		var area = new GameObject("FlameArea");
+		area.SetActive(false);
+		var thrower = Weapon<FoxFlameThrower>("Circle", new GameObject("Circle"), "Splash", new GameObject("Splash"), "ThrowerDisplayPrefab", display,
+			"FlameArea", Add<FoxFlameArea>(area));
+		thrower.transform.localScale = new Vector3(facing, 1, 1);
+		thrower.Use(); // its attack, as the fox's controller starts it (the weapon helper has switched it on, as the warning clip's cue does)
+		Steps(frames);
+		var shown = Object.FindObjectsOfType<Transform>().Where(t => t.name.StartsWith("Flame(")).ToArray();
+		Assert.Equal(flames, shown.Length);
+		Assert.Equal((0f, 1f), (shown[0].position.x, shown[0].localScale.y));
+		if (flames > 1) Assert.Equal((2f * facing, -1f), (shown[1].position.x, shown[1].localScale.y));
 		Assert.Empty(Simulation.Exceptions);
 	}
 
@@ -296,6 +408,35 @@ public class BossTests
 		projectile.SendBackCount = sendBacks;
 		Strike(projectile, boss);
 		Assert.Equal(life, boss.LifePointsFeature.Value);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// A send back by the boss's zone aims it at the player; by the player facing right (the boss's side) at the boss, 4 faster;
+	// facing left it only takes the projectile over (no aim, no speed): the branch the vibration marks as a true send back.
+	[Theory]
+	[InlineData(false, true, -1f, 10f)]
+	[InlineData(true, true, 1f, 14f)]
+	[InlineData(true, false, -1f, 10f)]
+	public void Gangreyn_projectile_sent_back_flies_at_the_other_side(bool byPlayer, bool facesRight, float dirX, float speed)
+	{
+		var boss = Boss<GangreynBoss>();
+		boss.transform.position = new Vector3(10, 0, 0);
+		var player = Boss<ZoldaBilly>(); // the striker: any actor the enemies target (an awake Player needs a whole level)
+		Scene(MainCamera(boss.transform), boss, player);
+		GameManager.Singleton.EnemyTarget = player;
+		Steps(1);
+		player.LookingToTheRight = facesRight;
+		var projectile = Make<GangreynBossProjectile>("Projectile", "Owner", boss, "Direction", Vector3.left, "ExplosionFX", new GameObject("FX"), "SendBackFX", new GameObject("FX"),
+			"RepelEmitter", Add<FMODUnity.StudioEventEmitter>(new GameObject("Repel")), "Combos", new HittingWeapon.ComboInfoList { Items = new[] { new HittingWeapon.ComboInfo() } });
+		projectile.transform.position = new Vector3(5, 0, 0);
+		projectile.gameObject.SetActive(true);
+		projectile.Initialize();
+		var sendBack = ActionPool<ProjectileSendBackAction>.GetAction();
+		sendBack.Weapon = projectile; sendBack.SendBackSource = byPlayer ? player : boss;
+		sendBack.Start();
+		Assert.Equal((dirX, 0f), (Mathf.Round(projectile.Direction.x * 1000) / 1000, Mathf.Round(projectile.Direction.y * 1000) / 1000));
+		Assert.Equal(speed, projectile.Speed);
+		Assert.Equal(dirX > 0 ? 0f : 180f, projectile.EulerAngles.z, 2);
 		Assert.Empty(Simulation.Exceptions);
 	}
 }

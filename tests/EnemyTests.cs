@@ -33,7 +33,7 @@ public class EnemyTests
 	}
 
 	// An actor that stands where it is placed spawns as its activator would spawn it.
-	static void Spawn(Actor actor)
+	internal static void Spawn(Actor actor)
 	{
 		var spawn = ActionPool<SpawnAction>.GetAction();
 		spawn.Target = actor; spawn.InstantSpawn = spawn.WarpToGround = true; spawn.LookupSpawnID = string.Empty; spawn.Position = actor.Position;
@@ -94,7 +94,7 @@ public class EnemyTests
 	}
 
 	// A walker on the level's ground, its gravity as the player's.
-	static GravityActorMovementBehaviour Walker(MovableActor actor)
+	internal static GravityActorMovementBehaviour Walker(MovableActor actor)
 	{
 		var go = actor.gameObject;
 		var selector = Add<GravityBehaviourSelector>(go);
@@ -485,6 +485,57 @@ public class EnemyTests
 		splash.Disable(); // the splash clip ends
 		Steps(75); // it leaps again after its interval out of the lava
 		Assert.Equal(2 * shots, attacks());
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// A crystal gelath at (6, 1) crawling (2 u/s) along its wall: a ledge x 4..8 at y 1, or a 4 x 2 block whose top it starts on.
+	static CrystalGelath Crawler(bool right, bool block)
+	{
+		var wallGo = Obj("Wall");
+		Collider2D wall = block ? Set(Box(wallGo, 4, 2, 0, false), "offset", new Vector2(6, 0)) : Set(Add<EdgeCollider2D>(wallGo), "points", new[] { new Vector2(4, 1), new Vector2(8, 1) });
+		wallGo.SetActive(true);
+		var go = Obj("CrystalGelath", x: 6, y: 1);
+		var gelath = Body<CrystalGelath>(go, 1, 1);
+		var crawl = Add<StuckOnWallActorMovementBehaviour>(go, "Actor", gelath, "Wall", wall);
+		gelath.Behaviour = crawl;
+		Set(gelath, "DeathVar", "UpakiKills", "Colliders", new[] { gelath.BodyHitColliders[0].GetComponent<BoxCollider2D>() });
+		Add<CrystalGelathController>(go, "Target", gelath, "Actor", gelath, "Behaviour", crawl);
+		go.transform.localScale = new Vector3(right ? 1 : -1, 1, 1);
+		return gelath;
+	}
+
+	// On an open wall it crawls to the end and turns back; on a closed one it goes round the corner and never turns.
+	[Theory]
+	[InlineData(true, false, 8f, 7f, 1f)]
+	[InlineData(false, false, 4f, 5f, 1f)]
+	[InlineData(true, true, 8f, 8f, 0f)]
+	public void A_crystal_gelath_crawls_its_wall_turning_only_at_an_open_end(bool right, bool block, float end, float x, float y)
+	{
+		CrystalGelath gelath = null;
+		m_world.Level(() => gelath = Crawler(right, block));
+		Spawn(gelath);
+		float reach = 6;
+		for (int i = 0; i < 90; i++) { Steps(1); reach = right ? Mathf.Max(reach, gelath.Position.x) : Mathf.Min(reach, gelath.Position.x); }
+		Assert.Equal(end, reach, 1);
+		Assert.Equal(x, gelath.Position.x, 1);
+		Assert.Equal(y, gelath.Position.y, 1);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// Its crystal blocks every weapon hit until a crystal destructor breaks it: that hit and all later ones count, its body lowered to 0.8.
+	[Theory]
+	[InlineData(new[] { false, false }, 100, 1f)]
+	[InlineData(new[] { true }, 90, 0.8f)]
+	[InlineData(new[] { true, false }, 80, 0.8f)]
+	public void A_crystal_gelath_is_hurt_only_once_a_crystal_destructor_broke_its_crystal(bool[] destructors, int life, float height)
+	{
+		CrystalGelath gelath = null;
+		m_world.Level(() => gelath = Crawler(true, false));
+		Spawn(gelath);
+		Steps(2);
+		foreach (var d in destructors) Strike(Set(Sword(EWeaponID.BraverySwordGround), "BraveryCrystalDestructor", d), gelath);
+		Assert.Equal(life, gelath.LifePointsFeature.Value);
+		Assert.Equal(height, gelath.Colliders[0].size.y, 3);
 		Assert.Empty(Simulation.Exceptions);
 	}
 }
