@@ -112,6 +112,66 @@ public class GhostAndHudTests : IDisposable
 		Assert.Empty(Simulation.Exceptions);
 	}
 
+	// Touching the player steals the current aegis (locked; the player moves on to the next unlocked one) when more
+	// than one is unlocked; with only Bravery unlocked the player's life is set to zero instead.
+	[Theory]
+	[InlineData(true, true, EAegisType.Ardour)]
+	[InlineData(false, true, EAegisType.Faith)]
+	[InlineData(false, false, EAegisType.Bravery)]
+	public void Ghost_TouchStealsTheCurrentAegisOrKillsWithOnlyOne(bool ardour, bool faith, EAegisType after)
+	{
+		var level = new PlayTests();
+		GameObject ghosts = null;
+		Ghost ghost = null;
+		level.StartLevel(p =>
+		{
+			var aegis = p.GetComponent<Player>().AegisCollection;
+			(aegis[1].StartUnlocked, aegis[2].StartUnlocked) = (ardour, faith);
+			(ghosts = new GameObject("Ghosts")).SetActive(false);
+			ghost = GhostAt(-5.5f, ghosts.transform);
+		});
+		ghosts.SetActive(true);
+		PlayTests.Steps(20);
+		var player = level.m_player;
+		bool steals = ardour || faith;
+		Assert.Equal((after, steals ? 1 : 0, !steals), (player.CurrentAegisType, player.GetAegisByType(EAegisType.Bravery).LockCount, player.IsDead));
+		Assert.Equal(steals, !ghost.IsInGame);
+	}
+
+	// A ghost of an aegis, spawned to give it back, lowers that aegis's lock once when killed; not when it leaves alive or has nothing to give.
+	[Theory]
+	[InlineData(EAegisType.Bravery, true, true, 0)]
+	[InlineData(EAegisType.Ardour, true, true, 0)]
+	[InlineData(EAegisType.Faith, true, true, 0)]
+	[InlineData(EAegisType.Faith, true, false, 1)]
+	[InlineData(EAegisType.Ardour, false, true, 1)]
+	[InlineData(EAegisType.Bravery, false, true, 1)]
+	public void AegisGhost_GivesItsAegisBackOnlyWhenKilled(EAegisType type, bool killed, bool give, int locked)
+	{
+		var level = new PlayTests();
+		MovableActor ghost = null;
+		level.StartLevel(p =>
+		{
+			var go = WorldTests.Obj("Ghost" + type, p, x: 8, y: 1);
+			go.transform.SetParent(null);
+			ghost = type == EAegisType.Bravery ? WorldTests.Body<GhostBravery>(go, 1, 1) : type == EAegisType.Ardour ? WorldTests.Body<GhostArdour>(go, 1, 1) : (MovableActor)WorldTests.Body<GhostFaith>(go, 1, 1);
+			T W<T>(string name) where T : ComboWeapon => SceneFile.Add<T>(WorldTests.Obj(name, go.transform), "Owner", ghost);
+			SceneFile.Set(ghost, type == EAegisType.Faith ? "GroundWeapon" : type == EAegisType.Ardour ? "GroundBow" : "GroundSword", type == EAegisType.Faith ? W<FaithBaseWeapon>("G") : W<HittingWeapon>("G"),
+				type == EAegisType.Faith ? "AirWeapon" : type == EAegisType.Ardour ? "AirBow" : "AirSword", type == EAegisType.Faith ? W<FaithBaseWeapon>("A") : W<HittingWeapon>("A"));
+			var fly = go.AddComponent<FlyingActorBehaviour>();
+			(fly.Actor, fly.Speed, ghost.Behaviour) = (ghost, Vector2.zero, fly);
+			go.SetActive(false);
+		});
+		ghost.gameObject.SetActive(true);
+		EnemyTests.Spawn(ghost);
+		level.m_player.GetAegisByType(type).LockCount = 1;
+		((dynamic)ghost).GiveAegis = give;
+		if (killed) WorldTests.Change(ghost, EFeatureType.LifePoints, EOperationType.Add, -150, level.m_player);
+		ghost.StartDespawn("Test");
+		PlayTests.Steps(2);
+		Assert.Equal(locked, level.m_player.GetAegisByType(type).LockCount);
+	}
+
 	// The trial spawns a ghost only when the kept run has at least two samples, and samples only with the ghost enabled.
 	[Theory]
 	[InlineData(0, true, 0)]
@@ -228,9 +288,9 @@ public class GhostAndHudTests : IDisposable
 	}
 
 	// A ghost enemy as a level places it, asleep under its activator at (x, 1), kept in place (no speed).
-	static Ghost GhostAt(float x)
+	static Ghost GhostAt(float x, Transform parent = null)
 	{
-		var go = WorldTests.Obj("Ghost", WorldTests.Obj("Activator", x: x, y: 1).transform);
+		var go = WorldTests.Obj("Ghost", WorldTests.Obj("Activator", parent, x: x, y: 1).transform);
 		var ghost = WorldTests.Body<Ghost>(go, 1, 1);
 		var fly = go.AddComponent<FlyingActorBehaviour>();
 		(fly.Actor, fly.Speed, ghost.Behaviour) = (ghost, Vector2.zero, fly);

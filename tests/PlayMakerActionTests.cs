@@ -6,6 +6,8 @@ using Pankapu;
 using Pankapu.Playmaker;
 using UnityEngine;
 using Xunit;
+using System.Linq;
+using static UnityEngine.SceneFile;
 
 public class PlayMakerActionTests
 {
@@ -195,5 +197,164 @@ public class PlayMakerActionTests
 		Simulation.Steps(30);
 		Assert.Equal(expected, fsm.ActiveStateName);
 		Assert.Equal(expected == "Next" || !anyKey, prompt.GetBool("Exit"));
+	}
+
+	// Quest branches read the save: a completed quest counts all its objectives done, a started one only those marked.
+	[Theory]
+	[InlineData("started", 0, "Yes")]
+	[InlineData("started", 2, "No")]
+	[InlineData("completed", 2, "Yes")]
+	[InlineData("completed", 1, "No")]
+	[InlineData("objective", 1, "Yes")]
+	[InlineData("objective", 0, "No")]
+	[InlineData("objective", 2, "Yes")]
+	public void Quest_conditions_branch_on_the_saved_quest(string kind, int state, string expected)
+	{
+		WorldTests.NewGame();
+		var data = GameDataManager.Singleton.CurrentData;
+		var quest = WorldTests.Quest(9);
+		if (state == 1) { data.StartQuest(quest); data.StartedQuests[9].CompletedObjectives.Add(1); }
+		if (state == 2) { data.StartQuest(quest); data.CompleteQuest(quest); }
+		FsmStateAction action = kind == "started" ? new QuestHasBeenStarted { Quest = quest, TrueEvent = E("Yes"), FalseEvent = E("No") }
+			: kind == "completed" ? new QuestHasBeenCompleted { Quest = quest, TrueEvent = E("Yes"), FalseEvent = E("No") }
+			: (FsmStateAction)new QuestObjectiveHasBeenCompleted { Quest = quest, Objective = 1, TrueEvent = E("Yes"), FalseEvent = E("No") };
+		if (kind == "started" && state == 0) data.StartQuest(quest);
+		Assert.Equal(expected, Script(action, "Yes", "No").ActiveStateName);
+	}
+
+	// Every listed key object must be caught; an unset event just finishes the state. A seen dialog is looked up by its ID.
+	[Theory]
+	[InlineData(2, true, "Yes")]
+	[InlineData(1, true, "No")]
+	[InlineData(0, true, "No")]
+	[InlineData(1, false, "FINISHED")]
+	public void Key_object_and_dialog_conditions_need_all_their_items(int caught, bool withFalse, string expected)
+	{
+		WorldTests.NewGame();
+		var keys = new[] { 4, 5 }.Select(id => Set(ScriptableObject.CreateInstance<KeyObjectData>(), "ID", id)).ToArray();
+		foreach (var key in keys.Take(caught)) GameDataManager.Singleton.CatchKeyObject(key);
+		var fsm = Script(new HasCaughtKeyObjectCondition { KeyObjects = keys, TrueEvent = E("Yes"), FalseEvent = withFalse ? E("No") : null }, "Yes", "No", "FINISHED");
+		Assert.Equal(expected, fsm.ActiveStateName);
+		for (int i = 0; i < caught; i++) GameDataManager.Singleton.CurrentData.SeenDialogs.Add("D" + i);
+		var dialog = Script(new HaveSeenDialog { DialogID = "D1", TrueEvent = E("Yes"), FalseEvent = E("No") }, "Yes", "No");
+		Assert.Equal(caught == 2 ? "Yes" : "No", dialog.ActiveStateName);
+	}
+
+	// A looter picking up a loot moves the state on only when both are the condition's own.
+	[Theory]
+	[InlineData(true, true, "Got")]
+	[InlineData(true, false, "Run")]
+	[InlineData(false, true, "Run")]
+	public void LootCondition_moves_on_for_its_own_loot_and_looter(bool sameLoot, bool sameLooter, string expected)
+	{
+		var (cam, player) = SceneryTests.Level();
+		var go = new GameObject("Loots");
+		go.SetActive(false);
+		var loot = go.AddComponent<FeatureLoot>();
+		var fsm = Script(new Pankapu.Playmaker.LootCondition { Looter = player, Loot = loot, LootEvent = E("Got") }, "Got");
+		EventDispatcher.Singleton.Dispatch(new LootEvent { Loot = sameLoot ? loot : go.AddComponent<FeatureLoot>(), Looter = sameLooter ? player : (GameElement)loot });
+		Simulation.Step();
+		Assert.Equal(expected, fsm.ActiveStateName);
+	}
+
+	// The unlock state opens the level of its fields in the save, then finishes.
+	[Fact]
+	public void UnlockLevel_unlocks_its_chapter_level_then_finishes()
+	{
+		SceneryTests.Level();
+		Assert.False(GameDataManager.Singleton.CurrentData.HasUnlockedLevel(2, 3));
+		var fsm = Script(new UnlockLevel { Chapter = 2, Level = 3 }, "FINISHED");
+		Simulation.Step();
+		Assert.True(GameDataManager.Singleton.CurrentData.HasUnlockedLevel(2, 3));
+		Assert.False(GameDataManager.Singleton.CurrentData.HasUnlockedLevel(2, 2));
+		Assert.Equal("FINISHED", fsm.ActiveStateName);
+	}
+
+	// The sprite fades from its colour on entry to the target with the state's easing over the duration, then the state finishes.
+	[Theory]
+	[InlineData(1f, Pankapu.Helper.Math.EEasingType.Linear, 0.25f)]
+	[InlineData(2f, Pankapu.Helper.Math.EEasingType.QuadraticOut, 0.0625f)]
+	public void TweenSpriteColor_fades_over_its_duration_then_finishes(float duration, Pankapu.Helper.Math.EEasingType easing, float midRed)
+	{
+		var sprite = new GameObject("Sprite").AddComponent<SpriteRenderer>();
+		sprite.color = Color.white;
+		var fsm = Script(new TweenSpriteColor { Renderer = sprite, TargetColor = new Color(0, 0, 0, 1), Easing = easing, Duration = duration }, "FINISHED");
+		Simulation.Steps((int)(45 * duration) - 1);
+		Assert.Equal(midRed, sprite.color.r, 2);
+		Assert.Equal("Run", fsm.ActiveStateName);
+		Simulation.Steps((int)(30 * duration) + 2);
+		Assert.Equal(0f, sprite.color.r, 3);
+		Assert.Equal("FINISHED", fsm.ActiveStateName);
+	}
+
+	// Tracks take the state's activity; the lava's top edge goes to the marker; emitters play (one-shot as set) and stop.
+	[Theory]
+	[InlineData(false, 0f)]
+	[InlineData(true, 2f)]
+	public void Scene_actions_set_tracks_lava_and_emitters(bool active, float y)
+	{
+		var go = new GameObject("Track");
+		go.SetActive(false);
+		var tracks = new[] { go.AddComponent<Track>(), go.AddComponent<Track>() };
+		tracks[0].IsActive = tracks[1].IsActive = !active;
+		Script(new TrackActivation { Targets = tracks, IsActive = active });
+		Assert.True(tracks.All(t => t.IsActive == active));
+		go = new GameObject("Lava");
+		go.SetActive(false);
+		var lava = Add<Lava>(go, "WaveRenderer", new GameObject("Wave").AddComponent<MeshRenderer>(), "BodyRenderer",
+			new GameObject("Body").AddComponent<MeshRenderer>(), "Size", Vector2.zero);
+		go.SetActive(true);
+		lava.Size = new Vector2(6, 4);
+		var marker = new GameObject("Marker").transform;
+		marker.position = new Vector3(3, y, 0);
+		var fsm = Script(new LavaSetPosition { Target = lava, Position = marker }, "FINISHED");
+		Assert.Equal(new Vector3(3, y - 2, 0), lava.Position);
+		var emitter = new GameObject("Sound").AddComponent<FMODUnity.StudioEventEmitter>();
+		emitter.Event = "event:/SFX/Lava";
+		Script(new FMODEmitterPlay { Emitter = emitter, ForceOneShot = active }, "FINISHED");
+		Assert.True(emitter.IsPlaying() && emitter.ForceOneShot == active);
+		Script(new FMODEmitterStop { Emitter = emitter }, "FINISHED");
+		Assert.False(emitter.IsPlaying());
+	}
+
+	// The camera states force a mode (a set target's position wins over the fixed one), a zoom, then clear both.
+	[Theory]
+	[InlineData(true, 5f)]
+	[InlineData(false, -2f)]
+	public void Camera_actions_force_then_clear_mode_and_zoom(bool withTarget, float x)
+	{
+		var (cam, player) = SceneryTests.Level();
+		Simulation.Steps(5);
+		var target = new GameObject("Focus").transform;
+		target.position = new Vector3(5, 1, 0);
+		Script(new CameraMode { Camera = cam, Mode = GameCamera.ECameraType.Forward, CameraTarget = withTarget ? target : null, CameraPosition = new Vector2(-2, 1),
+			IgnoreLimits = withTarget });
+		Script(new CameraZoom { Camera = cam, Zoom = 1.5f, Speed = 0.2f });
+		Assert.True(cam.ForcedModeEnabled && cam.ForcedMode == GameCamera.ECameraType.Forward && cam.ForcedModeIgnoreLimits == withTarget && cam.ForcedTarget == (withTarget ? target : null));
+		Assert.Equal(new Vector2(x, 1), cam.ForcedFixedPosition);
+		Assert.Equal(1.5f, cam.AppliedZoom);
+		Script(new CameraForcedModeClear { Camera = cam });
+		Script(new CameraForcedZoomClear { Camera = cam });
+		Assert.False(cam.ForcedModeEnabled);
+		Assert.Equal(1f, cam.AppliedZoom);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// A despawn of an actor in the level waits for that actor's despawn end; one never spawned finishes at once.
+	[Theory]
+	[InlineData(true, true, "FINISHED")]
+	[InlineData(true, false, "Run")]
+	[InlineData(false, false, "FINISHED")]
+	public void DespawnActor_waits_for_its_own_actors_despawn_end(bool spawned, bool ownEnd, string expected)
+	{
+		var (cam, player) = SceneryTests.Level();
+		Simulation.Steps(60);
+		var go = new GameObject("Other");
+		go.SetActive(false);
+		var other = go.AddComponent<IketomiNPC>();
+		var fsm = Script(new DespawnActor { Target = spawned ? player : other, DespawnID = "" }, "FINISHED");
+		EventDispatcher.Singleton.Dispatch(new DespawnEndEvent { Target = ownEnd ? player : other });
+		Simulation.Step();
+		Assert.Equal(expected, fsm.ActiveStateName);
 	}
 }

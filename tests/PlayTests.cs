@@ -12,7 +12,7 @@ using Xunit;
 public class PlayTests
 {
 	const string Scene = "C01_L01_P01";
-	Player m_player;
+	internal Player m_player;
 	GameManager m_manager;
 	readonly List<GameObject> m_roots = new List<GameObject>();
 
@@ -29,7 +29,7 @@ public class PlayTests
 	#region Level
 	// Loads the level scene (ground from x=-30 to 30 with its top at y=0, checkpoints 0 (default) at x=-6 and 1 at x=-2),
 	// waits for the level start and the player's spawn.
-	void StartLevel(Action<Transform> more = null)
+	internal void StartLevel(Action<Transform> more = null)
 	{
 		SceneManager.RegisterScene(Scene, s => BuildLevel(more));
 		SceneManager.RegisterScene("Loading", s => BuildLoading());
@@ -219,7 +219,7 @@ public class PlayTests
 		return box;
 	}
 
-	void Change(EFeatureType type, EOperationType op, float value, EFeatureChangeReason reason = EFeatureChangeReason.ActorHit)
+	internal void Change(EFeatureType type, EOperationType op, float value, EFeatureChangeReason reason = EFeatureChangeReason.ActorHit)
 	{
 		var action = ActionPool<FeatureChangeAction>.GetAction();
 		action.Target = m_player;
@@ -230,9 +230,9 @@ public class PlayTests
 		action.Start();
 	}
 
-	static void Steps(int n) { Simulation.Steps(n, 1f / 60f); }
+	internal static void Steps(int n) { Simulation.Steps(n, 1f / 60f); }
 	static void Until(Func<bool> done, int max) { for (int i = 0; i < max && !done(); i++) Simulation.Step(1f / 60f); }
-	static void Hold(KeyCode key, int frames) { Input.SetKey(key, true); Steps(frames); Input.SetKey(key, false); Steps(1); }
+	internal static void Hold(KeyCode key, int frames) { Input.SetKey(key, true); Steps(frames); Input.SetKey(key, false); Steps(1); }
 	GameObject Root(string name) { return m_roots.Find(g => g.name == name); }
 	void Lift(float y) { m_player.Position = new Vector3(-6, y, 0); m_player.ClearGround(); }
 	#endregion

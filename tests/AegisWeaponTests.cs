@@ -1,0 +1,83 @@
+// Player combat of the Ardour and Faith aegises (job 8): action point costs, Faith's regeneration, the charged bow's lock-on markers.
+using Pankapu;
+using UnityEngine;
+using static UnityEngine.SceneFile;
+using Xunit;
+
+public class AegisWeaponTests
+{
+	readonly PlayTests m_level = new PlayTests(); // its ctor restarts the game and starts a new game
+
+	// An attack costing action points spends them on its start; one costing more than the player has is refused.
+	[Theory]
+	[InlineData(0, true, 200)]
+	[InlineData(50, true, 150)]
+	[InlineData(250, false, 200)]
+	public void AttackSpendsItsActionPointsCostOrIsRefused(int cost, bool attacks, int left)
+	{
+		m_level.StartLevel(p => ((HittingWeapon)p.GetComponent<Player>().AegisCollection[0].BaseWeapon).Combos.Items[0].ActionPointsCost = cost);
+		var player = m_level.m_player;
+		PlayTests.Hold(KeyCode.X, 1);
+		Assert.Equal(attacks, player.CurrentAegis.BaseWeapon.IsAttacking);
+		Assert.Equal(left, player.CurrentActionPoints);
+	}
+
+	// Faith regenerates ActionPointsGeneration[0] action points per full second while below the maximum, never above it.
+	[Theory]
+	[InlineData(100, 50, 100)]
+	[InlineData(100, 65, 110)]
+	[InlineData(100, 125, 120)]
+	[InlineData(5, 125, 200)]
+	public void FaithRegeneratesActionPointsEachSecondUpToMax(int spent, int frames, int expected)
+	{
+		GameDataManager.Singleton.CurrentData.SelectedAegis = EAegisType.Faith;
+		m_level.StartLevel(p => ((FaithAegis)p.GetComponent<Player>().AegisCollection[2]).ActionPointsGeneration = new[] { 10, 20 });
+		Assert.Equal(EAegisType.Faith, m_level.m_player.CurrentAegisType);
+		m_level.Change(EFeatureType.ActionPoints, EOperationType.Add, -spent, EFeatureChangeReason.Undefined);
+		PlayTests.Steps(frames);
+		Assert.Equal(expected, m_level.m_player.CurrentActionPoints);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// Charged bow lock-on markers pop up Index * 0.1 s after their first target, at the target; setting the target every
+	// frame does not restart that delay.
+	[Theory]
+	[InlineData(0)]
+	[InlineData(3)]
+	public void ChargedBowMarkerShowsAfterItsIndexDelayAtTarget(int index)
+	{
+		var go = new GameObject("Marker");
+		go.SetActive(false);
+		var marker = Add<ArdourChargedBowTargeting>(go, "PopEmitter", Add<FMODUnity.StudioEventEmitter>(go));
+		marker.Index = index;
+		var target = new Vector3(3, 2, 0);
+		for (int i = 0; i < index * 6 - 1; i++) { marker.TargetPosition = target; PlayTests.Steps(1); }
+		Assert.False(go.activeSelf);
+		marker.TargetPosition = target;
+		PlayTests.Steps(2);
+		Assert.True(go.activeSelf);
+		Assert.Equal(target, marker.transform.position);
+		marker.Hide();
+		Assert.False(go.activeSelf);
+	}
+
+	// Faith's base weapons follow the equipped nebula's group: Inyan and Timako swap in their own pair, others keep the default.
+	[Theory]
+	[InlineData(NebulaData.ENabulaGroup.Undefined, "BaseWeapon")]
+	[InlineData(NebulaData.ENabulaGroup.Inyan, "InyanBaseGroundWeapon")]
+	[InlineData(NebulaData.ENabulaGroup.Timako, "Nebula3BaseGroundWeapon")]
+	[InlineData(NebulaData.ENabulaGroup.Suwata, "BaseWeapon")]
+	public void FaithBaseWeaponFollowsEquippedNebula(NebulaData.ENabulaGroup group, string weapon)
+	{
+		Resources.Register("Nebula/F", Set(Fill(ScriptableObject.CreateInstance<NebulaData>()), "ID", 21, "Aegis", EAegisType.Faith, "Group", group));
+		var data = GameDataManager.Singleton.CurrentData;
+		data.SelectedAegis = EAegisType.Faith;
+		data.EquipNebula(EAegisType.Faith, 21);
+		m_level.StartLevel();
+		var aegis = m_level.m_player.CurrentAegis;
+		Assert.Equal(weapon, aegis.BaseWeapon.name);
+		Assert.Equal(weapon == "BaseWeapon" ? "BaseAirWeapon" : weapon.Replace("Ground", "Air"), aegis.BaseAirWeapon.name);
+		foreach (var w in aegis.GetComponentsInChildren<FaithBaseWeapon>(true))
+			Assert.Equal(w == aegis.BaseWeapon || w == aegis.BaseAirWeapon, w.gameObject.activeSelf);
+	}
+}
