@@ -150,19 +150,20 @@ public class GhostAndHudTests : IDisposable
 	{
 		var level = new PlayTests();
 		MovableActor ghost = null;
+		GameObject ghostRoot = null;
 		level.StartLevel(p =>
 		{
-			var go = WorldTests.Obj("Ghost" + type, p, x: 8, y: 1);
-			go.transform.SetParent(null);
+			var go = new GameObject("Ghost" + type);
+			go.transform.position = new Vector3(8, 1, 0);
+			(ghostRoot = go).SetActive(false);
 			ghost = type == EAegisType.Bravery ? WorldTests.Body<GhostBravery>(go, 1, 1) : type == EAegisType.Ardour ? WorldTests.Body<GhostArdour>(go, 1, 1) : (MovableActor)WorldTests.Body<GhostFaith>(go, 1, 1);
 			T W<T>(string name) where T : ComboWeapon => SceneFile.Add<T>(WorldTests.Obj(name, go.transform), "Owner", ghost);
 			SceneFile.Set(ghost, type == EAegisType.Faith ? "GroundWeapon" : type == EAegisType.Ardour ? "GroundBow" : "GroundSword", type == EAegisType.Faith ? W<FaithBaseWeapon>("G") : W<HittingWeapon>("G"),
 				type == EAegisType.Faith ? "AirWeapon" : type == EAegisType.Ardour ? "AirBow" : "AirSword", type == EAegisType.Faith ? W<FaithBaseWeapon>("A") : W<HittingWeapon>("A"));
 			var fly = go.AddComponent<FlyingActorBehaviour>();
 			(fly.Actor, fly.Speed, ghost.Behaviour) = (ghost, Vector2.zero, fly);
-			go.SetActive(false);
 		});
-		ghost.gameObject.SetActive(true);
+		ghostRoot.SetActive(true);
 		EnemyTests.Spawn(ghost);
 		level.m_player.GetAegisByType(type).LockCount = 1;
 		((dynamic)ghost).GiveAegis = give;
@@ -252,6 +253,32 @@ public class GhostAndHudTests : IDisposable
 		Assert.Equal(shown, display.TimakoBlockFX.activeSelf);
 		Dispatch(new BlockEndEvent { Actor = player });
 		Assert.False(display.TimakoBlockFX.activeSelf);
+	}
+	// The dodge move's animation event shows the effects of the direction the display's own player last dodged in (forward before any).
+	[Theory]
+	[InlineData(true, false, true)]
+	[InlineData(true, true, false)]
+	[InlineData(false, false, false)]
+	public void Hud_ArdourDodgeEffectsFollowItsPlayersLastDodgeDirection(bool own, bool forward, bool backward)
+	{
+		Level("C01_L02_P01");
+		var player = Sleeping<Player>("Pankapu");
+		var display = ExtrasTests.Make<ArdourAegisDisplay>("ArdourDisplay", d =>
+		{
+			d.Player = player;
+			(d.Aegis = Sleeping<ArdourAegis>("Ardour")).Data = SceneFile.Set(ScriptableObject.CreateInstance<AegisData>(), "AegisType", EAegisType.Ardour);
+			(d.Body = d.gameObject.AddComponent<Spine.Unity.SkeletonAnimation>()).skeletonDataAsset = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
+			d.Body.skeletonDataAsset.GetSkeletonData(true).AddAnimation("dodge", 0.4f, new[] { new Spine.Event(0.05f, new Spine.EventData("ardourDodgeMove")) });
+			foreach (var f in new[] { "DodgeFXSmokeForward", "DodgeFXGhostForward", "DodgeFXSmokeBackward", "DodgeFXGhostBackward" })
+				SceneFile.Set(d, f, new GameObject(f));
+		});
+		foreach (var f in new[] { display.DodgeFXSmokeForward, display.DodgeFXGhostForward, display.DodgeFXSmokeBackward, display.DodgeFXGhostBackward }) f.SetActive(false);
+		Simulation.Step();
+		Dispatch(new DodgeStartEvent { Actor = own ? player : Sleeping<Player>("Other"), GoForward = forward });
+		display.Body.state.SetAnimation(0, "dodge", false);
+		Simulation.Steps(10, 1f / 60f);
+		Assert.Equal((!backward, !backward, backward, backward), (display.DodgeFXSmokeForward.activeSelf, display.DodgeFXGhostForward.activeSelf,
+			display.DodgeFXSmokeBackward.activeSelf, display.DodgeFXGhostBackward.activeSelf));
 	}
 	#endregion
 
