@@ -119,9 +119,9 @@ namespace Pankapu
 		{
 			base.StartImpl();
 
-			// Level loading pause must not freeze this action, so it can still receive LevelChange
-			// and stop.
-			this.AffectedByPause &= ~EPauseType.LevelLoading;
+			// Neither the level loading pause nor its own cutscene pause may freeze this action, so it
+			// can still receive LevelChange and stop, and still see the needed aegis in Run.
+			this.AffectedByPause &= ~(EPauseType.LevelLoading | EPauseType.CutScene);
 
 			EventDispatcher.Singleton.addEventHandler(EEventType.LevelChange, EventDispatcher.EPriority.Condition, this.onLevelChangeEventHandler); 
 

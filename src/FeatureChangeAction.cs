@@ -56,6 +56,10 @@ namespace Pankapu
 		public override void InitializeVars ()
 		{
 			SourceAegis = EAegisType.Undefined;
+			Source = null;
+			Weapon = null;
+			AttackID = 0;
+			Reason = EFeatureChangeReason.Undefined;
 			Target = null;
 			TargetCollider = null;
 			CauseDizziness = false;

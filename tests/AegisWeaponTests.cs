@@ -1,4 +1,5 @@
-// Player combat of the Ardour and Faith aegises (job 8): action point costs, Faith's regeneration, the charged bow's lock-on markers.
+// Player combat of the Ardour and Faith aegises (job 8): action point costs, Faith's regeneration, the charged bow's lock-on markers;
+// the aegis a cutscene asks for (job 15) and a contact hit after a sword hit.
 using Pankapu;
 using UnityEngine;
 using static UnityEngine.SceneFile;
@@ -79,5 +80,58 @@ public class AegisWeaponTests
 		Assert.Equal(weapon == "BaseWeapon" ? "BaseAirWeapon" : weapon.Replace("Ground", "Air"), aegis.BaseAirWeapon.name);
 		foreach (var w in aegis.GetComponentsInChildren<FaithBaseWeapon>(true))
 			Assert.Equal(w == aegis.BaseWeapon || w == aegis.BaseAirWeapon, w.gameObject.activeSelf);
+	}
+
+	// A PlayMaker cutscene state whose player needs Bravery while Faith is held: the player changes aegis, then the
+	// cutscene plays, ends its state and its pause.
+	[Fact]
+	public void CutsceneWaitsForTheNeededAegisThenPlays()
+	{
+		GameDataManager.Singleton.CurrentData.SelectedAegis = EAegisType.Faith;
+		m_level.StartLevel();
+		var player = m_level.m_player;
+		var go = new GameObject("Cutscene");
+		go.SetActive(false);
+		var fsm = Add<PlayMakerFSM>(go);
+		fsm.Fsm.AddState("Cutscene", new Pankapu.Playmaker.CutScene { Cutscene = Add<CinemaDirector.Cutscene>(go, "Duration", 0.5f), CameraEndInfoEnabled = false,
+			TargetedActors = new[] { new Pankapu.Playmaker.CutScene.TargetedActorInfo { Actor = player, AegisNeeded = EAegisType.Bravery } } }).AddTransition("FINISHED", "After");
+		fsm.Fsm.AddState("After");
+		go.SetActive(true);
+		PlayTests.Steps(120);
+		Assert.Equal(EAegisType.Bravery, player.CurrentAegisType);
+		Assert.Equal("After", fsm.ActiveStateName);
+		Assert.Equal(EPauseType.None, GameManager.Singleton.PauseEnabled);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// An enemy's body touching the player after the player's sword hit it: the contact hit carries no weapon, so the
+	// sword does not take it for its own hit and grant its combo's action point gain.
+	[Fact]
+	public void ContactHitAfterSwordHitCarriesNoWeapon()
+	{
+		m_level.StartLevel(p =>
+		{
+			((HittingWeapon)p.GetComponent<Player>().AegisCollection[0].BaseWeapon).Combos.Items[0].ActionPointsGainOnHit = 10;
+			p.Find("Body").GetComponent<Spine.Unity.SkeletonAnimation>().skeletonDataAsset.GetSkeletonData(true).AddAnimation("OK_attack_01", 0.4f,
+				new[] { new Spine.Event(0.1f, new Spine.EventData("colliderActive")), new Spine.Event(0.3f, new Spine.EventData("colliderInactive")) });
+		});
+		var player = m_level.m_player;
+		var enemy = WorldTests.Upaki(-3);
+		WorldTests.Wake();
+		PlayTests.Steps(2);
+		player.Position = enemy.Position - new Vector3(1.5f, 1, 0);
+		var hits = new System.Collections.Generic.List<(IGameElement, AbstractWeapon)>();
+		EventDispatcher.Singleton.addEventHandler(EEventType.LifePointsChange, EventDispatcher.EPriority.Indicator,
+			a => hits.Add((((LifePointsChangeEvent)a.Event).Target, ((LifePointsChangeEvent)a.Event).Weapon)));
+		m_level.Change(EFeatureType.ActionPoints, EOperationType.Add, -50, EFeatureChangeReason.Undefined);
+		PlayTests.Hold(KeyCode.X, 1);
+		PlayTests.Steps(30);
+		int points = player.CurrentActionPoints;
+		enemy.Position = player.Position;
+		PlayTests.Steps(2);
+		Assert.Equal((enemy, player.CurrentAegis.BaseWeapon), hits[0]);
+		Assert.Equal(((IGameElement)player, (AbstractWeapon)null), hits[hits.Count - 1]);
+		Assert.Equal(275, player.CurrentLifePoints);
+		Assert.Equal(points, player.CurrentActionPoints);
 	}
 }

@@ -75,10 +75,12 @@ public class WorldTests
 	internal void Level(Action build = null)
 	{
 		if (!GameDataManager.Singleton.GameStarted) NewGame();
-		SceneManager.RegisterScene("C01_L01_P01", s => { Build(); build?.Invoke(); s_roots.ForEach(go => go.SetActive(true)); s_roots.Clear(); });
+		SceneManager.RegisterScene("C01_L01_P01", s => { Build(); build?.Invoke(); Wake(); });
 		SceneManager.LoadScene("C01_L01_P01");
 		Steps(2);
 	}
+
+	internal static void Wake() { s_roots.ForEach(go => go.SetActive(true)); s_roots.Clear(); }
 
 	void Build()
 	{
@@ -115,10 +117,10 @@ public class WorldTests
 			"ActivationZone", new Rect(-5, -5, 10, 10), "DeactivationZone", new Rect(-30, -20, 60, 40));
 	}
 
-	// A flying patroller over x 3..9, y 1, under its activator, as a level places it.
-	static UpakiPatroller Upaki()
+	// A flying patroller over x 3..9 (x - 3..x + 3), y 1, under its activator, as a level places it.
+	internal static UpakiPatroller Upaki(float x = 6)
 	{
-		var go = Obj("Upaki", Obj("Activator", x: 6, y: 1).transform);
+		var go = Obj("Upaki", Obj("Activator", x: x, y: 1).transform);
 		var upaki = Body<UpakiPatroller>(go, 1, 1);
 		Set(upaki, "DeathVar", "UpakiKills", "ActorHitDamages", 25);
 		var fly = Add<FlyingActorBehaviour>(go, "Actor", upaki, "Speed", new Vector2(3, 0));
