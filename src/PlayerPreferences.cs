@@ -352,9 +352,14 @@ namespace Pankapu
 			m_antialiasing = value;
 		}
 
-		/// <summary>Hands the v-sync and antialiasing settings to the engine.</summary>
+		/// <summary>Hands the resolution, v-sync and antialiasing settings to the engine.</summary>
 		public void ApplyGraphicalPreferences()
 		{
+			// Until the player chooses a resolution, the screen keeps the engine's own.
+			if (m_resolutionWidth > 0)
+			{
+				Screen.SetResolution(m_resolutionWidth, m_resolutionHeight, m_fullscreen, m_resolutionRefreshRate);
+			}
 			QualitySettings.vSyncCount = m_vSync ? 1 : 0;
 			QualitySettings.antiAliasing = m_antialiasing;
 		}

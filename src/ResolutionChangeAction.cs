@@ -3,7 +3,7 @@ using UnityEngine;
 namespace Pankapu
 {
 	/// <summary>
-	/// Tells that the screen resolution changes to Resolution.
+	/// Changes the screen resolution to Resolution and tells it.
 	/// </summary>
 	public class ResolutionChangeAction : PooledAbstractAction
 	{
@@ -41,6 +41,12 @@ namespace Pankapu
 			m_startEvent.Fullscreen = Fullscreen;
 
 			StartEvents.Add(m_startEvent);
+		}
+
+		protected override void StartImpl()
+		{
+			base.StartImpl();
+			Screen.SetResolution(Resolution.width, Resolution.height, Fullscreen, Resolution.refreshRate);
 		}
 	}
 }

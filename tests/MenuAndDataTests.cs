@@ -395,6 +395,20 @@ public class MenuAndDataTests : IDisposable
 	}
 
 	[Fact]
+	public void Preferences_ResolutionChosenReachesTheScreenAndIsAppliedAgainOnTheNextRun()
+	{
+		OpenMainScreen();
+		Press(DownArrow, Return, DownArrow, DownArrow, DownArrow, DownArrow, RightArrow, DownArrow, RightArrow);
+		Assert.Equal((1366, 768, false), (Screen.width, Screen.height, Screen.fullScreen));
+		Press(Backspace);
+		Restart();
+		Assert.Equal(1920, Screen.width);
+		Boot();
+		Assert.Equal((1366, 768, false), (Screen.width, Screen.height, Screen.fullScreen));
+		NoErrors();
+	}
+
+	[Fact]
 	public void Preferences_ASavedSkinThatIsNoLongerAvailableFallsBackToTheRegularOne()
 	{
 		Prefs.SpecialSkin = AegisDisplay.ESpecialSkin.Nightmare;
@@ -537,8 +551,9 @@ public class MenuAndDataTests : IDisposable
 		Set(options, "LanguageItem", Radio("Language"), "MusicItem", Radio("Music"), "ControlsDisplayItem", Radio("ControlsDisplay"),
 			"ControllerVibrationItem", Radio("Vibration"), "ResolutionsItem", Radio("Resolution"), "FullscreenItem", Radio("Fullscreen"),
 			"VSyncItem", Radio("VSync"), "AntialiasingItem", Radio("Antialiasing"), "SoundItem", Radio("Sound"), "VoiceItem", Radio("Voice"));
-		Set(options, "Childs", Grid(options.LanguageItem, options.MusicItem, Item<MenuElement>(options.gameObject, "CustomizeKeyboard"), options.VSyncItem),
-			"VSync", new[] { new MainScreenOptionsMenu.BoolInfo { Value = true, Label = Info("ON") }, new MainScreenOptionsMenu.BoolInfo { Value = false, Label = Info("OFF") } });
+		var onOff = new[] { new MainScreenOptionsMenu.BoolInfo { Value = true, Label = Info("ON") }, new MainScreenOptionsMenu.BoolInfo { Value = false, Label = Info("OFF") } };
+		Set(options, "Childs", Grid(options.LanguageItem, options.MusicItem, Item<MenuElement>(options.gameObject, "CustomizeKeyboard"), options.VSyncItem,
+			options.ResolutionsItem, options.FullscreenItem), "VSync", onOff, "Fullscreen", onOff);
 
 		var remap = Menu<MainScreenRemapMenu>(root, Id.Remap);
 		Set(remap, "Title", LocText(remap.gameObject, "Title", ""), "Childs", Grid(Item<MainScreenRemapMenuItem>(remap.gameObject, "Jump", "Action", "Jump",

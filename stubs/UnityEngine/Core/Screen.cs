@@ -13,6 +13,7 @@ namespace UnityEngine
 
 		public static int width { get; private set; } = 1920;
 		public static int height { get; private set; } = 1080;
+		public static bool fullScreen { get; private set; } = true;
 		public static Resolution[] resolutions { get { return (Resolution[])s_resolutions.Clone(); } }
 
 		public static void SetResolution(int width, int height, bool fullscreen) { SetResolution(width, height, fullscreen, 0); }
@@ -20,6 +21,7 @@ namespace UnityEngine
 		{
 			Screen.width = width;
 			Screen.height = height;
+			Screen.fullScreen = fullscreen;
 		}
 	}
 

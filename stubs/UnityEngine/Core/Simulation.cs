@@ -89,6 +89,7 @@ namespace UnityEngine
 			Resources.Reset();
 			PlayerPrefs.Reset();
 			Application.Reset();
+			Screen.SetResolution(1920, 1080, true);
 			Resetting?.Invoke();
 		}
 
