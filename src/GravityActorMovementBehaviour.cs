@@ -8,9 +8,10 @@ namespace Pankapu
 	/// Movement of an actor that walks and jumps under gravity. The selected gravity behaviour
 	/// (straight or circle gravity) does the collisions and the ground; this behaviour gives it
 	/// the velocity each frame, in local space (x along the ground, y away from it):
-	/// - x is Speed times SpeedFactor while the actor moves, or the eased offset of a horizontal
-	///   override (dodge, charge, push);
-	/// - y comes from gravity, from the jump impulse the actor's jump start asks for (its height
+	/// - x is Speed times SpeedFactor (times the quicksand's SpeedModifier) while the actor moves,
+	///   turning it to face that way, or the eased offset of a horizontal override (dodge, charge, push);
+	/// - y comes from gravity (its fall limited by MaxFallSpeed, FloatFallSpeed while floating or the
+	///   quicksand's FallingVelocity), from the jump impulse the actor's jump start asks for (its height
 	///   is JumpHeight, or the one the event overrides), cut short when the jump key is released
 	///   unless held, or from an eased vertical override (stomp, boss jumps);
 	/// - applied external force zones add their velocity, or replace it when they override.
@@ -29,6 +30,8 @@ namespace Pankapu
 		public float JumpCutFactor = 0.5f;
 		/// <summary>Fastest fall, in units per second.</summary>
 		public float MaxFallSpeed = 20f;
+		/// <summary>Fastest fall while floating, in units per second.</summary>
+		public float FloatFallSpeed = 2f;
 
 		#endregion
 
@@ -269,6 +272,8 @@ namespace Pankapu
 		{
 			AbstractGravityBehaviour gravity = GravityBehaviour;
 			Vector2 velocity = gravity.LocalVelocity;
+			MovableActor actor = Actor;
+			Quicksand sand = actor.QuicksandWithHighestFallSpeed;
 
 			// Horizontal
 			if (OverrideHorizontalMovement)
@@ -281,7 +286,12 @@ namespace Pankapu
 			else
 			{
 				bool walking = Actor.IsMoving && !Actor.IsDizzy && !Actor.IsDead;
-				velocity.x = walking ? Speed * SpeedFactor : 0f;
+				velocity.x = walking ? Speed * SpeedFactor * (sand != null ? sand.SpeedModifier : 1f) : 0f;
+				// Walking turns the actor to its direction, unless the orientation is refused (held on a wall).
+				if (walking && SpeedFactor != 0f && SpeedFactor > 0f != actor.LookingToTheRight)
+				{
+					actor.SetOrientation(SpeedFactor > 0f);
+				}
 			}
 
 			// Vertical
@@ -307,11 +317,10 @@ namespace Pankapu
 					velocity.y *= JumpCutFactor;
 					m_jumpCut = true;
 				}
-				velocity.y = Mathf.Max(velocity.y, -MaxFallSpeed);
+				velocity.y = Mathf.Max(velocity.y, sand != null ? sand.FallingVelocity : actor.IsFloating ? -FloatFallSpeed : -MaxFallSpeed);
 			}
 
 			// External forces
-			MovableActor actor = Actor;
 			if (actor.HasOverrideExternalForceZonesApplied)
 			{
 				Vector2 force = Vector2.zero;
@@ -334,6 +343,19 @@ namespace Pankapu
 			if (actor.IsGrounded && gravity.LocalVelocity.y < 0f)
 			{
 				gravity.LocalVelocity = new Vector2(gravity.LocalVelocity.x, 0f);
+			}
+
+			// In the air, falling and pressing toward the wall of its wall jump zone holds the actor on that wall,
+			// from where it may jump; landing, rising or letting go ends the hold.
+			WallJumpZone.EWallDirection wall;
+			if (actor.IsInWallJumpZone(out wall) && actor.AffectedByWallZone)
+			{
+				bool held = !actor.IsGrounded && actor.IsMoving && gravity.LocalVelocity.y <= 0f
+					&& (wall == WallJumpZone.EWallDirection.Left ? SpeedFactor < 0f : SpeedFactor > 0f);
+				if (held != actor.GetWallJumpEnabled(wall))
+				{
+					actor.SetWallJumpEnabled(wall, held);
+				}
 			}
 
 			// End of overrides

@@ -283,6 +283,18 @@ public class PlayTests
 		Assert.Empty(Simulation.Exceptions);
 	}
 
+	// Running turns the player to face its run: left faces left, right faces right.
+	[Fact]
+	public void RunningTurnsPlayerToItsDirection()
+	{
+		StartLevel();
+		float x = m_player.Position.x;
+		Hold(KeyCode.LeftArrow, 15);
+		Assert.True(m_player.Position.x < x - 1 && !m_player.LookingToTheRight, "ran left " + m_player.Position.x);
+		Hold(KeyCode.RightArrow, 15);
+		Assert.True(m_player.LookingToTheRight);
+	}
+
 	// Job 8: the attack key swings the Bravery sword, which ends with its animation; the next-aegis key changes to Ardour.
 	[Fact]
 	public void PlayerAttacksAndChangesAegis()
@@ -594,6 +606,47 @@ public class PlayTests
 		Assert.False(m_player.IsInWallJumpZone(WallJumpZone.EWallDirection.Left));
 	}
 
+	// Wall jump through the keys (Bravery with the magnet): a jump along a wall (its face at x=-8, its zone beside it),
+	// Left held, holds the falling player on the wall, and jump goes off from there; let go of Left, it falls on.
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void JumpHeldTowardZoneWallWallJumps(bool toward)
+	{
+		StartLevel(p =>
+		{
+			GameDataManager.Singleton.CatchKeyObject(((BraveryAegis)p.GetComponent<Player>().AegisCollection[0]).MagnetKeyObject);
+			Box(Obj("Wall", x: -9, y: 5, layer: "Obstacle"), 2, 10, 0, false);
+			Box(Add<WallJumpZone>(Obj("WallZone", x: -7.5f, y: 5)).gameObject, 1, 10);
+		});
+		Input.SetKey(KeyCode.LeftArrow, true);
+		Steps(30);
+		Input.SetKey(KeyCode.LeftArrow, toward);
+		Hold(KeyCode.Space, 20);
+		Steps(10);
+		Assert.Equal(toward, m_player.GetWallJumpEnabled());
+		float y = m_player.Position.y;
+		Hold(KeyCode.Space, 5);
+		Assert.Equal(toward, m_player.IsJumping && m_player.Position.y > y + 0.5f);
+		Input.SetKey(KeyCode.LeftArrow, false);
+	}
+
+	// Float slows the fall: Faith's held jump falls at FloatFallSpeed (2 u/s) past its top and lands after about 2 s
+	// (its float time), Bravery's after 1 s.
+	[Theory]
+	[InlineData(EAegisType.Faith, 125)]
+	[InlineData(EAegisType.Bravery, 59)]
+	public void FloatSlowsTheFall(EAegisType aegis, int frames)
+	{
+		GameDataManager.Singleton.CurrentData.SelectedAegis = aegis;
+		StartLevel();
+		Input.SetKey(KeyCode.Space, true);
+		int n = 0;
+		Until(() => ++n > 5 && m_player.IsGrounded, 300);
+		Input.SetKey(KeyCode.Space, false);
+		Assert.InRange(n, frames - 3, frames + 3);
+	}
+
 	// Gravity switch: a zone turning gravity up lifts Bravery off the ground only once the magnet key object is caught;
 	// Ardour is never switched. Disabling the zone gives the default gravity back, enabling it again the zone's.
 	[Theory]
@@ -635,6 +688,29 @@ public class PlayTests
 		Assert.True(m_player.IsGrounded);
 	}
 
+	void Sand(float top)
+	{
+		var sand = Obj("Quicksand", x: -6, y: top - 1.5f);
+		Add<Quicksand>(sand, "PositionCollider", Box(sand, 1, 1), "Size", new Vector2(4, 3), "JumpHeightModifier", 0.5f, "SpeedModifier", 0.5f,
+			"ParticlesTransform", Obj("Particles", sand.transform).transform, "Particles", Add<ParticleSystem>(Obj("System", sand.transform)));
+	}
+
+	// Quicksand (top at y=1, SpeedModifier 0.5, FallingVelocity -0.5): a player fallen in it sinks at 0.5 u/s, about 2 s
+	// down to the ground, and walks at half speed (4 u/s) meanwhile.
+	[Fact]
+	public void QuicksandSlowsWalkAndSinking()
+	{
+		StartLevel(p => Sand(1));
+		Lift(4);
+		Until(() => m_player.QuicksandCount > 0, 60);
+		float x = m_player.Position.x, y = m_player.Position.y;
+		Hold(KeyCode.RightArrow, 30);
+		Assert.Equal(2f, m_player.Position.x - x, 1);
+		Assert.Equal(y - 0.25f, m_player.Position.y, 1);
+		Until(() => m_player.IsGrounded, 120);
+		Assert.True(m_player.IsGrounded);
+	}
+
 	// Quicksand (top at `top`, ground at 0): a player fallen in it jumps lower once more than half a unit deep; one whose
 	// top is below the sand's dies (null).
 	[Theory]
@@ -643,12 +719,7 @@ public class PlayTests
 	[InlineData(2.5f, null)]
 	public void QuicksandLowersJumpThenKillsWhenSunk(float top, float? jumpHeight)
 	{
-		StartLevel(p =>
-		{
-			var sand = Obj("Quicksand", x: -6, y: top - 1.5f);
-			Add<Quicksand>(sand, "PositionCollider", Box(sand, 1, 1), "Size", new Vector2(4, 3), "JumpHeightModifier", 0.5f,
-				"ParticlesTransform", Obj("Particles", sand.transform).transform, "Particles", Add<ParticleSystem>(Obj("System", sand.transform)));
-		});
+		StartLevel(p => Sand(top));
 		var player = m_player;
 		Lift(4);
 		Until(() => player.IsGrounded, 120);
