@@ -108,8 +108,10 @@ public class EnemyTests
 		var go = Obj("Zoldate", x: x);
 		var zoldate = Body<Zoldate>(go, 1, 2);
 		var walk = Walker(zoldate);
-		Set(zoldate, "Weapon", Weapon<HittingWeapon>(go, zoldate), "DeathVar", "UpakiKills");
-		Add<ZoldateAnimator>(go, "Actor", zoldate, "Behaviour", walk, "Body", Skeleton(go));
+		var body = Skeleton(go);
+		body.skeletonDataAsset.GetSkeletonData(true).AddAnimation("OK_attack_01", 0.5f, new[] { new Spine.Event(0.2f, new Spine.EventData("colliderActive")) });
+		Set(zoldate, "Weapon", Set(Weapon<HittingWeapon>(go, zoldate), "Skeleton", body), "DeathVar", "UpakiKills");
+		Add<ZoldateAnimator>(go, "Actor", zoldate, "Behaviour", walk, "Body", body, "Skeletons", new[] { body });
 		Add<ZoldateController>(go, "Target", zoldate, "Behaviour", walk, "Eye", Obj("Eye", go.transform, y: 1.5f).transform,
 			"ObstacleLayer", (LayerMask)LayerMask.GetMask("Obstacle"), "ClawRange", new Rect(-2, 0, 4, 2));
 		return zoldate;
@@ -124,8 +126,10 @@ public class EnemyTests
 		m_world.Level(() => zoldate = Zoldate(x));
 		Spawn(zoldate);
 		var attacks = Attacks(zoldate.Weapon);
+		int clawsOn = 0;
+		EventDispatcher.Singleton.addEventHandler(EEventType.WeaponActivation, EventDispatcher.EPriority.Indicator, a => clawsOn += (a.Event as WeaponActivationEvent).Weapon == zoldate.Weapon ? 1 : 0);
 		Steps(200);
-		Assert.Equal(claws, attacks());
+		Assert.Equal((claws, claws), (attacks(), clawsOn));
 		Assert.Equal(moves, Mathf.Abs(zoldate.Position.x - x) > 0.5f);
 		Assert.Empty(Simulation.Exceptions);
 	}

@@ -65,6 +65,12 @@ public class ExtrasTests : IDisposable
 		Assert.Equal("event:/Music/Boss", RuntimeManager.CreatedInstances.Last().Path);
 		Assert.Equal(1, RuntimeManager.CreatedInstances.Last().StartCount);
 		Assert.True(music.IsPlaying());
+
+		// The next level's own player hands its music over to the kept one and goes: one music plays.
+		SceneManager.RegisterScene("Cave", s => Make<MusicPlayer>("MusicPlayer", m => m.Event = "event:/Music/Cave"));
+		SceneManager.LoadScene("Cave");
+		Simulation.Steps(2);
+		Assert.Equal(new[] { "event:/Music/Cave" }, RuntimeManager.CreatedInstances.Where(i => i.getPlaybackState(out var state) == FMOD.RESULT.OK && state == PLAYBACK_STATE.PLAYING).Select(i => i.Path));
 	}
 
 	[Fact]

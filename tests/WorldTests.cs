@@ -190,27 +190,52 @@ public class WorldTests
 		Assert.Empty(Simulation.Exceptions);
 	}
 
+	// Gangreyn asleep under its activator, each of its 3 phases one action of the given type; its thrower throws on its body's throw cue.
+	static GangreynBossController Gangreyn(GangreynBossControllerState.Action.EType action)
+	{
+		Add<CacheManager>(Obj("CacheManager"));
+		var go = Obj("Gangreyn", Obj("BossActivator", x: 5, y: 4).transform);
+		var boss = Body<GangreynBoss>(go, 3, 3);
+		var fly = Add<FlyingActorBehaviour>(go, "Actor", boss);
+		boss.Behaviour = fly;
+		var thrower = Obj("ProjectileThrower", go.transform);
+		var body = Skeleton(go, ("OK_hit", 0.5f), ("OK_phasechange", 1f));
+		body.skeletonDataAsset.GetSkeletonData(true).AddAnimation(GangreynBossAnimator.PROJECTILE_THROW_ANIMATION, 0.5f, new[] { new Spine.Event(0.2f, new Spine.EventData("colliderActive")) });
+		var fx = Simulation.CreatePrefab("FX");
+		var shot = Simulation.CreatePrefab("Projectile", typeof(SpriteRenderer));
+		var projectile = Add<GangreynBossProjectile>(shot, "ExplosionFX", fx, "SendBackFX", fx, "BodyVisibility", Add<RendererVisibility>(shot),
+			"RepelEmitter", Add<FMODUnity.StudioEventEmitter>(shot), "Combos", new HittingWeapon.ComboInfoList { Items = new[] { new HittingWeapon.ComboInfo() } });
+		Set(boss, "VerticalRay", Add<GangreynBossVerticalRay>(Obj("VerticalRay", go.transform)), "ProjectileThrower", Add<GangreynBossProjectileThrower>(thrower, "Owner", boss,
+			"Skeleton", body, "ProjectilePrefab", projectile, "Combos", new ThrowingWeapon.ComboInfoList { Items = new[] { new ThrowingWeapon.ComboInfo() } }));
+		var states = Enumerable.Range(0, 3).Select(i => Add<GangreynBossControllerState>(Obj("State" + i, go.transform),
+			"Actions", new[] { new GangreynBossControllerState.Action { Type = action, Duration = 100 } })).ToArray();
+		var anim = Add<GangreynBossAnimator>(go, "Actor", boss, "Skeletons", new[] { body }, "ProjectileFXSkeleton", Skeleton(go), "ProjectileThrowFX", Obj("ThrowFX", go.transform));
+		var ctrl = Add<GangreynBossController>(go, "Target", boss, "Behaviour", fly, "Animator", anim, "States", states, "WindCollider", Box(Obj("Wind", go.transform), 4, 10),
+			"LifeOrb", Simulation.CreatePrefab("LifeOrb"), "PlatformExplosionPrefab", Simulation.CreatePrefab("Explosion"));
+		Sleeper(boss, fly, anim, ctrl);
+		return ctrl;
+	}
+
+	[Fact]
+	public void Boss_throws_its_projectile_from_its_throw_animation_at_the_player()
+	{
+		GangreynBossController ctrl = null;
+		Level(() => ctrl = Gangreyn(GangreynBossControllerState.Action.EType.ThrowProjectile));
+		Steps(240);
+		var projectile = ((GangreynBoss)ctrl.Target).ProjectileThrower.ProjectileThrowed;
+		Assert.True(projectile && projectile.Direction.x < 0);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
 	[Fact]
 	public void Boss_takes_a_sent_back_projectile_its_life_bar_drops_and_its_next_phase_starts()
 	{
 		GangreynBoss boss = null; GangreynBossController ctrl = null; BossLifeBar bar = null; GangreynBossProjectile projectile = null;
 		Level(() =>
 		{
-			var go = Obj("Gangreyn", Obj("BossActivator", x: 5, y: 4).transform);
-			boss = Body<GangreynBoss>(go, 3, 3);
-			var fly = Add<FlyingActorBehaviour>(go, "Actor", boss);
-			boss.Behaviour = fly;
-			var thrower = Obj("ProjectileThrower", go.transform);
-			thrower.SetActive(false);
-			projectile = Add<GangreynBossProjectile>(thrower);
-			Set(boss, "ProjectileThrower", Add<GangreynBossProjectileThrower>(thrower));
-			var states = Enumerable.Range(0, 3).Select(i => Add<GangreynBossControllerState>(Obj("State" + i, go.transform),
-				"Actions", new[] { new GangreynBossControllerState.Action { Type = GangreynBossControllerState.Action.EType.Wait, Duration = 100 } })).ToArray();
-			var body = Skeleton(go, ("OK_hit", 0.5f), ("OK_phasechange", 1f));
-			var anim = Add<GangreynBossAnimator>(go, "Actor", boss, "Skeletons", new[] { body });
-			ctrl = Add<GangreynBossController>(go, "Target", boss, "Behaviour", fly, "Animator", anim, "States", states, "WindCollider", Box(Obj("Wind", go.transform), 4, 10),
-				"LifeOrb", Simulation.CreatePrefab("LifeOrb"), "PlatformExplosionPrefab", Simulation.CreatePrefab("Explosion"));
-			Sleeper(boss, fly, anim, ctrl);
+			ctrl = Gangreyn(GangreynBossControllerState.Action.EType.Wait);
+			boss = (GangreynBoss)ctrl.Target;
+			projectile = (GangreynBossProjectile)boss.ProjectileThrower.ProjectilePrefab;
 			var image = Add<UnityEngine.UI.RawImage>(Obj("BossLifeBar"));
 			image.material = new Material((Shader)null);
 			bar = Add<BossLifeBar>(image.gameObject, "Boss", boss, "Bar", image, "ReduceSpeed", 1f);

@@ -6,7 +6,7 @@ namespace Spine.Unity
 {
 	public class SkeletonAnimation : SkeletonRenderer
 	{
-		public AnimationState state;
+		[NonSerialized] public AnimationState state;
 		public bool loop;
 		public float timeScale = 1f;
 		[SerializeField] protected string _animationName;

@@ -8,19 +8,17 @@ namespace Spine.Unity
 	{
 		public SkeletonDataAsset skeletonDataAsset;
 		public bool renderMeshes = true;
-		public bool valid;
-		public Skeleton skeleton;
-		private Dictionary<Slot, Material> m_customSlotMaterials = new Dictionary<Slot, Material>();
+		[System.NonSerialized] public bool valid;
+		[System.NonSerialized] public Skeleton skeleton;
+		[System.NonSerialized] private Dictionary<Slot, Material> m_customSlotMaterials = new Dictionary<Slot, Material>();
 
 		public SkeletonDataAsset SkeletonDataAsset { get { return skeletonDataAsset; } }
 		public Skeleton Skeleton { get { Initialize(false); return skeleton; } }
 		public Dictionary<Slot, Material> CustomSlotMaterials { get { return m_customSlotMaterials; } }
 
-		// A copy made by Instantiate builds its own skeleton instead of sharing the original's.
+		// A skeleton already initialised is kept; a copy made by Instantiate gets none of the original's (not serialized) and builds its own.
 		public virtual void Awake()
 		{
-			valid = false;
-			m_customSlotMaterials = new Dictionary<Slot, Material>();
 			Initialize(false);
 		}
 

@@ -87,7 +87,7 @@ namespace UnityEngine
 			return dst;
 		}
 
-		// The engine's own types are copied whole; the game's types by their serialized fields (public or [SerializeField]).
+		// The engine's own types are copied whole but for [NonSerialized] fields; the game's types by their serialized fields (public or [SerializeField]).
 		private static void CopyFields(object src, object dst, Dictionary<object, object> map)
 		{
 			for (var t = src.GetType(); t != null && t != typeof(object); t = t.BaseType)
@@ -96,8 +96,8 @@ namespace UnityEngine
 				bool engine = t.Assembly == s_engine;
 				foreach (var f in t.GetFields(Fields))
 				{
-					if (f.IsLiteral || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
-					if (!engine && (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || !Serialized(f.FieldType))) continue;
+					if (f.IsLiteral || typeof(Delegate).IsAssignableFrom(f.FieldType) || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
+					if (!engine && (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || !Serialized(f.FieldType))) continue;
 					f.SetValue(dst, CopyValue(f.GetValue(src), map, engine));
 				}
 			}

@@ -106,7 +106,7 @@ namespace UnityEngine
 				s_pendingStart.Clear();
 				foreach (var mb in batch)
 				{
-					if (mb.m_started || mb.m_destroyed || !mb.m_enableSent) continue;
+					if (mb.m_started || mb.m_destroyed || !mb.m_enableSent || DestroyDue(mb)) continue;
 					mb.m_started = true;
 					Messages.Call(mb, "Start");
 				}
@@ -174,6 +174,12 @@ namespace UnityEngine
 		{
 			foreach (var p in s_pendingDestroy) if (ReferenceEquals(p.Key, obj) && p.Value <= Time.time + delay) return;
 			s_pendingDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + delay));
+		}
+
+		// A behaviour (or its object) to be destroyed this frame, as one destroyed in its Awake, never starts.
+		private static bool DestroyDue(MonoBehaviour mb)
+		{
+			return s_pendingDestroy.Exists(p => p.Value <= Time.time && (ReferenceEquals(p.Key, mb) || ReferenceEquals(p.Key, mb.gameObject)));
 		}
 
 		private static void ProcessDestroys()
