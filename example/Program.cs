@@ -14,6 +14,8 @@ static class Program
 	const string Level = "C01_L01_P01";
 	static Player s_player;
 	static Gelath s_enemy;
+	static DialogBox s_dialogBox;
+	static readonly LocalizationGroup s_levelTexts = new LocalizationGroup { Type = LocalizationGroup.EType.Level, IntParam1 = 1, IntParam2 = 1 };
 
 	static void Main()
 	{
@@ -30,6 +32,12 @@ static class Program
 		vars.AddItem("C01_GelathDeaths");
 		Resources.Register("GameDataVarsList", vars);
 		Resources.Register("MainQuestOrder", Asset<MainQuestOrder>("MainQuestOrder", "Order", new[] { Asset<QuestData>("FirstQuest", "ID", 1) }));
+		// The level's texts, as each language's localization asset holds them (read from its file).
+		var texts = Asset<GameLocalizationData>("C01_L01", "m_keys", new List<string> { "NAME_DJAN", "DIALOG_DIALOG_01_STEP_000", "DIALOG_DIALOG_01_STEP_001" },
+			"m_values", new List<string> { "Djan", "Welcome to the dream, Pankapu.", "Press a key when you are ready." });
+		texts.OnAfterDeserialize();
+		foreach (ELanguage language in Enum.GetValues(typeof(ELanguage)))
+			Resources.Register(GameLocalizationData.GenerateResourcePath(language, s_levelTexts), texts);
 
 		// The engine opens the first scene of the build.
 		SceneManager.LoadScene("FirstScreen");
@@ -88,6 +96,14 @@ static class Program
 		Steps(60);
 		Hold(KeyCode.Escape, 2, 0);
 		Steps(90);
+		Print("-- sandbox dialog key (F1), a key for each step");
+		Hold(KeyCode.F1, 2, 0);
+		for (int i = 0; i < 5 && s_dialogBox.Container.activeSelf; i++)
+		{
+			Print("dialog box: " + s_dialogBox.Name.text + ": " + s_dialogBox.Text.text);
+			Hold(KeyCode.Return, 2, 0);
+		}
+		Print("seen dialog DIALOG_01: " + GameDataManager.Singleton.HasSeenDialog("DIALOG_01"));
 		State("end");
 	}
 
@@ -137,7 +153,7 @@ static class Program
 		var types = new[] { EEventType.LevelStart, EEventType.SpawnEnd, EEventType.CheckpointActivate, EEventType.MovementStart,
 			EEventType.MovementEnd, EEventType.JumpStart, EEventType.JumpEnd, EEventType.GroundChange, EEventType.AttackStart, EEventType.AttackEnd,
 			EEventType.WeaponHit, EEventType.LifePointsChange, EEventType.ActionPointsChange, EEventType.DespawnStart, EEventType.DespawnEnd,
-			EEventType.AegisChangeApply, EEventType.PauseStart, EEventType.PauseEnd };
+			EEventType.AegisChangeApply, EEventType.PauseStart, EEventType.PauseEnd, EEventType.DialogOpen, EEventType.DialogClosed };
 		foreach (var type in types)
 			EventDispatcher.Singleton.addEventHandler(type, EventDispatcher.EPriority.Condition, args => Print("event " + Describe(args.Event)));
 	}
@@ -145,7 +161,7 @@ static class Program
 	static string Describe(AbstractEvent e)
 	{
 		var text = e.Type.ToString();
-		foreach (var name in new[] { "Target", "Actor", "Weapon", "Checkpoint", "NewGround", "Modifier", "AegisType", "PauseType" })
+		foreach (var name in new[] { "Target", "Actor", "Weapon", "Checkpoint", "NewGround", "Modifier", "AegisType", "PauseType", "DialogID" })
 		{
 			if (name == "Weapon" && !e.Type.ToString().Contains("Attack") && e.Type != EEventType.WeaponHit) continue;
 			var p = e.GetType().GetProperty(name);
@@ -237,6 +253,20 @@ static class Program
 		Add<GameCamera>(camGo, "Camera", cam, "Target", player.transform);
 
 		BuildEnemy(6);
+
+		// The level's data loader (its texts and dialogs), the dialog box and mini hint panels, and the debug sandbox.
+		var djan = Asset<DialogCharacterData>("Djan", "TranslationKey", "NAME_DJAN");
+		var dialogs = Asset<DialogDataList>("C01_L01");
+		dialogs["DIALOG_01"] = new DialogData { Data = new[] { new DialogStepData { RightCharacter = djan }, new DialogStepData { RightCharacter = djan } } };
+		Add<DataLoader>(Obj("DataLoader"), "LocalizationGroup", new[] { s_levelTexts }, "DialogAsset", dialogs);
+		var ui = Obj("Interface");
+		UnityEngine.UI.Text Label(GameObject panel, string name) => Add<UnityEngine.UI.Text>(Ui(Obj(name, panel.transform)));
+		UnityEngine.UI.Image Image(GameObject panel) => Add<UnityEngine.UI.Image>(Ui(Obj("Image", panel.transform)));
+		var box = Ui(Obj("DialogBox", ui.transform, active: false));
+		s_dialogBox = Add<DialogBox>(ui, "Container", box, "Portrait", Image(box), "Name", Label(box, "Name"), "Text", Label(box, "Text"));
+		var mini = Ui(Obj("HintMini", ui.transform, active: false));
+		Add<HintMini>(ui, "Container", mini, "Image", Image(mini), "Text", Label(mini, "Text"));
+		Add<Sandbox>(Obj("Sandbox"));
 		Wake();
 	}
 

@@ -94,6 +94,8 @@ namespace Pankapu {
 			m_items.Add(item);
 
 			InGameDialogDisplay display = m_pools[(int)item.Type].GetObject();
+			// Activated at once (hidden until its text fades it in), so the pool does not hand it out again.
+			display.gameObject.SetActive(true);
 			if (m_levelStarted) {
 				// Text is deferred until level start. Before that, displays are taken from the
 				// pool without text and filled in by onLevelStartEventHandler.

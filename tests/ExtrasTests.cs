@@ -180,17 +180,6 @@ public class ExtrasTests : IDisposable
 		Assert.Equal(1, GameDataManager.Singleton.CurrentData.GetIntVariable("BallKills"));
 		Assert.Empty(Simulation.Exceptions);
 	}
-
-	[Fact]
-	public void Debug_SandboxKeyOpensTheTestDialog()
-	{
-		var opened = new List<string>();
-		EventDispatcher.Singleton.addEventHandler(EEventType.DialogOpen, EventDispatcher.EPriority.Validator, args => opened.Add(((DialogOpenEvent)args.Event).DialogID));
-		new GameObject("Sandbox").AddComponent<Sandbox>();
-		Simulation.Step();
-		Press(KeyCode.F1);
-		Assert.Equal(new[] { "DIALOG_01" }, opened);
-	}
 	#endregion
 
 	#region Rules

@@ -48,12 +48,14 @@ public class SceneryTests
 		return Simulation.MarkAsAsset(bubble);
 	}
 
-	// A level text table holding one text, as the level's localization asset would.
-	static LocalizationInfo Text(string key, string text)
+	// A level text table holding these texts (key, text, more keys and texts), as the level's localization asset would.
+	static LocalizationInfo Text(string key, string text, params string[] more)
 	{
 		var group = new LocalizationGroup { Type = LocalizationGroup.EType.Level, IntParam1 = 98, IntParam2 = 1 };
 		var data = ScriptableObject.CreateInstance<GameLocalizationData>();
-		typeof(GameLocalizationData).GetField("Data", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(data, new Dictionary<string, string> { { key, text } });
+		var texts = new Dictionary<string, string> { { key, text } };
+		for (int i = 0; i < more.Length; i += 2) texts[more[i]] = more[i + 1];
+		typeof(GameLocalizationData).GetField("Data", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(data, texts);
 		while (LocalizationManager.Singleton.ContainsData(group)) LocalizationManager.Singleton.RemoveData(group);
 		LocalizationManager.Singleton.AddData(group, data);
 		return new LocalizationInfo { Group = group, Key = key };
@@ -109,6 +111,27 @@ public class SceneryTests
 			"Backgrounds", sprites, "TitleColors", new Color[4], "FadeInEmitter", Add<FMODUnity.StudioEventEmitter>(go));
 		go.SetActive(true);
 		return hint;
+	}
+
+	static Sprite Picture() { return Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero); }
+
+	// The dialog box and the mini hint panel of the game's interface (containers inactive until shown) and the level's data
+	// loader with its dialog asset: DIALOG_01 has two steps, the second spoken by the left character and changing the music.
+	static (DialogBox box, HintMini mini) DialogPanels()
+	{
+		DialogCharacterData Speaker(string name) => Set(ScriptableObject.CreateInstance<DialogCharacterData>(), "Sprite", Picture(), "TranslationKey", name);
+		var list = ScriptableObject.CreateInstance<DialogDataList>();
+		list["DIALOG_01"] = new DialogData { Data = new[] { new DialogStepData { RightCharacter = Speaker("DJAN") },
+			new DialogStepData { LeftCharacter = Speaker("PANKAPU"), LeftCharacterIsSpeaking = true, Event = "event:/Music/Dialog" } } };
+		Add<DataLoader>(Obj("DataLoader", active: false), "LocalizationGroup", new LocalizationGroup[0], "DialogAsset", list).gameObject.SetActive(true);
+		var go = Obj("Dialogs");
+		GameObject Box(string name) => Obj(name, go.transform, active: false);
+		UnityEngine.UI.Text Label(GameObject box, string name) => Add<UnityEngine.UI.Text>(Obj(name, box.transform));
+		UnityEngine.UI.Image Image(GameObject box) => Add<UnityEngine.UI.Image>(Obj("Image", box.transform));
+		var dialog = Box("DialogBox");
+		var mini = Box("HintMini");
+		return (Add<DialogBox>(go, "Container", dialog, "Portrait", Image(dialog), "Name", Label(dialog, "Name"), "Text", Label(dialog, "Text")),
+			Add<HintMini>(go, "Container", mini, "Image", Image(mini), "Text", Label(mini, "Text")));
 	}
 
 	static HintData HintAsset(HintData.EColor color)
@@ -287,18 +310,23 @@ public class SceneryTests
 		Assert.Empty(Simulation.Exceptions);
 	}
 
-	// A cutscene's dialog or hint item pauses the cutscene until that dialog or hint is closed; it then plays on to its
-	// end and raises its finished event.
+	// A cutscene's hint, mini hint or dialog item pauses the cutscene until that hint is read or the dialog's steps are
+	// gone through by keys (the mini hint showing its description); it then plays on to its end and raises its finished event.
 	[Theory]
-	[InlineData(false)]
-	[InlineData(true)]
-	public void Cutscene_waits_for_its_dialog_or_hint_to_close(bool hint)
+	[InlineData("hint")]
+	[InlineData("mini")]
+	[InlineData("dialog")]
+	public void Cutscene_waits_for_its_dialog_or_hint_to_close(string item)
 	{
 		Level();
 		var panel = HintPanel();
+		var (box, mini) = DialogPanels();
+		Text("HINT_MINI_000_DESCRIPTION", "Jump!");
+		var tip = Set(ScriptableObject.CreateInstance<HintMiniData>(), "Visual", Picture());
 		var go = Obj("Cutscene");
 		var cutscene = Add<CinemaDirector.Cutscene>(go, "Duration", 1f);
-		if (hint) Add<CinemaDirector.Hint>(Obj("Hint", go.transform), "Firetime", 0.1f, "Data", HintAsset(HintData.EColor.Red));
+		if (item == "hint") Add<CinemaDirector.Hint>(Obj("Hint", go.transform), "Firetime", 0.1f, "Data", HintAsset(HintData.EColor.Red));
+		else if (item == "mini") Add<CinemaDirector.MiniHint>(Obj("MiniHint", go.transform), "Firetime", 0.1f, "Data", tip);
 		else Add<CinemaDirector.Dialog>(Obj("Dialog", go.transform), "Firetime", 0.1f, "DialogID", new DialogID { Value = "DIALOG_01" });
 		bool finished = false;
 		cutscene.CutsceneFinished += (o, e) => finished = true;
@@ -306,10 +334,52 @@ public class SceneryTests
 		Simulation.Steps(120);
 		Assert.False(finished);
 		Assert.Equal(CinemaDirector.CutsceneState.Paused, cutscene.State);
-		if (hint) ReadHint(panel);
-		else EventDispatcher.Singleton.Dispatch(new DialogClosedEvent { DialogID = "DIALOG_01" });
+		if (item == "mini") Assert.Equal(("Jump!", tip.Visual), (mini.Text.text, mini.Image.sprite));
+		if (item == "hint") ReadHint(panel);
+		else for (int i = item == "mini" ? 1 : 0; i < 2; i++) Press(KeyCode.Space);
 		Simulation.Steps(60);
 		Assert.True(finished);
+		Assert.False(box.Container.activeSelf || mini.Container.activeSelf);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// Jobs 23 and 14: the sandbox key opens the test dialog in the dialog box, paused; a key shows its next step (its
+	// speaker, its music), the last key closes it: the pause ends and the dialog is recorded as seen.
+	[Fact]
+	public void Sandbox_key_opens_the_dialog_box_whose_steps_keys_go_through()
+	{
+		Level();
+		Add<Sandbox>(Obj("Sandbox"));
+		var box = DialogPanels().box;
+		Text("DIALOG_DIALOG_01_STEP_000", "Hello!", "DJAN", "Djan");
+		var steps = DataLoader.Singleton.DialogAsset["DIALOG_01"];
+		Press(KeyCode.F1);
+		Assert.Equal(EPauseType.Dialog, GameManager.Singleton.PauseEnabled);
+		Assert.Equal("Hello! Djan", box.Text.text + " " + box.Name.text);
+		Assert.Same(steps[0].RightCharacter.Sprite, box.Portrait.sprite);
+		Press(KeyCode.Space);
+		Assert.Same(steps[1].LeftCharacter.Sprite, box.Portrait.sprite);
+		Assert.Equal("event:/Music/Dialog", MusicPlayer.Singleton.Event);
+		Assert.False(GameDataManager.Singleton.HasSeenDialog("DIALOG_01"));
+		Press(KeyCode.Space);
+		Assert.False(box.Container.activeSelf);
+		Assert.Equal(EPauseType.None, GameManager.Singleton.PauseEnabled);
+		Assert.True(GameDataManager.Singleton.HasSeenDialog("DIALOG_01"));
+		Assert.Empty(Simulation.Exceptions);
+	}
+
+	// Two speakers in view when the level opens get a bubble each, with its own text and tail.
+	[Fact]
+	public void Two_speakers_in_view_at_the_start_get_a_bubble_each()
+	{
+		var hello = Text("CUTSCENE_HELLO", "Hello!", "CUTSCENE_BYE", "Bye!");
+		Add<InGameDialog>(Obj("Speaker", null, 2, 1), "Localization", hello);
+		Add<InGameDialog>(Obj("Speaker2", null, -2, 1), "Localization", new LocalizationInfo { Group = hello.Group, Key = "CUTSCENE_BYE" }, "TailVisible", false);
+		Level();
+		Simulation.Steps(60);
+		var bubbles = Array.ConvertAll(UnityEngine.Object.FindObjectsOfType<InGameDialogDisplay>(), b => b.TextDisplay.text + " " + b.Tail.activeSelf);
+		Array.Sort(bubbles);
+		Assert.Equal(new[] { "Bye! False", "Hello! True" }, bubbles);
 		Assert.Empty(Simulation.Exceptions);
 	}
 
