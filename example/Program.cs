@@ -34,7 +34,7 @@ static class Program
 		Resources.Register("MainQuestOrder", Asset<MainQuestOrder>("MainQuestOrder", "Order", new[] { Asset<QuestData>("FirstQuest", "ID", 1) }));
 		// The level's texts, as each language's localization asset holds them (read from its file).
 		var texts = Asset<GameLocalizationData>("C01_L01", "m_keys", new List<string> { "NAME_DJAN", "DIALOG_DIALOG_01_STEP_000", "DIALOG_DIALOG_01_STEP_001" },
-			"m_values", new List<string> { "Djan", "Welcome to the dream, Pankapu.", "Press a key when you are ready." });
+			"m_values", new List<string> { "Djan", "Welcome to the dream.", "Press a key when you are ready." });
 		texts.OnAfterDeserialize();
 		foreach (ELanguage language in Enum.GetValues(typeof(ELanguage)))
 			Resources.Register(GameLocalizationData.GenerateResourcePath(language, s_levelTexts), texts);
