@@ -27,11 +27,11 @@ namespace Pankapu
         }
 
         /// <summary>
-        /// Adds value to the current Modifier, kept within MinimumModifier and MaximumModifier.
+        /// Adds value to the current Modifier; the bounds only bound BaseModifier.
         /// </summary>
         public void Modify(float value)
         {
-            Modifier = clamp(Modifier + value);
+            Modifier += value;
         }
         #endregion
         #region Methods : private    //===================================

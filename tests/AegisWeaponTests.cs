@@ -1,5 +1,5 @@
 // Player combat of the Ardour and Faith aegises (job 8): action point costs, Faith's regeneration, the charged bow's lock-on markers;
-// the aegis a cutscene asks for (job 15) and a contact hit after a sword hit.
+// the aegis a cutscene asks for (job 15) a contact hit after a sword hit and an enemy weapon hit during invulnerability.
 using Pankapu;
 using UnityEngine;
 using static UnityEngine.SceneFile;
@@ -133,5 +133,27 @@ public class AegisWeaponTests
 		Assert.Equal(((IGameElement)player, (AbstractWeapon)null), hits[hits.Count - 1]);
 		Assert.Equal(275, player.CurrentLifePoints);
 		Assert.Equal(points, player.CurrentActionPoints);
+	}
+
+	// An enemy's weapon hit (bounded for the player to at least 25 life points) within InvulnerabilityAfterHitDuration of
+	// the first takes nothing; one after it takes its damages.
+	[Fact]
+	public void WeaponHitDuringInvulnerabilityTakesNothing()
+	{
+		m_level.StartLevel();
+		var player = m_level.m_player;
+		var enemy = WorldTests.Upaki(20);
+		var weapon = Add<HittingWeapon>(enemy.gameObject, "Owner", enemy,
+			"Combos", new HittingWeapon.ComboInfoList { Items = new[] { new HittingWeapon.ComboInfo { Damages = 25 } } });
+		WorldTests.Wake();
+		PlayTests.Steps(2);
+		foreach (var (frames, life) in new[] { (0, 275), (30, 275), (40, 250) })
+		{
+			PlayTests.Steps(frames);
+			weapon.Activate();
+			weapon.Hit(EWeaponHitType.Actor, player, player.MainWeaponHitCollider.CurrentCollider, null, player.MainWeaponHitCollider, null);
+			weapon.Desactivate();
+			Assert.Equal(life, player.CurrentLifePoints);
+		}
 	}
 }
