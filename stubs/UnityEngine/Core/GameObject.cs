@@ -12,6 +12,7 @@ namespace UnityEngine
 		internal bool m_activeSelf = true;
 		internal Scene m_scene;
 		internal bool m_isAsset;
+		internal bool m_destroying;
 		internal bool InAsset { get { return transform.root.gameObject.m_isAsset; } }
 		private string m_tag = "Untagged";
 

@@ -196,8 +196,7 @@ namespace UnityEngine
 			if (ReferenceEquals(obj, null) || obj.m_destroyed) return;
 			if (obj is GameObject go)
 			{
-				var all = new List<GameObject>();
-				Collect(go, all);
+				var all = MarkDestroying(go);
 				foreach (var g in all)
 					foreach (var c in g.m_components.ToArray()) if (!c.m_destroyed) Guard(c.OnDestroyed);
 				go.transform.parent?.m_children.Remove(go.transform);
@@ -226,6 +225,15 @@ namespace UnityEngine
 				}
 				obj.m_destroyed = true;
 			}
+		}
+
+		// Its destruction has begun (for a whole scene, before any of it goes): no more physics messages reach it.
+		internal static List<GameObject> MarkDestroying(GameObject go)
+		{
+			var all = new List<GameObject>();
+			Collect(go, all);
+			all.ForEach(g => g.m_destroying = true);
+			return all;
 		}
 
 		private static void Collect(GameObject go, List<GameObject> all)

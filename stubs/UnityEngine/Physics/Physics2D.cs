@@ -132,8 +132,8 @@ namespace UnityEngine
 		static void Send(string message, (Collider2D, Collider2D) pair)
 		{
 			var (a, b) = pair;
-			if (a && a.gameObject.activeInHierarchy) a.gameObject.SendMessage(message, b, SendMessageOptions.DontRequireReceiver);
-			if (b && b.gameObject.activeInHierarchy) b.gameObject.SendMessage(message, a, SendMessageOptions.DontRequireReceiver);
+			if (a && !a.gameObject.m_destroying && a.gameObject.activeInHierarchy) a.gameObject.SendMessage(message, b, SendMessageOptions.DontRequireReceiver);
+			if (b && !b.gameObject.m_destroying && b.gameObject.activeInHierarchy) b.gameObject.SendMessage(message, a, SendMessageOptions.DontRequireReceiver);
 		}
 		#endregion
 	}

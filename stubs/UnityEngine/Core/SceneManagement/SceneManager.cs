@@ -130,7 +130,9 @@ namespace UnityEngine.SceneManagement
 		{
 			if (info == null || !info.Loaded) return;
 			var scene = new Scene(info.Handle);
-			foreach (var root in scene.GetRootGameObjects()) Simulation.DestroyNow(root);
+			var roots = scene.GetRootGameObjects();
+			foreach (var root in roots) Simulation.MarkDestroying(root);
+			foreach (var root in roots) Simulation.DestroyNow(root);
 			info.Loaded = false;
 			sceneUnloaded?.Invoke(scene); // the name is still known here, as in the engine
 			s_scenes.Remove(info);
