@@ -89,6 +89,10 @@ namespace Pankapu {
 				music.FmodEvent = step.Event;
 				music.Start();
 			}
+			// Then each of its music parameters is set on the music, as a cutscene's SetMusicParameters does.
+			for (int i = 0; i < step.MusicParameters.Count; i++) {
+				MusicPlayer.Singleton.SetParameter(step.MusicParameters[i].Name, step.MusicParameters[i].Value);
+			}
 		}
 
 		#endregion // Methods

@@ -122,7 +122,8 @@ public class SceneryTests
 		DialogCharacterData Speaker(string name) => Set(ScriptableObject.CreateInstance<DialogCharacterData>(), "Sprite", Picture(), "TranslationKey", name);
 		var list = ScriptableObject.CreateInstance<DialogDataList>();
 		list["DIALOG_01"] = new DialogData { Data = new[] { new DialogStepData { RightCharacter = Speaker("DJAN") },
-			new DialogStepData { LeftCharacter = Speaker("PANKAPU"), LeftCharacterIsSpeaking = true, Event = "event:/Music/Dialog" } } };
+			new DialogStepData { LeftCharacter = Speaker("PANKAPU"), LeftCharacterIsSpeaking = true, Event = "event:/Music/Dialog",
+			MusicParameters = { new FMODUnity.ParamRef { Name = "Tension", Value = 1 } } } } };
 		Add<DataLoader>(Obj("DataLoader", active: false), "LocalizationGroup", new LocalizationGroup[0], "DialogAsset", list).gameObject.SetActive(true);
 		var go = Obj("Dialogs");
 		GameObject Box(string name) => Obj(name, go.transform, active: false);
@@ -344,7 +345,7 @@ public class SceneryTests
 	}
 
 	// Jobs 23 and 14: the sandbox key opens the test dialog in the dialog box, paused; a key shows its next step (its
-	// speaker, its music), the last key closes it: the pause ends and the dialog is recorded as seen.
+	// speaker, its music and music parameter), the last key closes it: the pause ends and the dialog is recorded as seen.
 	[Fact]
 	public void Sandbox_key_opens_the_dialog_box_whose_steps_keys_go_through()
 	{
@@ -360,6 +361,8 @@ public class SceneryTests
 		Press(KeyCode.Space);
 		Assert.Same(steps[1].LeftCharacter.Sprite, box.Portrait.sprite);
 		Assert.Equal("event:/Music/Dialog", MusicPlayer.Singleton.Event);
+		MusicPlayer.Singleton.EventInstance.getParameterValue("Tension", out float tension, out _);
+		Assert.Equal(1, tension);
 		Assert.False(GameDataManager.Singleton.HasSeenDialog("DIALOG_01"));
 		Press(KeyCode.Space);
 		Assert.False(box.Container.activeSelf);
