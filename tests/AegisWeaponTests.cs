@@ -1,5 +1,5 @@
 // Player combat of the Ardour and Faith aegises (job 8): action point costs, Faith's regeneration, the charged bow's lock-on markers;
-// the aegis a cutscene asks for (job 15) a contact hit after a sword hit and an enemy weapon hit during invulnerability.
+// the aegis a cutscene asks for (job 15), a contact hit after a sword hit and an enemy weapon hit during invulnerability.
 using Pankapu;
 using UnityEngine;
 using static UnityEngine.SceneFile;
