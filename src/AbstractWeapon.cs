@@ -493,7 +493,7 @@ namespace Pankapu
 						}
 						if(e.Weapon.CurrentCombo.LockAttackPreparation)
 						{
-							EndAttackPreparation();
+							CancelAttackPreparation();
 						}
 					}
 					break;
