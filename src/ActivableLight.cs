@@ -59,6 +59,7 @@ namespace Pankapu
 
             if (Enabled)
             {
+                m_targetScale = EnabledScale;
                 updateScale(EnabledScale);
             }
         }
