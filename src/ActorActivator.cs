@@ -122,6 +122,8 @@ namespace Pankapu
 
 			// Rebuilt from the configured lists so every actor starts asleep again on re-enable,
 			// and cutscene targeting flags are cleared.
+			ActorsActivated = false;
+			m_cutSceneStarted = false;
 			m_disabledActors.Clear();
 
 			for (int i = 0; i < Actors.Count; i++)
