@@ -47,6 +47,7 @@ namespace Pankapu
             base.InitializeExecutionVars();
             IsBlocked  = false;
             PushBack   = false;
+            BlockingActors.Clear();
         }
         #endregion
         #region Definition - event specific properties     //==========================
