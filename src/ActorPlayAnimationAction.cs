@@ -7,6 +7,7 @@ namespace Pankapu
 		#region PRIVATE VARS
 		float m_savedDuration;
 		bool m_animationPlayed = false;
+		bool m_waitingForSpawn = false;
 		#endregion
 		#region PUBLIC METHODS
 		public ActorPlayAnimationAction() : base() { }
@@ -35,6 +36,7 @@ namespace Pankapu
 			if (!Animator.Actor.HasSpawned)
 			{
 				EventDispatcher.Singleton.addEventHandler(EEventType.DespawnEnd, EventDispatcher.EPriority.Condition, OnDespawnEndEventHandler);
+				m_waitingForSpawn = true;
 				m_savedDuration = Duration;
 				Duration = 0;
 			}
@@ -50,6 +52,13 @@ namespace Pankapu
 		protected override void StopImpl()
 		{
 			base.StopImpl();
+
+			if (m_waitingForSpawn)
+			{
+				m_waitingForSpawn = false;
+				EventDispatcher.Singleton.removeEventHandler(EEventType.DespawnEnd, EventDispatcher.EPriority.Condition, OnDespawnEndEventHandler);
+				Duration = m_savedDuration;
+			}
 
 			// The blocking count is decremented only when playAnimation ran, keeping increments
 			// and decrements balanced.
@@ -70,8 +79,10 @@ namespace Pankapu
 		void OnDespawnEndEventHandler(PankapuEventArgs args)
 		{
 			DespawnEndEvent evt = args.Event as DespawnEndEvent;
-			if (evt.Target == Animator.Actor)
+			if (m_waitingForSpawn && evt.Target == Animator.Actor)
 			{
+				m_waitingForSpawn = false;
+				EventDispatcher.Singleton.removeEventHandler(EEventType.DespawnEnd, EventDispatcher.EPriority.Condition, OnDespawnEndEventHandler);
 				Duration =  m_savedDuration;
 				// The timer is re-enabled only for a positive saved duration; looping plays stay
 				// open-ended.
