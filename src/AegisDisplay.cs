@@ -94,6 +94,8 @@ namespace Pankapu
 					{
 						// These lists are filled per slot, so names[j] lines up with
 						// attachments[j].
+						attachments.Clear();
+						names.Clear();
 						this.m_levelSkin.FindAttachmentsForSlot(i, attachments);
 						this.m_levelSkin.FindNamesForSlot(i, names);
 						for(int j = 0; j < attachments.Count; j++)
