@@ -118,6 +118,7 @@ namespace Pankapu
 			var eulerAngle = CachedTransform.eulerAngles.z * Mathf.Deg2Rad;
 			var shapecast = new Vector3 (Mathf.Cos (eulerAngle), Mathf.Sin (eulerAngle), 0);
 			var newDir = shapecast - 2 * (Vector3.Dot (shapecast, normal) * normal);
+			Direction = newDir;
             CachedTransform.eulerAngles = new Vector3(CachedTransform.eulerAngles.x, CachedTransform.eulerAngles.y, Mathf.Atan2(newDir.y, newDir.x) * Mathf.Rad2Deg);
 		}
 		protected override void impactImpl ()
