@@ -57,7 +57,7 @@ namespace Pankapu
             m_isShaking = true;
             // Shaking jitters around where the platform was when the break began, so it stays
             // within MaxShake of that spot even mid-float.
-            m_startShakePosition = LocalPosition;
+            m_startShakePosition = Platform.LocalPosition;
 
             // Play sound
             if (DepopEmitter)
