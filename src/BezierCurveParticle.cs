@@ -56,6 +56,8 @@ public class BezierCurveParticle : GameElement
         if (m_curve == null || m_curve.Length != Precision)
         {
             m_curve = new Vector3[Precision];
+            Pankapu.Helper.Math.GetBezierPointsV3(m_startPosition, m_controlPosition, m_targetPosition, m_curve);
+            m_curveDistance = Pankapu.Helper.Math.ComputeApproximativeBezierCurveLength(m_curve);
         }
 
         // Before rebuilding, each particle's curve progress and offset are stored so it can be put
@@ -117,7 +119,10 @@ public class BezierCurveParticle : GameElement
         float waitTime = EmissionRate * m_curveDistance;
         int emissionCount = Mathf.FloorToInt(m_timer * waitTime);
         // Keeps the fractional part of the timer so emission stays even across frames.
-        m_timer -= emissionCount * (m_timer / waitTime);
+        if (emissionCount > 0)
+        {
+            m_timer -= emissionCount / waitTime;
+        }
 
         ParticleSystem.MainModule main = ParticleSystem.main;
 
