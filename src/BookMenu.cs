@@ -296,6 +296,7 @@ namespace Pankapu
                         // consumed; the transition ends here instead of in OnAnimationComplete.
                         if (m_versoClearTransition)
                         {
+                            m_versoClearTransition = false;
                             m_transitionRunning = ETransition.None;
                         }
                     }
@@ -314,6 +315,7 @@ namespace Pankapu
                         m_versoReached = false;
                         if (m_versoClearTransition)
                         {
+                            m_versoClearTransition = false;
                             m_transitionRunning = ETransition.None;
                         }
                     }
