@@ -200,8 +200,8 @@ namespace Pankapu
 		}
 
 		/// <summary>
-		/// If no level node matches, it retries with the highest Level seen; max stays -1 only when
-		/// there are no nodes, which stops the recursion.
+		/// If no level node matches, it retries with the highest Level seen among level nodes; max
+		/// stays -1 only when there are no level nodes, which stops the recursion.
 		/// </summary>
 		public void SetCurrentLevel(int index)
 		{
@@ -210,7 +210,8 @@ namespace Pankapu
 			{
 				BookMenuMapPageMapNode node = Nodes[i];
 
-				max = Mathf.Max(max, node.Level);
+				if (node.LinkedToLevel)
+					max = Mathf.Max(max, node.Level);
 				if(node.LinkedToLevel && node.Level == index)
 				{
 					CurrentNode = node;
@@ -366,19 +367,22 @@ namespace Pankapu
 		}
 
 		/// <summary>
-		/// Walks across non-level nodes until it hits level nodes and collects their ids. No
-		/// visited set is kept, so waypoints that link back to each other are fetched again; the
-		/// start node itself is never removed from later batches.
+		/// Walks across non-level nodes until it hits level nodes and collects their ids. Each
+		/// non-level node is expanded only once, so waypoints that link back to each other are
+		/// not walked again.
 		/// </summary>
 		private List<int> getConnectedLevels(BookMenuMapPageMapNode node)
 		{
 			List<int> result = new List<int>();
 			List<BookMenuMapPageMapNode> nodesToCheck = new List<BookMenuMapPageMapNode>();
+			HashSet<BookMenuMapPageMapNode> visited = new HashSet<BookMenuMapPageMapNode>();
 			nodesToCheck.Add(node);
 			while(nodesToCheck.Count > 0)
 			{
 				BookMenuMapPageMapNode currentNode = nodesToCheck[0];
 				nodesToCheck.Remove(currentNode);
+				if (!visited.Add(currentNode))
+					continue;
 
 				nodesToCheck.AddRange(getConnectedNodes(currentNode));
 				for (int j = nodesToCheck.Count -1; j >= 0; --j)
@@ -619,8 +623,7 @@ namespace Pankapu
 		/// <summary>
 		/// The uvRect crops the texture to fit the container's aspect ratio and then shrinks it by
 		/// Zoom; Content is scaled and offset to match. E.g. a 2:1 container, a 1:1 texture and
-		/// zoom 1 give heightScale 2 / 1 / 1... capped by the ratio, so the texture height shows
-		/// half of it.
+		/// zoom 1 give heightScale 1 / 2 / 1 = 0.5, so half of the texture height shows.
 		/// </summary>
 		private void updateDisplay()
 		{
@@ -631,7 +634,7 @@ namespace Pankapu
 			float heightScale = 1 / Zoom;
 
 			if (containerRatio > textureRatio)
-				heightScale = (containerRatio / textureRatio) / Zoom;
+				heightScale = (textureRatio / containerRatio) / Zoom;
 			else if (containerRatio < textureRatio)
 				widthScale = (containerRatio / textureRatio) / Zoom;
 
