@@ -37,13 +37,13 @@ namespace Pankapu
             var uvRect = this.Map.CurrentChapter.Background.uvRect;
 
             // Overflow is how much wider the full background is than the visible rect; a uvRect
-            // width of 1 makes this zero and the division below divides by zero.
+            // width of 1 makes this zero, and that axis then stays centred.
             var overflowWidth = (rect.width / uvRect.width) - rect.width;
             var overflowHeight = (rect.height / uvRect.height) - rect.height;
 
             this.Map.CurrentChapter.ScrollValue = new Vector2(
-                 0.5f + this.Transform.anchoredPosition.x * this.Map.CurrentChapter.Zoom / overflowWidth,
-                 0.5f + this.Transform.anchoredPosition.y * this.Map.CurrentChapter.Zoom  / overflowHeight
+                 0.5f + (overflowWidth != 0f ? this.Transform.anchoredPosition.x * this.Map.CurrentChapter.Zoom / overflowWidth : 0f),
+                 0.5f + (overflowHeight != 0f ? this.Transform.anchoredPosition.y * this.Map.CurrentChapter.Zoom  / overflowHeight : 0f)
                 );
         }
         void Update()
