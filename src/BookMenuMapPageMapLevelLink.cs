@@ -107,7 +107,7 @@ namespace Pankapu
             // Sample count is about one point per Size units of curve, so segments stay roughly
             // square; e.g. a 7-unit curve at Size 0.7 gives 10 points.
             float pointsQuantity = Math.ComputeApproximativeBezierCurveLength(this.StartPoint, this.ControlPoint, this.EndPoint, 50) / this.Size;
-            this.m_points = Math.GetBezierPointsV3(this.StartPoint, this.ControlPoint, this.EndPoint, Mathf.RoundToInt(pointsQuantity));
+            this.m_points = Math.GetBezierPointsV3(this.StartPoint, this.ControlPoint, this.EndPoint, Mathf.Max(2, Mathf.RoundToInt(pointsQuantity)));
             this.CurveLength = Math.ComputeApproximativeBezierCurveLength(this.m_points);
 
 
@@ -123,8 +123,7 @@ namespace Pankapu
 
             float prevXOffset = 0;
 
-            // The end points need a neighbour, so fewer than two sampled points fails at the first
-            // index.
+            // The end points need a neighbour, so at least two points are sampled above.
             for (int i = 0; i < this.m_points.Length; ++i)
             {
                 float currentPointLength = i < this.Points.Length - 1 ? Vector2.Distance(this.Points[i], this.Points[i + 1]) : 0;
