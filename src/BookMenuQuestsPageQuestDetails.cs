@@ -113,7 +113,20 @@ namespace Pankapu
             {
                 // The child index is used as the objective index, which holds for unsequenced
                 // quests where children match objectives one to one.
-                updateObjectiveDisplay(SelectedChildIndex);
+                int objectiveIndex = SelectedChildIndex;
+                // Sequenced quests show their single marker for the first incomplete objective.
+                if (m_quest && m_quest.SequencedObjectives)
+                {
+                    for (int i = 0; i < m_quest.Objectives.Length; i++)
+                    {
+                        if (!GameDataManager.Singleton.CurrentData.QuestObjectiveHasBeenCompleted(m_quest, i))
+                        {
+                            objectiveIndex = i;
+                            break;
+                        }
+                    }
+                }
+                updateObjectiveDisplay(objectiveIndex);
             }
         }
 
