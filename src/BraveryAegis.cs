@@ -284,7 +284,7 @@ namespace Pankapu
             WeaponHitEvent e = args.Event as WeaponHitEvent;
             if ( e.IsBlocked && e.Target == Owner ) {
                 GenerateActionPoints( e.Weapon && e.Weapon.IsProjectile );
-                if ( e.Weapon.IsProjectile && m_nebulaGroup == NebulaData.ENabulaGroup.Uspewa ) {
+                if ( e.Weapon && e.Weapon.IsProjectile && m_nebulaGroup == NebulaData.ENabulaGroup.Uspewa ) {
                     GameObject blockFxObject = m_nebula4BlockFxPool.GetObject();
                     Transform blockFx = blockFxObject.GetComponent<Transform>();
                     // Parenting then unparenting places the effect at the anchor's pose with no
