@@ -56,7 +56,7 @@ namespace Pankapu
                 Vector2 texTile = IsActivated ? TextureTile : TextureEndTile;
                 Vector2 normalizedCell = new Vector2( 1.0f / texTile.x, 1.0f / texTile.y );
                 foreach ( LineRenderer body in Bodies ) {
-                    body.material.SetTextureOffset( "_MainTex", new Vector2( m_textureCurrentFrame % texTile.y * normalizedCell.x, 1.0f - ( m_textureCurrentFrame + 1 ) / texTile.x * normalizedCell.y ) );
+                    body.material.SetTextureOffset( "_MainTex", new Vector2( m_textureCurrentFrame % texTile.x * normalizedCell.x, 1.0f - ( Mathf.Floor( m_textureCurrentFrame / texTile.x ) + 1.0f ) * normalizedCell.y ) );
                     body.material.SetTextureScale( "_MainTex", new Vector2( 1.0f / texTile.x, 1.0f / texTile.y ) );
                 }
             }
