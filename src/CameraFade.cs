@@ -115,6 +115,7 @@ namespace Pankapu
             m_fadeTimer = 0.0f;
             m_fadeTimerDuration = 0.5f;
             m_isFadingIn = true;
+            m_isFadingOut = false;
         }
 
         public void FadeOut()
