@@ -65,7 +65,10 @@ namespace Pankapu
 			{
 				// Counts colliders rather than actors, so an actor with several position colliders
 				// keeps the zone on until all of them have left.
-				m_collidersInside.Add(collider);
+				if (!m_collidersInside.Contains(collider))
+				{
+					m_collidersInside.Add(collider);
+				}
 				IsEnabled = m_collidersInside.Count > 0;
 			}
 		}
