@@ -64,8 +64,8 @@ namespace Pankapu
                 {
                     m_isSwimming = true;
                     playAnimation(ANIMATION_NAME_SWIM);
-                    // The previous position is only stored when swimming starts, so swimming stops
-                    // once the boat is back at the place where it began moving.
+                    // The previous position is stored on every swim check, so swimming stops
+                    // once the boat has not moved since the last check.
                     m_previousPosition = Position;
                 }
             }
@@ -76,6 +76,7 @@ namespace Pankapu
                     m_isSwimming = false;
                     playAnimation(ANIMATION_NAME_STATIC);
                 }
+                m_previousPosition = Position;
             }
         }
 
