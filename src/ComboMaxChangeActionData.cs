@@ -48,8 +48,8 @@ namespace Pankapu
             var action = new ComboMaxChangeAction();
             action.Aegis = AegisType;
             action.Air = Air;
-            // The created action always receives Add, whatever Operation holds.
-            action.Operation = EOperationType.Add;
+            // The created action receives the stored Operation.
+            action.Operation = Operation;
             action.Modifier = Modifier;
             return action;
 		}
