@@ -102,9 +102,9 @@ namespace Pankapu
 
         private void onRespawnProgressEventHandler(FollowingTrackBreakingPlatform source, FollowingTrackBreakingPlatform.ProgressEventArgs args)
         {
-            // Fires on every progress event in the last 0.9 seconds, so Play can be called
-            // repeatedly; the sibling platform class guards with activeSelf.
-            if (args.Duration - args.Timer <= 0.9f)
+            // Fires on every progress event in the last 0.9 seconds, so this guards with
+            // activeSelf, as the sibling platform class does.
+            if (args.Duration - args.Timer <= 0.9f && !RespawnFX.activeSelf)
             {
                 RespawnFX.SetActive(true);
                 PopEmitter.Play();
