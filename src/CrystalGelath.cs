@@ -36,10 +36,20 @@ namespace Pankapu
 
 		private bool m_invulnerable = true;
 
+		private Vector2[] m_initialColliderSizes;
+		private Vector2[] m_initialColliderOffsets;
+
 		protected override void Awake()
 		{
 			base.Awake();
 			LifePointsFeature = new LifePointsFeature(this);
+			m_initialColliderSizes = new Vector2[Colliders.Length];
+			m_initialColliderOffsets = new Vector2[Colliders.Length];
+			for (int i = 0; i < Colliders.Length; i++)
+			{
+				m_initialColliderSizes[i] = Colliders[i].size;
+				m_initialColliderOffsets[i] = Colliders[i].offset;
+			}
 		}
 
 		protected override void OnDestroy()
@@ -53,6 +63,12 @@ namespace Pankapu
 		protected override void Initialize()
 		{
 			LifePointsFeature.Initialize(LifePoints, int.MinValue, LifePoints);
+			m_invulnerable = true;
+			for (int i = 0; i < Colliders.Length; i++)
+			{
+				Colliders[i].size = m_initialColliderSizes[i];
+				Colliders[i].offset = m_initialColliderOffsets[i];
+			}
 		}
 
 		protected override void OnEnable()
