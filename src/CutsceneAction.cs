@@ -129,6 +129,7 @@ namespace Pankapu
 
 			m_waitForAegis = false;
 			m_actorMoveToTargetPositionCount = 0;
+			m_actorWaitGroundLeft = 1;
 			m_actorWaitGround.Clear();
 			///////////////////////////////
 			// sets the targeted actor positions
@@ -178,8 +179,8 @@ namespace Pankapu
 					}
 				}
 			}
-			// Counter is set only after the loop so callbacks from the actions started above
-			// cannot start the cutscene early.
+			// Counter holds a non-zero value during the loop so callbacks from the actions started
+			// above cannot start the cutscene early; its real value is set here.
 			m_actorWaitGroundLeft = m_actorWaitGround.Count;
 
 			if (m_actorWaitGroundLeft > 0)
@@ -202,6 +203,7 @@ namespace Pankapu
 				m_cameraTranslationAction.Destination = CameraStartPosition;
 				m_cameraTranslationAction.EasingType = CameraStartPositionEasing;
 				m_cameraTranslationAction.Speed = CameraStartPositionSpeed;
+				m_cameraTranslationAction.OnStopped -= OnCameraStartTranslationStopped;
 				m_cameraTranslationAction.OnStopped += OnCameraStartTranslationStopped;
 				m_cameraTranslationAction.Start();
 			}
@@ -218,6 +220,7 @@ namespace Pankapu
 				m_cameraForcedZoomAction.Zoom = CameraStartZoom;
 				m_cameraForcedZoomAction.Speed = 0.25f;
 				m_cameraForcedZoomAction.Easing = EEasingType.CubicOut;
+				m_cameraForcedZoomAction.OnStopped -= onCameraZoomStopped;
 				m_cameraForcedZoomAction.OnStopped += onCameraZoomStopped;
 				m_cameraForcedZoomAction.Start();
 			}
