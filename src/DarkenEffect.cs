@@ -16,7 +16,14 @@ namespace Pankapu
             m_darkenMaterial = CheckShaderAndCreateMaterial(DarkenShader, m_darkenMaterial);
             // Texture is rebound each time resources are checked, so a recreated darken camera is
             // picked up.
-            m_darkenMaterial.SetTexture("_DarkenTexture", DarkenCamera.Singleton.TargetTexture);
+            if (m_darkenMaterial)
+            {
+                m_darkenMaterial.SetTexture("_DarkenTexture", DarkenCamera.Singleton.TargetTexture);
+            }
+            else
+            {
+                isSupported = false;
+            }
 
             if (!isSupported)
             {
