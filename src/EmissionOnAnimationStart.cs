@@ -29,6 +29,7 @@ public class EmissionOnAnimationStart : MonoBehaviour
         // The handlers are never removed, so the skeleton state keeps this component referenced.
         this.Skeleton.state.Start += OnAnimationStart;
         this.Skeleton.state.Complete += OnAnimationComplete;
+        this.Skeleton.state.Interrupt += OnAnimationInterrupt;
     }
 
     private void OnAnimationStart(TrackEntry trackEntry)
@@ -47,14 +48,26 @@ public class EmissionOnAnimationStart : MonoBehaviour
 
     private void OnAnimationComplete(TrackEntry trackEntry)
     {
-        // Turns emission off on Complete, which Spine also raises at the end of each loop of a
-        // looping animation.
-        if (System.Array.IndexOf(Animations, trackEntry.Animation.Name) != -1)
+        // Turns emission off on Complete, except for looping animations, for which Spine raises
+        // Complete at the end of each loop; those are handled on Interrupt.
+        if (!trackEntry.Loop && System.Array.IndexOf(Animations, trackEntry.Animation.Name) != -1)
         {
             for (int i = 0; i < m_particleSystems.Length; i++)
             {
                 ParticleSystem particleSystem = m_particleSystems[i];
                 ParticleSystem.EmissionModule emission = particleSystem.emission;
+                emission.enabled = false;
+            }
+        }
+    }
+
+    private void OnAnimationInterrupt(TrackEntry trackEntry)
+    {
+        if (trackEntry.Loop && System.Array.IndexOf(Animations, trackEntry.Animation.Name) != -1)
+        {
+            for (int i = 0; i < m_particleSystems.Length; i++)
+            {
+                ParticleSystem.EmissionModule emission = m_particleSystems[i].emission;
                 emission.enabled = false;
             }
         }
