@@ -81,7 +81,7 @@ namespace Pankapu
 			result.Modifier = -Modifier;
 			result.Operation = Operation;
 			
-			StartEvents.Add (result);
+			StopEvents.Add (result);
 		}
 	}
 }
