@@ -68,7 +68,7 @@ namespace Pankapu
 			result.Modifier = -Modifier;
 			result.Operation = Operation;
 			
-			StartEvents.Add (result);
+			StopEvents.Add (result);
 		}
 	}
 }
