@@ -37,12 +37,12 @@ namespace Pankapu
                 localTargetOffset.y *= Target.localScale.y;
             }
 
-            // Axes not followed keep the follower's own value, but the offset is still added to
-            // all three.
+            // Axes not followed keep the follower's own value; the offset is added only on
+            // followed axes.
             Transform.position = new Vector3(
-                FollowX ? Target.position.x : Transform.position.x,
-                FollowY ? Target.position.y : Transform.position.y,
-                FollowZ ? Target.position.z : Transform.position.z) + localTargetOffset;
+                FollowX ? Target.position.x + localTargetOffset.x : Transform.position.x,
+                FollowY ? Target.position.y + localTargetOffset.y : Transform.position.y,
+                FollowZ ? Target.position.z + localTargetOffset.z : Transform.position.z);
         }
     }
 }
