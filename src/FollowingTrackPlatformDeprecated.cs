@@ -175,10 +175,17 @@ namespace Pankapu
 			{
 				if (m_pauseTimer >= m_pauseDuration)
 				{
-					this.SelectNextEdge();
 					// Pause overshoot carries into the next edge so no time is lost between
 					// frames.
-					m_positionTimer = m_pauseTimer - m_pauseDuration;
+					if (this.SelectNextEdge())
+					{
+						m_positionTimer = m_pauseTimer - m_pauseDuration;
+					}
+					else
+					{
+						IsActive = false;
+						m_positionTimer = m_duration;
+					}
 				}
 				else
 				{
