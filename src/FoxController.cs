@@ -375,7 +375,7 @@ namespace Pankapu {
 
 								// A wall-hit charge keeps running until the collision recovery
 								// clip ends (handled below).
-								return !this.HitWall;
+								return this.HitWall;
 							}
 						} else {
 							if ( HitWall && !Controller.IsCharging ) {
