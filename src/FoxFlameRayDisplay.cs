@@ -29,9 +29,9 @@ namespace Pankapu {
 		private void OnEnable() {
 			for (int i = 0; i < Bodies.Length; i++) {
 				SpriteRenderer body = Bodies[i];
-				// Adds the stored order to the current one, so each enable shifts the layers up
-				// again rather than restoring them.
-				body.sortingOrder = body.sortingOrder + m_initialSortingOrder[i];
+				// Restores the stored order, so each enable resets the layers
+				// rather than shifting them up again.
+				body.sortingOrder = m_initialSortingOrder[i];
 			}
 		}
 
