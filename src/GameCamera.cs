@@ -1582,6 +1582,7 @@ namespace Pankapu
             // Facing comes from Target, not from the applied target, so Target must be set
             // whenever Forward mode is in use.
             viewPosition.x = targetPosition.x + appliedTargetOffset.x + (Target.lossyScale.x > 0.0f ? forwardOffset : -forwardOffset);
+            viewPosition.y = targetPosition.y + appliedTargetOffset.y;
           }
           break;
 
