@@ -225,11 +225,12 @@ namespace Pankapu
 		
 		/// <summary>
 		/// Needs LevelStartData, which is set only by the first LevelStart of a level. The slot
-		/// array is not updated.
+		/// array is pointed at the restored data.
 		/// </summary>
 		public void CancelLevelData()
 		{
 			CurrentData = LevelStartData.Clone() as GameData;
+			SavedGames[CurrentDataIndex] = CurrentData;
 		}
 
 
@@ -262,12 +263,23 @@ namespace Pankapu
 				BackgroundWorker saveWorker = new BackgroundWorker();
 				saveWorker.DoWork += OnSaveWorkerDoWork;
 				saveWorker.RunWorkerCompleted += OnSaveWorkerCompleted;
-				saveWorker.RunWorkerAsync();
+				byte[] saveBytes = null;
+				try {
+					using (MemoryStream stream = new MemoryStream()) {
+						BinaryWriter memWriter = new BinaryWriter(stream);
+						Write(memWriter);
+						memWriter.Flush();
+						saveBytes = stream.ToArray();
+					}
+				} catch(System.Exception) {
+					saveBytes = null;
+				}
+				saveWorker.RunWorkerAsync(saveBytes);
 			}
 		}
 
 		/// <summary>
-		/// Runs on a background thread, so Write reads the slots concurrently with the game. Any
+		/// Runs on a background thread and only writes the bytes serialized on the main thread. Any
 		/// exception reports failure instead of propagating.
 		/// </summary>
 		private void OnSaveWorkerDoWork(object sender, DoWorkEventArgs e)
@@ -275,9 +287,13 @@ namespace Pankapu
 			bool saveError = false;
 			
 			try {
-				BinaryWriter writer = new BinaryWriter(File.Open(m_standaloneFilePath, FileMode.Create));
-				Write(writer);
-				writer.Close();
+				byte[] saveBytes = (byte[])e.Argument;
+				string tempPath = m_standaloneFilePath + ".tmp";
+				File.WriteAllBytes(tempPath, saveBytes);
+				if (File.Exists(m_standaloneFilePath)) {
+					File.Delete(m_standaloneFilePath);
+				}
+				File.Move(tempPath, m_standaloneFilePath);
 			} catch(System.Exception) {
 				saveError = true;
 			}
