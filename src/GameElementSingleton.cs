@@ -35,6 +35,7 @@ namespace Pankapu
             }
             else
             {
+                base.Awake();
                 AwakeImpl();
             }
         }
