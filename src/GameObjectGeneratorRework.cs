@@ -106,7 +106,7 @@ namespace Pankapu {
 				// the scene are not touched.
 				foreach(var obj in m_pool)
                 {
-					Destroy(obj);
+					Destroy(obj.gameObject);
                 }
 
 				m_pool = null;
