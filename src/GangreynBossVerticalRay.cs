@@ -84,6 +84,9 @@ namespace Pankapu
 			if (evt.Weapon == Weapon)
 			{
 				setPositions();
+				m_randomEnabled = true;
+				m_randomTimer = 0f;
+				m_randomTimerTick = 0f;
 			}
 		}
 
