@@ -65,6 +65,7 @@ namespace Pankapu
             base.OnEnable();
 
             EventDispatcher.Singleton.addEventHandler(EEventType.AttackEnd, EventDispatcher.EPriority.Condition, onAttackEndEventHandler);
+            EventDispatcher.Singleton.addEventHandler(EEventType.DizzinessStart, EventDispatcher.EPriority.Condition, onDizzinessStartEventHandler);
         }
 
         protected override void OnDisable()
@@ -72,6 +73,7 @@ namespace Pankapu
             base.OnDisable();
 
             EventDispatcher.Singleton.removeEventHandler(EEventType.AttackEnd, EventDispatcher.EPriority.Condition, onAttackEndEventHandler);
+            EventDispatcher.Singleton.removeEventHandler(EEventType.DizzinessStart, EventDispatcher.EPriority.Condition, onDizzinessStartEventHandler);
         }
 
         protected override void compute(float deltaTime)
