@@ -1332,7 +1332,7 @@ namespace Pankapu
                                     neighbourPoint = points[ neighbourIndex ];
                                     hasNeighbour = neighbourPoint != edgePoint;
                                 }
-                            } while( tries++ < 10 && ( (closedCollider && !hasNeighbour) || (!closedCollider && neighbourIndex > 0) ) );
+                            } while( tries++ < 10 && ( (closedCollider && !hasNeighbour) || (!closedCollider && !hasNeighbour && neighbourIndex > 0) ) );
                         }
                         else
                         {
@@ -1356,7 +1356,7 @@ namespace Pankapu
                                     neighbourPoint = points[ neighbourIndex ];
                                     hasNeighbour = neighbourPoint != edgePoint;
                                 }
-                            } while( tries++ < 10 && ( (closedCollider && !hasNeighbour) || (!closedCollider && neighbourIndex < points.Count) ) );
+                            } while( tries++ < 10 && ( (closedCollider && !hasNeighbour) || (!closedCollider && !hasNeighbour && neighbourIndex < points.Count) ) );
                         }
 
                         bool isGroundEdge = !hasNeighbour;
@@ -1773,7 +1773,7 @@ namespace Pankapu
                                     // because closestPointObstaclePoints points into them. The
                                     // previous closest set is returned to the pool as soon as it
                                     // is replaced.
-                                    if(closestPointObstaclePaths != null)
+                                    if(closestPointObstaclePaths != null && closestPointObstaclePaths != paths)
                                     {
                                         Pankapu.Helper.ColliderUtils.FreeColliderPathsInstance( closestPointObstaclePaths );
                                     }
@@ -2825,7 +2825,7 @@ namespace Pankapu
                 if(horizontalDotResult < 0)
                 {
                     // A crush skips the horizontal follow; the position is still moved below.
-                    ignoreFollowGround = !checkRoof( cBounds.center , cBounds , movementGravityComponent , ref movementPerpendicularComponent );
+                    ignoreFollowGround = checkRoof( cBounds.center , cBounds , movementGravityComponent , ref movementPerpendicularComponent );
                 }
                 else if(horizontalDotResult > 0)
                 {
@@ -2845,10 +2845,11 @@ namespace Pankapu
                                          false , false , out Collider2D nil , 
                                          out float nil2 , out Vector2 nil3  ) )
 					{
-						Vector2 groundFollowHorizontalMovement = movementPerpendicularComponent - old;
+						Vector2 groundFollowHorizontalMovement = old - movementPerpendicularComponent;
 						Vector2 groundFollowVerticalAdjustment = Vector2.zero;
-						followGround( cBounds.center , cBounds , Target.Ground , Target.GroundCollider , 
+						followGround( (Vector2)cBounds.center + movementPerpendicularComponent , cBounds , Target.Ground , Target.GroundCollider , 
 									    ref groundFollowHorizontalMovement , ref groundFollowVerticalAdjustment );
+						movementPerpendicularComponent += groundFollowHorizontalMovement;
 						movementGravityComponent += groundFollowVerticalAdjustment;
                     }
 				}
