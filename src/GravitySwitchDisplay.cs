@@ -42,7 +42,7 @@ namespace Pankapu
 
 		/// <summary>
 		/// The material is copied once so the Tint and tiling stay per instance. BaseMaterial is
-		/// then cleared, so later calls reuse the copy.
+		/// then cleared in play mode, and later calls reuse the copy.
 		/// </summary>
 		private void updateSize()
 	    {
@@ -52,7 +52,8 @@ namespace Pankapu
 				m_material = new Material(BaseMaterial);
 
 	            Body.material = m_material;
-	            BaseMaterial = null;
+	            if (Application.isPlaying)
+	                BaseMaterial = null;
 			}
 			// Tiling follows the x scale, so a stretched switch repeats its texture instead of
 			// stretching it. For example, a scale of 3 gives 3 repeats.
