@@ -24,8 +24,13 @@ namespace Pankapu
 
             m_heatDistortionMaterial = CheckShaderAndCreateMaterial(HeatDistortionShader, m_heatDistortionMaterial);
 
-            m_heatDistortionMaterial.SetTexture("_SecondTex", HeatDistortionCamera.Singleton.TargetTexture);
-            m_heatDistortionMaterial.SetFloat("_Intensity", Intensity);
+            if (m_heatDistortionMaterial)
+            {
+                m_heatDistortionMaterial.SetTexture("_SecondTex", HeatDistortionCamera.Singleton.TargetTexture);
+                m_heatDistortionMaterial.SetFloat("_Intensity", Intensity);
+            }
+            else
+                isSupported = false;
 
             if (!isSupported)
                 ReportAutoDisable();
