@@ -307,7 +307,7 @@ namespace Pankapu.Helper
 				success = true;
 
 				List<List<Vector2>> pathsFromCache;
-				if (m_polygonCollidersWorldCache.TryGetValue (polygonCollider, out pathsFromCache)) {
+				if (forceTransform == null && m_polygonCollidersWorldCache.TryGetValue (polygonCollider, out pathsFromCache)) {
 					Vector3 lastPosition;
 					if (m_polygonCollidersPreviousPosition.TryGetValue (polygonCollider, out lastPosition))
 					{
@@ -395,7 +395,7 @@ namespace Pankapu.Helper
 					}
 				}
 
-				if (isPolygonCollider) {
+				if (isPolygonCollider && forceTransform == null) {
 					List<List<Vector2>> toCachePaths = new List<List<Vector2>> ();
 					for (int i = 0; i < paths.Count; i++) {
 						toCachePaths.Add (new List<Vector2> (paths.GetPath (i)));
@@ -426,7 +426,7 @@ namespace Pankapu.Helper
 			if (GetColliderPaths (collider, ref paths, out closedCollider)) {
 				for (int k = 0; k < paths.Count; k++) {
 					List<Vector2> path = paths.GetPath (k);
-					for (int i = 0; i < path.Count; i++) {
+					for (int i = 0; i < (closedCollider ? path.Count : path.Count - 1); i++) {
 						int nextIndex = (i + 1 == path.Count ? 0 : i + 1);
 						Vector2 closestPoint = (Vector2)Math.GetClosestPointOnLine ((Vector3)path [i], (Vector3)path [nextIndex], target.position, true);
 						float thisDistance = (closestPoint - (Vector2)target.position).magnitude;
