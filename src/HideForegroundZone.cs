@@ -56,6 +56,7 @@ namespace Pankapu
         private List<Collider2D> m_collidersInside = new List<Collider2D>();
 
     	private Transform m_circleTarget;
+        private Vector2 m_circlePosition;
         private float m_circleSize;
         private bool m_circleTweenEnabled;
         private float m_circleTweenTimer;
@@ -121,11 +122,15 @@ namespace Pankapu
     		// On update seulement si on a besoin
     		if (m_circleSize > 0)
     		{
+    			if (m_circleTarget != null)
+    			{
+    				m_circlePosition = m_circleTarget.position;
+    			}
     			for (int i = 0; i < Sprites.Length; i++)
     			{
     				// The inner radius is CircleAlphaStart times the outer one. For example, a
     				// radius of 25 at 0.9 gives an inner radius of 22.5.
-    				Sprites[i].material.SetVector("_Circle", new Vector4(m_circleTarget.position.x, m_circleTarget.position.y, m_circleSize * CircleAlphaStart, m_circleSize));
+    				Sprites[i].material.SetVector("_Circle", new Vector4(m_circlePosition.x, m_circlePosition.y, m_circleSize * CircleAlphaStart, m_circleSize));
     			}
     		}
 
