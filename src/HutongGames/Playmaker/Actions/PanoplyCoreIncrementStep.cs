@@ -53,6 +53,7 @@ namespace HutongGames.Playmaker.Actions
 		public override void OnEnter()
 		{
 			m_animationTimerEnabled = true;
+			m_waitTimerProgress = 0f;
 
 			PanoplyCore.IncrementStep(IgnoreStepCount);
 			m_panoplyController.AnimationEase = AnimationEasing;
@@ -66,7 +67,7 @@ namespace HutongGames.Playmaker.Actions
 			}
 			else
 			{
-				if (AnyKeyDown)
+				if (AnyKeyDown && m_pushAnyButtonAnimator != null)
 				{
 					// Clearing Exit shows the press-any-key prompt; OnExit sets it again to hide
 					// it.
