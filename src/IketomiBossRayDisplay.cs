@@ -63,6 +63,7 @@ namespace Pankapu
             Warning.SetActive(true);
             m_warningTimerEnabled = true;
             m_warningTimer = 0.0f;
+            m_hasBeenActivated = false;
 
             ScalableElements.localScale = Size;
         }
