@@ -231,6 +231,8 @@ namespace Pankapu
             base.despawnStartImpl(e);
 
             m_smearTimerEnabled = false;
+            m_laserWarningEnabled = false;
+            m_meteorWarningEnabled = false;
 
             if (e.DespawnID == DESPAWN_ID_DEATH)
             {
