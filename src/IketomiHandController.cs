@@ -402,7 +402,7 @@ namespace Pankapu
 			{
 				// EndAttack raises an AttackEnd event that the meteor thrower uses to remove
 				// meteors from this list while the loop is running.
-				for (int i = 0; i < Actor.MeteorThrower.AliveMeteors.Count; ++i)
+				for (int i = Actor.MeteorThrower.AliveMeteors.Count - 1; i >= 0; --i)
 				{
 					Actor.MeteorThrower.AliveMeteors[i].EndAttack(false);
 				}
