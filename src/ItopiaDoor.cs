@@ -97,6 +97,7 @@ namespace Pankapu
 	        m_cutSceneAction.CutSceneStart -= OnCutSceneStartEventHandler;
 
 	        // La porte s'ouvre
+			Animator.enabled = true;
 			Animator.Play(OPEN_ANIMATION);
 	    }
 
