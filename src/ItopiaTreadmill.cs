@@ -141,7 +141,7 @@ namespace Pankapu
 					{
 						closestPoint = nextClosestPoint;
 					}
-					nextClosestPoint = closestPoint + addInc;
+					nextClosestPoint = (closestPoint + addInc + lineVerts.Count) % lineVerts.Count;
 					
 					PathPoints.Clear();
 
