@@ -130,8 +130,7 @@ namespace Pankapu
 
 		public void PlayScan()
 		{
-			// Released by the base animator's blocking logic; IsPlayingScan is cleared when the
-			// scan animation ends.
+			// Released when the scan animation ends, which also clears IsPlayingScan.
 			base.BlockingAnimationCount++;
 			IsPlayingScan = true;
 			PlayAnimation(SCAN_ANIMATION, false, 0f, 0f);
@@ -189,7 +188,11 @@ namespace Pankapu
 			}
 			else if (name == SCAN_ANIMATION)
 			{
-				IsPlayingScan = false;
+				if (IsPlayingScan)
+				{
+					IsPlayingScan = false;
+					base.BlockingAnimationCount--;
+				}
 			}
 		}
 	}
