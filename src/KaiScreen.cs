@@ -45,6 +45,11 @@ namespace Pankapu {
 		#region Event Methods
 
 		void onEndReached(object sender, System.EventArgs e) {
+			if (this == null) {
+				Opertoon.Panoply.PanoplyController.EndReached -= onEndReached;
+				return;
+			}
+
 			// Reset only after the unload starts, so the menu accepts input again.
 			SceneManager.UnloadSceneAsync(m_loadedScene);
 			m_loadedScene = string.Empty;
