@@ -240,7 +240,7 @@ namespace Pankapu
             BlockingAnimationCount++;
             // The transition into the last phase can come during a stun. The stun end animation
             // then plays first, or the transition is queued behind it if it is already playing.
-            if(Controller.CurrentPhase == 2)
+            if(Controller.CurrentPhase == 2 && CurrentTrackEntry.Animation.Name.StartsWith("OK_stun_"))
             {
                 if(CurrentTrackEntry.Animation.Name != STUN_END_PHASE_2_ANIMATION)
                 {
