@@ -56,9 +56,9 @@ namespace Pankapu
                 for (int i = 0; i < Bodies.Length; ++i)
                 {
                     LineRenderer body = Bodies[i];
-                    // The column comes from frame modulo tile.y and the row from (frame + 1) /
-                    // tile.x, so on a 4x4 sheet frame 5 gives an X offset of 0.25.
-                    body.material.SetTextureOffset("_MainTex", new Vector2((m_textureCurrentFrame % tile.y) * textureTileVariation.x, 1.0f - ((m_textureCurrentFrame + 1) / tile.x) * textureTileVariation.y));
+                    // The column comes from frame modulo tile.x and the row from frame / tile.x
+                    // floored, so on a 4x4 sheet frame 5 gives an offset of (0.25, 0.5).
+                    body.material.SetTextureOffset("_MainTex", new Vector2((m_textureCurrentFrame % tile.x) * textureTileVariation.x, 1.0f - (Mathf.Floor(m_textureCurrentFrame / tile.x) + 1) * textureTileVariation.y));
                     body.material.SetTextureScale("_MainTex", new Vector2(1.0f / tile.x, 1.0f / tile.y));
                 }
             }
