@@ -131,8 +131,8 @@ namespace Pankapu {
 
         void fadeOut(float timeElapsed) {
             // LethalZone.enabled serves as the "is flowing" flag here. A drain only starts from a
-            // flowing state, never over a running fade or while frozen.
-            if(m_fadeInEnabled || m_fadeOutEnabled || m_frozen || !LethalZone.enabled) {
+            // flowing or pouring state, never over a running drain or while frozen.
+            if(m_fadeOutEnabled || m_frozen || !LethalZone.enabled) {
                 return;
             }
             var _emission = ParticleEmitter.emission;
