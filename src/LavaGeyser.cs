@@ -361,7 +361,7 @@ namespace Pankapu
 
 		private void onDisabledFromSequence(SequencerItem source, DisabledEventArgs args)
 		{
-			if(m_frozen) { return; }
+			if(m_frozen || AlwaysEnabled) { return; }
 			startDisabledTween();
 		}
 
