@@ -216,6 +216,10 @@ namespace Pankapu
 					float angle = Mathf.Atan2(dif.y, dif.x);
 					for(int i =0; i < puddle.Ferr2DPaths.Length; ++i)
 					{
+						if(i > 0 && puddle.Ferr2DPaths[i].pathVerts == puddle.Ferr2DPaths[0].pathVerts)
+						{
+							puddle.Ferr2DPaths[i].pathVerts = new List<Vector2>();
+						}
 						puddle.Ferr2DPaths[i].pathVerts.Clear();
 					}
 					// Round ground gets about one point per unit of size, at least two, spread as
@@ -277,6 +281,11 @@ namespace Pankapu
 			// Step is +1 or -1 depending on which way the starting segment runs through the path
 			// indices.
 			int dchangeSense = goRight ? startRightPtIndex - startLeftPtIndex : startLeftPtIndex - startRightPtIndex;
+			if(Mathf.Abs(dchangeSense) > 1)
+			{
+				// Closing segment of a closed path: indices wrap between last and first.
+				dchangeSense = dchangeSense > 0 ? -1 : 1;
+			}
 
 			bool lenghtMatched = true;
 
