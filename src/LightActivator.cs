@@ -60,6 +60,7 @@ namespace Pankapu
             ActivatedFX.Stop();
 			ActivatedFX.Play();
 
+			m_betweenTriggerTimer = 0f;
 			m_betweenTriggerTimerEnabled = true;
 			SoundEmitter.Play();
 			Animator.Play("LightActivatorEnabled");
