@@ -103,13 +103,12 @@ namespace Pankapu
 
 		private void updatePosition()
 		{
-			// The offset is added even on axes that are not followed, so an unfollowed axis with a
-			// nonzero offset drifts by that amount every frame.
+			// The offset is added only on followed axes; an unfollowed axis keeps its own position.
 			this.Position = new Vector3(
-				FollowX ? Target.Position.x : this.Position.x,
-				FollowY ? Target.Position.y : this.Position.y,
-				FollowZ ? Target.Position.z : this.Position.z
-			) + TargetOffset;
+				FollowX ? Target.Position.x + TargetOffset.x : this.Position.x,
+				FollowY ? Target.Position.y + TargetOffset.y : this.Position.y,
+				FollowZ ? Target.Position.z + TargetOffset.z : this.Position.z
+			);
 		}
 
 		private void OnSpawnStartEventHandler(PankapuEventArgs args)
