@@ -84,7 +84,7 @@ namespace Pankapu
 
             // Upper-casing happens after lookup with invariant culture, so the result does not
             // depend on the device locale.
-            if (UpperCase)
+            if (UpperCase && text != null)
             {
                 text = text.ToUpperInvariant();
             }
