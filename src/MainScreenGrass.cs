@@ -157,13 +157,13 @@ namespace Pankapu
             float x = rectTransform.sizeDelta.x * 0.5f;
             float y = rectTransform.sizeDelta.y * 0.5f;
 
-            vh.AddVert(transform.position + Vector3.left * x + Vector3.down * y, color, new Vector2(0, 0));
+            vh.AddVert(Vector3.left * x + Vector3.down * y, color, new Vector2(0, 0));
             // Only the top two vertices shift sideways, so the base stays fixed and the blade
             // leans; with an offset of 20 and a factor of 1, the tip sways by up to 20 units.
-            vh.AddVert(transform.position + Vector3.left * x + new Vector3(sin * m_offset * m_factor, 0) + Vector3.up * y, color, new Vector2(0, 1));
+            vh.AddVert(Vector3.left * x + new Vector3(sin * m_offset * m_factor, 0) + Vector3.up * y, color, new Vector2(0, 1));
 
-            vh.AddVert(transform.position + Vector3.right * x + Vector3.down * y, color, new Vector2(1, 0));
-            vh.AddVert(transform.position + Vector3.right * x + new Vector3(sin * m_offset * m_factor, 0) + Vector3.up * y, color, new Vector2(1, 1));
+            vh.AddVert(Vector3.right * x + Vector3.down * y, color, new Vector2(1, 0));
+            vh.AddVert(Vector3.right * x + new Vector3(sin * m_offset * m_factor, 0) + Vector3.up * y, color, new Vector2(1, 1));
 
             // Two triangles make the quad from vertices 0 bottom-left, 1 top-left, 2 bottom-right
             // and 3 top-right.
