@@ -42,9 +42,9 @@ namespace Pankapu
                     int contentXSize = Content.GetLength(0);
                     int contentYSize = Content.GetLength(1);
                     // The selection is only moved to the last non-null content, scanning x then y
-                    // from the end, when the selected child index exceeds the new content's cell
-                    // count.
-                    if (SelectedChildIndex > (contentXSize * contentYSize))
+                    // from the end, when the selected child index is at or beyond the new content's
+                    // cell count.
+                    if (SelectedChildIndex >= (contentXSize * contentYSize))
                     {
                         for (int x = contentXSize - 1; x >= 0; x--)
                         {
