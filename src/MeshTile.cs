@@ -58,6 +58,8 @@ namespace Pankapu
                 if( TilesInfo == null )
                 {
                     TilesInfo = new TileInfo[tileX * tileY];
+                    for( int i = 0; i < TilesInfo.Length; ++i )
+                        TilesInfo[i] = new TileInfo();
                 }
                 else
                 {
