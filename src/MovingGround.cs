@@ -40,7 +40,7 @@ namespace Pankapu
       {
         // The local target is converted to world space, so the offset handed on is a world-space
         // delta.
-        checkMovement(m_transform.TransformPoint(value) - m_transform.TransformPoint(m_transform.localPosition));
+        checkMovement(m_transform.parent != null ? m_transform.parent.TransformVector(value - m_transform.localPosition) : value - m_transform.localPosition);
         base.LocalPosition = value;
       }
     }

@@ -125,6 +125,7 @@ namespace UnityEngine
 			var local = Rot(m_localRotation, Mul(m_localScale, p)) + m_localPosition;
 			return m_parent != null ? m_parent.TransformPoint(local) : local;
 		}
+		public Vector3 TransformVector(Vector3 v) { return TransformPoint(v) - TransformPoint(new Vector3()); }
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
 			var local = m_parent != null ? m_parent.InverseTransformPoint(p) : p;
