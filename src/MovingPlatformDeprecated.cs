@@ -424,6 +424,7 @@ namespace Pankapu
               var points = m_currentEdge.BezierPoints;
               float currentDistance = 0;
               Vector2 prevPoint = points[0];
+              position = points[points.Length - 1];
               // The bezier polyline is walked until the accumulated length passes the target
               // distance, then the point is interpolated inside that segment.
               for (int i = 0; i < points.Length; i++)
