@@ -35,12 +35,12 @@ namespace Pankapu {
 			// Mirrors the heading about the surface; normal must be unit length, e.g. heading
 			// (1,0) with normal (-1,0) becomes (-1,0).
 			Vector3 reflection = dir - 2 * (Vector3.Dot (dir, normal) * normal);
-			// The new angle is stored without undoing the left-facing offset, so for a left-facing
-			// projectile it ends up 180 degrees off its mirrored path.
+			// The new angle is stored with the left-facing offset undone, so for a left-facing
+			// projectile RunImpl's turn restores its mirrored path.
 			CachedTransform.eulerAngles = new Vector3(
 				CachedTransform.eulerAngles.x,
 				CachedTransform.eulerAngles.y,
-				Mathf.Atan2(reflection.y, reflection.x)  * Mathf.Rad2Deg);
+				Mathf.Atan2(reflection.y, reflection.x)  * Mathf.Rad2Deg - (LookingToTheRight ? 0f : 180f));
 		}
 
 		protected override void impactImpl ()
