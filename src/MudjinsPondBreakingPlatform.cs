@@ -70,9 +70,9 @@ namespace Pankapu
         {
             BreakFX.SetActive(true);
             m_isShaking = true;
-            // Captured from this element, not Platform, so the shake centre is this object's local
+            // Captured from Platform, so the shake centre is the platform's current local
             // position.
-            m_startShakePosition = LocalPosition;
+            m_startShakePosition = Platform.LocalPosition;
         }
 
         private void onPlatformBreakProgressEventHandler(BreakingPlatform source, BreakingPlatform.ProgressEventArgs args)
