@@ -36,9 +36,9 @@ public class MudjinsPondWaterSFX : MonoBehaviour
         if (AnimaTransform && InSceneSingleton<GameManager>.Singleton.MainCamera)
         {
             GameCamera gameCamera = InSceneSingleton<GameManager>.Singleton.MainCamera;
-            // Bottom of the view minus the player's top edge, clamped at 0; e.g. bottom at 5 and
-            // player top at 2 gives 3.
-            float distance = Mathf.Max(0f, gameCamera.Position.y - gameCamera.Camera.orthographicSize - (AnimaTransform.position.y + Mathf.Abs(AnimaTransform.localScale.y) * 0.5f));
+            // The player's bottom edge minus the bottom of the view, clamped at 0; e.g. player
+            // bottom at 8 and view bottom at 5 gives 3.
+            float distance = Mathf.Max(0f, (AnimaTransform.position.y - Mathf.Abs(AnimaTransform.localScale.y) * 0.5f) - (gameCamera.Position.y - gameCamera.Camera.orthographicSize));
             // 1 when the player touches or passes the view's bottom, falling to 0 at MaxDistance;
             // distance 3 with MaxDistance 10 gives 0.7.
             float parameterValue = 1f - Mathf.Min(1f, distance / MaxDistance);
