@@ -350,8 +350,7 @@ namespace Pankapu
             else if (e.SpawnID == SPAWN_ID_ITOPIA_TELEPORT)
             {
                 TweenTint(Color.white, new Color(1f, 1f, 1f, 0f), 1f, EEasingType.Linear, 0f, false, EEasingType.Linear, 0f);
-                // This handler is never removed, so every Itopia spawn adds another subscription
-                // to the same FX.
+                // This handler removes itself on the first disable of the FX.
                 TeleportToLureFX.Disabled += onItopiaTeleportDisabledEventHandler;
                 TeleportToLureFX.gameObject.SetActive(true);
             }
@@ -359,6 +358,7 @@ namespace Pankapu
 
         void onItopiaTeleportDisabledEventHandler(object sender, EventArgs e)
         {
+            TeleportToLureFX.Disabled -= onItopiaTeleportDisabledEventHandler;
             Actor.EndSpawn();
         }
 
@@ -619,8 +619,8 @@ namespace Pankapu
                     }
                 }
                 // When the cycle stops with exactly one warning left, that warning is forced
-                // visible, since the cycle may have hidden it. The index is not clamped after
-                // removals here. It is reset when a new cycle starts at the addition step above.
+                // visible, since the cycle may have hidden it. The index is wrapped to 0 after
+                // removals while the cycle keeps running. It is reset when a new cycle starts at the addition step above.
                 if (m_forbidAegisFxEnabled.Count <= 1 && m_alternateForbidAegisTimerEnabled)
                 {
                     m_alternateForbidAegisTimerEnabled = false;
@@ -629,6 +629,10 @@ namespace Pankapu
                         m_forbidAegisFxEnabled[0].SetActive(true);
                         m_forbidAegisAmbientEnabled[0].IsEnabled = true;
                     }
+                }
+                if (m_alternateForbidAegisTimerEnabled && m_alternateForbidAegisIndex >= m_forbidAegisFxEnabled.Count)
+                {
+                    m_alternateForbidAegisIndex = 0;
                 }
             }
         }
