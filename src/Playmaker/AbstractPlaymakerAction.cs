@@ -54,10 +54,19 @@ namespace Pankapu.Playmaker
 
         void OnActionStoppedEventHandler (object sender, EventArgs e)
         {
-			Finish();
-
             m_actionThrowed.OnStopped -= OnActionStoppedEventHandler;
             m_actionThrowed = null;
+
+			Finish();
         }
+
+		public override void OnExit()
+		{
+			if (m_actionThrowed != null)
+			{
+				m_actionThrowed.OnStopped -= OnActionStoppedEventHandler;
+				m_actionThrowed = null;
+			}
+		}
     }
 }
