@@ -31,8 +31,8 @@ namespace Pankapu
 		
 		public virtual void Initialize(float timeEplased)
 		{
-			// Places the projectile where the arc would be after timeEplased. m_runningTime still
-			// starts at zero.
+			// Places the projectile where the arc would be after timeEplased. m_runningTime
+			// starts from timeEplased.
 			Position = new Vector3(
 				StartPosition.x + StartVelocity.x * timeEplased,
 				StartPosition.y + StartVelocity.y * timeEplased + Gravity * timeEplased * timeEplased * 0.5f,
@@ -40,7 +40,7 @@ namespace Pankapu
 				);
 			
 			m_running = true;
-			m_runningTime = 0f;
+			m_runningTime = timeEplased;
 
 			m_initializeFrame = Time.frameCount;
 		}
