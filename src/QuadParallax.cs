@@ -102,7 +102,10 @@ namespace Pankapu
             // Works on its own material copy so offset changes do not touch the shared asset; the
             // copy is destroyed in OnDestroy.
             m_material = new Material( Material );
-            Material = null;
+            if( Application.isPlaying )
+            {
+                Material = null;
+            }
             Renderer.material = m_material;
             m_texture = m_material.GetTexture( "_MainTex" );
             CacheManager.Singleton.AddItem( m_texture );
