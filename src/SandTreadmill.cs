@@ -281,7 +281,7 @@ namespace Pankapu
                         insertionIndex = preCheckDeltaIndex;
                     }
 
-                    int deltaIndex = insertionIndex + rotationDirection;
+                    int deltaIndex = (insertionIndex + rotationDirection + line.Count) % line.Count;
 
                     List<Vector2> detectedPointLine = new List<Vector2>();
 
