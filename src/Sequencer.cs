@@ -83,6 +83,8 @@ namespace Pankapu
 			public int LastGeneratorIndex = -1;
 			public int LastBeforeEnableWarningIndex = -1;
 			public int LastBeforeDisableWarningIndex = -1;
+			public HashSet<int> TriggeredDisableWarnings = new HashSet<int>();
+			public HashSet<int> TriggeredGenerators = new HashSet<int>();
 
 			public TimerInfo()
 			{
@@ -95,6 +97,8 @@ namespace Pankapu
 				this.LastGeneratorIndex = -1;
 				this.LastBeforeEnableWarningIndex = -1;
 				this.LastBeforeDisableWarningIndex = -1;
+				this.TriggeredDisableWarnings.Clear();
+				this.TriggeredGenerators.Clear();
 			}
 		}
 
@@ -160,6 +164,7 @@ namespace Pankapu
 
 			m_repeatTimerStartValue = 0;
 			m_sequencerItemsCount = 0;
+			m_sequencerItems.Clear();
 			// Items are sorted by warning start. The Last*Index checks in UpdateItemsStatus depend
 			// on that order.
 			Array.Sort( this.Items );
@@ -263,9 +268,9 @@ namespace Pankapu
 					float actualHide = item.Hide - item.Target.BeforeDisabledDuration;
 
 
-					// A warning fires once per pass and item. The index only moves forward, which
-					// relies on the sorted order.
-					if( d.Progress > actualHide && i > d.LastBeforeDisableWarningIndex )
+					// A warning fires once per pass and item. The enable warning index only moves
+					// forward, which relies on the sorted order.
+					if( d.Progress > actualHide && d.TriggeredDisableWarnings.Add( i ) )
 					{
 						item.Target.ThrowWarningBeforeDisabledStart( d.Progress - actualHide );
 						d.LastBeforeDisableWarningIndex = i;
@@ -280,7 +285,7 @@ namespace Pankapu
 					// Generators are triggered once per pass and skip the merge of enabled states.
 					if( item.Target.IsGenerator )
 					{
-						if( i > d.LastGeneratorIndex && d.Progress >= item.Show )
+						if( d.Progress >= item.Show && d.TriggeredGenerators.Add( i ) )
 						{
 							item.Target.SetIsSequenceEnabled( true, d.Progress - item.Show, item.Hide - item.Show );
 							d.LastGeneratorIndex = i;
