@@ -26,6 +26,12 @@ namespace Pankapu
 			{
 				m_timeScale = value;
 
+				// While paused, the new factor is applied by the last Resume.
+				if (m_pauseCount > 0)
+				{
+					return;
+				}
+
 				for (int i = 0; i < SkeletonAnimations.Length; i++)
 				{
 					var skeleton = SkeletonAnimations[i];
@@ -42,6 +48,11 @@ namespace Pankapu
 			base.Awake();
 
 			m_timeScales = new float[SkeletonAnimations.Length];
+
+			for (int i = 0; i < SkeletonAnimations.Length; i++)
+			{
+				m_timeScales[i] = SkeletonAnimations[i].timeScale;
+			}
 		}
 
 		protected override void OnDestroy()
