@@ -99,9 +99,8 @@ namespace Pankapu
 			}
 			else
 			{
-				// This reads this object's own transform, not the platform's, so the value written
-				// to the platform below comes from a different object.
-				position = m_transform.localPosition;
+				// The platform keeps its current position while it is not visible.
+				position = this.Platform.LocalPosition;
 			}
 
 			this.Platform.LocalPosition = position;
