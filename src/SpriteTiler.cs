@@ -77,12 +77,23 @@ namespace Pankapu
             // Get the sprite renderer
             SpriteRenderer spriteRenderer = GetComponent<SpriteRenderer>();
 
+            // Back up the child sprites, cell 0 being this object
+            int width = (int)Tile.x;
+            Sprite[,] backup = KeepExistingSprites && width > 0 ? new Sprite[width, (m_childs.Count + 1) / width] : null;
+            bool modified = false;
+
             // Destroy childs
             for( int i = 0; i < m_childs.Count; ++i )
             {
                 // Play mode needs deferred Destroy; in the editor DestroyImmediate is required as
                 // Destroy does not run there.
                 GameObject child = m_childs[i];
+                SpriteRenderer oldRenderer = child != null ? child.GetComponent<SpriteRenderer>() : null;
+                if( backup != null && oldRenderer != null && (i + 1) / width < backup.GetLength( 1 ) )
+                {
+                    backup[(i + 1) % width, (i + 1) / width] = oldRenderer.sprite;
+                    modified |= oldRenderer.sprite != spriteRenderer.sprite;
+                }
 
                 // if it is in play mode, we need to use Destroy(instead of DestoryImmediate function.
                 if( Application.isPlaying )
@@ -95,6 +106,10 @@ namespace Pankapu
                 }
             }
             m_childs.Clear();
+            if( modified )
+            {
+                m_spritesBackup = backup;
+            }
 
             // Throws if the renderer has no sprite.
             Vector2 spriteSize = new Vector2( spriteRenderer.sprite.bounds.size.x, spriteRenderer.sprite.bounds.size.y );
