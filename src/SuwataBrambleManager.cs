@@ -336,8 +336,8 @@ namespace Pankapu
                 {
                     // The direction of index travel depends on whether the path's point order runs
                     // the same way as x on the current edge.
-                    if ((goRight && currentLeftPtIndex < currentRightPtIndex)
-                        || (!goRight && currentLeftPtIndex > currentRightPtIndex))
+                    if ((goRight && currentRightPtIndex == (currentLeftPtIndex + 1) % path.Count)
+                        || (!goRight && currentLeftPtIndex == (currentRightPtIndex + 1) % path.Count))
                     {
                         currentLeftPtIndex++;
                         currentRightPtIndex++;
