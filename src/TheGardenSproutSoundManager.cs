@@ -15,6 +15,16 @@ namespace Pankapu
 			{
 				// Every Spine event on the skeleton triggers the emitter, whatever the event's
 				// name.
+				Skeleton.state.Event -= onAnimationEvent;
+				Skeleton.state.Event += onAnimationEvent;
+			}
+		}
+
+		private void OnEnable()
+		{
+			if (Skeleton && Skeleton.state != null)
+			{
+				Skeleton.state.Event -= onAnimationEvent;
 				Skeleton.state.Event += onAnimationEvent;
 			}
 		}
