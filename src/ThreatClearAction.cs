@@ -97,6 +97,7 @@ namespace Pankapu
                 {
                     for (int i = 0; i < m_actors.Count; ++i)
                         m_actors[i].StartInstantDespawn();
+                    m_actors.Clear();
                     // Instant despawn sends no life change, so the action ends here without
                     // waiting.
                     this.Stop();
@@ -121,7 +122,10 @@ namespace Pankapu
                         featureChange.Start();
                     }
                     if(!this.Wait)
+                    {
+                        m_actors.Clear();
                         this.Stop();
+                    }
                 }
             }
             else
