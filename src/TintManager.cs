@@ -237,6 +237,8 @@ namespace Pankapu
 						// Unless the tint is kept, this turns the forced tint off, and AppliedTint
 						// falls back to the zone or base tint.
 						m_forcedTintTweenEnabled = m_forcedTintTweenAlwaysEnabled;
+						// A kept tint then holds without finishing again.
+						m_forcedTintDuration = float.PositiveInfinity;
 						enabled = AppliedTint.a > 0;
 						if (TweenForcedTintFinished != null)
 						{
