@@ -202,8 +202,8 @@ namespace Pankapu
         {
             var lifePointsChangeEvent = args.Event as LifePointsChangeEvent;
 
-            // SpawnedSlap must be set here, or this dereferences null.
-            if (lifePointsChangeEvent.Target.Equals(Slap) && SpawnedSlap.IsDead)
+            // Only a Slap that is still tracked as spawned can end the Idle step.
+            if (lifePointsChangeEvent.Target.Equals(Slap) && SpawnedSlap != null && SpawnedSlap.IsDead)
             {
                 CurrentStep = EStep.Dizzy;
                 m_isInvulnerable = false;
