@@ -41,7 +41,7 @@ namespace Pankapu
 
 			// A random start in the idle loop desyncs the mushrooms. This needs an animation on
 			// track 0 when Start runs.
-			idle.TrackTime = Random.Range(0f, idle.TrackEnd);
+			idle.TrackTime = Random.Range(0f, idle.AnimationEnd);
 		}
 
 		public override void Run()
