@@ -90,7 +90,7 @@ namespace Pankapu
 			m_isShaking = true;
 			// Shaking is measured from where the platform was when the break started, so the
 			// jitter does not build up frame after frame.
-			m_startShakePosition = LocalPosition;
+			m_startShakePosition = Platform.LocalPosition;
 
 			if (DepopEmitter)
 			{
