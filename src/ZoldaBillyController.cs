@@ -328,7 +328,7 @@ public class ZoldaBillyController : ActorController
     if (e.Weapon.Owner == Target)
     {
       // Stun
-      if (m_attackCount == 3)
+      if (m_attackCount == AttacksCountToStun)
       {
         StuckTimerEnabled = true;
         m_stuckTimer = 0f;
