@@ -177,10 +177,9 @@ namespace Pankapu
                      if ((LookingToTheRight && !Behaviour.WillFallForward) ||
                          (!LookingToTheRight && !Behaviour.WillFallForward))
                      {
-                        // The conditional operator binds after &&: the same-ground test only
-                        // chooses which branch runs, and Renderer.isVisible applies only when
-                        // facing left.
-                        bool bInRange = (oActor.Ground == Actor.Ground) && LookingToTheRight ? (oActor.Position.x > Position.x) : ((oActor.Position.x < Position.x) && Renderer.isVisible);
+                        // The same-ground test applies in both directions, and Renderer.isVisible
+                        // applies only when facing left.
+                        bool bInRange = (oActor.Ground == Actor.Ground) && (LookingToTheRight ? (oActor.Position.x > Position.x) : ((oActor.Position.x < Position.x) && Renderer.isVisible));
                         if (bInRange && (m_chargeTimer > m_chargeTimerDuration))
                         {
                            Actor.ShieldCharge.Use();
