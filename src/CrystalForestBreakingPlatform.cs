@@ -84,7 +84,7 @@ namespace Pankapu
             BreakFX.SetActive(true);
             m_isShaking = true;
             // Shake is centred on where the float left the platform, not on the rest position.
-            m_startShakePosition = LocalPosition;
+            m_startShakePosition = Platform.LocalPosition;
 
             DepopEmitter.Play();
         }
