@@ -429,6 +429,24 @@ public class BookMenuTests
 		Assert.Empty(Simulation.Exceptions);
 	}
 
+	// Two waypoints in a row each stand for the levels beyond the other: the map opens (no endless walk between them)
+	// and draws the whole way between two unlocked levels.
+	[Fact]
+	public void Map_draws_a_way_through_two_waypoints_in_a_row()
+	{
+		Unlock(1, 0); Unlock(1, 1);
+		var go = Obj("MapPage", active: false);
+		var map = Parts(Add<BookMenuMapPageMap>(Obj("Map", go.transform), "ChapterTransition", Add<BookMenuMapChapterTransition>(Obj("Transition", go.transform, false))));
+		map.Chapters = new[] { MapChapter(map, 1, new[] { ('L', 0, 0f, 0f), ('W', 0, 40f, 0f), ('W', 1, 80f, 0f), ('L', 1, 120f, 0f) },
+			(0, 1, Dir.Right, Dir.Left), (1, 2, Dir.Right, Dir.Left), (2, 3, Dir.Right, Dir.Left)) };
+		var page = Add<BookMenuMapPage>(go, "Map", map);
+		go.SetActive(true);
+		page.InitializeData();
+		Assert.All(map.Chapters[0].Links, l => Assert.Equal(1f, l.LinkRenderer.LineProgress));
+		Assert.True(map.Chapters[0].Nodes[2].Reachable);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
 	// The map's cursor walks along the link the stick points to (a diagonal when there is no straight one) to a
 	// reachable node and shows that level's info (none on a waypoint); a locked level can't be reached; the way to
 	// another chapter switches to it, next to its way back. Validate on a level opens the level's launch dialog.
