@@ -171,6 +171,30 @@ public class PlayMakerActionTests
 		Assert.Empty(Simulation.Exceptions);
 	}
 
+	// For an actor not yet spawned the play waits for its despawn end, plays for its duration and lets the animator go;
+	// a later despawn end of that actor, once the state is over, plays nothing again.
+	[Fact]
+	public void ActorPlayAnimation_waits_for_the_actor_then_plays_once()
+	{
+		var (cam, player) = SceneryTests.Level();
+		var actor = new GameObject("Other").AddComponent<IketomiNPC>();
+		var npc = new GameObject("Npc");
+		npc.SetActive(false);
+		var skeleton = WorldTests.Skeleton(npc, ("OK_talk", 2f));
+		var animator = UnityEngine.SceneFile.Add<GangreynNPCAnimator>(npc, "Actor", actor, "Skeletons", new[] { skeleton });
+		npc.SetActive(true);
+		Simulation.Steps(5);
+		var fsm = Script(new ActorPlayAnimation { AnimationInfo = new ActorAnimationInfo { Animator = animator, Animation = "OK_talk" }, Duration = 0.5f }, "FINISHED");
+		EventDispatcher.Singleton.Dispatch(new DespawnEndEvent { Target = actor });
+		Assert.Equal(1, animator.BlockingAnimationCount);
+		Simulation.Steps(40);
+		Assert.Equal("FINISHED", fsm.ActiveStateName);
+		EventDispatcher.Singleton.Dispatch(new DespawnEndEvent { Target = actor });
+		Simulation.Steps(40);
+		Assert.Equal(0, animator.BlockingAnimationCount);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
 	// A comic page turns on entering (easing and duration handed to the comic); the state waits for its time or a key press
 	// (not while the skip menu has focus), shows the press-any-key prompt meanwhile and hides it on leaving.
 	[Theory]
