@@ -177,7 +177,10 @@ namespace Pankapu
     				// open until every added collider has exited.
     				if ((IncludePankapu && actor.Equals(InSceneSingleton<GameManager>.Singleton.MainCharacter)) || System.Array.IndexOf(Actors, actor) != -1)
                     {
-                        m_collidersInside.Add(collider);
+                        if (!m_collidersInside.Contains(collider))
+                        {
+                            m_collidersInside.Add(collider);
+                        }
                         IsEnabled = m_collidersInside.Count > 0;
                     }
                 }
