@@ -526,6 +526,27 @@ public class EnemyTests
 		Assert.Empty(Simulation.Exceptions);
 	}
 
+	// Respawned after its crystal was broken, it has its crystal again: an ordinary hit is blocked and its body is full height.
+	[Fact]
+	public void A_respawned_crystal_gelath_has_its_crystal_again()
+	{
+		CrystalGelath gelath = null;
+		m_world.Level(() => gelath = Crawler(true, false));
+		Spawn(gelath);
+		Steps(2);
+		Strike(Set(Sword(EWeaponID.BraverySwordGround), "BraveryCrystalDestructor", true), gelath);
+		gelath.StartInstantDespawn();
+		Steps(2);
+		Spawn(gelath);
+		Steps(2);
+		Assert.True(gelath.HasSpawned);
+		int life = gelath.LifePointsFeature.Value;
+		Strike(Sword(EWeaponID.BraverySwordGround), gelath);
+		Assert.Equal(life, gelath.LifePointsFeature.Value);
+		Assert.Equal(1f, gelath.Colliders[0].size.y, 3);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
 	// Its crystal blocks every weapon hit until a crystal destructor breaks it: that hit and all later ones count, its body lowered to 0.8.
 	[Theory]
 	[InlineData(new[] { false, false }, 100, 1f)]
