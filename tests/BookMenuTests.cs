@@ -351,6 +351,30 @@ public class BookMenuTests
 		Assert.Empty(Simulation.Exceptions);
 	}
 
+	// A level's start during the fade to black fades back in, and the screen turning clear changes no level.
+	[Fact]
+	public void Fade_in_during_a_fade_out_changes_no_level()
+	{
+		var go = Obj("Fade", active: false);
+		go.AddComponent<Image>();
+		var fade = Add<CameraFade>(go);
+		go.SetActive(true);
+		fade.FadeValue = 0f;
+		SceneManager.RegisterScene("Loading", s => { });
+		Simulation.Step();
+		int changes = 0;
+		EventDispatcher.Singleton.addEventHandler(EEventType.LevelChange, EventDispatcher.EPriority.Indicator, a => changes++);
+		EventDispatcher.Singleton.Dispatch(new LevelEndEvent());
+		Simulation.Steps(15, 1f / 60f);
+		EventDispatcher.Singleton.Dispatch(new LevelStartEvent());
+		Simulation.Steps(45, 1f / 60f);
+		Assert.Equal(0f, fade.FadeValue);
+		Assert.False(fade.IsFading);
+		Assert.Equal(0, changes);
+		Assert.Null(LevelToLoad());
+		Assert.Empty(Simulation.Exceptions);
+	}
+
 	// The map page: chapters 1 and 2, each of nodes ('L' level n, 'W' waypoint, 'C' the way to chapter n) at their
 	// places, joined by straight links (node a, node b, the direction leaving a, the one leaving b).
 	static BookMenuMapPage MapPage()
