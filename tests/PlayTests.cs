@@ -401,6 +401,19 @@ public class PlayTests
 		Assert.Equal((1, 1), (chapter, level));
 	}
 
+	// Job 6: leaving a level for another from the book's map drops the level's progress from the saved slot too; the
+	// progress made afterwards reaches the slot.
+	[Fact]
+	public void CancelledLevelProgressLeavesTheSlotAndLaterProgressReachesIt()
+	{
+		StartLevel();
+		new LevelUnlockAction { Chapter = 1, Level = 2 }.Start();
+		GameDataManager.Singleton.CancelLevelData();
+		new LevelUnlockAction { Chapter = 1, Level = 3 }.Start();
+		var slot = GameDataManager.Singleton.GetGameData(0);
+		Assert.Equal((false, true), (slot.HasUnlockedLevel(1, 2), slot.HasUnlockedLevel(1, 3)));
+	}
+
 	// Which checkpoint the level starts at: the one matching the entry point the previous level's end forced, else the default one.
 	[Theory]
 	[InlineData(-1, -6f)]
