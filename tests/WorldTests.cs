@@ -265,6 +265,35 @@ public class WorldTests
 		Assert.Empty(Simulation.Exceptions);
 	}
 
+	// The fox's plain charge: it waits for its warning, runs, brakes past its flip position and, once the brake is over,
+	// its next action starts.
+	[Fact]
+	public void Fox_plain_charge_ends_once_its_brake_is_over_and_the_next_action_starts()
+	{
+		FoxControllerState state = null;
+		Fox fox = null;
+		Level(() =>
+		{
+			var go = Obj("Fox", Obj("BossActivator", x: -6).transform);
+			fox = Body<Fox>(go, 2, 2);
+			var walk = EnemyTests.Walker(fox);
+			Set(fox, "FlameThrower", Add<FoxFlameThrower>(Obj("Flames", go.transform), "Owner", fox, "ThrowerDisplayPrefab", Simulation.CreatePrefab("Flame"),
+				"Combos", new HittingWeapon.ComboInfoList { Items = new[] { new HittingWeapon.ComboInfo() } }));
+			var body = Skeleton(go, (FoxAnimator.CHARGE_STARTUP_ANIMATION, 0.3f), (FoxAnimator.CHARGE_ANIMATION, 0.5f), (FoxAnimator.CHARGE_END_ANIMATION, 0.5f),
+				(FoxAnimator.FLAME_THROWER_WARNING_END_ANIMATION, 0.3f));
+			state = Add<FoxControllerState>(Obj("State", go.transform), "Actions", new[] { new FoxControllerState.Action { Type = FoxControllerState.Action.EType.Charge },
+				new FoxControllerState.Action { Duration = 100 } });
+			var anim = Add<FoxAnimator>(go, "Actor", fox, "Skeletons", new[] { body }, "Behaviour", walk, "BrakeFX", Obj("Brake", go.transform));
+			var ctrl = Add<FoxController>(go, "Target", fox, "Behaviour", walk, "Animator", anim, "States", new[] { state }, "LifeOrb", Simulation.CreatePrefab("LifeOrb"));
+			Set(anim, "Controller", ctrl);
+			Sleeper(fox, walk, anim, ctrl);
+		});
+		Steps(300);
+		Assert.InRange(fox.Position.x, 6f, 7f);
+		Assert.Equal(FoxControllerState.Action.EType.Wait, state.CurrentAction.Type);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
 	[Fact]
 	public void Breaking_platform_breaks_under_the_player_drops_it_and_comes_back()
 	{
