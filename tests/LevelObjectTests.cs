@@ -231,6 +231,33 @@ public class LevelObjectTests
 		NoErrors();
 	}
 
+	// A platform rising on a slant carries its rider into a wall: the rider stops at the wall and stays still against it.
+	[Fact]
+	public void A_track_platform_rising_on_a_slant_carries_its_rider_up_to_a_wall_but_not_into_it()
+	{
+		FollowingTrackPlatform platform = null;
+		Level(() =>
+		{
+			platform = TrackPlatform<FollowingTrackPlatform>(false, EAegisType.Ardour);
+			(platform.Follower.Speed, platform.Follower.Track.Points[1].Position) = (6f, new Vector2(4, 2));
+			Box(Obj("Wall", x: 13.5f, layer: "Obstacle"), 1, 12, 6, false);
+		});
+		Drop(10, 3);
+		Assert.True(m_player.SelectAegis(EAegisType.Ardour));
+		float right = 0, shake = 0;
+		for (int i = 0; i < 60; i++)
+		{
+			float x = m_player.Position.x;
+			Steps(1);
+			right = Mathf.Max(right, m_player.Position.x);
+			if (i > 35 && i < 45) shake = Mathf.Max(shake, Mathf.Abs(m_player.Position.x - x));
+		}
+		Assert.True(platform.Position.x > 13.9f);
+		Assert.InRange(right, 12.4f, 12.51f);
+		Assert.True(shake < 0.001f, "shake " + shake);
+		NoErrors();
+	}
+
 	// A bravery platform (tagged as the game tags it) breaks under an actor that breaks platforms: landing on it, or
 	// standing on it when the power comes; it comes back after RespawnTime unless something stands in its place.
 	[Theory]
