@@ -701,6 +701,31 @@ public class PlayTests
 		Assert.True(m_player.IsGrounded);
 	}
 
+	// An Itopia treadmill shapes its zone along its terrain from where it lies, also along the edge that closes the
+	// terrain's outline (here the top, from the last point back to the first), and then carries the player standing there.
+	[Fact]
+	public void ItopiaTreadmillOnTheClosingEdgeOfItsTerrainCarriesThePlayer()
+	{
+		StartLevel(p =>
+		{
+			var ground = Root("Ground");
+			var outline = new[] { new Vector2(-30, 0), new Vector2(-30, -2), new Vector2(30, -2), new Vector2(30, 0) };
+			ground.GetComponent<PolygonCollider2D>().points = outline;
+			Add<Ferr2D_Path>(ground, "closed", true, "pathVerts", new List<Vector2>(outline));
+			Add<Ferr2DT_PathTerrain>(ground);
+			var belt = Obj("Belt", x: -8, y: 0.5f);
+			var zone = Add<TreadmillZone>(belt, "Ground", ground, "Direction", TreadmillZone.EDirection.Right, "Speed", 4f);
+			var trigger = Add<PolygonCollider2D>(belt);
+			trigger.isTrigger = true;
+			Wire(Add<ItopiaTreadmill>(belt, "TreadmillZone", zone, "Collider", trigger, "PathPoints", new List<Vector2>()));
+		});
+		float x = m_player.Position.x;
+		Steps(30);
+		Assert.True(m_player.IsOnTreadmill);
+		Assert.Equal(2f, m_player.Position.x - x, 0);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
 	void Sand(float top)
 	{
 		var sand = Obj("Quicksand", x: -6, y: top - 1.5f);
