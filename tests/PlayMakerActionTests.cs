@@ -223,6 +223,26 @@ public class PlayMakerActionTests
 		Assert.Equal(expected == "Next" || !anyKey, prompt.GetBool("Exit"));
 	}
 
+	// Entered again (a comic looping back to the same page-turn state), the state waits its full time again.
+	[Fact]
+	public void PanoplyCoreIncrementStep_entered_again_waits_its_time_again()
+	{
+		new GameObject("Comic").AddComponent<PanoplyController>().stepCount = 5;
+		new GameObject("Skip").AddComponent<PanoplySkipMenu>();
+		Simulation.Step();
+		var fsm = Script(new PanoplyCoreIncrementStep { WaitDuration = 0.5f, PlayTurnPageSound = false, FinishEvent = E("Next") }, "Next");
+		fsm.Fsm.GetState("Next").AddTransition("Back", "Run");
+		Simulation.Steps(40);
+		Assert.Equal("Next", fsm.ActiveStateName);
+		fsm.Fsm.Event("Back");
+		Simulation.Steps(10);
+		Assert.Equal(2, PanoplyCore.targetStep);
+		Assert.Equal("Run", fsm.ActiveStateName);
+		Simulation.Steps(30);
+		Assert.Equal("Next", fsm.ActiveStateName);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
 	// Quest branches read the save: a completed quest counts all its objectives done, a started one only those marked.
 	[Theory]
 	[InlineData("started", 0, "Yes")]
