@@ -64,6 +64,7 @@ namespace Pankapu
 
 			m_warningTimerEnabled = true;
 			m_warningTimer = 0;
+			m_hasBeenActivated = false;
 
 			// Size is expected to be set before enabling; the manager assigns it and then
 			// activates the object.
