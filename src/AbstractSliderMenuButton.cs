@@ -110,7 +110,7 @@ namespace Pankapu
                         }
                     }
                 }
-                else if (m_timerEnabled)
+                else
                 {
                     m_timerEnabled = false;
                     m_globalTimerEnabled = false;
