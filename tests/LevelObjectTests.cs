@@ -182,6 +182,33 @@ public class LevelObjectTests
 		NoErrors();
 	}
 
+	// A lava fall (5 high, falling at 8 a second) switched off by its sequence while still pouring drains: once drained its
+	// lethal zone is off, and the next switch on pours it again.
+	[Fact]
+	public void A_lava_fall_switched_off_while_pouring_drains_and_pours_again_on_the_next_switch_on()
+	{
+		LavaFall fall = null;
+		Level(() =>
+		{
+			var go = Obj("LavaFall", x: -30, y: 5);
+			var splash = Simulation.CreatePrefab("Splash", typeof(Animator), typeof(GameObjectGeneratorItem));
+			Set(splash.GetComponent<GameObjectGeneratorItem>(), "Animator", splash.GetComponent<Animator>(), "Renderers", new Renderer[0]);
+			fall = Add<LavaFall>(go, "SplashGenerator", Add<GameObjectGeneratorV2>(Obj("Splash", go.transform), "Prefab", splash.GetComponent<GameObjectGeneratorItem>()));
+			foreach (var f in typeof(LavaFall).GetFields().Where(f => f.GetValue(fall) == null))
+				f.SetValue(fall, f.FieldType == typeof(GameObject) ? Obj(f.Name, go.transform) : f.FieldType == typeof(Transform) ? Obj(f.Name, go.transform).transform : Obj(f.Name, go.transform).AddComponent(f.FieldType));
+			fall.LethalZone.enabled = false;
+		});
+		fall.SetIsSequenceEnabled(true, 0, 2);
+		Steps(10);
+		Assert.True(fall.LethalZone.enabled);
+		fall.SetIsSequenceEnabled(false, 0, 2);
+		Steps(60);
+		Assert.False(fall.LethalZone.enabled);
+		fall.SetIsSequenceEnabled(true, 0, 2);
+		Assert.True(fall.LethalZone.enabled);
+		NoErrors();
+	}
+
 	// A platform on a 4-unit line track (x 10..14, y 1), at 2 units a second; woken by riders of riderAegis if given.
 	T TrackPlatform<T>(bool reverse, EAegisType? riderAegis = null) where T : FollowingTrackPlatform
 	{
