@@ -559,6 +559,32 @@ public class WorldTests
 		Assert.Equal(250, m_player.CurrentLifePoints);
 	}
 
+	// A lava puddle (6 wide) spawned on a ledge whose top is its polygon's closing edge (x -2..2): it spreads both ways along it
+	// and stops 0.64 short of each drop.
+	[Fact]
+	public void A_lava_puddle_on_the_closing_edge_of_a_ledge_spreads_along_it_and_stops_short_of_its_drops()
+	{
+		LavaPuddleManager manager = null;
+		PolygonCollider2D ledge = null;
+		Level(() =>
+		{
+			var flame = Simulation.CreatePrefab("Flame", typeof(Animator), typeof(AnimatorController));
+			var prefab = Simulation.CreatePrefab("LavaPuddle", typeof(Ferr2D_Path), typeof(GravityBehaviourSelector), typeof(GravityBehaviour), typeof(GravityGameElement), typeof(LethalZone), typeof(LavaPuddle));
+			Set(prefab.GetComponent<GravityBehaviour>(), "PositionCollider", Box(prefab, 1, 1));
+			Set(prefab.GetComponent<GravityBehaviourSelector>(), "Behaviours", new AbstractGravityBehaviour[] { prefab.GetComponent<GravityBehaviour>() });
+			var gravity = Set(prefab.GetComponent<GravityGameElement>(), "GravityBehaviourSelector", prefab.GetComponent<GravityBehaviourSelector>());
+			Set(Fill(prefab.GetComponent<LavaPuddle>()), "Ferr2DPaths", new[] { prefab.GetComponent<Ferr2D_Path>() }, "GravityGameElement", gravity,
+				"LethalZone", prefab.GetComponent<LethalZone>(), "FlamePrefab", Set(flame.GetComponent<AnimatorController>(), "Animator", flame.GetComponent<Animator>()));
+			manager = Add<LavaPuddleManager>(Obj("LavaPuddleManager"), "Prefab", prefab.GetComponent<LavaPuddle>());
+			ledge = Add<PolygonCollider2D>(Obj("Ledge", x: 20, y: 3, layer: "Obstacle"));
+			ledge.points = new[] { new Vector2(2, 0), new Vector2(2, -1), new Vector2(-2, -1), new Vector2(-2, 0) };
+		});
+		manager.SpawnOnGround(ledge, new Vector3(20, 3.5f, 0), 6f, 10);
+		var puddle = Assert.Single(UnityEngine.Object.FindObjectsOfType<LavaPuddle>());
+		Assert.Equal(new[] { new Vector2(18.64f, 3), new Vector2(21.36f, 3) }, puddle.Ferr2DPaths[0].pathVerts);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
 	[Theory]
 	[InlineData(false, true, 90, 0)]
 	[InlineData(true, true, 0, 1)]
