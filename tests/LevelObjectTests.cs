@@ -388,6 +388,27 @@ public class LevelObjectTests
 		NoErrors();
 	}
 
+	// A sequencer switched off and on again starts a new pass and keeps stepping its platform (solid 0 to 1 s of every 2 s).
+	[Fact]
+	public void A_sequencer_switched_off_and_on_again_keeps_stepping_its_platform()
+	{
+		ActivablePlatform platform = null;
+		Sequencer sequencer = null;
+		Level(() =>
+		{
+			var box = Slab("Platform", 10, 3);
+			platform = Add<ActivablePlatform>(box.gameObject, "Collider", box);
+			sequencer = Add<Sequencer>(Obj("Sequencer"), "Items", new[] { new Sequencer.Item(Add<PlatformActivator>(Obj("Activator"), "Platform", platform), 0, 1) },
+				"m_repeatTimer", 2f, "m_duration", 2f);
+		});
+		sequencer.enabled = false;
+		sequencer.enabled = true;
+		Steps(5);
+		var seen = Enumerable.Range(0, 8).Select(_ => { Steps(15); return platform.Collider.enabled ? "1" : "0"; }).ToList();
+		Assert.Equal("1,1,1,0,0,0,0,1", string.Join(",", seen));
+		NoErrors();
+	}
+
 	// The poison bubble prefab: body, splash effects (taken out of it on Awake) and sounds.
 	static PoisonBubble Bubble()
 	{
