@@ -235,6 +235,24 @@ public class LevelObjectTests
 		NoErrors();
 	}
 
+	// A (deprecated) moving platform on a bezier edge of 0.5 s waits at its end point for the pause of that point.
+	[Fact]
+	public void A_moving_platform_on_a_curved_edge_waits_at_its_end_point_during_its_pause()
+	{
+		MovingPlatformDeprecated platform = null;
+		Level(() =>
+		{
+			var box = Slab("Platform", 10, 3);
+			platform = Add<MovingPlatformDeprecated>(box.gameObject, "IsActive", true,
+				"Points", new[] { new MovingPlatformDeprecated.Point(), new MovingPlatformDeprecated.Point { Position = new Vector2(4, 0), Pause = 5 } },
+				"Edges", new[] { new MovingPlatformDeprecated.Edge { Point1 = 0, Point2 = 1, Type = MovingPlatformDeprecated.Edge.EType.Bezier,
+					ControlPoint = new Vector2(2, 2), Duration = 0.5f, DurationReverse = 0.5f } });
+		});
+		Assert.Equal(14f, platform.Position.x, 1);
+		Assert.Equal(3f, platform.Position.y, 1);
+		NoErrors();
+	}
+
 	[Theory]
 	[InlineData(EAegisType.Undefined)]
 	[InlineData(EAegisType.Ardour)]
