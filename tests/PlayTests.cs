@@ -494,6 +494,26 @@ public class PlayTests
 		Assert.True(m_player.IsPlaying);
 	}
 
+	// Forbidden-aegis warnings take turns (every 5 s) while several are shown; the turns go on once one of three is lifted.
+	[Fact]
+	public void ForbidWarningsKeepTakingTurnsAfterOneIsLifted()
+	{
+		StartLevel();
+		var animator = m_player.GetComponent<PlayerAnimator>();
+		var ardour = ActionPool<AegisForbidAction>.GetAction();
+		ardour.Target = m_player;
+		ardour.Aegises.Add(EAegisType.Ardour);
+		ardour.Start();
+		var others = ActionPool<AegisForbidAction>.GetAction();
+		others.Target = m_player;
+		others.Aegises.AddRange(new[] { EAegisType.Faith, EAegisType.Bravery });
+		others.Start();
+		ardour.Stop();
+		Steps(320);
+		Assert.Empty(Simulation.Exceptions);
+		Assert.NotEqual(animator.ForbidFaithFX.activeSelf, animator.ForbidBraveryFX.activeSelf);
+	}
+
 	// Combos: an attack pressed in the open combo window chains into the next step, up to MaxCombo (3) steps.
 	[Fact]
 	public void AttacksChainIntoCombosUpToMaxCombo()
