@@ -390,6 +390,26 @@ public class BossTests
 		Assert.Empty(Simulation.Exceptions);
 	}
 
+	// A hit on the Slap while Tyracine has none out (not yet spawned, or hidden again) leaves the boss's step as it is.
+	[Fact]
+	public void A_hit_on_the_slap_while_none_is_out_leaves_tyracine_idle()
+	{
+		var tyracine = Boss<TyracineActor>("BlockingCollider", new GameObject("Wall"));
+		var slap = Boss<Slap>();
+		var body = Add<Spine.Unity.SkeletonAnimation>(new GameObject("Body"), "skeletonDataAsset", ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>());
+		var animator = Add<TyracineAnimator>(tyracine.gameObject, "Actor", tyracine, "Body", body, "Skeletons", new[] { body });
+		var controller = Add<TyracineController>(tyracine.gameObject, "Target", tyracine, "Animator", animator, "Slap", slap);
+		animator.Controller = controller;
+		Scene(tyracine, slap);
+		Steps(1);
+		Spawn(slap);
+		Change(slap, EOperationType.Add, -10);
+		Assert.Equal(90, slap.LifePoints);
+		Assert.Null(controller.SpawnedSlap);
+		Assert.NotEqual(TyracineController.EStep.Dizzy, controller.CurrentStep);
+		Assert.Empty(Simulation.Exceptions);
+	}
+
 	// Gangreyn's own projectile only hurts it once sent back past its SendBackCount (2); then it takes half its life.
 	[Theory]
 	[InlineData(0, 4000)]
