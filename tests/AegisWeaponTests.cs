@@ -62,6 +62,22 @@ public class AegisWeaponTests
 		Assert.False(go.activeSelf);
 	}
 
+	// A Suwata bramble set left of its source on a closed ground whose top crosses the path's wrap (last point back to the
+	// first): the walk goes on past the wrap onto the slope from (-10, 2) to (-5, 0) and lays it there, at height 0.8.
+	[Fact]
+	public void SuwataBrambleWalksPastTheGroundPathWrapOntoItsSlope()
+	{
+		var ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("Obstacle") }.AddComponent<PolygonCollider2D>();
+		ground.points = new[] { new Vector2(0, 0), new Vector2(5, 0), new Vector2(5, -5), new Vector2(-10, -5), new Vector2(-10, 2), new Vector2(-5, 0) };
+		var prefab = new GameObject("Bramble");
+		var zone = Add<SuwataLethalZone>(prefab, "HitCollider", prefab.AddComponent<BoxCollider2D>(), "LethalZone", Add<LethalZone>(new GameObject("Lethal")));
+		Simulation.MarkAsAsset(prefab);
+		var manager = Add<SuwataBrambleManager>(new GameObject("Brambles"), "SuwataBramblePrefab", zone);
+		var bramble = new SuwataBrambleManager.SpawnInfo(SuwataLethalZone.EType.ToLeft, 0f, new Vector3(-7, 0.5f), 1f, 10, null, EAegisType.Ardour, null);
+		manager.SpawnOnGround(ground, ground.gameObject, new Vector3(2, 0.5f), bramble);
+		Assert.Equal(0.8f, bramble.Position.y, 3);
+	}
+
 	// Faith's base weapons follow the equipped nebula's group: Inyan and Timako swap in their own pair, others keep the default.
 	[Theory]
 	[InlineData(NebulaData.ENabulaGroup.Undefined, "BaseWeapon")]
