@@ -189,7 +189,7 @@ public class ExtrasTests : IDisposable
 	#endregion
 
 	#region Rules
-	// The issue check: a volume chosen in the options reaches the VCA that each player names, clamped to 0..1.
+	// A volume chosen in the options reaches the VCA that each player names, clamped to 0..1.
 	[Theory]
 	[InlineData(PlayerPreferences.EVolumeType.Sound, 0.7f, SoundVca, 0.7f)]
 	[InlineData(PlayerPreferences.EVolumeType.Music, 0.3f, MusicVca, 0.3f)]

@@ -190,7 +190,7 @@ public class MenuAndDataTests : IDisposable
 	}
 	#endregion
 
-	#region Issue checks
+	#region Store check and stored preferences
 	[Fact]
 	public void DlcCheck_AnswersNotOwnedUnlessTheTestSetsIt()
 	{

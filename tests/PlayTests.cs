@@ -313,7 +313,7 @@ public class PlayTests
 		Assert.Empty(Simulation.Exceptions);
 	}
 
-	// Issue check: the level start the camera sends reaches GameManager's Modifier (checkpoint choice), Indicator
+	// The level start the camera sends reaches GameManager's Modifier (checkpoint choice), Indicator
 	// (entry point, level started) and Condition (spawn) handlers in that order.
 	[Fact]
 	public void LevelStartReachesGameManagerHandlersInPriorityOrder()
@@ -338,7 +338,7 @@ public class PlayTests
 		Assert.Equal(-2f, m_player.Position.x, 2);
 	}
 
-	// Issue check: the pause key (interface input) starts a pause that opens the book menu; the menu's closing ends it.
+	// The pause key (interface input) starts a pause that opens the book menu; the menu's closing ends it.
 	[Fact]
 	public void PauseInputStartsPauseThatBookMenuEnds()
 	{

@@ -202,7 +202,7 @@ public class SceneryTests
 		Assert.Equal(1f, cam.Position.y, 1);
 	}
 
-	// Job 15 (and the issue check): a PlayMaker state runs the game's CutScene action (OnEnter through the FSM), which
+	// Job 15: a PlayMaker state runs the game's CutScene action (OnEnter through the FSM), which
 	// pauses the game and plays a cutscene whose items (Trigger through the cutscene player) set the music, start a
 	// quest and force the camera mode of the actor of their track group; the cutscene's end ends the state.
 	[Fact]
