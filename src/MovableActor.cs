@@ -1917,7 +1917,7 @@ namespace Pankapu
                 {
                     case EventDispatcher.EPriority.Indicator:
                         // Landing during a jump gives back every air jump. This runs at Indicator,
-                        // after the Condition phase has ended the jump.
+                        // before the Condition phase ends the jump.
                         if (IsGrounded && IsJumping)
                         {
                             CurrentAirJumpIndex = 0;
