@@ -432,36 +432,25 @@ public class SceneryTests
 		Assert.Empty(Simulation.Exceptions);
 	}
 
-	// A zoom zone eases the view in while the player is inside and back out once the player has left it.
-	[Fact]
-	public void Zoom_zone_zooms_in_while_inside_and_out_after_leaving()
+	// A zoom zone eases the view in while the player is inside and back out once the player has left it; the player
+	// hidden and shown again inside is counted once, so leaving still zooms back out.
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void Zoom_zone_zooms_in_while_inside_and_out_after_leaving(bool hiddenInside)
 	{
 		var (cam, player) = Level();
 		var go = Obj("Zone", active: false);
 		Add<BoxCollider2D>(go, "size", new Vector2(10, 10), "isTrigger", true);
 		Add<CameraZone>(go, "Camera", cam, "ChangeZoom", true, "Zoom", 2f, "ZoomSpeed", 1f);
 		go.SetActive(true);
-		Simulation.Steps(90);
-		Assert.Equal(2.5f, cam.Camera.orthographicSize, 2);
-		player.transform.position = new Vector3(30, 0, 0);
-		Simulation.Steps(90);
-		Assert.Equal(5f, cam.Camera.orthographicSize, 2);
-		Assert.Empty(Simulation.Exceptions);
-	}
-
-	// The player hidden and shown again inside a zoom zone is counted once: leaving the zone still zooms back out.
-	[Fact]
-	public void Zoom_zone_zooms_out_after_the_player_hidden_inside_leaves()
-	{
-		var (cam, player) = Level();
-		var go = Obj("Zone", active: false);
-		Add<BoxCollider2D>(go, "size", new Vector2(10, 10), "isTrigger", true);
-		Add<CameraZone>(go, "Camera", cam, "ChangeZoom", true, "Zoom", 2f, "ZoomSpeed", 1f);
-		go.SetActive(true);
-		Simulation.Steps(5);
-		player.gameObject.SetActive(false);
-		Simulation.Steps(2);
-		player.gameObject.SetActive(true);
+		if (hiddenInside)
+		{
+			Simulation.Steps(5);
+			player.gameObject.SetActive(false);
+			Simulation.Steps(2);
+			player.gameObject.SetActive(true);
+		}
 		Simulation.Steps(90);
 		Assert.Equal(2.5f, cam.Camera.orthographicSize, 2);
 		player.transform.position = new Vector3(30, 0, 0);
