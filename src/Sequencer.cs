@@ -268,14 +268,14 @@ namespace Pankapu
 					float actualHide = item.Hide - item.Target.BeforeDisabledDuration;
 
 
-					// A warning fires once per pass and item. The enable warning index only moves
-					// forward, which relies on the sorted order.
+					// A warning fires once per pass and item.
 					if( d.Progress > actualHide && d.TriggeredDisableWarnings.Add( i ) )
 					{
 						item.Target.ThrowWarningBeforeDisabledStart( d.Progress - actualHide );
 						d.LastBeforeDisableWarningIndex = i;
 					}
 
+					// The enable warning index only moves forward, which relies on the sorted order.
 					if( d.Progress > actualShow && i > d.LastBeforeEnableWarningIndex )
 					{
 						item.Target.ThrowWarningBeforeEnabledStart( d.Progress - actualShow, item.Hide - item.Show );
