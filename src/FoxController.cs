@@ -258,7 +258,7 @@ namespace Pankapu {
 						break;
 					case EType.ProjectileThrower:
 						this.Controller.JumpDisableGravitySwitch = this.DisableGravitySwitch;
-						// Non-disabling throws are slowed: Quick selects the slower projectile
+						// Non-disabling throws are quick: Quick selects the quicker projectile
 						// speed.
 						this.Actor.CircleFireThrower.Quick	=	!this.DisableGravitySwitch;
 						this.Actor.CircleFireThrower.Jump	=	this.Jump;

@@ -15,8 +15,8 @@ namespace Pankapu {
 			fireCircleProjectile.Position			= this.Position;
 			fireCircleProjectile.LookingToTheRight	= this.LookingToTheRight;
 			
-			// Quick selects the 8 speed, otherwise 16.
-			fireCircleProjectile.Speed	=	this.Quick ? ProjectileSpeed : ProjectileQuickSpeed;
+			// Quick selects the 16 speed, otherwise 8.
+			fireCircleProjectile.Speed	=	this.Quick ? ProjectileQuickSpeed : ProjectileSpeed;
 		}
 
 		protected override void onAnimationEvent( TrackEntry trackEntry, Event e ) {

@@ -324,6 +324,19 @@ public class BossTests
 		Assert.Empty(Simulation.Exceptions);
 	}
 
+	// The fox's fire circle thrown quick flies at the thrower's quick speed.
+	[Fact]
+	public void Fox_fire_circle_thrown_quick_flies_at_the_quick_speed()
+	{
+		var thrower = Make<FoxFireCircleThrower>("CircleFireThrower");
+		thrower.Quick = true;
+		var circle = Make<FoxCircleThrowerProjectile>("FireCircle");
+		thrower.CacheTransform();
+		circle.CacheTransform();
+		thrower.InitializeProjectile(circle, 0f, 0);
+		Assert.Equal(thrower.ProjectileQuickSpeed, circle.Speed);
+	}
+
 	// A new game in slot 0 whose variables list holds the heart counter and the path flag.
 	static GameDataManager.GameData NewGame()
 	{
