@@ -133,9 +133,8 @@ namespace Pankapu
       var triangles = new int[30] { 0, 1, 2, 0, 2, 3, 3, 2, 5, 5, 4, 3, 4, 5, 7, 5, 6, 7, 7, 6, 9, 9, 8, 7, 8, 9, 10, 10, 11, 8 };
 
       var alpha = BorderPerspective * Mathf.Deg2Rad;
-      // Acos and Asin take the angle in radians here, so they only return numbers for angles
-      // within about ±57 degrees (±1 rad); the 45 default gives about (0.67, 0.90).
-      var factor = new Vector2 (Mathf.Acos (alpha), Mathf.Asin (alpha));
+      // The border leans along the perspective angle; the 45 default gives about (0.71, 0.71).
+      var factor = new Vector2 (Mathf.Cos (alpha), Mathf.Sin (alpha));
 
       var vertices = new Vector3[12];
       var ld = new Vector2 (factor.x * BorderSize * 0.5f, factor.y * BorderSize * 0.5f);
@@ -228,7 +227,7 @@ namespace Pankapu
         var uvX = i * m_pointsOffset;
 
         var alpha = BorderPerspective * Mathf.Deg2Rad;
-        var factor = new Vector2 (Mathf.Acos (alpha), Mathf.Asin (alpha));
+        var factor = new Vector2 (Mathf.Cos (alpha), Mathf.Sin (alpha));
 
         // The depth shift runs from +x on the left edge to -x on the right, so the top row leans
         // inward at both ends.
@@ -363,7 +362,7 @@ namespace Pankapu
         int index = 0;
 
         var alpha = BorderPerspective * Mathf.Deg2Rad;
-        var factor = new Vector2 (Mathf.Acos (alpha), Mathf.Asin (alpha));
+        var factor = new Vector2 (Mathf.Cos (alpha), Mathf.Sin (alpha));
 
         for (int i = 0; i < m_poinsCount; i++)
         {
@@ -372,12 +371,11 @@ namespace Pankapu
           var localX = m_meshMertices[index + 1].x;
           float h = OverlapSines (localX);
 
-          // factor.x is overwritten each step, so from the second column on the lerp starts from
-          // the previous result rather than the original value; this is not the same as the
-          // per-column lerp in generateWave.
-          factor.x = Mathf.Lerp (factor.x, -factor.x, i / (float)(m_poinsCount - 1));
+          // The same per-column depth shift as in generateWave, from +x on the left edge to -x
+          // on the right.
+          var shiftX = Mathf.Lerp (factor.x, -factor.x, i / (float)(m_poinsCount - 1));
           var midVert = m_meshMertices[index];
-          midVert.x = localX + factor.x * WaveDepth / Size.x;
+          midVert.x = localX + shiftX * WaveDepth / Size.x;
           midVert.y = h + factor.y * WaveDepth / WaveMeshHeight;
           m_meshMertices[index++] = midVert;
 

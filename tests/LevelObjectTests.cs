@@ -209,6 +209,29 @@ public class LevelObjectTests
 		NoErrors();
 	}
 
+	// A lava pool seen by the camera, its border at a 60 degree perspective: border and crests stay numbers, and frame after
+	// frame the crests lean in by the same amount at both ends.
+	[Fact]
+	public void A_lava_pool_in_view_keeps_its_border_whole_and_its_crests_leaning_in_evenly()
+	{
+		Lava lava = null;
+		Level(() =>
+		{
+			var go = Obj("Lava", x: 3, y: 2);
+			var wave = Obj("Wave", go.transform);
+			lava = Add<Lava>(go, "WaveRenderer", Add<MeshRenderer>(wave), "WaveFilter", Add<MeshFilter>(wave), "WaveRendererVisibility", Add<RendererVisibility>(wave),
+				"Waves", new[] { new Lava.Wave() }, "BorderPerspective", 60f, "Size", new Vector2(4, 2));
+			foreach (var f in typeof(Lava).GetFields().Where(f => f.GetValue(lava) == null && f.Name != "Crystals"))
+				f.SetValue(lava, f.FieldType == typeof(Transform) ? Obj(f.Name, go.transform).transform : Obj(f.Name, go.transform).AddComponent(f.FieldType));
+		});
+		Steps(3);
+		Assert.True(lava.WaveRendererVisibility.IsVisibleByMainCamera);
+		var crests = lava.WaveFilter.mesh.vertices.Where((v, i) => i % 3 == 0).ToArray();
+		Assert.Equal(0f, crests[0].x + crests[crests.Length - 1].x, 4);
+		Assert.All(lava.BorderFilter.mesh.vertices, v => Assert.False(float.IsNaN(v.x) || float.IsNaN(v.y)));
+		NoErrors();
+	}
+
 	// A platform on a 4-unit line track (x 10..14, y 1), at 2 units a second; woken by riders of riderAegis if given.
 	T TrackPlatform<T>(bool reverse, EAegisType? riderAegis = null) where T : FollowingTrackPlatform
 	{
