@@ -19,12 +19,14 @@ namespace Pankapu
     {
       base.OnEnable();
       Explosion.Disabled += OnExplosionDisabledEventHandler;
+      EventDispatcher.Singleton.addEventHandler(EEventType.WeaponHit, EventDispatcher.EPriority.Modifier, OnWeaponHitEventHandler);
     }
 
     protected override void OnDisable()
     {
       base.OnDisable();
       Explosion.Disabled -= OnExplosionDisabledEventHandler;
+      EventDispatcher.Singleton.removeEventHandler(EEventType.WeaponHit, EventDispatcher.EPriority.Modifier, OnWeaponHitEventHandler);
     }
 
     public override void Run()
